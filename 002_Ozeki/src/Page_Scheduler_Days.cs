@@ -1,0 +1,19 @@
+using Ozeki.Core;
+using Ozeki;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Host page for defining scheduling related specific settings
+    /// </summary>
+    public class Page_Scheduler_Days : Page_CalendarDays
+    {
+        /// <summary>
+        /// Day list bound to the scheduler's own day types and days.
+        /// </summary>
+        public Page_Scheduler_Days()
+            : base(OzCalendarDayTypeManager_TaskScheduler.Instance, OzCalendarDayManager_TaskScheduler.Instance)
+        {
+        }
+    }
+}

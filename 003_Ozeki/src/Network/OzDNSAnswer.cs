@@ -1,0 +1,12 @@
+using System;
+
+namespace Ozeki.Network;
+
+[Serializable]
+internal class OzDNSAnswer : OzDNSResourceRecord
+{
+    internal OzDNSAnswer(OzDNSDataPointer pointer)
+        : base(pointer)
+    {
+    }
+}

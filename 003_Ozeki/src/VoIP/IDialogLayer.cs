@@ -1,0 +1,13 @@
+using OzNetSIP;
+using Ozeki.Network;
+
+namespace Ozeki.VoIP
+{
+    /// <summary>
+    /// The dialog protocol layer; it also accepts extension factories.
+    /// </summary>
+    public interface IDialogLayer : ISIPProtocolLayer, IDialogMessageHelper
+    {
+        void RegisterExtension(AbstractExtensionFactory abstractExtensionFactory);
+    }
+}

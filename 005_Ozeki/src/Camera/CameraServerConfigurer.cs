@@ -1,0 +1,30 @@
+using System;
+
+namespace Ozeki.Camera
+{
+    class CameraServerConfigurer
+    {
+        static Random rnd = new Random();
+
+        internal string SessionName = "OzekiStreamingServer";
+
+        internal string SessionId = "1";
+
+        internal string LocalIP
+        {
+            get;
+            set;
+        }
+
+        internal long GenerateSSRC()
+        {
+            long length = rnd.Next(10000000, 99999999);
+            return length;
+        }
+
+        internal string GenerateNonce()
+        {
+            return Guid.NewGuid().ToString().TrimStart('{').TrimEnd('}').Replace("-", string.Empty).ToLowerInvariant();
+        }
+    }
+}

@@ -1,0 +1,214 @@
+using System;
+using System.Text.RegularExpressions;
+using Ozeki.Common;
+
+namespace Ozeki.Camera
+{
+    /// <summary>
+    /// RTSP parser.
+    /// </summary>
+    public class RtspParser : LLParser<AbstractRtspMessage>, IRtspParser
+    {
+        /// <summary>
+        /// Matches a header name at the cursor; a line that does not start with these characters
+        /// ends the header section.
+        /// </summary>
+        private static Regex PHeaderRegex = new Regex(@"^[A-Za-z0-9\-\.!%\*_\+`\'~\@\""\<\>]+", RegexOptions.Compiled);
+        private RtspHeaderParserFactory headerParserFactory;
+
+        /// <summary>
+        /// Creates RTSP parser.
+        /// </summary>
+        public RtspParser()
+        {
+            headerParserFactory = new RtspHeaderParserFactory();
+        }
+
+        /// <summary>
+        /// Parses the message.
+        /// </summary>
+        /// <returns>The parsed message.</returns>
+        protected override AbstractRtspMessage ParseFunction()
+        {
+            string? line = PGetLine();
+            PCrLf();
+
+            // The first line is tried as a request, then as a response; neither matching yields
+            // null.
+            AbstractRtspMessage? message = new RequestParser().Parse(line);
+
+            if (message == null)
+            {
+                message = new ResponseParser().Parse(line);
+            }
+
+            if (message == null)
+            {
+                return null;
+            }
+
+            PCrLf();
+            string? header;
+
+            while (true)
+            {
+                header = PRegex(PHeaderRegex);
+
+                // No header name at the cursor means either end of input or the blank line before
+                // a body.
+                if (header == null)
+                {
+                    if (EndOfString())
+                    {
+                        break;
+                    }
+
+                    CreateSDP(message);
+                    break;
+                }
+
+                SkipSpaces();
+
+                // A name not followed by ':' stops header parsing, keeping headers read so far.
+                if (PChar(':') == false)
+                {
+                    break;
+                }
+
+                SkipSpaces();
+
+                BaseRtspHeader boutHeader = null;
+                string? data = PGetLine();
+                PCrLf();
+
+                // Headers without a registered parser, or whose value fails to parse, are skipped
+                // rather than failing the message.
+                RtspHeaderParser? headerParser = headerParserFactory.Create(header, data);
+
+                if (headerParser != null)
+                {
+                    boutHeader = headerParser.Parse(data);
+                }
+
+                if (boutHeader != null)
+                {
+                    message.AddHeader(boutHeader);
+                }
+            }
+
+            return message;
+        }
+
+        private void CreateSDP(AbstractRtspMessage message)
+        {
+            // A body is read only when Content-Length was parsed; otherwise the message has no
+            // body.
+            ContentLengthHeader contentLengthHeader = message.GetHeader<ContentLengthHeader>();
+
+            if (contentLengthHeader == null)
+            {
+                return;
+            }
+
+            string body = PBody(contentLengthHeader.ContentLength);
+
+            // The blank line separating headers and body may still be at the cursor and is dropped
+            // here.
+            if (body.StartsWith("\r\n"))
+            {
+                body = body.Substring(2, body.Length - 2);
+            }
+
+            message.SetBody(body);
+        }
+
+        /// <summary>
+        /// Reads up to contentLength characters; -1 gives an empty body. When fewer remain, all are
+        /// returned and the cursor is left unchanged.
+        /// </summary>
+        private string PBody(int contentLength)
+        {
+            if (contentLength == -1)
+            {
+                return string.Empty;
+            }
+
+            int originalIdx = Idx;
+            string remaining = GetRemains();
+
+            if (remaining.Length == contentLength)
+            {
+                return remaining;
+            }
+            else if (remaining.Length < contentLength)
+            {
+                return remaining;
+            }
+            else
+            {
+                remaining = remaining.Substring(0, contentLength);
+            }
+
+            // Advances past the body only, so any following data stays at the cursor.
+            Idx = originalIdx + contentLength;
+
+            return remaining;
+        }
+
+        public string GetSSRC(string content)
+        {
+            string ssrc = string.Empty;
+
+            if (content.Contains("ssrc="))
+            {
+                int index = content.IndexOf("ssrc=", StringComparison.Ordinal);
+                // Takes exactly nine characters after "ssrc="; fewer remaining throws
+                // ArgumentOutOfRangeException.
+                ssrc = content.Substring(index + 5, 9);
+            }
+
+            return ssrc;
+        }
+
+        public string GetSession(string content)
+        {
+            string session = string.Empty;
+
+            if (content.Contains("session:"))
+            {
+                int index = content.IndexOf("session:", StringComparison.Ordinal);
+                // Takes exactly nine characters after "session:"; the same length rule as for ssrc
+                // applies.
+                session = content.Substring(index+8, 9);
+            }
+
+            return session;
+        }
+
+        public string GetRange(string content)
+        {
+            string range = string.Empty;
+            
+            if (content.Contains("a=range:"))
+            {
+                int index = content.IndexOf("a=range:", StringComparison.Ordinal);
+                int length = content.Length;
+                index = index + 8;
+
+                int start = index;
+                // The range runs to the next '\r'; without one, an empty string is returned.
+                for (; index < length; index++)
+                {
+                    if (content[index].ToString() == "\r")
+                    {
+                        int rangeLength = index - start;
+                        range = content.Substring(start, rangeLength);
+                        return range;
+                    }
+                }
+            }
+
+            return range;
+        }
+    }
+}

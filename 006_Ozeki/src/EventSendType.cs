@@ -1,0 +1,21 @@
+using System.Xml.Serialization;
+using OzCommonDataStructures;
+
+using OzBase;
+using OzGPC;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Each value is shown by an OzA_NiceTypeName label equal to its name.
+    /// </summary>
+    public enum EventSendType
+    {
+        [OzA_NiceTypeName("CHANGE")]
+        CHANGE,
+        [OzA_NiceTypeName("FALLING")]
+        FALLING,
+        [OzA_NiceTypeName("RISING")]
+        RISING,
+    }
+}

@@ -1,0 +1,41 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// Help page for the Arduino Nano. Libs and the motor parts match the Mega page.
+    /// </summary>
+    public class OzDCMotorControllerL298N_Help_ArduinoNano : OzGPC_DeviceSerial_HelpOf_ArduinoNano
+    {
+        public override string[] Ino()
+        {
+            return new string[] { "ArduinoMega2560.DCMotorTest.ino" };
+        }
+
+        public override string[] Wiring()
+        {
+            // The wiring image is specific to the Nano board.
+            return new string[] { "DC_Motor_Nano.png" };
+        }
+
+        public override string[] Libs()
+        {
+            return new string[]
+            {
+                "OzIDManager.h",
+                "OzDCMotorControllerL298N.h"
+            };
+        }
+
+        public override string[] Parts()
+        {
+            // Only the board entry differs from the Mega and Uno lists.
+            return new string[]
+             {
+                "Arduino Nano",
+                "DC Motor Controller Board LM298",
+                "DC Motor(s)"
+             };
+        }
+
+
+    }
+}

@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Emulates an ID manager that keys its emulated devices by ID and answers getid, setid and
+    /// linksetup requests.
+    /// </summary>
+    public class OzIDManagerEmulator : DeviceEmulator
+    {
+        #region Properties
+
+        public Dictionary<string, DeviceEmulator> VirtualDevices { get; set; }
+
+        #endregion
+
+        #region Constructors
+
+        private void Init()
+        {
+            VirtualDevices = new Dictionary<string, DeviceEmulator>();
+        }
+
+        public OzIDManagerEmulator() 
+        {
+            Init();
+        }
+
+        public OzIDManagerEmulator(DeviceEmulator a)
+        {
+            Init();
+            VirtualDevices.Add(a.DeviceID, a);
+        }
+
+        public OzIDManagerEmulator(List<DeviceEmulator> list)
+        {
+            Init();
+            foreach (var device in list)
+            {
+                // Each device must be an OzIDItem or the cast throws. A repeated ID throws from
+                // Dictionary.Add.
+                VirtualDevices.Add(((OzIDItem)device).ID, device);
+            }
+        }
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Connecting a device emulator to the ID Manager.
+        /// </summary>
+        /// <param name="a"></param>
+        public void ConnectToIDManager(DeviceEmulator a)
+        {
+            // A null ID is skipped because a dictionary key cannot be null. A duplicate ID makes
+            // Add throw.
+            if (((OzIDItem)a).ID != null)
+            {
+                VirtualDevices.Add(((OzIDItem)a).ID, a);
+                // Unlike Add(List), this also attaches the device to the manager's serial port.
+                VirtualDevices[((OzIDItem)a).ID].ConnectToVirtualSerialPort(this.VirtualSerialPort);
+            }
+        }
+
+        /// <summary>
+        /// Connect a list of device emulators to the ID Manager. 
+        /// </summary>
+        /// <param name="a">List of device emulators</param>
+        public void Add(List<DeviceEmulator> a)
+        {
+            foreach (var device in a)
+            {
+                VirtualDevices.Add(((OzIDItem)device).ID, device);
+            }
+        }
+
+        /// <summary>
+        /// This method processes the request PDU and sends a response
+        /// </summary>
+        /// <param name="pdu"></param>
+        public override void OnPDUReceived(OzPDULineProtocol pdu)
+        {
+            // Commands other than these three get no reply.
+            switch (pdu.Command)
+            {
+                case "getid":
+                    if (int.Parse(pdu.Parameters["pos"]) < VirtualDevices.Count)
+                        GetID_Response(pdu);
+                    else
+                        OzLogger.Log(OzHW.LogSource, LogLevel.Error, "invalid value");
+                    break;
+                case "setid":
+                    if (int.Parse(pdu.Parameters["pos"]) < VirtualDevices.Count)
+                        SetID_Response(pdu);
+                    else
+                        OzLogger.Log(OzHW.LogSource, LogLevel.Error, "invalid value");
+                    break;
+                case "linksetup":
+                    OzPDULineProtocol e = new OzPDULineProtocol();
+                    e.Command = "linksetup_resp";
+                    // The link setup reply echoes the request's parameters back as they are.
+                    e.Parameters = pdu.Parameters;
+                    SendPDU(e);
+                    break;
+            }
+
+        }
+        /// <summary>
+        /// This method generates a PDU according to the received PDU from the ID Manager Driver.
+        /// </summary>
+        /// <param name="pdu"></param>
+        private void GetID_Response(OzPDULineProtocol pdu)
+        {
+            int pos = int.Parse(pdu.Parameters["pos"]); // Position
+            OzPDULineProtocol outPDU = new OzPDULineProtocol
+            {
+                Command = "getid_resp"
+            };
+            outPDU.Parameters.Add("pos", pdu.Parameters["pos"]);
+            // Positions are counted in the dictionary's key enumeration order, so "devid" is the
+            // key found at index pos.
+            outPDU.Parameters.Add("devid", VirtualDevices.Keys.ElementAt(pos)); // Sending back virtual device's DeviceID
+            outPDU.Parameters.Add("id", pdu.Parameters["id"]);
+            outPDU.Parameters.Add("t", pdu.Parameters["t"]);
+            SendPDU(outPDU);
+        }
+
+        private void SetID_Response(OzPDULineProtocol pdu)
+        {
+            // Renames a device by adding the new key and then removing the old one. The value must
+            // be read through the old key before it is removed. If the new devid is already a key,
+            // Add throws and nothing is removed.
+            string keyOfTheDeviceToChange = VirtualDevices.Keys.ElementAt(int.Parse(pdu.Parameters["pos"]));
+            VirtualDevices.Add(pdu.Parameters["devid"], VirtualDevices[keyOfTheDeviceToChange]); // Changes the DeviceID in collection to the new DeviceID sent by the ID Manager Driver
+            VirtualDevices.Remove(keyOfTheDeviceToChange); // Deletes the old DeviceID from the collection
+            OzPDULineProtocol outPDU = new OzPDULineProtocol
+            {
+                Command = "setid_resp"
+            };
+            outPDU.Parameters.Add("pos", pdu.Parameters["pos"]);
+            outPDU.Parameters.Add("devid", pdu.Parameters["devid"]);
+            outPDU.Parameters.Add("id", pdu.Parameters["id"]);
+            outPDU.Parameters.Add("t", pdu.Parameters["t"]);
+            SendPDU(outPDU);
+        }
+        #endregion
+
+        #region Events and Delegates
+        protected override void VirtualSerialPort_OnDisconnected(object sender, OzConnEventArgs e)
+        {
+        }
+        #endregion
+    }
+}

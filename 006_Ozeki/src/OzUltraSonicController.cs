@@ -1,0 +1,43 @@
+using System.Xml.Serialization;
+using System.IO.Ports;
+using OzCommonDataStructures;
+
+using OzBase;
+using OzGPC;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Serial settings for the ultrasonic sensor; it adds none of its own to OzConf_DeviceSerial.
+    /// </summary>
+    [OzA_NiceTypeName("Ultrasonic")]
+    [OzA_FormHeader(DescriptionLabel = "Setup your ultrasonic distance sensor.")]
+    [OzA_Icon("UltraSonicControllerTypeIcon.svg")]
+    public class OzUltraSonicControllerConfig : OzConf_DeviceSerial
+    {
+        public OzUltraSonicControllerConfig()
+            : base()
+        {
+        }
+    }
+
+
+    /// <summary>
+    /// Answers getdistance with getdistance_resp, echoing id and t.
+    /// </summary>
+    public class OzUltraSonicEmulator : DeviceEmulator
+    {
+        public override void OnPDUReceived(OzPDULineProtocol pdu)
+        {
+            if (pdu.Command == "getdistance")
+            {
+                Resp = OzPDULineProtocol.CreatePDU("getdistance_resp");
+            }
+            // Nothing is sent when Resp is null.
+            if (Resp == null) { return; }
+            TryAddParameter("id");
+            TryAddParameter("t");
+            SendPDU(Resp);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Ozeki;
+using Ozeki.Ext.HW;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// AlLinearLight state enum
+    /// </summary>
+    public enum SirenState
+    {
+        /// <summary>
+        /// On state
+        /// </summary>
+        On = 0,
+        /// <summary>
+        /// Off state
+        /// </summary>
+        Off = 1,
+    }
+}
