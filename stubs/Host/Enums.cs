@@ -87,6 +87,73 @@ namespace Ozeki
         /// <summary>Shown on the administrator's welcome page.</summary>
         Admin_WelcomePage = 5,
     }
+
+    /// <summary>
+    /// Why an item's init runs: it was just created, or loaded from storage.
+    /// </summary>
+    public enum OzCreateAction
+    {
+        /// <summary>The item was just created.</summary>
+        OnCreate = 0,
+        /// <summary>The item was loaded from storage.</summary>
+        Loaded = 1,
+    }
+
+    /// <summary>
+    /// Where the tabs of a tab control stand.
+    /// </summary>
+    public enum TabPosition
+    {
+        /// <summary>Tabs placed relative to the content.</summary>
+        RELATIVE = 0,
+    }
+
+    /// <summary>
+    /// The look of a tab control.
+    /// </summary>
+    public enum TabControlStyle
+    {
+        /// <summary>The default look.</summary>
+        DEFAULT = 0,
+    }
+
+    /// <summary>
+    /// Where a control keeps the content of its hidden parts.
+    /// </summary>
+    public enum OzContentStoreMode
+    {
+        /// <summary>Content kept on the server.</summary>
+        SERVER = 0,
+    }
+
+    /// <summary>
+    /// What a grid's export/import offers.
+    /// </summary>
+    public enum OzExportImportMode
+    {
+        /// <summary>Both export and import.</summary>
+        EXPORT_IMPORT = 0,
+    }
+
+    /// <summary>
+    /// The file formats of a grid's export/import (the default covers all).
+    /// </summary>
+    public enum OzExportImportTypes
+    {
+        /// <summary>Every format the host offers.</summary>
+        Default = 0,
+    }
+
+    /// <summary>
+    /// Whether a GUI event goes on to the parent controls.
+    /// </summary>
+    public enum OzEventPropagation
+    {
+        /// <summary>The event goes on.</summary>
+        Continue = 0,
+        /// <summary>The event stops here.</summary>
+        Stop = 1,
+    }
 }
 
 namespace Ozeki.OzA
