@@ -43,15 +43,14 @@ namespace Ozeki.Media
     public bool IsDefault { get; set; }
 
     /// <summary>
-    /// Kept alongside SupportedFormats; the builder can set this list alone, leaving
-    /// SupportedFormats null.
+    /// Kept alongside SupportedFormats.
     /// </summary>
     internal List<SupportedWaveFormat> supportedFormats { get; set; }
 
     /// <summary>
     /// Gets the supported audio waveformats for the device.
     /// </summary>
-    public List<WaveFormat> SupportedFormats { get; private set; }
+    public List<WaveFormat> SupportedFormats { get; internal set; }
 
     /// <summary>
     /// Gets or sets how many channels are supported by the audio device.

@@ -58,11 +58,12 @@ namespace Ozeki.Media
     }
 
     /// <summary>
-    /// Sets only the internal list, leaving the public SupportedFormats as it was.
+    /// Sets the internal list and the public SupportedFormats from it.
     /// </summary>
     public AudioDeviceInfoBuilder SetSupportedFormats(List<SupportedWaveFormat> supportedFormats)
     {
       this._audioDeviceInfo.supportedFormats = supportedFormats;
+      this._audioDeviceInfo.SupportedFormats = supportedFormats.ConvertAll(f => f.AsWaveFormat());
       return this;
     }
 

@@ -23,5 +23,36 @@ namespace Ozeki.Media
 
       return result;
     }
+
+    /// <summary>
+    /// Reads 16-bit little-endian PCM bytes as samples.
+    /// </summary>
+    /// <param name="data">The PCM bytes (an odd last byte is ignored).</param>
+    /// <returns>The samples.</returns>
+    public static short[] ToShortArray(byte[] data)
+    {
+      short[] result = new short[data.Length / 2];
+      for (int i = 0; i < result.Length; i++)
+      {
+        result[i] = (short)(data[2 * i] | data[2 * i + 1] << 8);
+      }
+      return result;
+    }
+
+    /// <summary>
+    /// Writes samples as 16-bit little-endian PCM bytes.
+    /// </summary>
+    /// <param name="data">The samples.</param>
+    /// <returns>The PCM bytes.</returns>
+    public static byte[] ToByteArray(short[] data)
+    {
+      byte[] result = new byte[data.Length * 2];
+      for (int i = 0; i < data.Length; i++)
+      {
+        result[2 * i] = (byte)data[i];
+        result[2 * i + 1] = (byte)(data[i] >> 8);
+      }
+      return result;
+    }
   }
 }

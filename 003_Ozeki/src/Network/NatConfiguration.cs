@@ -73,7 +73,7 @@ public class NatConfiguration : INatConfiguration, IEquatable<INatConfiguration>
                 case NatTraversalMethod.Manual:
                     break;
                 default:
-                    StunServer = new NatRemoteServer("stun.l.google.com:19302");
+                    StunServer = new NatRemoteServer(FixedAddresses.StunServer);
                     break;
             }
         }

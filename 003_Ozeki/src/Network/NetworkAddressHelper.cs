@@ -34,7 +34,7 @@ namespace Ozeki.Network
 		{
 			// Connecting a UDP socket sends nothing; it only makes the OS choose the outgoing
 			// interface, so any public address works as the target.
-			var iPAddress = GetLocalAddressUsingUdpClient(IPAddress.Parse("8.8.8.8"));
+			var iPAddress = GetLocalAddressUsingUdpClient(IPAddress.Parse(FixedAddresses.IPv4));
 
 			if (iPAddress == null)
 			{
@@ -47,7 +47,7 @@ namespace Ozeki.Network
 
 		public static IPAddress GetLocalIPv6()
 		{
-			var iPAddress = GetLocalAddressUsingUdpClient(IPAddress.Parse("2001:4860:4860::8888"));
+			var iPAddress = GetLocalAddressUsingUdpClient(IPAddress.Parse(FixedAddresses.IPv6));
 
 			if (iPAddress == null)
 			{

@@ -27,7 +27,8 @@ public static class SipDomainNameResolver
                 return null;
             }
             string target = sRVRecord.Target;
-            short port = sRVRecord.Port;
+            // The port is read as a signed short; as unsigned, ports above 32767 stay valid.
+            int port = (ushort)sRVRecord.Port;
             if (string.IsNullOrWhiteSpace(target))
             {
                 return null;
@@ -117,7 +118,7 @@ public static class SipDomainNameResolver
         IOzNetworkInfo ozNetworkInfo = OzNetworkInfoFactory.CreateNetworkInfo();
         if (ozNetworkInfo == null)
         {
-            return new IPAddress[1] { IPAddress.Parse("8.8.8.8") };
+            return new IPAddress[1] { IPAddress.Parse(FixedAddresses.IPv4) };
         }
         return ozNetworkInfo.GetDnsAddresses().ToArray();
     }

@@ -86,7 +86,10 @@ namespace Ozeki.Network
 			lock (_sync)
 			{
 				_stream.Write(e.Item.Item2);
-				ProcessStream();
+				// One chunk may hold several packets; parsing repeats until none is left.
+				while (ProcessStream())
+				{
+				}
 			}
 		}
 
@@ -95,7 +98,7 @@ namespace Ozeki.Network
 			OnDisconnected();
 		}
 
-		private void ProcessStream()
+		private bool ProcessStream()
 		{
 			byte[] buffer = _stream.Read();
 
@@ -121,9 +124,10 @@ namespace Ozeki.Network
 			_stream.SetPosition(read);
 
 			if (protocolHandler == null)
-				return;
+				return false;
 
 			protocolHandler.ProcessPacket(packet);
+			return true;
 		}
 
 		private void CleanUp()

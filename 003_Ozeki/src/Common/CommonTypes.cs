@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Concurrent;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// A pair of values.
+    /// </summary>
+    public class OzTuple<T1, T2>
+    {
+        /// <summary>The first value.</summary>
+        public T1 Item1 { get; private set; }
+
+        /// <summary>The second value.</summary>
+        public T2 Item2 { get; private set; }
+
+        /// <summary>
+        /// Creates the pair.
+        /// </summary>
+        public OzTuple(T1 item1, T2 item2)
+        {
+            Item1 = item1;
+            Item2 = item2;
+        }
+    }
+}
+
+namespace Ozeki.Common
+{
+    /// <summary>
+    /// Event data carrying one item.
+    /// </summary>
+    public class GenericEventArgs<T> : EventArgs
+    {
+        /// <summary>The item the event is about.</summary>
+        public T Item { get; private set; }
+
+        /// <summary>
+        /// Creates the event data.
+        /// </summary>
+        public GenericEventArgs(T item)
+        {
+            Item = item;
+        }
+    }
+
+    /// <summary>
+    /// A concurrent dictionary that can also remove a key without returning its value.
+    /// </summary>
+    public class ConcurrentDictionaryEx<TKey, TValue> : ConcurrentDictionary<TKey, TValue>
+    {
+        /// <summary>
+        /// Removes the key; true if it was there.
+        /// </summary>
+        public bool TryRemove(TKey key)
+        {
+            return TryRemove(key, out TValue _);
+        }
+    }
+
+    /// <summary>
+    /// A thread-safe store of reusable objects: released objects are kept for later use.
+    /// </summary>
+    public class ObjectPool<T> : ConcurrentBag<T>
+    {
+        /// <summary>
+        /// Creates an empty pool.
+        /// </summary>
+        /// <param name="createItem">Makes a new item; the callers pass null and fill the pool themselves.</param>
+        public ObjectPool(Func<T> createItem)
+        {
+        }
+
+        /// <summary>
+        /// Puts an object (back) into the pool.
+        /// </summary>
+        public void ReleaseReusable(T item)
+        {
+            Add(item);
+        }
+    }
+
+    /// <summary>
+    /// Facts about the operating system.
+    /// </summary>
+    public static class OSHelper
+    {
+        /// <summary>True when running on Linux.</summary>
+        public static bool IsLinux => OperatingSystem.IsLinux();
+    }
+}
