@@ -323,9 +323,9 @@ namespace Ozeki
 			}
 
 			OzC driver = c as OzC;
-			// This HTML label is also the child key of the menu entry. UnregisterDriverMenuItem
-			// must rebuild exactly the same string with GetCUrl to remove it.
-			String driverUrl = GetCUrl(driver);
+			// This HTML label is also the child key of the menu entry. It is remembered under the
+			// connection's ID, so UnregisterDriverMenuItem removes this entry even after a rename.
+			String driverUrl = rememberMenuLabel(driver);
 			String driverIcon = GetCIcon(driver);
 			RegisterMenuItem(_serviceProvidersMenu, driverUrl, String.Empty, driverIcon);
 
@@ -368,7 +368,7 @@ namespace Ozeki
 				return;
 			}
 
-			String userUrl = GetCUrl(u);
+			String userUrl = rememberMenuLabel(u);
 			String userIcon = GetCIcon(u);
 			String userName = u.Name;
 
@@ -467,7 +467,7 @@ namespace Ozeki
 
 		public void UnregisterDriverMenuItem(IOzSMSNetConnection driver)
 		{
-			String driverUrl = GetCUrl(driver as OzC);
+			String driverUrl = forgetMenuLabel(driver as OzC);
 			UnregisterMenuItem(_serviceProvidersMenu, driverUrl);
 			_driversCountInMenu--;
 			RefreshMenu();
@@ -475,7 +475,7 @@ namespace Ozeki
 
 		public void UnregisterUserMenuItem(IOzSMSApplication user)
 		{
-			String userUrl = GetCUrl(user as OzC);
+			String userUrl = forgetMenuLabel(user as OzC);
 			UnregisterMenuItem(_usersAndApplicationsMenu, userUrl);
 			_usersCountInMenu--;
 			RefreshMenu();
