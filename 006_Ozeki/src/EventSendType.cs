@@ -1,8 +1,5 @@
 using System.Xml.Serialization;
-using OzCommonDataStructures;
 
-using OzBase;
-using OzGPC;
 
 namespace Ozeki
 {

@@ -1,9 +1,6 @@
 using System.IO.Ports;
 using System.Xml.Serialization;
-using OzCommonDataStructures;
 
-using OzBase;
-using OzGPC;
 
 
 namespace Ozeki

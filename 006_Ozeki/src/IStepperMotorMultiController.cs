@@ -1,4 +1,3 @@
-using Ozeki.Ext.HW;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Ext.HW.SerialPorts.Navigators;
 using Ozeki.Base;
-using Ozeki.Common;
-using Ozeki.Ext.Math.FormulaEvaluation;
 using A = Ozeki.Base.Attributes.OzA;
 
 namespace Ozeki

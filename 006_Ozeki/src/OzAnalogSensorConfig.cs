@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Ext.HW.SerialPorts.Navigators;
-using Ozeki.Common;
 using A = Ozeki.Base.Attributes.OzA;
 
 namespace Ozeki

@@ -1,4 +1,3 @@
-using Ozeki.Ext.Math;
 using System;
 using System.Runtime.Serialization;
 

@@ -1,7 +1,5 @@
 using System.IO.Ports;
 
-using OzBase;
-using OzGPC;
 using System.Xml.Schema;
 
 namespace Ozeki

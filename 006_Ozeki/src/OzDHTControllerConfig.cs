@@ -1,4 +1,3 @@
-using OzEx.Serialization;
 
 namespace Ozeki
 {

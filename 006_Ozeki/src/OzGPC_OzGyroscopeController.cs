@@ -1,5 +1,3 @@
-using Ozeki.Common;
-using Ozeki.Gui;
 
 namespace Ozeki
 {

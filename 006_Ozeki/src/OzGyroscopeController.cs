@@ -1,4 +1,3 @@
-using Ozeki.Gui;
 using System;
 namespace Ozeki
 {

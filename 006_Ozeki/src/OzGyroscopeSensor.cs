@@ -1,6 +1,5 @@
 namespace Ozeki
 {
-    using Ozeki.Ext.HW;
     using System;
     using System.Collections.Generic;
     using System.Runtime.Serialization;

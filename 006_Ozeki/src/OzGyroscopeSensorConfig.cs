@@ -1,4 +1,3 @@
-using Ozeki.Gui;
 namespace Ozeki
 {
     #region Controller GUI Info Annotation Atributes

@@ -1,6 +1,5 @@
 namespace Ozeki
 {
-    using Ozeki.Ext.HW;
 
     /// <summary>
     /// This class holds the configuration of the ID Manager device.

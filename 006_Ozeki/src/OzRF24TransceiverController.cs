@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Ozeki.Ext.HW;
-using Ozeki.Ext.HW.SerialPorts;
-using Ozeki.Ext.Math;
 using System.Runtime.Serialization;
 
 namespace Ozeki

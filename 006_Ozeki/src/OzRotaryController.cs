@@ -1,5 +1,3 @@
-using OzekiSDK;
-using OzekiSDK.Shape;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
-using Ozeki.Ext.HW.SerialPorts;
 
 namespace Ozeki
 {

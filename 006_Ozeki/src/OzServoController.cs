@@ -1,10 +1,8 @@
-using OzekiSDK.Shape;
 using Ozeki;
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Runtime.Serialization;
-using OzekiSDK;
 
 namespace Ozeki
 {

@@ -5,10 +5,7 @@ using System.Threading;
 using System.Xml.Serialization;
 using System.Linq;
 using System.IO.Ports;
-using OzCommonDataStructures;
 
-using OzBase;
-using OzGPC;
 
 
 namespace Ozeki

@@ -1,9 +1,6 @@
 using System.Xml.Serialization;
 using System.IO.Ports;
-using OzCommonDataStructures;
 
-using OzBase;
-using OzGPC;
 
 namespace Ozeki
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using OzBase;
-using OzGPC;
 
 namespace Ozeki
 {

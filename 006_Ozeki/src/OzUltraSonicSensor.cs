@@ -2,10 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using System.IO.Ports;
-using OzCommonDataStructures;
 
-using OzBase;
-using OzGPC;
 
 namespace Ozeki
 {

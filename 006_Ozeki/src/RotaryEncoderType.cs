@@ -1,6 +1,3 @@
-using Ozeki.Ext.HW;
-using Ozeki.Ext.HW.SerialPorts;
-using Ozeki.Ext.Math;
 
 namespace Ozeki
 {

@@ -1,5 +1,4 @@
 using Ozeki;
-using Ozeki.Ext.HW;
 
 namespace Ozeki
 {

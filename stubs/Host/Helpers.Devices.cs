@@ -7,6 +7,28 @@ using System.Globalization;
 namespace Ozeki
 {
     /// <summary>
+    /// The trace levels of the hardware layer.
+    /// </summary>
+    public enum OzeTraceLevelHW
+    {
+        /// <summary>Verbose output.</summary>
+        Verbose = 0,
+        /// <summary>An error.</summary>
+        Error = 1,
+    }
+
+    public static partial class OzLogger
+    {
+        /// <summary>
+        /// Logs a line at a hardware trace level (Verbose as Trace, Error as Error).
+        /// </summary>
+        public static void Log(OzLogSource source, OzeTraceLevelHW level, string message)
+        {
+            Log(source, level == OzeTraceLevelHW.Error ? LogLevel.Error : LogLevel.Trace, message);
+        }
+    }
+
+    /// <summary>
     /// String helpers of the host.
     /// </summary>
     public static partial class OzCommonStrings
