@@ -1,0 +1,134 @@
+// The host's start: it does the host program's part and no more. It creates the plug-in loaders and
+// runs them, installs the apps no loader installs, starts every installed app, prints each message
+// the apps send out (and what the connection it was delivered to returned), and delivers typed lines
+// "<connection> <text>" as messages.
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Starts the plug-ins and apps as the host does, and delivers typed lines as messages.
+    /// </summary>
+    public class OzHostRunner
+    {
+        /// <summary>The connection typed lines come from.</summary>
+        public const string ConsoleConnection = "console";
+
+        private readonly TextWriter _output;
+
+        /// <summary>
+        /// The plug-in loaders, run in this order. Add a plug-in's loader here.
+        /// </summary>
+        public List<OzLoader> Loaders { get; } = new List<OzLoader>
+        {
+            new OzExt_Scheduler(),
+        };
+
+        /// <summary>
+        /// Apps installed by the host itself (no loader installs them). Add such an app here.
+        /// </summary>
+        public List<Func<FenreRa>> AppsToInstall { get; } = new List<Func<FenreRa>>
+        {
+        };
+
+        /// <summary>
+        /// Creates the host start; it prints to the writer.
+        /// </summary>
+        public OzHostRunner(TextWriter output)
+        {
+            _output = TextWriter.Synchronized(output);
+        }
+
+        /// <summary>
+        /// Runs the loaders (types, features, apps), installs the host's own apps, then starts every
+        /// installed app that is not running yet (pages, powers, start).
+        /// </summary>
+        public void Start()
+        {
+            OzMessageRouter.Instance.OnMessageOut += router_OnMessageOut;
+            OzMessageRouter.Instance.OnMessageDelivered += router_OnMessageDelivered;
+
+            foreach (OzLoader loader in Loaders)
+            {
+                loader.CreateTypes(this);
+            }
+            foreach (OzLoader loader in Loaders)
+            {
+                loader.CreateFeatures(this);
+            }
+            foreach (OzLoader loader in Loaders)
+            {
+                loader.CreateApps(this);
+            }
+            foreach (Func<FenreRa> app in AppsToInstall)
+            {
+                FenreRaMan_Installed.Instance.InstallIfNotInstalled(app());
+            }
+
+            foreach (FenreRa app in FenreRaMan_Installed.Instance.Select().Query())
+            {
+                if (app.IsStarted)
+                {
+                    continue;
+                }
+                app.CreatePages();
+                app.HostCreatePowers();
+                app.HostStartApp();
+                _output.WriteLine("Started " + app.AppName + " (connection " + app.ID + ")");
+            }
+        }
+
+        /// <summary>
+        /// Delivers a typed line "&lt;connection&gt; &lt;text&gt;" as a message to that connection and
+        /// returns what its In method returned (null when no such connection exists).
+        /// </summary>
+        public OzProcResult? Deliver(string line)
+        {
+            line = (line ?? "").Trim();
+            int space = line.IndexOf(' ');
+            string connection = space < 0 ? line : line.Substring(0, space);
+            string text = space < 0 ? "" : line.Substring(space + 1);
+            if (connection.Length == 0)
+            {
+                return null;
+            }
+
+            OzC target = OzMessageRouter.Instance.Find(connection);
+            if (target == null)
+            {
+                _output.WriteLine("No connection named '" + connection + "'");
+                return null;
+            }
+
+            OzMessage message = new OzMessage
+            {
+                FromConnection = ConsoleConnection,
+                ToConnection = target.ID,
+                Text = text,
+            };
+            return OzMessageRouter.Instance.Deliver(target, message);
+        }
+
+        /// <summary>
+        /// Stops the running apps and stops printing.
+        /// </summary>
+        public void Stop()
+        {
+            foreach (FenreRa app in FenreRaMan_Installed.Instance.Select().Query())
+            {
+                app.HostStopApp();
+            }
+            OzMessageRouter.Instance.OnMessageOut -= router_OnMessageOut;
+            OzMessageRouter.Instance.OnMessageDelivered -= router_OnMessageDelivered;
+        }
+
+        private void router_OnMessageOut(object sender, OzEventArgs<OzMessage> e)
+        {
+            _output.WriteLine("OUT " + e.Item);
+        }
+
+        private void router_OnMessageDelivered(object sender, OzEventArgs<OzMessageDeliveryTask> e)
+        {
+            _output.WriteLine("IN " + e.Item.Target.ID + ": " + e.Item.Result);
+        }
+    }
+}

@@ -1,0 +1,29 @@
+// The host's start program: starts the host (see OzHostRunner), then delivers each line typed on
+// standard input, "<connection> <text>", as a message to that connection, until the input ends.
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Entry point of the host's start.
+    /// </summary>
+    public static class Program
+    {
+        /// <summary>
+        /// Starts the host, wires standard input and output to it, and stops it at the end of input.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            OzHostRunner host = new OzHostRunner(Console.Out);
+            host.Start();
+            Console.WriteLine("Type '<connection> <text>' to send a message (for example: Scheduler schedule 'name' 'text' 2030.1.2 8:05). End the input to stop.");
+
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                host.Deliver(line);
+            }
+
+            host.Stop();
+        }
+    }
+}

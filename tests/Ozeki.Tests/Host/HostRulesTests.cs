@@ -1,0 +1,33 @@
+using Xunit;
+
+namespace Ozeki.Tests.Host
+{
+    [Collection("Host")]
+    public class HostRulesTests
+    {
+        private readonly HostFixture _host;
+
+        public HostRulesTests(HostFixture host)
+        {
+            _host = host;
+        }
+
+        [Fact]
+        public void TypedLine_IsDeliveredToTheNamedConnection_UnknownConnectionIsReported()
+        {
+            Assert.Equal(OzProcResult.DONT_KNOW, _host.Runner.Deliver("scheduler hello"));
+            Assert.Contains("IN Scheduler: DONT_KNOW", _host.Output.ToString());
+
+            Assert.Null(_host.Runner.Deliver("NoSuchConnection hello"));
+            Assert.Contains("No connection named 'NoSuchConnection'", _host.Output.ToString());
+        }
+
+        [Fact]
+        public void RoundUp_GoesToTheNextWholeMinute_KeepsAWholeMinute()
+        {
+            TimeSpan minute = TimeSpan.FromMinutes(1);
+            Assert.Equal(new DateTime(2031, 3, 4, 10, 1, 0), OzDateTime.RoundUp(new DateTime(2031, 3, 4, 10, 0, 0, 1), minute));
+            Assert.Equal(new DateTime(2031, 3, 4, 10, 0, 0), OzDateTime.RoundUp(new DateTime(2031, 3, 4, 10, 0, 0), minute));
+        }
+    }
+}
