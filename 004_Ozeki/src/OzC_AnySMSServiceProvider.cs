@@ -9,6 +9,8 @@ namespace Ozeki
 	[DataContract(Name = "OzC_AnySMSServiceProvider", Namespace = "Ozeki")]
 	public class OzC_AnySMSServiceProvider : OzC, IOzSMSNetConnection
 	{
+		static readonly OzC_AnySMSServiceProvider _connection = new OzC_AnySMSServiceProvider();
+
 		OzC_AnySMSServiceProvider()
 		{
 			ID = "Any_SMS_ServiceProvider";
@@ -16,11 +18,12 @@ namespace Ozeki
 		}
 
 		/// <summary>
-		/// Creates the connection that stands for every service provider.
+		/// The connection that stands for every service provider: one instance, so the rules made
+		/// at an earlier start still name the same connection.
 		/// </summary>
 		public static OzC_AnySMSServiceProvider CreateAnySMSConnection()
 		{
-			return new OzC_AnySMSServiceProvider();
+			return _connection;
 		}
 
 		/// <summary>

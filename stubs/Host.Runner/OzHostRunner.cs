@@ -28,6 +28,7 @@ namespace Ozeki
         /// </summary>
         public List<Func<FenreRa>> AppsToInstall { get; } = new List<Func<FenreRa>>
         {
+            () => FenreRaSMSGw.Instance,
         };
 
         /// <summary>
