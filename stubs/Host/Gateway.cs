@@ -182,9 +182,6 @@ namespace Ozeki
         public string HomeURL => "/" + NameEncoded + "/?a=Home";
 
         /// <summary>The labels of the app.</summary>
-        public FenreRaLabeling Labeling => DefaultLabel();
-
-        /// <summary>The labels of the app.</summary>
         protected virtual FenreRaLabeling DefaultLabel()
         {
             return new FenreRaLabeling();
