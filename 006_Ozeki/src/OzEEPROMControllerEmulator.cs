@@ -56,7 +56,7 @@ namespace Ozeki
         }
         protected override string getEmulatedDeviceName()
         {
-            return "OzekiEEPROMController";
+            return "OzEEPROMController";
         }
         public override void OnPDUReceived(OzPDULineProtocol pdu)
         {
@@ -91,7 +91,7 @@ namespace Ozeki
                 case "read":
                     {
                         response = OzPDULineProtocol.CreatePDU("read_resp");
-                        response.Parameters.Add("block_index", pdu.Parameters["block_index"]);
+                        response.Parameters.Add("block_index", pdu.Parameters["blockindex"]);
                         response.Parameters.Add("type", pdu.Parameters["type"]);
                         // The data value is constant. read does not consult blocks and only echoes
                         // the request fields.
@@ -103,7 +103,7 @@ namespace Ozeki
                     {
                         // write stores nothing; it only echoes the request.
                         response = OzPDULineProtocol.CreatePDU("write_resp");
-                        response.Parameters.Add("block_index", pdu.Parameters["block_index"]);
+                        response.Parameters.Add("block_index", pdu.Parameters["blockindex"]);
                         response.Parameters.Add("type", pdu.Parameters["type"]);
                         response.Parameters.Add("data", pdu.Parameters["data"]);
                         response.Parameters.Add("offset", pdu.Parameters["offset"]);
@@ -165,6 +165,7 @@ namespace Ozeki
                 response.Parameters.Add("block_size", blocks[key].size.ToString());
                 response.Parameters.Add("block_is_dev", blocks[key].is_dev ? "1" : "0");
                 response.Parameters.Add("block_devnum", key.ToString());
+                response.Parameters.Add("blockindex", key.ToString());
                 response.Parameters.Add("t", (++t_ushort).ToString());
                 response.Parameters.Add("id", id);
                 SendPDU(response);

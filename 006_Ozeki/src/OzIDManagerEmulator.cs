@@ -6,8 +6,8 @@ using System.Linq.Expressions;
 namespace Ozeki
 {
     /// <summary>
-    /// Emulates an ID manager that keys its emulated devices by ID and answers getid, setid and
-    /// linksetup requests.
+    /// Emulates an ID manager that keys its emulated devices by ID and answers getid, setid, clearid
+    /// and linksetup requests.
     /// </summary>
     public class OzIDManagerEmulator : DeviceEmulator
     {
@@ -83,7 +83,7 @@ namespace Ozeki
         /// <param name="pdu"></param>
         public override void OnPDUReceived(OzPDULineProtocol pdu)
         {
-            // Commands other than these three get no reply.
+            // Commands other than these four get no reply.
             switch (pdu.Command)
             {
                 case "getid":
@@ -98,10 +98,11 @@ namespace Ozeki
                     else
                         OzLogger.Log(OzHW.LogSource, LogLevel.Error, "invalid value");
                     break;
+                case "clearid":
                 case "linksetup":
                     OzPDULineProtocol e = new OzPDULineProtocol();
-                    e.Command = "linksetup_resp";
-                    // The link setup reply echoes the request's parameters back as they are.
+                    e.Command = pdu.Command + "_resp";
+                    // The clear ID and link setup replies echo the request's parameters back as they are.
                     e.Parameters = pdu.Parameters;
                     SendPDU(e);
                     break;

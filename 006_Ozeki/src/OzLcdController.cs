@@ -886,11 +886,11 @@ namespace Ozeki
             switch (inMessage)
             {
                 case "!backlighton":
-                    DisplayOn();
+                    BacklightOn();
                     break;
 
                 case "!backlightoff":
-                    DisplayOff();
+                    BacklightOff();
                     break;
 
                 case "!blinkon":

@@ -58,6 +58,11 @@ namespace Ozeki
                         Resp = OzPDULineProtocol.CreatePDU("setposition_resp");
                         break;
                     }
+                case "setbacklight":
+                    {
+                        Resp = OzPDULineProtocol.CreatePDU("setbacklight_resp");
+                        break;
+                    }
             }
 
             // No reply is sent while Resp is null. Every reply tries the same fixed parameter
@@ -71,6 +76,7 @@ namespace Ozeki
                 TryAddParameter("word");
                 TryAddParameter("state");
                 TryAddParameter("size");
+                TryAddParameter("value");
                 SendPDU(Resp);
             }
         }

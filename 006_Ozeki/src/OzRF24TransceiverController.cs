@@ -471,8 +471,8 @@ namespace Ozeki
             if (Resp == null)
                 return;
 
-            // Both spellings of the id key are tried, along with t, before the reply goes out.
-            TryAddParameter("Id");
+            // The sent value, the id and t are copied before the reply goes out.
+            TryAddParameter("value");
             TryAddParameter("id");
             TryAddParameter("t");
             SendPDU(Resp);

@@ -126,7 +126,7 @@ namespace Ozeki {
                         resp.Parameters.Add("feedpercent", pdu.Parameters["feedpercent"]);
                     break;
                 case "stop":
-                    resp = OzPDULineProtocol.CreatePDU("stop_resp");
+                    resp = OzPDULineProtocol.CreatePDU("go_resp");
                     break;
                 case "setstepanglediv":
                     resp = OzPDULineProtocol.CreatePDU("setstepanglediv_resp");

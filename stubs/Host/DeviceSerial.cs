@@ -724,11 +724,14 @@ namespace Ozeki
         /// <summary>Raised when a driver was created for a welcome (every device).</summary>
         public event EventHandler<DeviceEventArgs> OnDeviceAdded;
 
-        /// <summary>Opens the port and starts reading it.</summary>
-        public OzSerialDeviceManager(VirtualSerialPort port)
+        /// <summary>
+        /// Opens the port and starts reading it (beforeOpen runs first, e.g. to subscribe to the events).
+        /// </summary>
+        public OzSerialDeviceManager(VirtualSerialPort port, Action<OzSerialDeviceManager> beforeOpen = null)
         {
             Port = port;
             Protocol = new OzSerialProtocol(port.WriteLine);
+            beforeOpen?.Invoke(this);
             port.Open(LineReceived);
         }
 
@@ -810,6 +813,7 @@ namespace Ozeki
                 }
                 OzMessageRouter.Instance.Register(device);
                 device.OnWelcome(pdu);
+                device.HostConnect();
                 OnDeviceAdded?.Invoke(this, new DeviceEventArgs(device));
                 if (Array.IndexOf(PortDeviceTypes, type.Name) < 0)
                 {
@@ -819,8 +823,8 @@ namespace Ozeki
             else
             {
                 device.OnWelcome(pdu);
+                device.HostConnect();
             }
-            device.HostConnect();
         }
 
         /// <summary>Disposes the drivers and closes the port.</summary>

@@ -55,9 +55,10 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Reads a line into this PDU: "c" becomes the command, every other "key=value" field a
-        /// parameter (a later field of the same key wins; a field without '=' gets an empty value).
-        /// Returns false when the line has no command.
+        /// Reads a line into this PDU: the first "c" field becomes the command, every other
+        /// "key=value" field a parameter (so a later "c", e.g. the motor axis c, is a parameter; a later
+        /// field of the same key wins; a field without '=' gets an empty value). Returns false when
+        /// the line has no command.
         /// </summary>
         public bool Decode(string line)
         {
@@ -72,7 +73,7 @@ namespace Ozeki
                 int eq = field.IndexOf('=');
                 string key = eq < 0 ? field : field.Substring(0, eq);
                 string value = eq < 0 ? "" : field.Substring(eq + 1);
-                if (key == "c")
+                if (key == "c" && Command == null)
                 {
                     Command = value;
                 }
