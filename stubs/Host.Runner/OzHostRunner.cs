@@ -21,6 +21,7 @@ namespace Ozeki
         public List<OzLoader> Loaders { get; } = new List<OzLoader>
         {
             new OzExt_Scheduler(),
+            new Loader_Sensors(),
         };
 
         /// <summary>
@@ -80,11 +81,16 @@ namespace Ozeki
 
         /// <summary>
         /// Delivers a typed line "&lt;connection&gt; &lt;text&gt;" as a message to that connection and
-        /// returns what its In method returned (null when no such connection exists).
+        /// returns what its In method returned (null when no such connection exists). Device lines
+        /// (see <see cref="OzDeviceHost.HandleLine"/>) are taken first and return null.
         /// </summary>
         public OzProcResult? Deliver(string line)
         {
             line = (line ?? "").Trim();
+            if (OzDeviceHost.HandleLine(line, _output))
+            {
+                return null;
+            }
             int space = line.IndexOf(' ');
             string connection = space < 0 ? line : line.Substring(0, space);
             string text = space < 0 ? "" : line.Substring(space + 1);

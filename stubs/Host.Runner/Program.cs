@@ -16,6 +16,7 @@ namespace Ozeki
             OzHostRunner host = new OzHostRunner(Console.Out);
             host.Start();
             Console.WriteLine("Type '<connection> <text>' to send a message (for example: Scheduler schedule 'name' 'text' 2030.1.2 8:05). End the input to stop.");
+            Console.WriteLine("Devices: 'attach <EmulatorClass> [name] [port]', 'board' (a bare board; then '<port> <line>'), '<device> <text>', '<device> .<Method> [args]'.");
 
             string line;
             while ((line = Console.ReadLine()) != null)
