@@ -218,7 +218,7 @@ namespace Ozeki
         [OzA_CommandInfo("This event is called if the button registered to this devicehandler is pressed or released.")]
         [OzA_CommandInfo("Example")]
         [OzA_Example("c=buttonstatechange&state=0&id=A47vvH&t=5")]
-        [OzA_DeviceParameter_C("buttonstatechanged", "Identifies the event.")]
+        [OzA_DeviceParameter_C("buttonstatechange", "Identifies the event.")]
         [OzA_DeviceParameter(Parameter = "state", Type = "Bool", Value = "0,1", Functionality = "It is the actual state of the button. 0 means LOW STATE, 1 means HIGH STATE.")]
 
         [OzA_DeviceParameter_T]

@@ -1,7 +1,7 @@
 namespace Ozeki
 {
     /// <summary>
-    /// Emulator that answers "buttonstatechange" with "buttonstatechange_resp", copying t, id and
+    /// Emulator that answers "enablepullup" and "getstate" with their "_resp", copying t, id and
     /// state when present.
     /// </summary>
     public class OzButtonControllerEmulator : DeviceEmulator
@@ -10,8 +10,8 @@ namespace Ozeki
         {
             Pdu = pdu;
 
-            if (pdu.Command == "buttonstatechange")
-                Resp = OzPDULineProtocol.CreatePDU("buttonstatechange_resp");
+            if (pdu.Command == "enablepullup" || pdu.Command == "getstate")
+                Resp = OzPDULineProtocol.CreatePDU(pdu.Command + "_resp");
 
             if (Resp == null) return;
 

@@ -214,7 +214,7 @@ namespace Ozeki
                 int temp = 0;
                 // IsDefined keeps a number with no matching member from being cast into an unnamed
                 // enum value. Such a number leaves the default in place.
-                if (parameters.ContainsKey("acc_range") && int.TryParse(parameters["acc_range"], out temp) && Enum.IsDefined(typeof(GyroAccelRange), temp))
+                if (parameters.ContainsKey("acc_range") && int.TryParse(parameters["acc_range"], out temp) && Enum.IsDefined(typeof(GyroAccelRange), (byte)temp))
                 {
                     accRange = (GyroAccelRange)Enum.ToObject(typeof(GyroAccelRange), temp);
                 }
@@ -222,7 +222,7 @@ namespace Ozeki
                 {
                     gyroRange = (GyroRange)Enum.ToObject(typeof(GyroRange), temp);
                 }
-                if (parameters.ContainsKey("clk_source") && int.TryParse(parameters["clk_source"], out temp) && Enum.IsDefined(typeof(GyroClockSource), temp))
+                if (parameters.ContainsKey("clk_source") && int.TryParse(parameters["clk_source"], out temp) && Enum.IsDefined(typeof(GyroClockSource), (byte)temp))
                 {
                     clockSource = (GyroClockSource)Enum.ToObject(typeof(GyroClockSource), temp);
                 }

@@ -15,14 +15,14 @@ namespace Ozeki
     public class OzJoystickControllerEmulator : DeviceEmulator
     {
         /// <summary>
-        /// Only joystickchange builds a response here. When Resp is null, nothing is sent.
+        /// Only reset_joystick builds a response here. When Resp is null, nothing is sent.
         /// </summary>
         public override void OnPDUReceived(OzPDULineProtocol pdu)
         {
             Pdu = pdu;
-            if (pdu.Command == "joystickchange")
+            if (pdu.Command == "reset_joystick")
             {
-                Resp = OzPDULineProtocol.CreatePDU("joystickchange_resp");
+                Resp = OzPDULineProtocol.CreatePDU("reset_resp");
             }
 
             if (Resp == null)

@@ -74,7 +74,7 @@ namespace Ozeki
         [OzA_CommandName("Keyboard code event")]
 
         [OzA_CommandInfo("Example")]
-        [OzA_Example("c=keycode&value=6id=K4e67Y&t=1")]
+        [OzA_Example("c=keycode&value=6&id=K4e67Y&t=1")]
 
         [OzA_DeviceParameter_C("keycode", "Identifies the event.")]
         [OzA_DeviceParameter(Parameter = "value", Type = "Char", Value = "0-9, *, #", Functionality = "The read keycode.")]

@@ -198,11 +198,17 @@ namespace Ozeki
     {
         /// <summary>
         /// "read" (any case) requests a reading and returns Processed; anything else Continue.
+        /// The sender is registered for the one-time "read" answer when the device has the
+        /// subscribers power.
         /// </summary>
         public static OzProcResult In(IOzMH_AnalogSensor device, string text, OzMessage msg)
         {
             if (string.Equals((text ?? "").Trim(), "read", StringComparison.OrdinalIgnoreCase))
             {
+                if (device is OzC c && c.PowerHost.HasPower<OzPowerSubscribers>())
+                {
+                    c.PowerHost.GetPower<OzPowerSubscribers>().SubscriptionManager.ProcessOneTimeSubscribeInput(new OzMessageDeliveryTask(msg), "read");
+                }
                 device.RequestReading(msg);
                 return OzProcResult.Processed;
             }

@@ -190,6 +190,9 @@ namespace Ozeki
                     case "setheaterinfo_resp":
                         SetPushInfo_resp();
                         return true;
+                    case "setbeta_resp":
+                        SetBeta_resp();
+                        return true;
                     default:
                         return (base.DoDataReceived(d));
                 }
@@ -228,7 +231,7 @@ namespace Ozeki
                 {
                     CallOnTemperatureWentAbove(temp);
                 }
-                if (_heatDirection == HeatDirection.Heating && temp < (desiredTemperature + TemperatureAboveTolerance) && !EventFlagAbove)
+                if (_heatDirection == HeatDirection.Heating && temp < (desiredTemperature + TemperatureAboveTolerance) && !EventFlagBelow)
                 {
                     CallOnTemperatureWentBelow(temp);
                 }

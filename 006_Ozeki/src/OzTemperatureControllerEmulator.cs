@@ -7,7 +7,7 @@ using System.Timers;
 namespace Ozeki
 {
     /// <summary>
-    /// Heater emulator. It answers setpushinfo, gettemp and settemp, drifts the temperature every
+    /// Heater emulator. It answers setheaterinfo, getvalue and settemp, drifts the temperature every
     /// 500 ms, and pushes heaterinfo on the update timer when enabled.
     /// </summary>
     [DataContract(Name = "OzTemperatureControllerEmulator", Namespace = "Ozeki")]
@@ -36,7 +36,7 @@ namespace Ozeki
         /// <summary>
         /// Default constructor for OzTemperatureControllerEmulator.
         /// </summary>
-        public OzTemperatureControllerEmulator()
+        public OzTemperatureControllerEmulator() : this(null)
         {
         }
 
@@ -48,9 +48,9 @@ namespace Ozeki
         /// <param name="desireTemp">Desire temperature for heating.</param>
         public OzTemperatureControllerEmulator(string name, double temp = 0.0, double desireTemp = 0.0)
         {
-            // Only this constructor creates the timers and the random source; the parameterless
-            // one leaves them null.
-            ID = this.Name;
+            // This constructor creates the timers and the random source; the parameterless one
+            // runs it too.
+            this.Name = name;
             this._temp = temp;
             this._trans = 0;
             this._desireTemp = desireTemp;
@@ -78,9 +78,9 @@ namespace Ozeki
 
             switch (pdu.Command)
             {
-                case "setpushinfo":
+                case "setheaterinfo":
                     // we compose the message
-                    resp = OzPDULineProtocol.CreatePDU("setpushinfo_resp");
+                    resp = OzPDULineProtocol.CreatePDU("setheaterinfo_resp");
                     // Cast string to bool period enable.
                     this._infoEnabled = pdu.TryParseBool("state", true);
                     // Period time
@@ -95,12 +95,12 @@ namespace Ozeki
                     resp.Parameters.Add("state", this._infoEnabled ? "1" : "0");
                     resp.Parameters.Add("interval", this._interval.ToString());
                     break;
-                case "gettemp":
+                case "getvalue":
                     // we compose the message
-                    resp = OzPDULineProtocol.CreatePDU("gettemp_resp");
-                    heater = pdu.Parameters["heater"];
-                    // Add answer 'heater' (1 or 2)
-                    resp.Parameters.Add("heater", heater);
+                    resp = OzPDULineProtocol.CreatePDU("getvalue_resp");
+                    // Add answer 'heater' (1 or 2) when the request names one
+                    if (pdu.Parameters.TryGetValue("heater", out heater))
+                        resp.Parameters.Add("heater", heater);
                     // Set temp
                     RandTemp();
 

@@ -20,15 +20,16 @@ namespace Ozeki
 
 
     /// <summary>
-    /// Answers getdistance with getdistance_resp, echoing id and t.
+    /// Answers getvalue (the poll) with getvalue_resp, echoing id and t.
     /// </summary>
-    public class OzUltraSonicEmulator : DeviceEmulator
+    public class OzUltraSonicSensorEmulator : DeviceEmulator
     {
         public override void OnPDUReceived(OzPDULineProtocol pdu)
         {
-            if (pdu.Command == "getdistance")
+            Pdu = pdu;
+            if (pdu.Command == "getvalue")
             {
-                Resp = OzPDULineProtocol.CreatePDU("getdistance_resp");
+                Resp = OzPDULineProtocol.CreatePDU("getvalue_resp");
             }
             // Nothing is sent when Resp is null.
             if (Resp == null) { return; }

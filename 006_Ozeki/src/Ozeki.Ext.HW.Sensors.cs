@@ -380,15 +380,15 @@ namespace Ozeki
     public class OzOpticalGateControllerEmulator : DeviceEmulator
     {
         /// <summary>
-        /// Only "infrachanged" produces a reply ("setinfra_resp"); for any other command the
-        /// emulator stays silent.
+        /// Only "enablepullup" and "getstate" produce a reply (their "_resp"); for any other
+        /// command the emulator stays silent.
         /// </summary>
         public override void OnPDUReceived(OzPDULineProtocol pdu)
         {
             Pdu = pdu;
 
-            if (pdu.Command == "infrachanged")
-                Resp = OzPDULineProtocol.CreatePDU("setinfra_resp");
+            if (pdu.Command == "enablepullup" || pdu.Command == "getstate")
+                Resp = OzPDULineProtocol.CreatePDU(pdu.Command + "_resp");
 
             if (Resp == null)
                 return;

@@ -794,7 +794,7 @@ namespace Ozeki
             if (device == null)
             {
                 pdu.Parameters.TryGetValue("type", out string typeName);
-                Type type = FindDriverType(typeName);
+                Type type = FindDriverType(typeName) ?? FindDriverClass(typeName);
                 if (type == null)
                 {
                     OzLogger.Log(OzHW.LogSource, LogLevel.Warning, PortName + ": no driver for device type '" + typeName + "'");
