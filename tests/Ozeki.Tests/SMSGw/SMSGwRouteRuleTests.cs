@@ -7,10 +7,25 @@ namespace Ozeki.Tests.SMSGw
     /// Which added connections get a default inbound route, and that no route is made twice.
     /// </summary>
     [Collection("Host")]
-    public class SMSGwRouteRuleTests
+    public class SMSGwRouteRuleTests : IDisposable
     {
+        private readonly List<OzC> _added = new List<OzC>();
+
         public SMSGwRouteRuleTests(HostFixture host)
         {
+        }
+
+        // The connections go again after each test, so that the gateway's menus (at most 16
+        // entries) keep room for the other tests of the collection.
+        public void Dispose()
+        {
+            _added.ForEach(c => OzConnectionManager.Instance.Remove(c));
+        }
+
+        private void Add(OzC connection)
+        {
+            _added.Add(connection);
+            OzConnectionManager.Instance.Add(connection);
         }
 
         private static int RouteCount(string connectionName)
@@ -21,13 +36,13 @@ namespace Ozeki.Tests.SMSGw
         [Fact]
         public void OnlyVisibleRoutedLocalSMSApplications_GetAnInboundRouteAtTheTop()
         {
-            OzConnectionManager.Instance.Add(new OzUser("ruleUser", "localhost"));
-            OzConnectionManager.Instance.Add(new OzUser("ruleUser", "example.org"));
-            OzConnectionManager.Instance.Add(new TestSMSApp("ruleHidden") { Visibility = OzVisibility.None });
-            OzConnectionManager.Instance.Add(new TestSMSApp("ruleNoMsg") { RouteOption = OzDefaultRouteOption.RouteNoMessage });
-            OzConnectionManager.Instance.Add(new TestSMSApp("ruleNoIn") { RouteOption = OzDefaultRouteOption.RouteNoMessage_Inbound });
-            OzConnectionManager.Instance.Add(new TestSMSProvider("ruleProvider", OzConnectionMode.Server));
-            OzConnectionManager.Instance.Add(new TestSMSApp("ruleApp"));
+            Add(new OzUser("ruleUser", "localhost"));
+            Add(new OzUser("ruleUser", "example.org"));
+            Add(new TestSMSApp("ruleHidden") { Visibility = OzVisibility.None });
+            Add(new TestSMSApp("ruleNoMsg") { RouteOption = OzDefaultRouteOption.RouteNoMessage });
+            Add(new TestSMSApp("ruleNoIn") { RouteOption = OzDefaultRouteOption.RouteNoMessage_Inbound });
+            Add(new TestSMSProvider("ruleProvider", OzConnectionMode.Server));
+            Add(new TestSMSApp("ruleApp"));
 
             Assert.Equal("in_ruleApp", OzRoutingRuleManager.Instance.Select().First().Name);
             Assert.Equal(1, RouteCount("ruleUser@localhost"));
@@ -41,10 +56,10 @@ namespace Ozeki.Tests.SMSGw
         [Fact]
         public void InboundRoute_IsNotMadeTwice_ForOneNameOrBesideALegacyRule()
         {
-            OzConnectionManager.Instance.Add(new TestSMSApp("twin"));
-            OzConnectionManager.Instance.Add(new TestSMSApp("twin"));
+            Add(new TestSMSApp("twin"));
+            Add(new TestSMSApp("twin"));
             OzRoutingRuleManager.Instance.Add(new OzRoutingRule("defin_legacy", FenreRaSMSGw.C_AnySMSServiceProvider, null, OzRoutingAction.Inbound));
-            OzConnectionManager.Instance.Add(new TestSMSApp("legacy"));
+            Add(new TestSMSApp("legacy"));
             FenreRaSMSGw.Instance.AddDefaultRoute(OzConnectionManager.Instance["admin@localhost"]);
 
             Assert.Equal(1, RouteCount("twin"));
