@@ -291,7 +291,7 @@ namespace Ozeki
                 if (m.Success)
                 {
                     // "on" starts both motors at 50 percent with no acceleration.
-                    SendSet(50, 50); //accel is omitted in this case
+                    SendSet(50, 50, -1); //accel is omitted in this case
                     return OzProcResult.Processed;
                 }
             }
@@ -322,7 +322,7 @@ namespace Ozeki
                 // base.In.
                 if (double.TryParse(array[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out val1) && OzCommonStrings.TryToDoubleInvariant(array[1].Trim(), out val2))
                 {
-                    SendSet(val1, val2);
+                    SendSet(val1, val2, -1);
                     return OzProcResult.Processed;
                 }
             }

@@ -207,14 +207,14 @@ namespace Ozeki
 
 		/// <summary>
 		/// Linear map from [fromMin, fromMax] to [toMin, toMax]. With invert the result is mirrored
-		/// as toMax - result, then floored and clamped into [toMin, toMax]. Example: value 350,
+		/// as toMax + toMin - result, then floored and clamped into [toMin, toMax]. Example: value 350,
 		/// from 100..1100, to 0..255 gives 250 * 255 / 1000 = 63.75, inverted 191.25, floored 191.
 		/// </summary>
 		private double RemapValue(double value, double fromMin, double fromMax, double toMin, double toMax, bool invert = false)
 		{
 			double result = toMin + (((value - fromMin) * (toMax - toMin)) / (fromMax - fromMin));
 			if (invert) {
-				result = toMax - result;
+				result = toMax + toMin - result;
 			}
 			result = Math.Floor(result);
 			if (result > toMax) return toMax;

@@ -8,11 +8,12 @@ namespace Ozeki
     public partial class OzC_DeviceSerial
     {
         /// <summary>
-        /// Creates the device's panel, as the host does when its page is opened.
+        /// Creates the device's panel, as the host does when its page is opened: the one InitGUI
+        /// creates, else the one GetTestGPC gives (null when the device has neither).
         /// </summary>
         public OzGPC_Device HostInitGUI()
         {
-            return InitGUI();
+            return InitGUI() ?? GetTestGPC() as OzGPC_Device;
         }
     }
 

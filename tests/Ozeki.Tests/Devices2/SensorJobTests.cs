@@ -115,7 +115,7 @@ namespace Ozeki.Tests.Devices2
 
             sensor.HostConfigure("reportabove=200,200,200&reportPeriodic=30");
             sensor.HostConfigUpdated();
-            Assert.Equal(new[] { "c=repchange&r=0&g=0&b=0", "c=repbelow&r=215&g=215&b=215", "c=repabove&r=0&g=0&b=0" }, board.SentTo(sensor, 5).Skip(2));
+            Assert.Equal(new[] { "c=repchange&r=0&g=0&b=0", "c=repbelow&r=315&g=315&b=315", "c=repabove&r=0&g=0&b=0" }, board.SentTo(sensor, 5).Skip(2));
             Assert.Equal(TimeSpan.FromSeconds(30), sensor.Config.PollingInterval);
 
             board.BoardSays("c=below&r=350&g=350&b=350&id=knRJ67&t=4");
