@@ -60,9 +60,6 @@ namespace Ozeki
                     }
                 }
             }
-
-            _provider.Add(_deviceList);
-            _grid.GenerateTable(false);
         }
 
         private OzGPC listSet()
@@ -137,6 +134,8 @@ namespace Ozeki
             OzGPC_List list = new OzGPC_List() { ItemDistance = "7px" };
 
             list.Add(gridDevice());
+            _provider.Add(_deviceList);
+            _grid.GenerateTable(false);
             list.Add(listSet());
             list.Add(listGet());
             list.Add(listClear());

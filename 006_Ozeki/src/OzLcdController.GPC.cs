@@ -169,9 +169,6 @@ namespace Ozeki
             // not resize the table.
             _rowCount = LcdController.RowCount;
             _columnCount = LcdController.ColumnCount;
-
-            //create table
-            CreateTable(_rowCount, _columnCount);
         }
 
         #region GPC EventHandlers
@@ -719,6 +716,8 @@ namespace Ozeki
 
             _mainList.Add(new OzGPC_Label("Response: "));
 
+            //create table
+            CreateTable(_rowCount, _columnCount);
             return _mainList;
 
 

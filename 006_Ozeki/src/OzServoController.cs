@@ -90,6 +90,7 @@ namespace Ozeki
             ControlledDevice.OnMotorRegistered += ServoController_OnMotorRegistered;
 
             _motorList = new List<OzGPC_OzServoController_Motor>();
+            _motorTable = new OzGPC_List();
             foreach (OzekiServoMotor m in ControlledDevice.Motors.Values)
             {
                 var motorToTableLine = new OzGPC_OzServoController_Motor(m);
@@ -108,9 +109,6 @@ namespace Ozeki
 
         public override OzGPC GetTestGPC()
         {
-            // A new table replaces the previous one on every call.
-            _motorTable = new OzGPC_List();
-
             OzGPC_List gpc = new OzGPC_List();
             gpc.Add(_motorTable, "100%", "auto");
             gpc.CSS.Box.Width = "800px";
