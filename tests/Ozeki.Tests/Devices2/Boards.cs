@@ -11,14 +11,30 @@ namespace Ozeki.Tests.Devices2
     internal static class Boards
     {
         /// <summary>
+        /// Runs when the test assembly loads: tests block their threads while they wait, and the
+        /// framework's answer timeouts and the drivers' timers run on pool threads, which must not
+        /// wait seconds for the pool to grow.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void GrowThreadPool()
+        {
+            ThreadPool.GetMinThreads(out int workers, out int io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 32), io);
+        }
+
+        /// <summary>
         /// A bare board that says the welcome of one device (c=welcome&amp;id=..&amp;type=..) and
-        /// returns its driver. Commands whose answer the driver never marks go on after 100 ms.
+        /// returns its driver once connected. Commands whose answer the driver never marks go on
+        /// after 100 ms.
         /// </summary>
         public static T Bare<T>(string welcome, out DeviceBoard board) where T : OzC_DeviceSerial
         {
             board = DeviceBoard.AttachBare();
             board.Manager.Protocol.ResponseTimeout = TimeSpan.FromMilliseconds(100);
+            var connected = new ManualResetEventSlim();
+            board.Manager.OnDeviceAdded += (s, e) => connected.Set();
             board.BoardSays(welcome);
+            Xunit.Assert.True(connected.Wait(3000), "No driver for " + welcome);
             return board.Device<T>();
         }
 

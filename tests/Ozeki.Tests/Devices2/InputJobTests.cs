@@ -26,7 +26,7 @@ namespace Ozeki.Tests.Devices2
             Boards.Control<OzGPC_SwitchButton>(panel, "_sbPullup").HostSwitch(true);
             Boards.Click(panel, "_btnGetState");
             Assert.Equal(new[] { "c=enablepullup&state=1", "c=getstate" }, board.SentTo(button, 2));
-            board.WaitReceived(3);
+            board.Wait(() => engine.Count == 1, "the state asked for");
             board.BoardSays("c=buttonstatechange&state=0&id=" + button.ID);
             board.BoardSays("c=buttonstatechange&state=1&id=" + button.ID);
             board.Wait(() => engine.Count == 3 && panel.Events.Count == 3, "three states");
@@ -41,11 +41,11 @@ namespace Ozeki.Tests.Devices2
         public void Joystick_ResetIsAnsweredAndMovesOverTheThresholdReachTheEngine()
         {
             var joystick = Boards.Emulated<OzJoystickController>(new OzJoystickControllerEmulator(), out var board);
+            var panel = joystick.HostInitGUI();
+            panel.GetTestGPC();
             var engine = DeviceBoard.EngineOutput(joystick);
             var moves = new ConcurrentQueue<string>();
             joystick.JoystickChanged += (s, e) => moves.Enqueue(e.X + "," + e.Y + "," + e.IsPushed);
-            var panel = joystick.HostInitGUI();
-            panel.GetTestGPC();
 
             Assert.Equal(OzProcResult.OK, DeviceBoard.Say(joystick, "reset"));
             Assert.Equal(new[] { "c=reset_joystick", "c=reset_joystick" }, board.SentTo(joystick, 2));

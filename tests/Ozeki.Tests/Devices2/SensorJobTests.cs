@@ -54,11 +54,11 @@ namespace Ozeki.Tests.Devices2
                 ? Boards.Bare<OzDHTSensor>("c=welcome&id=Dht001&type=OzDHTSensor&pos=1&name=MyDht&t=0", out b)
                 : Boards.Emulated<OzUltraSonicSensor>(new OzUltraSonicSensorEmulator { ID = "Us0001" }, out b);
             var engine = DeviceBoard.EngineOutput(sensor);
-            sensor.Config.MessageIfSignificantChange = true;
 
             DeviceBoard.Say(sensor, "read");
             Assert.Equal("c=getvalue", b.SentTo(sensor, 1)[0]);
             b.Wait(() => sensor.ConnectionState == OzConnectionState.Idle, "the answer or its timeout");
+            sensor.Config.MessageIfSignificantChange = true;
             b.BoardSays("c=" + (board == "OzDHTSensor" ? "getvalue_resp&value=23.5" : "change&value=35.25") + "&id=" + sensor.ID);
             b.Wait(() => engine.Count == 1, "a reading");
 
@@ -84,10 +84,11 @@ namespace Ozeki.Tests.Devices2
             Assert.Equal(OzProcResult.Processed, DeviceBoard.Say(controller, "read"));
             board.Wait(() => info.Count == 1 && engine.Count == 1, "a reading");
             Assert.Equal(OzProcResult.Processed, DeviceBoard.Say(controller, "reportoff"));
-            var sent = board.SentTo(controller, 4).Take(4);
-            board.WaitReceived(5);
+            Assert.Equal(OzProcResult.Processed, DeviceBoard.Say(controller, "reporton"));
+            var sent = board.SentTo(controller, 5).Take(5);
+            board.WaitReceived(6);
 
-            Assert.Equal(new[] { "c=setheaterinfo&interval=2000&state=1", "c=settemp&temp=180", "c=getvalue", "c=setheaterinfo&interval=2000&state=0" }, sent);
+            Assert.Equal(new[] { "c=setheaterinfo&interval=2000&state=1", "c=settemp&temp=180", "c=getvalue", "c=setheaterinfo&interval=2000&state=0", "c=setheaterinfo&interval=2000&state=1" }, sent);
             Assert.Equal(180, set.First());
             Assert.StartsWith("c=setheaterinfo_resp&state=1&interval=2000", board.Received[1]);
             Assert.Equal("Temp=" + info.First().ToString(), engine.First());
@@ -110,23 +111,26 @@ namespace Ozeki.Tests.Devices2
             Boards.Click(calibrate, "_measureWhite");
             board.SentTo(sensor, 2);
             board.BoardSays("c=getvalue_resp&r=100&g=100&b=100&id=knRJ67&t=3");
-            board.Wait(() => sensor.IsCalibrated, "white measured");
-            Assert.Equal("Your sensor is calibrated", Boards.Control<OzGPC_Label>(calibrate, "_calibratedLabel").Text);
+            board.Wait(() => Boards.Control<OzGPC_Label>(calibrate, "_calibratedLabel").Text == "Your sensor is calibrated", "white measured");
+            Assert.True(sensor.IsCalibrated);
 
             sensor.HostConfigure("reportabove=200,200,200&reportPeriodic=30");
             sensor.HostConfigUpdated();
+            sensor.HostConfigure("reportChange=10&reportbelow=50,60,70&reportabove=x");
+            sensor.HostConfigUpdated();
             Assert.Equal(new[] { "c=repchange&r=0&g=0&b=0", "c=repbelow&r=315&g=315&b=315", "c=repabove&r=0&g=0&b=0" }, board.SentTo(sensor, 5).Skip(2));
+            Assert.Equal(new[] { "c=repchange&r=1060&g=1100&b=1100", "c=repbelow&r=315&g=315&b=315", "c=repabove&r=903&g=864&b=825" }, board.SentTo(sensor, 8).Skip(5));
             Assert.Equal(TimeSpan.FromSeconds(30), sensor.Config.PollingInterval);
 
             board.BoardSays("c=below&r=350&g=350&b=350&id=knRJ67&t=4");
             board.BoardSays("c=below&r=80&g=90&b=1000&id=knRJ67&t=5");
             Assert.Equal(OzProcResult.Processed, DeviceBoard.Say(sensor, "read"));
-            Assert.Equal("c=getvalue", board.SentTo(sensor, 6)[5]);
+            Assert.Equal("c=getvalue", board.SentTo(sensor, 9)[8]);
             board.BoardSays("c=getvalue_resp&r=80&g=400&b=934&id=knRJ67&t=6");
-            board.Wait(() => engine.Count == 2, "two messages");
+            board.Wait(() => engine.Count >= 3, "three messages");
 
             Assert.Equal(new[] { "191,191,191", "255,255,25" }, above);
-            Assert.Equal(new[] { "255,255,25", "255,178,42" }, engine);
+            Assert.Equal(new[] { "191,191,191", "255,255,25", "255,178,42" }, engine);
         }
 
         [Fact]
