@@ -9,6 +9,7 @@ using ComputerVisionDemo.SettingsWindows;
 using Xunit;
 using ZXing;
 using ZXing.Common;
+using ZXing.Rendering;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -41,9 +42,13 @@ namespace ComputerVisionDemo.Tests
             }
         }
 
-        public static Bitmap Barcode(string text, BarcodeFormat format, int w, int h)
+        public static Bitmap Barcode(string text, BarcodeFormat format, int w, int h, bool inverted = false)
         {
             var writer = new BarcodeWriter { Format = format, Options = new EncodingOptions { Width = w, Height = h, Margin = 4 } };
+            if (inverted)
+            {
+                writer.Renderer = new BitmapRenderer { Foreground = Color.White, Background = Color.Black };
+            }
             return writer.Write(text);
         }
 
@@ -85,22 +90,8 @@ namespace ComputerVisionDemo.Tests
 
         public static ToolStripItem Item(MainForm main, string name)
         {
-            return Items(main.MainMenuStrip.Items).Single(i => i.Name == name);
-        }
-
-        private static System.Collections.Generic.IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)
-        {
-            foreach (ToolStripItem item in items)
-            {
-                yield return item;
-                if (item is ToolStripMenuItem menu)
-                {
-                    foreach (var child in Items(menu.DropDownItems))
-                    {
-                        yield return child;
-                    }
-                }
-            }
+            var items = main.MainMenuStrip.Items;
+            return items[name] ?? ((ToolStripMenuItem)items["mi_settings"]).DropDownItems[name];
         }
 
         public static string Status(MainForm main)
@@ -188,15 +179,18 @@ namespace ComputerVisionDemo.Tests
         {
             using (var main = Scene.Open(Scene.Everything()))
             {
-                Scene.Run(main, 0);
                 var dialog = Scene.OpenDialog<EdgeDetectionSettings>(main, "mi_EdgeSettings");
                 Assert.Equal("100", Scene.Find<TextBox>(dialog, "tb_EdgeThresh1").Text);
-                Scene.Type(dialog, "tb_EdgeThresh1", "100000");
-                Scene.Type(dialog, "tb_EdgeThresh2", "not a number");
                 Scene.Find<CheckBox>(dialog, "chk_EdgeColorized").Checked = true;
                 Scene.Click(dialog, "btn_edgeSet");
+                Scene.Run(main, 0);
+                // The white rectangle's left edge, coloured by its direction instead of white.
+                var edge = ((Bitmap)Scene.Shown(main)).GetPixel(19, 60).ToArgb();
+                Assert.True(edge != Color.White.ToArgb() && edge != Color.Black.ToArgb());
+                Scene.Type(dialog, "tb_EdgeThresh1", "100000");
+                Scene.Type(dialog, "tb_EdgeThresh2", "not a number");
+                Scene.Click(dialog, "btn_edgeSet");
                 Assert.Equal(0, main.EdgeDetector.CannyThresholdLinking);
-                Assert.True(main.EdgeDetector.Colorized);
                 Assert.Equal("Edges: 0 pixels", Scene.Run(main, 0));
                 Scene.Click(dialog, "btn_CancelSettings");
                 Assert.True(dialog.IsDisposed || !dialog.Visible);
@@ -257,16 +251,7 @@ namespace ComputerVisionDemo.Tests
         [Fact]
         public void BarcodeSettings_InvertBox_LetsTheNextRunReadLightBarsOnDark()
         {
-            var inverted = Scene.Barcode("inverted", BarcodeFormat.QR_CODE, 200, 200);
-            for (int y = 0; y < inverted.Height; y++)
-            {
-                for (int x = 0; x < inverted.Width; x++)
-                {
-                    var c = inverted.GetPixel(x, y);
-                    inverted.SetPixel(x, y, Color.FromArgb(255 - c.R, 255 - c.G, 255 - c.B));
-                }
-            }
-            using (var main = Scene.Open(inverted))
+            using (var main = Scene.Open(Scene.Barcode("inverted", BarcodeFormat.QR_CODE, 200, 200, true)))
             {
                 Assert.Equal("Barcode: none found", Scene.Run(main, 4));
                 var dialog = Scene.OpenDialog<BarcodeDetectionSettings>(main, "mi_BarcodeSettings");

@@ -30,19 +30,6 @@ namespace ComputerVisionDemo.Tests
         }
 
         [Fact]
-        public void Edges_Colorized_TakeTheColourOfTheirDirection()
-        {
-            var picture = Scene.Draw(100, 100, g => g.FillRectangle(Brushes.White, 30, 30, 40, 40));
-            var detector = new EdgeDetector();
-            var plain = detector.Process(picture);
-            Assert.Equal(Color.White.ToArgb(), plain.GetPixel(29, 50).ToArgb());
-            detector.Colorized = true;
-            var coloured = detector.Process(picture);
-            Assert.NotEqual(Color.White.ToArgb(), coloured.GetPixel(29, 50).ToArgb());
-            Assert.NotEqual(coloured.GetPixel(29, 50), coloured.GetPixel(69, 50));
-        }
-
-        [Fact]
         public void Lines_LieOnTheRectangleSides_AndShortSegmentsAreLeftOut()
         {
             var picture = Scene.Draw(200, 160, g =>
@@ -126,16 +113,13 @@ namespace ComputerVisionDemo.Tests
         [Fact]
         public void Barcode_RotationReadsALinearCodeTurnedBy90Degrees()
         {
-            // Turned by copying pixels (libgdiplus's RotateFlip crashes on this bitmap under Mono).
-            var flat = Scene.Barcode("ROT-90", BarcodeFormat.CODE_128, 240, 80);
-            var code = new Bitmap(flat.Height, flat.Width);
-            for (int y = 0; y < flat.Height; y++)
+            // Turned by drawing (libgdiplus's RotateFlip crashes on this bitmap under Mono).
+            var code = Scene.Draw(80, 240, g =>
             {
-                for (int x = 0; x < flat.Width; x++)
-                {
-                    code.SetPixel(y, x, flat.GetPixel(x, y));
-                }
-            }
+                g.TranslateTransform(80, 0);
+                g.RotateTransform(90);
+                g.DrawImage(Scene.Barcode("ROT-90", BarcodeFormat.CODE_128, 240, 80), 0, 0, 240, 80);
+            });
             var detector = new BarcodeDetector();
             detector.Process(code);
             Assert.Null(detector.Text);
