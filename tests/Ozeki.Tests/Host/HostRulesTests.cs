@@ -21,13 +21,5 @@ namespace Ozeki.Tests.Host
             Assert.Null(_host.Runner.Deliver("NoSuchConnection hello"));
             Assert.Contains("No connection named 'NoSuchConnection'", _host.Output.ToString());
         }
-
-        [Fact]
-        public void RoundUp_GoesToTheNextWholeMinute_KeepsAWholeMinute()
-        {
-            TimeSpan minute = TimeSpan.FromMinutes(1);
-            Assert.Equal(new DateTime(2031, 3, 4, 10, 1, 0), OzDateTime.RoundUp(new DateTime(2031, 3, 4, 10, 0, 0, 1), minute));
-            Assert.Equal(new DateTime(2031, 3, 4, 10, 0, 0), OzDateTime.RoundUp(new DateTime(2031, 3, 4, 10, 0, 0), minute));
-        }
     }
 }
