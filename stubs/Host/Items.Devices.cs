@@ -6,14 +6,6 @@ namespace Ozeki
     public partial class OzItemManager<T>
     {
         /// <summary>
-        /// Creates an empty manager that is not stored (the device panels create such managers; the
-        /// flag is kept for the host's signature and not used).
-        /// </summary>
-        public OzItemManager(bool unused = false) : this()
-        {
-        }
-
-        /// <summary>
         /// Adds each item of the list.
         /// </summary>
         public void Add(List<T> items)

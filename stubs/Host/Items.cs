@@ -308,9 +308,9 @@ namespace Ozeki
         public event EventHandler<OzItemListArgs<T>> OnItemLoaded;
 
         /// <summary>
-        /// Creates an empty manager.
+        /// Creates an empty manager (the device panels create such managers; they are not stored).
         /// </summary>
-        protected OzItemManager()
+        public OzItemManager()
         {
         }
 
