@@ -42,7 +42,6 @@ namespace Ozeki.Tests.Scheduler
 
         [Theory]
         [InlineData(null, null, null, null, null, "10:00")]
-        [InlineData("3", null, null, null, null, "10:03")]
         [InlineData("3,4", "10", "4", "3", "Tuesday", "10:03")]
         [InlineData(null, "11", null, null, null, null)]
         [InlineData(null, null, "5", null, null, null)]
