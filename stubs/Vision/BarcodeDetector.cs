@@ -57,11 +57,21 @@ namespace Ozeki.Vision
             var canvas = new Bitmap(image);
             if (result != null)
             {
+                // AutoRotate reads the picture turned counter-clockwise by ORIENTATION degrees and
+                // gives the points on the turned picture: turn them back.
+                int turns = Rotation && result.ResultMetadata != null && result.ResultMetadata.TryGetValue(ResultMetadataType.ORIENTATION, out var o) ? (int)o / 90 : 0;
                 using (var g = Graphics.FromImage(canvas))
                 {
                     foreach (var p in result.ResultPoints)
                     {
-                        g.FillEllipse(Brushes.LimeGreen, p.X - 4, p.Y - 4, 8, 8);
+                        float x = p.X, y = p.Y;
+                        for (int t = turns; t > 0; t--)
+                        {
+                            float back = ((t - 1) % 2 == 0 ? image.Width : image.Height) - 1 - y;
+                            y = x;
+                            x = back;
+                        }
+                        g.FillEllipse(Brushes.LimeGreen, x - 4, y - 4, 8, 8);
                     }
                 }
             }

@@ -124,8 +124,11 @@ namespace ComputerVisionDemo.Tests
             detector.Process(code);
             Assert.Null(detector.Text);
             detector.Rotation = true;
-            detector.Process(code);
+            var marked = detector.Process(code);
             Assert.Equal("ROT-90", detector.Text);
+            // The found points are marked on the picture as given, at both ends of the code.
+            var green = Enumerable.Range(0, 240).Where(y => marked.GetPixel(40, y).ToArgb() == Color.LimeGreen.ToArgb()).ToList();
+            Assert.True(green.Count > 0 && green.Last() - green.First() > 120, string.Join(",", green));
             Assert.Equal("CODE_128", detector.Format);
         }
 
