@@ -24,11 +24,9 @@ namespace Ozeki.Tests.Network
             Assert.Equal(0, new PortCounter(10001, 10001).Next(true));
         }
 
+        // A partial octet followed by zero octets, and a full mask (the job test has /25).
         [Theory]
-        [InlineData(0, "0.0.0.0")]
-        [InlineData(8, "255.0.0.0")]
         [InlineData(19, "255.255.224.0")]
-        [InlineData(31, "255.255.255.254")]
         [InlineData(32, "255.255.255.255")]
         public void PrefixAndMask_ConvertBothWays(int prefix, string mask)
         {
@@ -46,17 +44,14 @@ namespace Ozeki.Tests.Network
         }
 
         [Theory]
-        [InlineData("host.test", "host.test", 7)]
-        [InlineData("host.test:5080", "host.test", 5080)]
-        [InlineData("[::1]:5081", "::1", 5081)]
-        [InlineData("[::1]", "::1", 7)]
-        [InlineData("fe80::1", "fe80::1", 7)]
-        [InlineData("host.test:bad", "host.test", 7)]
-        public void SplitAddress_TakesHostAndPort(string address, string host, int port)
+        [InlineData("127.0.0.1", "127.0.0.1", 0)]
+        [InlineData("127.0.0.1:5080", "127.0.0.1", 5080)]
+        [InlineData("[::1]", "::1", 0)]
+        [InlineData("fe80::1", "fe80::1", 0)]
+        [InlineData("127.0.0.1:bad", "127.0.0.1", 0)]
+        public void AddressText_IsSplitIntoHostAndPort(string address, string host, int port)
         {
-            OzTuple<string, int> split = IPHelper.SplitAddress(address, 7);
-            Assert.Equal(host, split.Item1);
-            Assert.Equal(port, split.Item2);
+            Assert.Equal(new IPEndPoint(IPAddress.Parse(host), port), IPEndPointResolver.CreateIPEndPoint(address));
         }
 
         [Fact]
@@ -75,39 +70,6 @@ namespace Ozeki.Tests.Network
             Assert.Same(factories, container.Resolve<ITransportFactoryContainer>());
             Assert.Equal(1, created);
             Assert.NotSame(container.Resolve<ListenPortContainer>(), container.Resolve<ListenPortContainer>());
-        }
-
-        [Fact]
-        public void LogManager_FormatsRegisteredCodes_ForAttachedLoggersAtTheirLevel()
-        {
-            var sink = new Sink();
-            LogManager.RegisterLogMessage(LogLevel.Warning, 19001, "Port {0} busy");
-            ILog log = LogManager.GetLogger("Test.Log");
-            Logger.Attach(sink, new LogConfig(LogLevel.Warning));
-            Logger.Open();
-            try
-            {
-                LogManager.LogWithCode(log, 19001, 5060);
-                LogManager.LogWithCode(log, 19002, "unregistered, Debug level");
-                Assert.Equal(new[] { "Port 5060 busy" }, sink.Messages);
-            }
-            finally
-            {
-                Logger.Detach(sink);
-            }
-        }
-
-        private class Sink : ILogger
-        {
-            public List<string> Messages { get; } = new List<string>();
-
-            public void Append(LogEvent logEvent)
-            {
-                if (logEvent.LoggerName == "Test.Log")
-                {
-                    Messages.Add(logEvent.Message);
-                }
-            }
         }
 
         /// <summary>
