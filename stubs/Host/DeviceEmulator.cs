@@ -33,6 +33,7 @@ namespace Ozeki
         private readonly BlockingCollection<Action> _toDevice = new BlockingCollection<Action>();
         private readonly BlockingCollection<string> _toHost = new BlockingCollection<string>();
         private Action<string> _hostReader;
+        private int _toHostPending;
 
         /// <summary>
         /// The name of the port, e.g. "VCOM1".
@@ -43,6 +44,11 @@ namespace Ozeki
         /// True while a host side reads the port.
         /// </summary>
         public bool IsOpen { get; private set; }
+
+        /// <summary>
+        /// The number of lines the board side sent that the host has not read yet.
+        /// </summary>
+        public int ToHostPending => Volatile.Read(ref _toHostPending);
 
         /// <summary>
         /// Raised for each line the host sends (before the emulators get it).
@@ -72,6 +78,7 @@ namespace Ozeki
                 foreach (var line in _toHost.GetConsumingEnumerable())
                 {
                     _hostReader?.Invoke(line);
+                    Interlocked.Decrement(ref _toHostPending);
                 }
             });
         }
@@ -162,6 +169,7 @@ namespace Ozeki
         public void SendToHost(string line)
         {
             OnLineToHost?.Invoke(this, line);
+            Interlocked.Increment(ref _toHostPending);
             _toHost.Add(line);
         }
 

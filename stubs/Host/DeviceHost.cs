@@ -1,6 +1,7 @@
 // Stands in for the host program's device attachment (what its serial port list and device test
 // panels do): it puts an emulated board, or a bare virtual board whose lines the user types, on a new
-// virtual serial port with a device manager, and takes the host start's device lines.
+// virtual serial port with a device manager, and takes the host start's device lines (and prints the
+// devices' log lines to its output).
 
 using System.Globalization;
 using System.Reflection;
@@ -14,6 +15,7 @@ namespace Ozeki
     {
         private static readonly List<OzSerialDeviceManager> _managers = new List<OzSerialDeviceManager>();
         private static int _portCount;
+        private static LogPrinter _logPrinter;
 
         /// <summary>The device managers of the attached boards.</summary>
         public static List<OzSerialDeviceManager> Managers
@@ -118,9 +120,20 @@ namespace Ozeki
             {
                 return false;
             }
+            if ((words[0] == "attach" && words.Length > 1) || words[0] == "board")
+            {
+                // The devices' log lines (warnings, what a driver only logs) are printed too.
+                if (Interlocked.CompareExchange(ref _logPrinter, new LogPrinter(output), null) == null)
+                {
+                    OzHW.LogSource.AddConsumer(_logPrinter);
+                }
+            }
             if (words[0] == "attach" && words.Length > 1)
             {
+                int before = Managers.FirstOrDefault(x => string.Equals(x.PortName, words.Length > 3 ? words[3] : null, StringComparison.OrdinalIgnoreCase))?.Devices.Count ?? 0;
                 var m = AttachEmulator(words[1], words.Length > 2 ? words[2] : null, words.Length > 3 ? words[3] : null, output);
+                // Waits (briefly) for the welcome's driver, so a line typed right after can reach it.
+                SpinWait.SpinUntil(() => m == null || m.Devices.Count > before, 2000);
                 output.WriteLine(m == null ? "No emulator class named '" + words[1] + "'" : words[1] + " attached on " + m.PortName);
                 return true;
             }
@@ -135,6 +148,8 @@ namespace Ozeki
             if (manager != null)
             {
                 manager.Port.SendToHost(rest);
+                // Waits (briefly) until the host read it, so a line typed right after finds its effect.
+                SpinWait.SpinUntil(() => manager.Port.ToHostPending == 0, 2000);
                 return true;
             }
             if (rest.StartsWith(".") && OzMessageRouter.Instance.Find(words[0]) is OzC_DeviceSerial device)
@@ -143,6 +158,36 @@ namespace Ozeki
                 return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Prints log lines to the host start's output.
+        /// </summary>
+        private sealed class LogPrinter : OzLogConsumer
+        {
+            private readonly TextWriter _output;
+
+            public LogPrinter(TextWriter output)
+            {
+                _output = output;
+            }
+
+            public override void Consume(OzLogMessage message)
+            {
+                _output.WriteLine("LOG " + message);
+            }
+        }
+
+        /// <summary>
+        /// A typed value as the type given: "1"/"true" for a boolean, an enum member's name, a
+        /// time span ("00:00:05") or a number in invariant culture.
+        /// </summary>
+        internal static object ConvertArg(string text, Type t)
+        {
+            return t == typeof(bool) ? (text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase))
+                : t.IsEnum ? Enum.Parse(t, text, true)
+                : t == typeof(TimeSpan) ? TimeSpan.Parse(text, CultureInfo.InvariantCulture)
+                : Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
         }
 
         private static string Call(OzC_DeviceSerial device, string[] words)
@@ -158,17 +203,22 @@ namespace Ozeki
                     var ps = method.GetParameters();
                     for (int i = 0; i < args.Length; i++)
                     {
-                        var t = ps[i].ParameterType;
-                        values[i] = t == typeof(bool) ? (args[i] == "1" || args[i].Equals("true", StringComparison.OrdinalIgnoreCase))
-                            : t.IsEnum ? Enum.Parse(t, args[i], true)
-                            : Convert.ChangeType(args[i], t, CultureInfo.InvariantCulture);
+                        values[i] = ConvertArg(args[i], ps[i].ParameterType);
                     }
                 }
                 catch (Exception)
                 {
                     continue;
                 }
-                var result = method.Invoke(device, values);
+                object result;
+                try
+                {
+                    result = method.Invoke(device, values);
+                }
+                catch (TargetInvocationException ex)
+                {
+                    return device.Name + "." + method.Name + " failed: " + ex.InnerException?.Message;
+                }
                 return device.Name + "." + method.Name + (method.ReturnType == typeof(void) ? " called" : " = " + result);
             }
             return "No method " + name + " with " + args.Length + " argument(s) on " + device.Name;

@@ -1,7 +1,9 @@
 // Stands in for the host program's device pages and device manager: what they call on a serial device
-// driver when a user opens its panel, saves its settings form or gives it settings as tags (plain:
-// each hook runs the driver's own override), and the driver class a welcome names when no loader
-// registered it.
+// driver when a user opens its panel, saves its settings form, clicks a button on it or gives it
+// settings as tags (plain: each hook runs the driver's own override), and the driver class a welcome
+// names when no loader registered it.
+
+using System.Reflection;
 
 namespace Ozeki
 {
@@ -14,6 +16,55 @@ namespace Ozeki
         public OzGPC_Device HostInitGUI()
         {
             return InitGUI() ?? GetTestGPC() as OzGPC_Device;
+        }
+
+        /// <summary>
+        /// Clicks a button of a control on the device's settings form, as the user does: the
+        /// control the form shows for that property and its button field (e.g. "Calibration _measureBlack").
+        /// </summary>
+        public string HostClickSetting(string property, string button)
+        {
+            var control = OzSettingsForm.Read(this).FirstOrDefault(f => f.Property.Name == property)?.Control;
+            var field = control?.GetType().GetField(button, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            if (!(field?.GetValue(control) is OzGPC target))
+            {
+                return "no button " + button + " on the form control of " + property;
+            }
+            target.JS.HostClick(control, null);
+            return "clicked";
+        }
+
+        /// <summary>
+        /// Saves settings given as "key=value&amp;key=value", as the settings form does: a key that
+        /// names a public property of <see cref="Config"/> sets it (e.g. "MessageIfAbove=1&amp;AboveThreshold=800");
+        /// the other fields are applied as tags.
+        /// </summary>
+        public void HostConfigure(string tags)
+        {
+            var rest = new Dictionary<string, string>();
+            foreach (var field in (tags ?? "").Split('&', StringSplitOptions.RemoveEmptyEntries))
+            {
+                int eq = field.IndexOf('=');
+                string key = eq < 0 ? field : field.Substring(0, eq);
+                string value = eq < 0 ? "" : field.Substring(eq + 1);
+                var property = Config?.GetType().GetProperties().FirstOrDefault(p => p.CanWrite && string.Equals(p.Name, key, StringComparison.OrdinalIgnoreCase));
+                if (property != null)
+                {
+                    property.SetValue(Config, OzDeviceHost.ConvertArg(value, property.PropertyType));
+                }
+                else
+                {
+                    rest[key] = value;
+                }
+            }
+            HostConfigureTags(rest);
+        }
+
+        /// <summary>
+        /// Applies settings given as tags (only the polling devices take tags).
+        /// </summary>
+        protected virtual void HostConfigureTags(Dictionary<string, string> tags)
+        {
         }
     }
 
@@ -42,17 +93,11 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Applies settings given as tags "key=value&amp;key=value" (e.g. "reportabove=200,0,0").
+        /// Applies the tags of <see cref="OzC_DeviceSerial.HostConfigure"/> (e.g. "reportabove=200,0,0").
         /// </summary>
-        public void HostConfigure(string tags)
+        protected override void HostConfigureTags(Dictionary<string, string> tags)
         {
-            var dict = new Dictionary<string, string>();
-            foreach (var field in (tags ?? "").Split('&', StringSplitOptions.RemoveEmptyEntries))
-            {
-                int eq = field.IndexOf('=');
-                dict[eq < 0 ? field : field.Substring(0, eq)] = eq < 0 ? "" : field.Substring(eq + 1);
-            }
-            Configure(dict);
+            Configure(tags);
         }
     }
 }
