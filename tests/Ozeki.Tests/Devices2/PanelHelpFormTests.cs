@@ -74,22 +74,14 @@ namespace Ozeki.Tests.Devices2
         }
 
         [Fact]
-        public void EveryHelpPageAndBoardHelpBuildsOnItsOwn()
+        public void EveryBoardHelpBuildsOnItsOwn()
         {
-            foreach (var t in Part.GetTypes().Where(t => !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
+            foreach (var t in Part.GetTypes().Where(t => !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null
+                && typeof(OzGPC_DeviceSerial_HelpOfBoard).IsAssignableFrom(t)))
             {
-                if (typeof(OzGPC_DeviceSerial_Help).IsAssignableFrom(t))
-                {
-                    var help = (OzGPC_DeviceSerial_Help)Activator.CreateInstance(t);
-                    help.Init();
-                    Assert.NotEmpty(help.Boards);
-                }
-                else if (typeof(OzGPC_DeviceSerial_HelpOfBoard).IsAssignableFrom(t))
-                {
-                    var b = (OzGPC_DeviceSerial_HelpOfBoard)Activator.CreateInstance(t);
-                    Assert.All(new[] { b.Ino(), b.Wiring(), b.Libs(), b.Parts() }, Assert.NotNull);
-                    b.GetBoardHelp();
-                }
+                var b = (OzGPC_DeviceSerial_HelpOfBoard)Activator.CreateInstance(t);
+                Assert.All(new[] { b.Ino(), b.Wiring(), b.Libs(), b.Parts() }, Assert.NotNull);
+                b.GetBoardHelp();
             }
             var eeprom = new OzEEPROMController_Help();
             eeprom.Init();

@@ -22,10 +22,7 @@ namespace Ozeki.Tests.Devices2
             sensor.OnAboveValueChanged += (s, e) => events.Enqueue("above " + e.Value);
             sensor.OnBelowValueChanged += (s, e) => events.Enqueue("below " + e.Value);
 
-            sensor.Config.MessageIfSignificantChange = true;
-            sensor.Config.SignificantChangeThreshold = 5;
-            sensor.Config.MessageIfAbove = true;
-            sensor.Config.AboveThreshold = 800;
+            sensor.HostConfigure("MessageIfSignificantChange=1&SignificantChangeThreshold=5&MessageIfAbove=true&AboveThreshold=800");
             sensor.HostConfigUpdated();
             var reports = new[] { "c=repchange&value=5", "c=repabove&value=800" };
             Assert.Equal(reports, board.SentTo(sensor, 2));
