@@ -89,3 +89,27 @@ namespace Ozeki.Common
         public static bool IsLinux => OperatingSystem.IsLinux();
     }
 }
+
+namespace Ozeki
+{
+    /// <summary>
+    /// String helpers of the SDK.
+    /// </summary>
+    public static class ozStrings
+    {
+        private const string Letters = "abcdefghijklmnopqrstuvwxyz";
+
+        /// <summary>
+        /// A random text of lower-case letters of the length.
+        /// </summary>
+        public static string RandomString(int length)
+        {
+            char[] text = new char[length];
+            for (int i = 0; i < length; i++)
+            {
+                text[i] = Letters[System.Security.Cryptography.RandomNumberGenerator.GetInt32(Letters.Length)];
+            }
+            return new string(text);
+        }
+    }
+}

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using Ozeki.Common;
+
+namespace Ozeki.Network
+{
+    /// <summary>
+    /// Wraps a transport factory so that a failure of the real factory never reaches the caller:
+    /// an exception is logged and answered as "no transport" (null, false, Error).
+    /// </summary>
+    public class ProtectedTransportFactory : ITransportFactory
+    {
+        private readonly ILog _logger = LogManager.GetLogger("Network.ProtectedTransportFactory");
+
+        /// <summary>The wrapped factory.</summary>
+        public ITransportFactory RealTransportFactory { get; private set; }
+
+        /// <summary>
+        /// Wraps the factory of the protocol.
+        /// </summary>
+        public ProtectedTransportFactory(ITransportFactory realTransportFactory, TransportType transportType)
+        {
+            RealTransportFactory = realTransportFactory;
+            TransportType = transportType;
+        }
+
+        /// <summary>The lowest port of the range.</summary>
+        public int MinPort
+        {
+            get { return RealTransportFactory.MinPort; }
+            set { RealTransportFactory.MinPort = value; }
+        }
+
+        /// <summary>The highest port of the range.</summary>
+        public int MaxPort
+        {
+            get { return RealTransportFactory.MaxPort; }
+            set { RealTransportFactory.MaxPort = value; }
+        }
+
+        /// <summary>The local address.</summary>
+        public string LocalAddress => RealTransportFactory.LocalAddress;
+
+        /// <summary>The protocol given.</summary>
+        public TransportType TransportType { get; private set; }
+
+        /// <summary>A transport on a free port, or null.</summary>
+        public ITransport CreateTransport(bool preferEvenPort)
+        {
+            return Protect(() => RealTransportFactory.CreateTransport(preferEvenPort), null);
+        }
+
+        /// <summary>A transport on the port, or null.</summary>
+        public ITransport CreateTransport(int localPort)
+        {
+            return Protect(() => RealTransportFactory.CreateTransport(localPort), null);
+        }
+
+        /// <summary>Listens on the port; false on failure.</summary>
+        public bool ListenPort(int port, EventHandler<GenericEventArgs<ITransport>> callback)
+        {
+            return Protect(() => RealTransportFactory.ListenPort(port, callback), false);
+        }
+
+        /// <summary>Stops listening on the port; Error on failure.</summary>
+        public UnsubscribePortResult UnsubscribeListenPort(int port, EventHandler<GenericEventArgs<ITransport>> callback)
+        {
+            return Protect(() => RealTransportFactory.UnsubscribeListenPort(port, callback), UnsubscribePortResult.Error);
+        }
+
+        /// <summary>Removes a transport.</summary>
+        public void Remove(ITransport transport)
+        {
+            Protect(() => { RealTransportFactory.Remove(transport); return true; }, false);
+        }
+
+        /// <summary>Closes the factory.</summary>
+        public void Close()
+        {
+            Protect(() => { RealTransportFactory.Close(); return true; }, false);
+        }
+
+        private T Protect<T>(Func<T> action, T failed)
+        {
+            try
+            {
+                return action();
+            }
+            catch (Exception ex)
+            {
+                _logger.Log(LogLevel.Error, 10112, ex.Message);
+                return failed;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Keeps the transports made through NAT transport factories.
+    /// </summary>
+    public class NatTransportContainer
+    {
+        private readonly ConcurrentDictionary<ITransport, ITransportFactory> _transports = new ConcurrentDictionary<ITransport, ITransportFactory>();
+
+        /// <summary>
+        /// Creates the container of the stack whose dependencies the container holds.
+        /// </summary>
+        public NatTransportContainer(DependencyContainer container)
+        {
+        }
+
+        /// <summary>The transports made so far and still open.</summary>
+        public ICollection<ITransport> Transports => _transports.Keys;
+
+        internal void Add(ITransport transport, ITransportFactory factory)
+        {
+            _transports[transport] = factory;
+            transport.Closed += (sender, e) => _transports.TryRemove(transport, out _);
+        }
+
+        internal void Remove(ITransport transport)
+        {
+            _transports.TryRemove(transport, out _);
+        }
+    }
+
+    /// <summary>
+    /// Wraps a UDP factory of the signalling stack. No NAT traversal runs at the factory level
+    /// (a transport's public address is asked for where it is written into a message), so every
+    /// call hands straight on; the transports made are kept in the <see cref="NatTransportContainer"/>.
+    /// </summary>
+    public class NatTransportFactory : ITransportFactory
+    {
+        private readonly ITransportFactory _factory;
+        private readonly NatTransportContainer _container;
+
+        /// <summary>
+        /// Wraps the factory; its transports go into the container.
+        /// </summary>
+        public NatTransportFactory(ITransportFactory factory, NatTransportContainer container)
+        {
+            _factory = factory;
+            _container = container;
+        }
+
+        /// <summary>The lowest port of the range.</summary>
+        public int MinPort
+        {
+            get { return _factory.MinPort; }
+            set { _factory.MinPort = value; }
+        }
+
+        /// <summary>The highest port of the range.</summary>
+        public int MaxPort
+        {
+            get { return _factory.MaxPort; }
+            set { _factory.MaxPort = value; }
+        }
+
+        /// <summary>The local address.</summary>
+        public string LocalAddress => _factory.LocalAddress;
+
+        /// <summary>The protocol of the wrapped factory.</summary>
+        public TransportType TransportType => _factory.TransportType;
+
+        /// <summary>A transport on a free port, or null.</summary>
+        public ITransport CreateTransport(bool preferEvenPort)
+        {
+            return Keep(_factory.CreateTransport(preferEvenPort));
+        }
+
+        /// <summary>A transport on the port, or null.</summary>
+        public ITransport CreateTransport(int localPort)
+        {
+            return Keep(_factory.CreateTransport(localPort));
+        }
+
+        /// <summary>Listens on the port.</summary>
+        public bool ListenPort(int port, EventHandler<GenericEventArgs<ITransport>> callback)
+        {
+            return _factory.ListenPort(port, callback);
+        }
+
+        /// <summary>Stops listening on the port.</summary>
+        public UnsubscribePortResult UnsubscribeListenPort(int port, EventHandler<GenericEventArgs<ITransport>> callback)
+        {
+            return _factory.UnsubscribeListenPort(port, callback);
+        }
+
+        /// <summary>Removes a transport.</summary>
+        public void Remove(ITransport transport)
+        {
+            _container?.Remove(transport);
+            _factory.Remove(transport);
+        }
+
+        /// <summary>Closes the factory.</summary>
+        public void Close()
+        {
+            _factory.Close();
+        }
+
+        private ITransport Keep(ITransport transport)
+        {
+            if (transport != null)
+            {
+                _container?.Add(transport, _factory);
+            }
+            return transport;
+        }
+    }
+}
