@@ -177,8 +177,9 @@ namespace Ozeki.Network
 			{
 			}
 
-			// Zero bytes (peer closed) or a failed EndReceive emits nothing but still posts a new
-			// receive, which the closed flag stops.
+			// Zero bytes (the peer closed) or a failed EndReceive closes the transport; a new
+			// receive would complete at once with zero bytes again, call back on the same stack and
+			// overflow it.
 			if (ret > 0)
 			{
 				// Copied out because the shared buffer is overwritten by the next receive.
@@ -186,9 +187,12 @@ namespace Ozeki.Network
 				Array.Copy(_receiveBuffer, 0, packet, 0, ret);
 
 				OnPacketReceived(_remoteEP, packet);
+				BeginReceive();
 			}
-
-			BeginReceive();
+			else if (!_closed)
+			{
+				Close();
+			}
 		}
 
 		public void Close()

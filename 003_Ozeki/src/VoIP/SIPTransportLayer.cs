@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using Ozeki.Common;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Ozeki.VoIP
 {
@@ -197,7 +198,7 @@ namespace Ozeki.VoIP
                 }
                 LogManager.LogWithCode(_logger, 30001, transportInfo);
 
-                return true;
+                return isConnected;
             }
             catch
             {
@@ -371,7 +372,11 @@ namespace Ozeki.VoIP
 
             _depacketizerContainer.AddDepacketizer(info);
 
-            // Accepted transports get the event handlers only, not the PacketHandler delegate.
+            // Accepted transports get the PacketHandler delegate too, as client transports do (a
+            // shared UDP factory hands it to the transports of new peers). A transport that already
+            // got the handler that way is subscribed once only.
+            newTrans.PacketHandler = Transport_PacketReceived;
+            newTrans.PacketReceived -= Transport_PacketReceived;
             newTrans.PacketReceived += new EventHandler<GenericEventArgs<OzTuple<IPEndPoint, byte[]>>>(Transport_PacketReceived);
             newTrans.Closed += new EventHandler<EventArgs>(Transport_Closed);
             OnTransportConnected(info);
@@ -722,8 +727,11 @@ namespace Ozeki.VoIP
                 if (result != null)
                 {
                     // Any text after a second blank line is dropped, since only the first two
-                    // parts are rejoined.
-                    message = splitted[0] + "\r\n\r\n" + result;
+                    // parts are rejoined. Content-Length follows the new body, or the parser would
+                    // cut the body at the old length and read the rest as another message.
+                    string head = Regex.Replace(splitted[0], @"^(Content-Length|l)[ \t]*:[ \t]*\d+",
+                        m => m.Groups[1].Value + ": " + Encoding.UTF8.GetByteCount(result), RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                    message = head + "\r\n\r\n" + result;
 
                     LogManager.LogWithCode(_logger, 30017, raw, message);
                 }
@@ -977,6 +985,14 @@ namespace Ozeki.VoIP
                     {
                         via.AddFirstViaParam(new ViaParams("received", remoteAddress));
                     }
+
+                    // An empty rport asks for the source port (RFC 3581), which the response is
+                    // sent back to.
+                    ViaParams rport = via.FirstViaParam.GetExtensionParam("rport");
+                    if (rport != null && string.IsNullOrEmpty(rport.Value))
+                    {
+                        via.AddFirstViaParam(new ViaParams(rport.Name, transportInfo.RemoteEndPoint.Port.ToString()));
+                    }
                 }
                 // TransportInfo is set after the Via check so upper layers and responses use the
                 // key the packet arrived on.
@@ -1039,8 +1055,17 @@ namespace Ozeki.VoIP
                 else
                 {
                     // Ok, a totally new transport is needed to send the message, because the
-                    // protocol or the destination differs from the used transport
-                    TransportInfo localEP = new TransportInfo(IPEndPoint.Parse(NetworkAddressHelper.GetLocalAddress(remoteEndPoint.Address.ToString())), transType, remoteEndPoint, 0);
+                    // protocol or the destination differs from the used transport. It is created
+                    // (and connected) through this layer, so it has a real local port, sits in the
+                    // containers and receives the answers.
+                    string localAddress = NetworkAddressHelper.GetLocalAddress(remoteEndPoint.Address.ToString());
+                    TransportInfo localEP = TransportTypeEx.IsReliable(transType)
+                        ? CreateAndConnectTransport(localAddress, transType, remoteEndPoint, remoteEndPoint.Address.ToString())
+                        : CreateClientTransport(localAddress, 0, transType, remoteEndPoint);
+                    if (localEP == null)
+                    {
+                        return;
+                    }
                     msg.TransportInfo = localEP;
 
                     string remoteAddress = remoteEndPoint.Address.ToString();
@@ -1273,8 +1298,7 @@ namespace Ozeki.VoIP
         {
             // rport is set to the port of the original request by the next upstream server that receives the response
             int rr_port;
-            // If rport holds no number, TryParse leaves rr_port at 0 and the response is still
-            // handed to SendMessageToRemote with port 0.
+            // The receiving side fills rport with the source port of the request.
             int.TryParse(rport.Value, out rr_port);
             SendMessageToRemote(resp, received.Value, rr_port);
         }
