@@ -71,7 +71,23 @@ namespace Ozeki.Network
             {
                 return null;
             }
-            return Track(new TCPTransport(socket));
+            return Track(CreateConnection(socket));
+        }
+
+        /// <summary>
+        /// The transport of a bound or accepted socket.
+        /// </summary>
+        internal virtual TCPTransport CreateConnection(Socket socket)
+        {
+            return new TCPTransport(socket);
+        }
+
+        /// <summary>
+        /// Readies an accepted transport before it is handed to the listener; false drops it.
+        /// </summary>
+        internal virtual Task<bool> AcceptConnectionAsync(TCPTransport transport)
+        {
+            return Task.FromResult(true);
         }
 
         private TCPTransport Track(TCPTransport transport)
@@ -123,7 +139,11 @@ namespace Ozeki.Network
                     // The listening socket was closed.
                     return;
                 }
-                TCPTransport transport = Track(new TCPTransport(accepted));
+                TCPTransport transport = Track(CreateConnection(accepted));
+                if (!await AcceptConnectionAsync(transport).ConfigureAwait(false))
+                {
+                    continue;
+                }
                 LogManager.LogWithCode(_logger, 10110, LocalAddress, transport.RemoteAddress, transport.RemotePort);
                 try
                 {
@@ -233,7 +253,7 @@ namespace Ozeki.Network
 
         public int LocalPort { get; private set; }
 
-        public TransportType Protocol => TransportType.Tcp;
+        public virtual TransportType Protocol => TransportType.Tcp;
 
         public bool IsConnected { get; private set; }
 
@@ -274,6 +294,11 @@ namespace Ozeki.Network
                 return false;
             }
             SetRemote(remote);
+            if (!OnConnected(host))
+            {
+                Close();
+                return false;
+            }
             StartReceive();
             return true;
         }
@@ -286,12 +311,35 @@ namespace Ozeki.Network
         {
             try
             {
-                _socket.Send(packet.Bytes);
+                Write(packet.Bytes);
             }
             catch (Exception)
             {
                 Close();
             }
+        }
+
+        /// <summary>
+        /// Runs after the socket connected; false fails the connect.
+        /// </summary>
+        protected virtual bool OnConnected(string host)
+        {
+            return true;
+        }
+
+        /// <summary>The socket of the connection.</summary>
+        protected Socket Socket => _socket;
+
+        /// <summary>Writes bytes to the connection.</summary>
+        protected virtual void Write(byte[] bytes)
+        {
+            _socket.Send(bytes);
+        }
+
+        /// <summary>Reads the next bytes of the connection (0 when it closed).</summary>
+        protected virtual async Task<int> ReadAsync(byte[] buffer)
+        {
+            return await _socket.ReceiveAsync(buffer, SocketFlags.None).ConfigureAwait(false);
         }
 
         internal void StartReceive()
@@ -305,7 +353,7 @@ namespace Ozeki.Network
             {
                 while (true)
                 {
-                    int count = await _socket.ReceiveAsync(_buffer, SocketFlags.None).ConfigureAwait(false);
+                    int count = await ReadAsync(_buffer).ConfigureAwait(false);
                     if (count == 0)
                     {
                         break;
@@ -323,7 +371,7 @@ namespace Ozeki.Network
         /// <summary>
         /// Closes the connection once and raises Closed.
         /// </summary>
-        public void Close()
+        public virtual void Close()
         {
             if (Interlocked.Exchange(ref _closed, 1) != 0)
             {

@@ -144,9 +144,6 @@ namespace Ozeki.VoIP
         /// <summary>The header parameters.</summary>
         public List<GenericParam> Params { get; private set; }
 
-        /// <summary>The tag parameter (null when none).</summary>
-        public string Tag => Params.FirstOrDefault(p => string.Equals(p.Name, "tag", StringComparison.OrdinalIgnoreCase))?.Value;
-
         /// <summary>Creates the header from a name-addr.</summary>
         protected AddressHeader(NameAddress nameAddress, List<GenericParam> parameters)
         {
@@ -476,9 +473,6 @@ namespace Ozeki.VoIP
             SentBy = sentBy;
             Params = parameters ?? new List<ViaParams>();
         }
-
-        /// <summary>The branch parameter's value (null when none).</summary>
-        public string Branch => GetParam(ViaParamsType.Branch)?.Value;
 
         /// <summary>The first parameter of the kind, or null.</summary>
         public ViaParams GetParam(ViaParamsType type)

@@ -70,14 +70,6 @@ namespace Ozeki.VoIP
             _headers.Add(header);
         }
 
-        /// <summary>
-        /// Removes every header of the type; true if one was there.
-        /// </summary>
-        public bool RemoveHeaders(HeaderType type)
-        {
-            return _headers.RemoveAll(h => h.HeaderType == type) > 0;
-        }
-
         /// <summary>The first header of the type, or null.</summary>
         public Header GetHeader(HeaderType type)
         {
@@ -88,18 +80,6 @@ namespace Ozeki.VoIP
         public T GetHeader<T>() where T : Header
         {
             return _headers.OfType<T>().FirstOrDefault();
-        }
-
-        /// <summary>Every header of the class, in order.</summary>
-        public IEnumerable<T> GetHeaders<T>() where T : Header
-        {
-            return _headers.OfType<T>();
-        }
-
-        /// <summary>The first extension header of the name (ignoring case), or null.</summary>
-        public ExtensionHeader GetExtensionHeader(string name)
-        {
-            return _headers.OfType<ExtensionHeader>().FirstOrDefault(h => string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>The top Via header (null when missing).</summary>
@@ -130,12 +110,6 @@ namespace Ozeki.VoIP
         public override string ToString()
         {
             return SIPStringPart();
-        }
-
-        /// <summary>Deep copies of the headers.</summary>
-        protected List<Header> CloneHeaders()
-        {
-            return _headers.Select(h => h.Clone()).ToList();
         }
     }
 
@@ -182,12 +156,6 @@ namespace Ozeki.VoIP
             ReasonPhrase = reasonPhrase;
         }
 
-        /// <summary>Creates the line with the standard phrase of the code.</summary>
-        public StatusLine(ResponseCodes code)
-            : this((int)code, new SIPReasonPhrases().GetReasonPhrase((int)code))
-        {
-        }
-
         /// <summary>"SIP/2.0 code phrase".</summary>
         public string SIPStringPart()
         {
@@ -212,12 +180,6 @@ namespace Ozeki.VoIP
 
         /// <summary>The request line text.</summary>
         public override string StartLine => RequestLine.SIPStringPart();
-
-        /// <summary>A deep copy (transport info and SDP are not copied).</summary>
-        public Request Clone()
-        {
-            return new Request(new RequestLine(RequestLine.Method.SIPClone(), RequestLine.Uri.SIPClone()), CloneHeaders(), Body);
-        }
     }
 
     /// <summary>
@@ -237,11 +199,5 @@ namespace Ozeki.VoIP
 
         /// <summary>The status line text.</summary>
         public override string StartLine => StatusLine.SIPStringPart();
-
-        /// <summary>A deep copy (transport info and SDP are not copied).</summary>
-        public Response Clone()
-        {
-            return new Response(new StatusLine(StatusLine.StatusCode, StatusLine.ReasonPhrase), CloneHeaders(), Body);
-        }
     }
 }

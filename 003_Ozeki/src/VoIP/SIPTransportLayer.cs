@@ -1059,9 +1059,7 @@ namespace Ozeki.VoIP
                     // (and connected) through this layer, so it has a real local port, sits in the
                     // containers and receives the answers.
                     string localAddress = NetworkAddressHelper.GetLocalAddress(remoteEndPoint.Address.ToString());
-                    TransportInfo localEP = TransportTypeEx.IsReliable(transType)
-                        ? CreateAndConnectTransport(localAddress, transType, remoteEndPoint, remoteEndPoint.Address.ToString())
-                        : CreateClientTransport(localAddress, 0, transType, remoteEndPoint);
+                    TransportInfo localEP = CreateAndConnectTransport(localAddress, transType, remoteEndPoint, remoteEndPoint.Address.ToString());
                     if (localEP == null)
                     {
                         return;

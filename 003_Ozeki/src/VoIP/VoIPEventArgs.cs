@@ -1,21 +1,18 @@
-using System;
+using Ozeki.Common;
 
 namespace Ozeki.Media
 {
     /// <summary>
-    /// Event data of the SDK carrying one item.
+    /// Event data of the SDK carrying one item (<see cref="GenericEventArgs{T}.Item"/>).
     /// </summary>
-    public class VoIPEventArgs<T> : EventArgs
+    public class VoIPEventArgs<T> : GenericEventArgs<T>
     {
-        /// <summary>The item the event is about.</summary>
-        public T Item { get; private set; }
-
         /// <summary>
         /// Creates the event data.
         /// </summary>
         public VoIPEventArgs(T item)
+            : base(item)
         {
-            Item = item;
         }
     }
 }

@@ -12,6 +12,24 @@ namespace Ozeki.Tests.Network
     public class NetworkRuleTests
     {
         [Fact]
+        public void DotNetTcpClient_Closes_WhenThePeerHangsUp()
+        {
+            var server = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            int min = Loopback.RangeStart();
+            var factory = new DotNetTcpClientFactory("127.0.0.1", min, min + 39);
+            ITransport client = factory.CreateTransport(false);
+            var closed = new TaskCompletionSource<bool>();
+            client.Closed += (s, e) => closed.TrySetResult(true);
+            Assert.True(client.Connect("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port));
+
+            server.AcceptSocket().Close();
+
+            Assert.True(closed.Wait());
+            server.Stop();
+        }
+
+        [Fact]
         public void NextPort_RotatesThroughTheRange_AndSkipsOddPortsWhenEvenIsWanted()
         {
             var any = new PortCounter(10000, 10005);

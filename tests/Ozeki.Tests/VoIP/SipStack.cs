@@ -117,7 +117,7 @@ namespace Ozeki.Tests.VoIP
         internal static Response Ok(Request request)
         {
             var headers = request.Headers.Where(h => h is Via || h is From || h is To || h is CallID || h is CSeq).Select(h => h.Clone()).ToList();
-            return new Response(new StatusLine(ResponseCodes.OK), headers, null);
+            return new Response(new StatusLine(200, "OK"), headers, null);
         }
     }
 }

@@ -1,0 +1,145 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Ozeki.Network;
+using Ozeki.Tests.Network;
+using Ozeki.VoIP;
+using Xunit;
+
+namespace Ozeki.Tests.VoIP
+{
+    /// <summary>
+    /// The routing rules of the transport layer (RFC 3261 section 18, RFC 3581) and its TCP
+    /// framing, on 127.0.0.1.
+    /// </summary>
+    public class TransportRoutingRuleTests
+    {
+        private static (SipStack Caller, SipStack Callee, IPEndPoint Listened, TransportInfo Transport) Pair(TransportType type)
+        {
+            var caller = new SipStack();
+            var callee = new SipStack { Answer = SipStack.Ok };
+            IPEndPoint listened = callee.Listen(type);
+            TransportInfo transport = caller.Layer.CreateAndConnectTransport("127.0.0.1", type, listened, "127.0.0.1");
+            return (caller, callee, listened, transport);
+        }
+
+        [Fact]
+        public void UdpResponse_GoesToReceivedAndRport_WhenTheRequestAskedForRport()
+        {
+            var (caller, callee, listened, transport) = Pair(TransportType.Udp);
+            using (caller)
+            using (callee)
+            {
+                // sent-by names a port nothing listens on; rport asks for the source port instead.
+                Request request = SipStack.Options(listened, TransportType.Udp, "caller.invalid:9", new ViaParams("rport", null));
+                request.TransportInfo = transport;
+                caller.Layer.TransmitMessage(request);
+
+                Via via = callee.Next<Request>().GetFirstVia();
+                Assert.Equal(transport.LocalEndPoint.Port.ToString(), via.FirstViaParam.GetExtensionParam("rport").Value);
+                Assert.Equal(200, caller.Next<Response>().StatusLine.StatusCode);
+            }
+        }
+
+        [Fact]
+        public void UdpResponse_GoesToReceivedAddressAndSentByPort_WithoutRport()
+        {
+            var (caller, callee, listened, transport) = Pair(TransportType.Udp);
+            using (caller)
+            using (callee)
+            using (var viaTarget = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                int viaPort = ((IPEndPoint)viaTarget.Client.LocalEndPoint).Port;
+                Request request = SipStack.Options(listened, TransportType.Udp, "caller.invalid:" + viaPort);
+                request.TransportInfo = transport;
+                caller.Layer.TransmitMessage(request);
+
+                callee.Next<Request>();
+                Task<UdpReceiveResult> datagram = viaTarget.ReceiveAsync();
+                Assert.True(datagram.Wait(TimeSpan.FromSeconds(5)));
+                var response = (Response)new SIP3261Parser().Parse(Encoding.UTF8.GetString(datagram.Result.Buffer));
+                Assert.Equal(request.CallID.Value, response.CallID.Value);
+                Assert.True(caller.NothingArrives());
+            }
+        }
+
+        [Fact]
+        public void TcpResponse_TakesTheRequestsConnection_WhateverSentBySays()
+        {
+            var (caller, callee, listened, transport) = Pair(TransportType.Tcp);
+            using (caller)
+            using (callee)
+            {
+                Request request = SipStack.Options(listened, TransportType.Tcp, "caller.invalid:9");
+                request.TransportInfo = transport;
+                caller.Layer.TransmitMessage(request);
+
+                callee.Next<Request>();
+                Assert.Equal(request.CallID.Value, caller.Next<Response>().CallID.Value);
+            }
+        }
+
+        [Fact]
+        public void Request_GoesToItsRoute_ThroughANewTransportThatReceivesTheAnswer()
+        {
+            var (caller, callee, listened, _) = Pair(TransportType.Udp);
+            using (caller)
+            using (callee)
+            using (var elsewhere = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                // The message's transport and its Request-URI point elsewhere; its Route names the callee.
+                var elsewhereEP = (IPEndPoint)elsewhere.Client.LocalEndPoint;
+                TransportInfo transport = caller.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, elsewhereEP, "127.0.0.1");
+                Request request = SipStack.Options(elsewhereEP, TransportType.Udp, "caller.invalid:9", new ViaParams("rport", null));
+                var route = new AddrSpec(AddrSpecType.Sip, null, listened.ToString(), new List<UriParameter> { new UriParameter("lr") }, null);
+                request.AddHeader(new Route(new[] { new RouteParam(new NameAddress(null, route), null) }));
+                request.TransportInfo = transport;
+                caller.Layer.TransmitMessage(request);
+
+                Request received = callee.Next<Request>();
+                Assert.NotEqual(transport.LocalEndPoint.Port.ToString(), received.GetFirstVia().FirstViaParam.GetExtensionParam("rport").Value);
+                Assert.Equal(request.CallID.Value, caller.Next<Response>().CallID.Value);
+                Assert.Equal(0, elsewhere.Available);
+            }
+        }
+
+        [Fact]
+        public void CreateServerTransport_IsFalse_WhenTheConnectFails()
+        {
+            using var stack = new SipStack();
+            var nobody = new IPEndPoint(IPAddress.Loopback, Loopback.FreePort());
+            var info = new TransportInfo(new IPEndPoint(IPAddress.Loopback, 0), TransportType.Tcp, nobody);
+
+            Assert.False(stack.Layer.CreateServerTransport(info));
+        }
+
+        [Fact]
+        public void TcpStream_IsCutIntoMessages_AroundKeepAlivesAndAcrossReads()
+        {
+            using var callee = new SipStack();
+            IPEndPoint listened = callee.Listen(TransportType.Tcp);
+            using var client = new TcpClient();
+            client.Connect(listened);
+            NetworkStream stream = client.GetStream();
+            string first = SipStack.Options(listened, TransportType.Tcp, "127.0.0.1:9").SIPStringPart();
+            Request second = SipStack.Options(listened, TransportType.Tcp, "127.0.0.1:9");
+            second.AddHeader(new ValueHeader(HeaderType.ContentType, "text/plain"));
+            second.SetBody("two\r\n\r\nlines");
+            string secondText = second.SIPStringPart();
+
+            // Two messages and a keep-alive in one write, then the rest of a third in a later one.
+            byte[] together = Encoding.UTF8.GetBytes(first + "\r\n\r\n" + secondText + first.Substring(0, 30));
+            stream.Write(together);
+            stream.Flush();
+            Thread.Sleep(200);
+            stream.Write(Encoding.UTF8.GetBytes(first.Substring(30)));
+
+            Assert.Equal(MethodType.Options, callee.Next<Request>().RequestLine.Method.Type);
+            Request withBody = callee.Next<Request>();
+            Assert.Equal(second.CallID.Value, withBody.CallID.Value);
+            Assert.Equal("two\r\n\r\nlines", withBody.Body);
+            Assert.Equal(MethodType.Options, callee.Next<Request>().RequestLine.Method.Type);
+            Assert.True(callee.NothingArrives());
+        }
+    }
+}
