@@ -104,6 +104,35 @@ namespace Ozeki.Tests.VoIP
         }
 
         [Fact]
+        public void Datagrams_FromNewPeers_ArriveOnce_OnListenedAndOnClientSockets()
+        {
+            using var stack = new SipStack();
+            IPEndPoint listened = stack.Listen(TransportType.Udp);
+            var peers = Enumerable.Range(0, 4).Select(_ => new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))).ToList();
+            try
+            {
+                // Peers calling the listened port each become an accepted transport.
+                foreach (UdpClient peer in peers)
+                {
+                    byte[] request = Encoding.UTF8.GetBytes(SipStack.Options(listened, TransportType.Udp, "127.0.0.1:9").SIPStringPart());
+                    peer.Send(request, request.Length, listened);
+                    stack.Next<Request>();
+                }
+                Assert.True(stack.NothingArrives());
+
+                // A peer the stack never called sends to the stack's own client socket.
+                TransportInfo client = stack.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, (IPEndPoint)peers[0].Client.LocalEndPoint, "127.0.0.1");
+                byte[] stray = Encoding.UTF8.GetBytes(SipStack.Options(client.LocalEndPoint, TransportType.Udp, "127.0.0.1:9").SIPStringPart());
+                peers[1].Send(stray, stray.Length, client.LocalEndPoint);
+                stack.Next<Request>();
+            }
+            finally
+            {
+                peers.ForEach(peer => peer.Dispose());
+            }
+        }
+
+        [Fact]
         public void CreateServerTransport_IsFalse_WhenTheConnectFails()
         {
             using var stack = new SipStack();
