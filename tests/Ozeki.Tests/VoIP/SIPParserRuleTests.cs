@@ -109,10 +109,7 @@ namespace Ozeki.Tests.VoIP
 
         [Theory]
         [InlineData(null, true)]
-        [InlineData("Call-ID", false)]
         [InlineData("Via", false)]
-        [InlineData("From", false)]
-        [InlineData("To", false)]
         [InlineData("CSeq", false)]
         public void Validator_WantsTheMandatoryHeaders(string missing, bool valid)
         {

@@ -24,24 +24,6 @@ namespace Ozeki.Tests.VoIP
         }
 
         [Fact]
-        public void UdpResponse_GoesToReceivedAndRport_WhenTheRequestAskedForRport()
-        {
-            var (caller, callee, listened, transport) = Pair(TransportType.Udp);
-            using (caller)
-            using (callee)
-            {
-                // sent-by names a port nothing listens on; rport asks for the source port instead.
-                Request request = SipStack.Options(listened, TransportType.Udp, "caller.invalid:9", new ViaParams("rport", null));
-                request.TransportInfo = transport;
-                caller.Layer.TransmitMessage(request);
-
-                Via via = callee.Next<Request>().GetFirstVia();
-                Assert.Equal(transport.LocalEndPoint.Port.ToString(), via.FirstViaParam.GetExtensionParam("rport").Value);
-                Assert.Equal(200, caller.Next<Response>().StatusLine.StatusCode);
-            }
-        }
-
-        [Fact]
         public void UdpResponse_GoesToReceivedAddressAndSentByPort_WithoutRport()
         {
             var (caller, callee, listened, transport) = Pair(TransportType.Udp);
@@ -60,22 +42,6 @@ namespace Ozeki.Tests.VoIP
                 var response = (Response)new SIP3261Parser().Parse(Encoding.UTF8.GetString(datagram.Result.Buffer));
                 Assert.Equal(request.CallID.Value, response.CallID.Value);
                 Assert.True(caller.NothingArrives());
-            }
-        }
-
-        [Fact]
-        public void TcpResponse_TakesTheRequestsConnection_WhateverSentBySays()
-        {
-            var (caller, callee, listened, transport) = Pair(TransportType.Tcp);
-            using (caller)
-            using (callee)
-            {
-                Request request = SipStack.Options(listened, TransportType.Tcp, "caller.invalid:9");
-                request.TransportInfo = transport;
-                caller.Layer.TransmitMessage(request);
-
-                callee.Next<Request>();
-                Assert.Equal(request.CallID.Value, caller.Next<Response>().CallID.Value);
             }
         }
 

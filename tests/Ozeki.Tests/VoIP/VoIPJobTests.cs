@@ -24,8 +24,10 @@ namespace Ozeki.Tests.VoIP
 
             TransportInfo transport = caller.Layer.CreateAndConnectTransport("127.0.0.1", type, listened, "127.0.0.1");
             Assert.NotNull(transport);
-            // The Via names a host the request does not come from, so the callee marks it.
-            Request request = SipStack.Options(listened, type, "caller.invalid:" + transport.LocalEndPoint.Port);
+            // The Via names a host and port the request does not come from; the callee marks the
+            // source in it, and the response goes back by the connection (TCP) or to the source
+            // address and port that rport asked for (UDP).
+            Request request = SipStack.Options(listened, type, "caller.invalid:9", new ViaParams("rport", null));
             request.TransportInfo = transport;
             caller.Layer.TransmitMessage(request);
 
@@ -34,6 +36,7 @@ namespace Ozeki.Tests.VoIP
             Assert.Equal(request.CallID.Value, received.CallID.Value);
             Assert.Equal("caller.invalid", received.GetFirstVia().SentBy.Item1);
             Assert.Equal("127.0.0.1", received.GetFirstVia().FirstViaParam.GetParam(ViaParamsType.Received).Value);
+            Assert.Equal(transport.LocalEndPoint.Port.ToString(), received.GetFirstVia().FirstViaParam.GetExtensionParam("rport").Value);
             Assert.Equal("alice", received.From.AddrSpec.Username);
 
             Response response = caller.Next<Response>();
