@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Concurrent;
-using System.Collections.Generic;
 using Ozeki.Common;
 
 namespace Ozeki.Network
@@ -96,51 +94,34 @@ namespace Ozeki.Network
     }
 
     /// <summary>
-    /// Keeps the transports made through NAT transport factories.
+    /// The NAT side of the signalling transports of one stack. No NAT traversal runs at the
+    /// transport level (a public address is asked for where it is written into a message), so it
+    /// holds nothing yet; the NAT transport factories of the stack share it.
     /// </summary>
     public class NatTransportContainer
     {
-        private readonly ConcurrentDictionary<ITransport, ITransportFactory> _transports = new ConcurrentDictionary<ITransport, ITransportFactory>();
-
         /// <summary>
         /// Creates the container of the stack whose dependencies the container holds.
         /// </summary>
         public NatTransportContainer(DependencyContainer container)
         {
         }
-
-        /// <summary>The transports made so far and still open.</summary>
-        public ICollection<ITransport> Transports => _transports.Keys;
-
-        internal void Add(ITransport transport, ITransportFactory factory)
-        {
-            _transports[transport] = factory;
-            transport.Closed += (sender, e) => _transports.TryRemove(transport, out _);
-        }
-
-        internal void Remove(ITransport transport)
-        {
-            _transports.TryRemove(transport, out _);
-        }
     }
 
     /// <summary>
-    /// Wraps a UDP factory of the signalling stack. No NAT traversal runs at the factory level
-    /// (a transport's public address is asked for where it is written into a message), so every
-    /// call hands straight on; the transports made are kept in the <see cref="NatTransportContainer"/>.
+    /// Wraps a UDP factory of the signalling stack. With no NAT traversal at the transport level
+    /// (see <see cref="NatTransportContainer"/>) every call hands straight on.
     /// </summary>
     public class NatTransportFactory : ITransportFactory
     {
         private readonly ITransportFactory _factory;
-        private readonly NatTransportContainer _container;
 
         /// <summary>
-        /// Wraps the factory; its transports go into the container.
+        /// Wraps the factory of the stack that the container belongs to.
         /// </summary>
         public NatTransportFactory(ITransportFactory factory, NatTransportContainer container)
         {
             _factory = factory;
-            _container = container;
         }
 
         /// <summary>The lowest port of the range.</summary>
@@ -164,49 +145,21 @@ namespace Ozeki.Network
         public TransportType TransportType => _factory.TransportType;
 
         /// <summary>A transport on a free port, or null.</summary>
-        public ITransport CreateTransport(bool preferEvenPort)
-        {
-            return Keep(_factory.CreateTransport(preferEvenPort));
-        }
+        public ITransport CreateTransport(bool preferEvenPort) => _factory.CreateTransport(preferEvenPort);
 
         /// <summary>A transport on the port, or null.</summary>
-        public ITransport CreateTransport(int localPort)
-        {
-            return Keep(_factory.CreateTransport(localPort));
-        }
+        public ITransport CreateTransport(int localPort) => _factory.CreateTransport(localPort);
 
         /// <summary>Listens on the port.</summary>
-        public bool ListenPort(int port, EventHandler<GenericEventArgs<ITransport>> callback)
-        {
-            return _factory.ListenPort(port, callback);
-        }
+        public bool ListenPort(int port, EventHandler<GenericEventArgs<ITransport>> callback) => _factory.ListenPort(port, callback);
 
         /// <summary>Stops listening on the port.</summary>
-        public UnsubscribePortResult UnsubscribeListenPort(int port, EventHandler<GenericEventArgs<ITransport>> callback)
-        {
-            return _factory.UnsubscribeListenPort(port, callback);
-        }
+        public UnsubscribePortResult UnsubscribeListenPort(int port, EventHandler<GenericEventArgs<ITransport>> callback) => _factory.UnsubscribeListenPort(port, callback);
 
         /// <summary>Removes a transport.</summary>
-        public void Remove(ITransport transport)
-        {
-            _container?.Remove(transport);
-            _factory.Remove(transport);
-        }
+        public void Remove(ITransport transport) => _factory.Remove(transport);
 
         /// <summary>Closes the factory.</summary>
-        public void Close()
-        {
-            _factory.Close();
-        }
-
-        private ITransport Keep(ITransport transport)
-        {
-            if (transport != null)
-            {
-                _container?.Add(transport, _factory);
-            }
-            return transport;
-        }
+        public void Close() => _factory.Close();
     }
 }
