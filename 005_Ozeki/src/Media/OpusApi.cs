@@ -125,11 +125,11 @@ namespace Ozeki.Media
         /// <summary>
         /// Linux loader functions from libdl, used only when running on Linux.
         /// </summary>
-        [DllImport("libdl.so")]
+        [DllImport("libdl.so.2")]
         private static extern IntPtr dlopen(string fileName, int flags);
 
         // Function to resolve symbols
-        [DllImport("libdl.so")]
+        [DllImport("libdl.so.2")]
         private static extern IntPtr dlsym(IntPtr handle, string symbol);
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace Ozeki.Media
         const int RTLD_LAZY = 1;  // Lazy binding
         const int RTLD_NOW = 2;   // Immediate binding
 
-        [DllImport("libdl.so")]
+        [DllImport("libdl.so.2")]
         private static extern int dlclose(IntPtr handle);
 
         /// <summary>

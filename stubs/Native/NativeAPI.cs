@@ -1,0 +1,365 @@
+// Stands in for the maker's native codec library (NativeLib / LinuxNativeLib.so, unpacked by
+// ResourceManager), which can't be had: only the functions the 005 media files call. The work is
+// handed on to Debian's libraries: G.722, G.723.1, G.726 and GSM (libgsm), the AAC and MPEG-4
+// decoders through FFmpeg 5.1 (libavcodec59, see FFmpeg.cs), voice detection through libspeexdsp1's
+// preprocessor. No served library codes iLBC or G.728: those two are plain stand-ins (PlainCoder.cs)
+// that keep the frame sizes but not the bitstreams. Handles are GC handles of the managed coders.
+
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using Ozeki.Common;
+
+namespace Ozeki.Media
+{
+    /// <summary>
+    /// The stand-in of the maker's native codec functions.
+    /// </summary>
+    internal static class NativeAPI
+    {
+        private const string SpeexDsp = "libspeexdsp.so.1";
+
+        [DllImport(SpeexDsp)] private static extern IntPtr speex_preprocess_state_init(int frameSize, int samplingRate);
+        [DllImport(SpeexDsp)] private static extern void speex_preprocess_state_destroy(IntPtr state);
+        [DllImport(SpeexDsp)] private static extern int speex_preprocess_ctl(IntPtr state, int request, ref int value);
+        [DllImport(SpeexDsp)] private static extern int speex_preprocess_run(IntPtr state, short[] samples);
+
+        /// <summary>A speech codec: an encoder and a decoder with their own input gathering.</summary>
+        private class SpeechCodec : IDisposable
+        {
+            public Func<byte[], byte[]> Encode;
+            public Func<byte[], byte[]> Decode;
+            public IDisposable[] Parts = new IDisposable[0];
+            public IntPtr Output;
+
+            public IntPtr Copy(byte[] data)
+            {
+                Marshal.FreeHGlobal(Output);
+                Output = Marshal.AllocHGlobal(Math.Max(1, data.Length));
+                Marshal.Copy(data, 0, Output, data.Length);
+                return Output;
+            }
+
+            public void Dispose()
+            {
+                foreach (IDisposable part in Parts)
+                {
+                    part.Dispose();
+                }
+                Marshal.FreeHGlobal(Output);
+                Output = IntPtr.Zero;
+            }
+        }
+
+        private static IntPtr Handle(object target)
+        {
+            return GCHandle.ToIntPtr(GCHandle.Alloc(target));
+        }
+
+        private static T Target<T>(IntPtr handle) where T : class
+        {
+            return handle == IntPtr.Zero ? null : GCHandle.FromIntPtr(handle).Target as T;
+        }
+
+        private static void Free(IntPtr handle)
+        {
+            if (handle == IntPtr.Zero)
+            {
+                return;
+            }
+            GCHandle gc = GCHandle.FromIntPtr(handle);
+            (gc.Target as IDisposable)?.Dispose();
+            gc.Free();
+        }
+
+        private static int Create(out IntPtr handle, Func<SpeechCodec> create)
+        {
+            try
+            {
+                handle = Handle(create());
+                return 0;
+            }
+            catch (Exception ex) when (ex is InvalidOperationException || ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                handle = IntPtr.Zero;
+                return 1;
+            }
+        }
+
+        private static SpeechCodec FFmpegCodec(string encoder, string decoder, int sampleRate, int bitRate, int bitsPerCodedSample, Func<List<byte>, int> frameLength = null)
+        {
+            var enc = new AvAudioCoder(encoder, true, sampleRate, 1, bitRate, bitsPerCodedSample);
+            var dec = new AvAudioCoder(decoder, false, sampleRate, 1, bitRate, bitsPerCodedSample);
+            if (!enc.Open() || !dec.Open())
+            {
+                enc.Dispose();
+                dec.Dispose();
+                throw new InvalidOperationException("FFmpeg refused the " + encoder + " settings.");
+            }
+            var pending = new List<byte>();
+            return new SpeechCodec
+            {
+                Parts = new IDisposable[] { enc, dec },
+                Encode = pcm => enc.Encode(pcm, pcm.Length),
+                Decode = data =>
+                {
+                    if (frameLength == null)
+                    {
+                        return dec.Decode(data, data.Length);
+                    }
+                    // The caller cuts the payload into pieces of its own size: whole frames are
+                    // gathered before the decoder gets them.
+                    pending.AddRange(data);
+                    var pcm = new List<byte>();
+                    int length;
+                    while (pending.Count > 0 && pending.Count >= (length = frameLength(pending)))
+                    {
+                        pcm.AddRange(dec.Decode(pending.GetRange(0, length).ToArray(), length));
+                        pending.RemoveRange(0, length);
+                    }
+                    return pcm.ToArray();
+                },
+            };
+        }
+
+        /// <summary>Creates a G.722 codec (16 kHz; FFmpeg codes the 64 kbit/s mode).</summary>
+        public static StatusCode CreateG722(out IntPtr handle, int bitrate)
+        {
+            return Create(out handle, () => FFmpegCodec("g722", "g722", 16000, 64000, 8)) == 0 ? StatusCode.OK : StatusCode.CODEC_INITIALIZE_FAILED;
+        }
+
+        /// <summary>Creates a G.723.1 codec (6.3 kbit/s).</summary>
+        public static int CreateG723(out IntPtr handle, int bitrate)
+        {
+            int[] sizes = { 24, 20, 4, 1 };
+            return Create(out handle, () => FFmpegCodec("g723_1", "g723_1", 8000, 6300, 0, pending => sizes[pending[0] & 3]));
+        }
+
+        /// <summary>Creates a G.726 codec of 16, 24, 32 or 40 kbit/s.</summary>
+        public static int CreateG726(out IntPtr handle, int bitrate)
+        {
+            return Create(out handle, () => FFmpegCodec("g726", "g726", 8000, bitrate, bitrate / 8000));
+        }
+
+        /// <summary>Creates the G.728 plain stand-in (160 PCM bytes to 20 bytes).</summary>
+        public static int CreateG728(out IntPtr handle)
+        {
+            return Create(out handle, () => PlainCodec(80, 20));
+        }
+
+        /// <summary>Creates a GSM 06.10 codec (libgsm through FFmpeg).</summary>
+        public static int CreateGSM(out IntPtr handle)
+        {
+            return Create(out handle, () => FFmpegCodec("libgsm", "libgsm", 8000, 13200, 0));
+        }
+
+        /// <summary>Creates the iLBC plain stand-in of the 20 or 30 ms mode (38 or 50 byte frames).</summary>
+        public static int CreateiLBCCodec(out IntPtr handle, int mode)
+        {
+            return Create(out handle, () => mode == 20 ? PlainCodec(160, 38) : PlainCodec(240, 50));
+        }
+
+        private static SpeechCodec PlainCodec(int samples, int bytes)
+        {
+            var coder = new PlainCoder(samples, bytes);
+            return new SpeechCodec { Encode = coder.Encode, Decode = coder.Decode };
+        }
+
+        /// <summary>Frees a speech codec.</summary>
+        public static void ReleaseSpeechCodec(IntPtr handle)
+        {
+            Free(handle);
+        }
+
+        /// <summary>Frees an iLBC codec.</summary>
+        public static void ReleaseiLBCCodec(IntPtr handle)
+        {
+            Free(handle);
+        }
+
+        /// <summary>Encodes PCM; the output stays valid until the next call on the codec.</summary>
+        public static StatusCode SpeechCodecEncode(IntPtr handle, byte[] data, int length, out IntPtr outData, out int outLength)
+        {
+            return Run(handle, Target<SpeechCodec>(handle)?.Encode, data, length, out outData, out outLength);
+        }
+
+        /// <summary>Decodes a payload; the output stays valid until the next call on the codec.</summary>
+        public static StatusCode SpeechCodecDecode(IntPtr handle, byte[] data, int length, out IntPtr outData, out int outLength)
+        {
+            return Run(handle, Target<SpeechCodec>(handle)?.Decode, data, length, out outData, out outLength);
+        }
+
+        private static StatusCode Run(IntPtr handle, Func<byte[], byte[]> work, byte[] data, int length, out IntPtr outData, out int outLength)
+        {
+            outData = IntPtr.Zero;
+            outLength = 0;
+            if (work == null)
+            {
+                return StatusCode.FAILED;
+            }
+            byte[] input = data;
+            if (length != data.Length)
+            {
+                input = new byte[length];
+                Array.Copy(data, input, length);
+            }
+            byte[] result = work(input);
+            if (result == null || result.Length == 0)
+            {
+                return StatusCode.FAILED;
+            }
+            outData = Target<SpeechCodec>(handle).Copy(result);
+            outLength = result.Length;
+            return StatusCode.OK;
+        }
+
+        /// <summary>Encodes one iLBC frame of samples; the byte count.</summary>
+        public static int ILBCEncode(IntPtr handle, short[] frame, out nint outData)
+        {
+            StatusCode status = SpeechCodecEncode(handle, Converters.ToByteArray(frame), frame.Length * 2, out IntPtr data, out int length);
+            outData = data;
+            return status == StatusCode.OK ? length : 0;
+        }
+
+        /// <summary>Decodes one iLBC frame; the sample count.</summary>
+        public static int ILBCDecode(IntPtr handle, byte[] data, int length, out nint outData)
+        {
+            StatusCode status = SpeechCodecDecode(handle, data, length, out IntPtr pcm, out int bytes);
+            outData = pcm;
+            return status == StatusCode.OK ? bytes / 2 : 0;
+        }
+
+        /// <summary>An AAC decoder (FFmpeg), set up by AACAudioDecoderInit.</summary>
+        private class AacDecoder : IDisposable
+        {
+            public AvAudioCoder Coder;
+            public readonly SpeechCodec Buffer = new SpeechCodec();
+
+            public void Dispose()
+            {
+                Coder?.Dispose();
+                Buffer.Dispose();
+            }
+        }
+
+        /// <summary>Creates an AAC decoder.</summary>
+        public static IntPtr CreateAACAudioDecoder()
+        {
+            return Handle(new AacDecoder());
+        }
+
+        /// <summary>Frees an AAC decoder.</summary>
+        public static void ReleaseAACAudioDecoder(IntPtr handle)
+        {
+            Free(handle);
+        }
+
+        /// <summary>Opens the AAC decoder with the two AudioSpecificConfig bytes.</summary>
+        public static StatusCode AACAudioDecoderInit(IntPtr handle, int channels, int bitsPerSample, int sampleRate, byte[] conf)
+        {
+            AacDecoder decoder = Target<AacDecoder>(handle);
+            decoder.Coder?.Dispose();
+            decoder.Coder = new AvAudioCoder("aac", false, sampleRate, channels, 0, 0, conf);
+            return decoder.Coder.Open() ? StatusCode.OK : StatusCode.CODEC_INITIALIZE_FAILED;
+        }
+
+        /// <summary>Decodes one AAC access unit to interleaved 16-bit PCM.</summary>
+        public static StatusCode AACAudioDecode(IntPtr handle, byte[] data, int length, out nint outData, out int outLength)
+        {
+            AacDecoder decoder = Target<AacDecoder>(handle);
+            byte[] pcm = decoder.Coder == null ? new byte[0] : decoder.Coder.Decode(data, length);
+            outData = decoder.Buffer.Copy(pcm);
+            outLength = pcm.Length;
+            return pcm.Length > 0 ? StatusCode.OK : StatusCode.FAILED;
+        }
+
+        /// <summary>Creates an MPEG-4 part 2 decoder (FFmpeg).</summary>
+        public static IntPtr CreateMPEG4Decoder()
+        {
+            return Handle(new AvVideoCoder("mpeg4", false));
+        }
+
+        /// <summary>Frees an MPEG-4 decoder.</summary>
+        public static void ReleaseMPEG4Decoder(IntPtr handle)
+        {
+            Free(handle);
+        }
+
+        /// <summary>Opens the MPEG-4 decoder (the stream's first bytes carry its headers).</summary>
+        public static StatusCode MPEG4DecoderInit(IntPtr handle, byte[] data, out VideoStreamInfo info, VideoCodecInfo codecInfo)
+        {
+            info = new VideoStreamInfo();
+            return Target<AvVideoCoder>(handle).Open() ? StatusCode.OK : StatusCode.CODEC_INITIALIZE_FAILED;
+        }
+
+        /// <summary>Decodes MPEG-4 to a BGR24 picture.</summary>
+        public static StatusCode MPEG4Decode(IntPtr handle, byte[] data, int length, out VideoPacket output)
+        {
+            AvVideoCoder coder = Target<AvVideoCoder>(handle);
+            byte[] picture = coder.Decode(data, length);
+            output = default;
+            if (picture == null)
+            {
+                return StatusCode.FAILED;
+            }
+            output.DataPtr = coder.Output(picture);
+            output.DataSize = picture.Length;
+            output.Width = coder.Width;
+            output.Height = coder.Height;
+            output.FrameRate = 25;
+            return StatusCode.OK;
+        }
+
+        /// <summary>A voice detector: Speex DSP's preprocessor with voice detection on.</summary>
+        private class VadState : IDisposable
+        {
+            public IntPtr State;
+
+            public void Dispose()
+            {
+                if (State != IntPtr.Zero)
+                {
+                    speex_preprocess_state_destroy(State);
+                    State = IntPtr.Zero;
+                }
+            }
+        }
+
+        /// <summary>Creates a voice detector of 80-sample (10 ms) 8 kHz frames.</summary>
+        public static int CreateVADDetector(out IntPtr handle)
+        {
+            try
+            {
+                IntPtr state = speex_preprocess_state_init(80, 8000);
+                int on = 1;
+                speex_preprocess_ctl(state, 4, ref on);
+                handle = Handle(new VadState { State = state });
+                return 0;
+            }
+            catch (DllNotFoundException)
+            {
+                handle = IntPtr.Zero;
+                return 1;
+            }
+        }
+
+        /// <summary>Frees a voice detector.</summary>
+        public static void ReleaseVADDetector(IntPtr handle)
+        {
+            Free(handle);
+        }
+
+        /// <summary>Whether a 160-byte frame holds voice.</summary>
+        public static int DetectVoice(IntPtr handle, byte[] pcm, out VADStatus status)
+        {
+            status = VADStatus.VoiceEnded;
+            VadState vad = Target<VadState>(handle);
+            if (vad == null || pcm.Length != 160)
+            {
+                return 1;
+            }
+            status = speex_preprocess_run(vad.State, Converters.ToShortArray(pcm)) != 0 ? VADStatus.VoiceStarted : VADStatus.VoiceEnded;
+            return 0;
+        }
+    }
+}
