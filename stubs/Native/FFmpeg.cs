@@ -215,15 +215,18 @@ namespace Ozeki.Media
     {
         private readonly List<byte> _pending = new List<byte>();
         private readonly int _channels;
+        private readonly int _frameSamples;
         private long _pts;
 
         /// <summary>
-        /// Creates the coder; bitsPerCodedSample is for the decoders that need it (G.726, G.722).
+        /// Creates the coder; bitsPerCodedSample is for the decoders that need it (G.726, G.722);
+        /// frameSamples, when given, is the frame an encoder that takes small frames is fed.
         /// </summary>
-        public AvAudioCoder(string name, bool encoder, int sampleRate, int channels, int bitRate, int bitsPerCodedSample = 0, byte[] extradata = null)
+        public AvAudioCoder(string name, bool encoder, int sampleRate, int channels, int bitRate, int bitsPerCodedSample = 0, byte[] extradata = null, int frameSamples = 0)
             : base(name, encoder)
         {
             _channels = channels;
+            _frameSamples = frameSamples;
             Marshal.WriteInt32(_ctx, Av.CtxSampleRate, sampleRate);
             Marshal.WriteInt32(_ctx, Av.CtxSampleFmt, Av.SampleS16);
             Marshal.WriteInt32(_ctx, Av.CtxTimeBase, 1);
@@ -243,7 +246,7 @@ namespace Ozeki.Media
             {
                 _pending.Add(pcm[i]);
             }
-            int frameSize = Marshal.ReadInt32(_ctx, Av.CtxFrameSize);
+            int frameSize = _frameSamples > 0 ? _frameSamples : Marshal.ReadInt32(_ctx, Av.CtxFrameSize);
             int frameBytes = (frameSize > 0 ? frameSize : _pending.Count / 2 / _channels) * 2 * _channels;
             var output = new List<byte>();
             while (frameBytes > 0 && _pending.Count >= frameBytes)

@@ -86,9 +86,9 @@ namespace Ozeki.Media
             }
         }
 
-        private static SpeechCodec FFmpegCodec(string encoder, string decoder, int sampleRate, int bitRate, int bitsPerCodedSample, Func<List<byte>, int> frameLength = null)
+        private static SpeechCodec FFmpegCodec(string encoder, string decoder, int sampleRate, int bitRate, int bitsPerCodedSample, Func<List<byte>, int> frameLength = null, int frameSamples = 0)
         {
-            var enc = new AvAudioCoder(encoder, true, sampleRate, 1, bitRate, bitsPerCodedSample);
+            var enc = new AvAudioCoder(encoder, true, sampleRate, 1, bitRate, bitsPerCodedSample, null, frameSamples);
             var dec = new AvAudioCoder(decoder, false, sampleRate, 1, bitRate, bitsPerCodedSample);
             if (!enc.Open() || !dec.Open())
             {
@@ -135,10 +135,10 @@ namespace Ozeki.Media
             return Create(out handle, () => FFmpegCodec("g723_1", "g723_1", 8000, 6300, 0, pending => sizes[pending[0] & 3]));
         }
 
-        /// <summary>Creates a G.726 codec of 16, 24, 32 or 40 kbit/s.</summary>
+        /// <summary>Creates a G.726 codec of 16, 24, 32 or 40 kbit/s, coding 10 ms at a time.</summary>
         public static int CreateG726(out IntPtr handle, int bitrate)
         {
-            return Create(out handle, () => FFmpegCodec("g726", "g726", 8000, bitrate, bitrate / 8000));
+            return Create(out handle, () => FFmpegCodec("g726", "g726", 8000, bitrate, bitrate / 8000, null, 80));
         }
 
         /// <summary>Creates the G.728 plain stand-in (160 PCM bytes to 20 bytes).</summary>

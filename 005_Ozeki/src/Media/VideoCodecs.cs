@@ -181,7 +181,7 @@ namespace Ozeki.Media
         {
             var parameters = OzNativeCodecParameters.CreateEmptyParams();
             string profile = Profile >= 100 ? "high" : Profile >= 77 ? "main" : "baseline";
-            parameters.priv_data = "preset=ultrafast;profile=" + profile + ";level=" + (Level / 10) + "." + (Level % 10);
+            parameters.priv_data = "preset=ultrafast;profile=" + profile + ";level=" + Level;
             return parameters;
         }
     }
