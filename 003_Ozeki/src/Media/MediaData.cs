@@ -105,7 +105,7 @@ namespace Ozeki.Media
         /// <summary>H.264 (dynamic).</summary>
         H264 = 99,
         /// <summary>Opus (dynamic).</summary>
-        OPUS = 100,
+        OPUS = 120,
         /// <summary>RFC 4733 telephone events (dynamic).</summary>
         TELEPHONE_EVENT = 101,
         /// <summary>Telephone events (other spelling).</summary>

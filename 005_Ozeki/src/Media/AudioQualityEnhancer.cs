@@ -12,7 +12,7 @@ namespace Ozeki.Media {
         private bool _aGC;
         private int _aGCMaxgain;
         private int _aGCSpeed;
-        private object _sync;
+        private object _sync = new object();
         private int _disposed;
 
         private NoiseReductionLevel _noiseReductionLevel;

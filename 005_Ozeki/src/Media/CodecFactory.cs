@@ -255,7 +255,8 @@ namespace Ozeki.Media
                 int sampleRate = 8000;
                 int channelCount = 1;
                 // Types with no case here keep the 8000 Hz mono default. These include G.711, GSM,
-                // G.722, G.728, G.729, G.723 and narrowband Speex.
+                // G.722, G.726 (its 16-40 are kbit/s, the audio is 8 kHz), G.728, G.729, G.723 and
+                // narrowband Speex.
                 switch (format.AudioCodecType)
                 {
                     case AudioType.MPEG4_AAC:
@@ -266,18 +267,6 @@ namespace Ozeki.Media
                         break;
                     case AudioType.L16:
                         sampleRate = format.SampleRate;
-                        break;
-                    case AudioType.G726_16:
-                        sampleRate = 16000;
-                        break;
-                    case AudioType.G726_24:
-                        sampleRate = 24000;
-                        break;
-                    case AudioType.G726_32:
-                        sampleRate = 32000;
-                        break;
-                    case AudioType.G726_40:
-                        sampleRate = 40000;
                         break;
                     case AudioType.SUPERWIDEBAND_SPEEX:
                         sampleRate = 32000;
