@@ -58,6 +58,32 @@ namespace Ozeki.Tests.Camera
         }
 
         [Fact]
+        public void CodecFactory_DecodesAnAacToneMadeByFfmpeg()
+        {
+            var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -f lavfi -i sine=frequency=440:duration=1:sample_rate=16000 -c:a aac -b:a 48k -f adts -")
+            {
+                RedirectStandardOutput = true,
+            });
+            var adts = new MemoryStream();
+            ffmpeg.StandardOutput.BaseStream.CopyTo(adts);
+            ffmpeg.WaitForExit();
+            byte[] stream = adts.ToArray();
+
+            // AAC-LC, 16 kHz, mono: AudioSpecificConfig 0x1408.
+            var format = new AudioFormat(16000, 1, 16) { AudioCodecType = AudioType.MPEG4_AAC, mpeg4_aac_conf = "1408" };
+            using IAudioDecoder decoder = new CodecFactory().CreateAudioDecoder(format);
+            var decoded = new List<byte>();
+            for (int at = 0; at + 7 <= stream.Length;)
+            {
+                int length = (stream[at + 3] & 3) << 11 | stream[at + 4] << 3 | stream[at + 5] >> 5;
+                decoded.AddRange(decoder.Decode(stream[(at + 7)..(at + length)]));
+                at += length;
+            }
+            Assert.InRange(decoded.Count / 2.0 / 16000, 0.9, 1.1);
+            Assert.InRange(Samples.Frequency(decoded.ToArray(), 16000), 400, 480);
+        }
+
+        [Fact]
         public void VideoCodecs_EncodeFramesTheDecodersTurnBackIntoPicturesOfTheSameSize()
         {
             var factory = new CodecFactory();
