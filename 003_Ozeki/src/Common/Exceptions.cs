@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace Ozeki.Common
 {
@@ -69,5 +70,29 @@ namespace Ozeki.Common
 
         /// <summary>The error number.</summary>
         public int ErrorCode { get; private set; }
+    }
+
+    /// <summary>
+    /// Runs code that calls native libraries and turns their failures into a result.
+    /// </summary>
+    public static class NativeExceptions
+    {
+        /// <summary>
+        /// Runs the action; false when a native call in it failed (a native exception, or a library or
+        /// function that can't be loaded). Other exceptions reach the caller.
+        /// </summary>
+        public static bool Try(Action action)
+        {
+            try
+            {
+                action();
+                return true;
+            }
+            catch (Exception ex) when (ex is ExternalException || ex is DllNotFoundException || ex is EntryPointNotFoundException
+                || ex is BadImageFormatException || ex is MarshalDirectiveException)
+            {
+                return false;
+            }
+        }
     }
 }

@@ -9,8 +9,10 @@ namespace Ozeki.Tests.Camera
 {
     /// <summary>
     /// The jobs of 005: codecs, video codecs, voice detection, echo filter and enhancer, WebM writer,
-    /// image helper and resources, camera logs.
+    /// image helper and resources, camera logs. The camera test classes share one collection: the
+    /// resource unpacking rewrites the Opus library other tests load.
     /// </summary>
+    [Collection("Camera resources")]
     public class CameraJobTests
     {
         public static IEnumerable<object[]> AudioCodecs => new List<object[]>

@@ -8,6 +8,7 @@ namespace Ozeki.Tests.Camera
     /// The codec factory's and codec manager's choices and the rules of the echo filter, the audio
     /// enhancer and the voice detector.
     /// </summary>
+    [Collection("Camera resources")]
     public class CodecRuleTests
     {
         [Fact]
