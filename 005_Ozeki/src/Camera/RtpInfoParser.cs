@@ -79,8 +79,8 @@ namespace Ozeki.Camera
                 // A parameter such as "seq=5,url=..." carries the next entry's URL after a comma;
                 // only the first comma-separated piece belongs to this entry.
                 string[] extendedUrls = parameters.Split(',');
-                RtpInfoParam rtpInfo = parser.Parse(parameters);
-                rtpInfos.Add(rtpInfo);
+                RtpInfoParam infoParam = parser.Parse(parameters);
+                rtpInfos.Add(infoParam);
 
                 if (extendedUrls.Length > 1)
                 {

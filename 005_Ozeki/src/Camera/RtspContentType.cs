@@ -9,5 +9,9 @@ public enum RtspContentType
 	/// Unknown is 0, so an unset content type reads as Unknown.
 	/// </summary>
 	Unknown = 0,
-	SDP = 1
+	SDP = 1,
+	/// <summary>
+	/// Unknown (other spelling).
+	/// </summary>
+	NONE = Unknown
 }

@@ -20,5 +20,9 @@ public enum RtspMethod
 	PLAY_NOTIFY = 9,
 	PAUSE = 10,
 	RECORD = 11,
-	TEARDOWN = 12
+	TEARDOWN = 12,
+	/// <summary>
+	/// UNKNOWN (other spelling).
+	/// </summary>
+	NONE = UNKNOWN
 }

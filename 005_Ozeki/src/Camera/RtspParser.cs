@@ -110,14 +110,10 @@ namespace Ozeki.Camera
                 return;
             }
 
+            // The blank line separating headers and body is still at the cursor; the body is the
+            // Content-Length characters after it.
+            PCrLf();
             string body = PBody(contentLengthHeader.ContentLength);
-
-            // The blank line separating headers and body may still be at the cursor and is dropped
-            // here.
-            if (body.StartsWith("\r\n"))
-            {
-                body = body.Substring(2, body.Length - 2);
-            }
 
             message.SetBody(body);
         }

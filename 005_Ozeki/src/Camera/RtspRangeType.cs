@@ -9,5 +9,9 @@ public enum RtspRangeType
 	/// Unsupported is 0, so an unset range type counts as unsupported.
 	/// </summary>
 	Unsupported = 0,
-	Npt = 1
+	Npt = 1,
+	/// <summary>
+	/// Unsupported (other spelling).
+	/// </summary>
+	None = Unsupported
 }
