@@ -213,7 +213,8 @@ namespace Ozeki.VoIP
 
         /// <summary>
         /// A request in the dialog (RFC 3261 section 12.2.1.1): Request-URI and Route from the
-        /// remote target and route set, the tags, Call-ID, the next local CSeq, a new Via branch.
+        /// remote target and route set, the tags, Call-ID, the next local CSeq (taken now), a new
+        /// Via branch.
         /// </summary>
         Request CreateRequest(MethodType method, string extensionMethod = null);
 
@@ -472,10 +473,10 @@ namespace Ozeki.VoIP
         public Request CreateRequest(MethodType method, string extensionMethod = null)
         {
             Method m = method == MethodType.Extension ? new Method(extensionMethod) : Method.CreateMethod(method);
-            int cseq;
-            lock (_sync)
+            int cseq = LocalCSeq;
+            if (method != MethodType.Ack && method != MethodType.Cancel)
             {
-                cseq = method == MethodType.Ack || method == MethodType.Cancel ? LocalCSeq : LocalCSeq + 1;
+                TakeLocalCSeq(cseq = LocalCSeq + 1);
             }
             return Create(m, cseq);
         }

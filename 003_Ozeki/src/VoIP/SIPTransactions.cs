@@ -314,6 +314,28 @@ namespace Ozeki.VoIP
             });
         }
 
+        /// <summary>The current retransmission interval in milliseconds.</summary>
+        protected int Interval { get; set; }
+
+        /// <summary>
+        /// Sends the request of a client transaction, starts its retransmission timer (A or E, at
+        /// T1, only on UDP) and its timeout timer (B or F, at 64*T1).
+        /// </summary>
+        protected void SendAndStartTimers(Action onRetransmit, Action onTimeout)
+        {
+            Locked(() =>
+            {
+                Transmit(RequestMessage);
+                if (!IsReliable)
+                {
+                    Interval = Layer.T1;
+                    StartRetransmitTimer(Interval, onRetransmit);
+                }
+                StartTimeoutTimerBeside(64 * Layer.T1, onTimeout);
+                return true;
+            });
+        }
+
         /// <summary>Starts (or restarts) the retransmission timer (A, E, G).</summary>
         protected void StartRetransmitTimer(int dueMs, Action fire)
         {
@@ -394,7 +416,6 @@ namespace Ozeki.VoIP
     /// </summary>
     public class InviteClientTransaction : SIPTransaction
     {
-        private int _interval;
         private Request _ack;
 
         /// <summary>Creates the transaction.</summary>
@@ -404,25 +425,15 @@ namespace Ozeki.VoIP
             LogManager.LogWithCode(layer.Logger, 30508);
         }
 
-        /// <summary>Sends the INVITE and starts timers A and B.</summary>
+        /// <summary>Sends the INVITE and starts timers A and B (B ends it only while no answer came).</summary>
         internal void Start()
         {
-            Locked(() =>
+            SendAndStartTimers(OnTimerA, () =>
             {
-                Transmit(RequestMessage);
-                if (!IsReliable)
+                if (State == TransactionStates.CALLING)
                 {
-                    _interval = Layer.T1;
-                    StartRetransmitTimer(_interval, OnTimerA);
+                    Fail(TransactionErrorInfo.TIMEOUT);
                 }
-                StartTimeoutTimerBeside(64 * Layer.T1, () =>
-                {
-                    if (State == TransactionStates.CALLING)
-                    {
-                        Fail(TransactionErrorInfo.TIMEOUT);
-                    }
-                });
-                return true;
             });
         }
 
@@ -433,8 +444,8 @@ namespace Ozeki.VoIP
                 return;
             }
             Transmit(RequestMessage);
-            _interval *= 2;
-            StartRetransmitTimer(_interval, OnTimerA);
+            Interval *= 2;
+            StartRetransmitTimer(Interval, OnTimerA);
         }
 
         internal override bool Receive(SIPMessage msg)
@@ -489,8 +500,6 @@ namespace Ozeki.VoIP
     /// </summary>
     public class NonInviteClientTransaction : SIPTransaction
     {
-        private int _interval;
-
         /// <summary>Creates the transaction.</summary>
         public NonInviteClientTransaction(SIPTransactionLayer layer, Request request)
             : base(layer, request, TransactionType.ClientTransaction, TransactionStates.TRYING)
@@ -501,24 +510,14 @@ namespace Ozeki.VoIP
         /// <summary>Sends the request and starts timers E and F.</summary>
         internal void Start()
         {
-            Locked(() =>
-            {
-                Transmit(RequestMessage);
-                if (!IsReliable)
-                {
-                    _interval = Layer.T1;
-                    StartRetransmitTimer(_interval, OnTimerE);
-                }
-                StartTimeoutTimerBeside(64 * Layer.T1, () => Fail(TransactionErrorInfo.TIMEOUT));
-                return true;
-            });
+            SendAndStartTimers(OnTimerE, () => Fail(TransactionErrorInfo.TIMEOUT));
         }
 
         private void OnTimerE()
         {
             Transmit(RequestMessage);
-            _interval = State == TransactionStates.PROCEEDING ? Layer.T2 : Math.Min(2 * _interval, Layer.T2);
-            StartRetransmitTimer(_interval, OnTimerE);
+            Interval = State == TransactionStates.PROCEEDING ? Layer.T2 : Math.Min(2 * Interval, Layer.T2);
+            StartRetransmitTimer(Interval, OnTimerE);
         }
 
         internal override bool Receive(SIPMessage msg)
@@ -549,8 +548,6 @@ namespace Ozeki.VoIP
     /// </summary>
     public class InviteServerTransaction : SIPTransaction
     {
-        private int _interval;
-
         /// <summary>Creates the transaction.</summary>
         public InviteServerTransaction(SIPTransactionLayer layer, Request request)
             : base(layer, request, TransactionType.ServerTransaction, TransactionStates.PROCEEDING)
@@ -612,8 +609,8 @@ namespace Ozeki.VoIP
                         SetState(TransactionStates.COMPLETED);
                         if (!IsReliable)
                         {
-                            _interval = Layer.T1;
-                            StartRetransmitTimer(_interval, OnTimerG);
+                            Interval = Layer.T1;
+                            StartRetransmitTimer(Interval, OnTimerG);
                         }
                         StartTimeoutTimerBeside(64 * Layer.T1, () => Fail(TransactionErrorInfo.TIMEOUT));
                     }
@@ -633,8 +630,8 @@ namespace Ozeki.VoIP
         private void OnTimerG()
         {
             Transmit(LastResponse);
-            _interval = Math.Min(2 * _interval, Layer.T2);
-            StartRetransmitTimer(_interval, OnTimerG);
+            Interval = Math.Min(2 * Interval, Layer.T2);
+            StartRetransmitTimer(Interval, OnTimerG);
         }
     }
 
