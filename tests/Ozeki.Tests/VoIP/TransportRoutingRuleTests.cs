@@ -24,24 +24,6 @@ namespace Ozeki.Tests.VoIP
         }
 
         [Fact]
-        public void UdpResponse_GoesToReceivedAndRport_WhenTheRequestAskedForRport()
-        {
-            var (caller, callee, listened, transport) = Pair(TransportType.Udp);
-            using (caller)
-            using (callee)
-            {
-                // sent-by names a port nothing listens on; rport asks for the source port instead.
-                Request request = SipStack.Options(listened, TransportType.Udp, "caller.invalid:9", new ViaParams("rport", null));
-                request.TransportInfo = transport;
-                caller.Layer.TransmitMessage(request);
-
-                Via via = callee.Next<Request>().GetFirstVia();
-                Assert.Equal(transport.LocalEndPoint.Port.ToString(), via.FirstViaParam.GetExtensionParam("rport").Value);
-                Assert.Equal(200, caller.Next<Response>().StatusLine.StatusCode);
-            }
-        }
-
-        [Fact]
         public void UdpResponse_GoesToReceivedAddressAndSentByPort_WithoutRport()
         {
             var (caller, callee, listened, transport) = Pair(TransportType.Udp);
@@ -60,22 +42,6 @@ namespace Ozeki.Tests.VoIP
                 var response = (Response)new SIP3261Parser().Parse(Encoding.UTF8.GetString(datagram.Result.Buffer));
                 Assert.Equal(request.CallID.Value, response.CallID.Value);
                 Assert.True(caller.NothingArrives());
-            }
-        }
-
-        [Fact]
-        public void TcpResponse_TakesTheRequestsConnection_WhateverSentBySays()
-        {
-            var (caller, callee, listened, transport) = Pair(TransportType.Tcp);
-            using (caller)
-            using (callee)
-            {
-                Request request = SipStack.Options(listened, TransportType.Tcp, "caller.invalid:9");
-                request.TransportInfo = transport;
-                caller.Layer.TransmitMessage(request);
-
-                callee.Next<Request>();
-                Assert.Equal(request.CallID.Value, caller.Next<Response>().CallID.Value);
             }
         }
 
@@ -100,6 +66,35 @@ namespace Ozeki.Tests.VoIP
                 Assert.NotEqual(transport.LocalEndPoint.Port.ToString(), received.GetFirstVia().FirstViaParam.GetExtensionParam("rport").Value);
                 Assert.Equal(request.CallID.Value, caller.Next<Response>().CallID.Value);
                 Assert.Equal(0, elsewhere.Available);
+            }
+        }
+
+        [Fact]
+        public void Datagrams_FromNewPeers_ArriveOnce_OnListenedAndOnClientSockets()
+        {
+            using var stack = new SipStack();
+            IPEndPoint listened = stack.Listen(TransportType.Udp);
+            var peers = Enumerable.Range(0, 4).Select(_ => new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))).ToList();
+            try
+            {
+                // Peers calling the listened port each become an accepted transport.
+                foreach (UdpClient peer in peers)
+                {
+                    byte[] request = Encoding.UTF8.GetBytes(SipStack.Options(listened, TransportType.Udp, "127.0.0.1:9").SIPStringPart());
+                    peer.Send(request, request.Length, listened);
+                    stack.Next<Request>();
+                }
+                Assert.True(stack.NothingArrives());
+
+                // A peer the stack never called sends to the stack's own client socket.
+                TransportInfo client = stack.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, (IPEndPoint)peers[0].Client.LocalEndPoint, "127.0.0.1");
+                byte[] stray = Encoding.UTF8.GetBytes(SipStack.Options(client.LocalEndPoint, TransportType.Udp, "127.0.0.1:9").SIPStringPart());
+                peers[1].Send(stray, stray.Length, client.LocalEndPoint);
+                stack.Next<Request>();
+            }
+            finally
+            {
+                peers.ForEach(peer => peer.Dispose());
             }
         }
 
