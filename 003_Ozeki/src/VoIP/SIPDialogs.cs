@@ -720,6 +720,7 @@ namespace Ozeki.VoIP
         public SIPDialogLayer(IDialogContainer dialogContainer = null)
         {
             Dialogs = dialogContainer ?? new DialogContainer();
+            Dialogs.DialogTerminated += (sender, e) => Transactions?.RequestContentBuffer.RemoveRequest(TransactionID.GetTransactionID(e.Dialog.RequestMessage));
             RegisterExtension(new InviteExtensionFactory());
         }
 

@@ -151,7 +151,8 @@ namespace Ozeki.VoIP
     }
 
     /// <summary>
-    /// Keeps the first INVITE of each transaction, also after the transaction is gone.
+    /// Keeps the first INVITE of each transaction, also after the transaction is gone: until the
+    /// transaction ends without a 2xx, or the dialog the INVITE made ends.
     /// </summary>
     public class RequestContentBuffer
     {
@@ -286,6 +287,11 @@ namespace Ozeki.VoIP
                 StopTimer(ref _retransmitTimer);
                 StopTimer(ref _timeoutTimer);
                 Layer.Remove(this);
+                if (IsInvite && (LastResponse == null || LastResponse.StatusLine.StatusCode < 200 || LastResponse.StatusLine.StatusCode >= 300))
+                {
+                    // No dialog came of the INVITE: the buffer forgets it.
+                    Layer.RequestContentBuffer.RemoveRequest(TransactionID);
+                }
                 LogManager.LogWithCode(Layer.Logger, 30503);
                 Later(() => Layer.NotifyTerminated(RequestMessage, termination));
             }

@@ -105,6 +105,8 @@ namespace Ozeki.Tests.VoIP
             // The ACK stopped the 2xx retransmission: no retransmitted 200 is re-ACKed.
             Assert.True(callee.NothingArrives(400) && caller.NothingArrives(0));
 
+            TransactionID inviteID = TransactionID.GetTransactionID(invite);
+            Assert.Same(invite, callee.Transactions.RequestContentBuffer.GetRequest(inviteID));
             Request bye = calleeDialog.CreateRequest(MethodType.Bye);
             callee.Dialogs.TransmitMessage(bye);
             Assert.Equal(DialogTerminationReason.Normal, callee.Terminated.Take().Reason);
@@ -115,6 +117,7 @@ namespace Ozeki.Tests.VoIP
             caller.Answer(byeReceived, ResponseCodes.OK);
             Assert.Equal(200, callee.NextResponse(200).StatusLine.StatusCode);
             Assert.Equal(0, caller.Dialogs.Dialogs.Count + callee.Dialogs.Dialogs.Count);
+            Assert.Null(callee.Transactions.RequestContentBuffer.GetRequest(inviteID));
         }
 
         [Fact]
