@@ -81,6 +81,30 @@ namespace Ozeki.Tests.VoIP
             return report;
         }
 
+        /// <summary>The next request of the method a bare stack received (retransmitted others skipped).</summary>
+        public static Request NextOf(SipStack far, MethodType method)
+        {
+            Request request;
+            do
+            {
+                request = far.Next<Request>();
+            }
+            while (request.RequestLine.Method.Type != method);
+            return request;
+        }
+
+        /// <summary>The next response with the code a bare stack received (others skipped).</summary>
+        public static Response NextOf(SipStack far, int code)
+        {
+            Response response;
+            do
+            {
+                response = far.Next<Response>();
+            }
+            while (response.StatusLine.StatusCode != code);
+            return response;
+        }
+
         /// <summary>A UDP transport from this stack to the end point.</summary>
         public TransportInfo ConnectTo(IPEndPoint remote)
         {

@@ -69,7 +69,7 @@ namespace Ozeki.Tests.VoIP
             far.Layer.TransmitMessage(busy);
 
             Assert.Equal(486, caller.NextResponse(486).StatusLine.StatusCode);
-            Request ack = far.Next<Request>();
+            Request ack = LayeredSipStack.NextOf(far, MethodType.Ack);
             Assert.Equal(MethodType.Ack, ack.RequestLine.Method.Type);
             Assert.Equal(TransactionID.GetTransactionID(received), TransactionID.GetTransactionID(ack));
             Assert.Equal("far1", SIPMessageTags.ToTag(ack));

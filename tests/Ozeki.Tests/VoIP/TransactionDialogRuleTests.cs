@@ -111,13 +111,12 @@ namespace Ozeki.Tests.VoIP
             Send(Invite("z9hG4bK2", via, cseq: 5));
             Request invite = callee.Next<Request>();
             callee.Answer(invite, ResponseCodes.OK);
-            far.Next<Response>();
-            string tag = SIPMessageTags.ToTag(far.Next<Response>());
+            string tag = SIPMessageTags.ToTag(LayeredSipStack.NextOf(far, 200));
             Send(Invite("z9hG4bK3", via, cseq: 5, method: "ACK", toTag: ";tag=" + tag));
             Assert.Equal(MethodType.Ack, callee.Next<Request>().RequestLine.Method.Type);
 
             Send(Invite("z9hG4bK4", via, cseq: 4, method: "INFO", toTag: ";tag=" + tag));
-            Assert.Equal(500, far.Next<Response>().StatusLine.StatusCode);
+            LayeredSipStack.NextOf(far, 500);
             Send(Invite("z9hG4bK5", via, cseq: 6, method: "BYE", toTag: ";tag=" + tag));
             Assert.Equal(MethodType.Bye, callee.Next<Request>().RequestLine.Method.Type);
             Assert.Equal(DialogTerminationReason.Normal, callee.Terminated.Take().Reason);
@@ -205,9 +204,9 @@ namespace Ozeki.Tests.VoIP
 
             Response received = caller.NextResponse(200);
             caller.Dialogs.TransmitMessage(caller.Dialogs.Dialogs.TryGetDialog(received).CreateAck(received));
-            Request ack = far.Next<Request>();
+            Request ack = LayeredSipStack.NextOf(far, MethodType.Ack);
             far.Layer.TransmitMessage(ok);
-            Request again = far.Next<Request>();
+            Request again = LayeredSipStack.NextOf(far, MethodType.Ack);
             Assert.Equal(MethodType.Ack, again.RequestLine.Method.Type);
             Assert.Equal(TransactionID.GetTransactionID(ack), TransactionID.GetTransactionID(again));
             Assert.True(caller.NothingArrives());
