@@ -22,6 +22,22 @@ namespace Ozeki.Tests.VoIP
                 "\nContact: <sip:alice@host.invalid:5070>\nContent-Length: 0\n");
         }
 
+        /// <summary>
+        /// A bare transport layer playing the far side: sends the requests Invite() makes to the
+        /// stack (branch, CSeq, method, To tag).
+        /// </summary>
+        private static Func<string, int, string, string, Request> SenderTo(SipStack far, LayeredSipStack callee)
+        {
+            TransportInfo transport = far.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, callee.EndPoint, "127.0.0.1");
+            return (branch, cseq, method, toTag) =>
+            {
+                Request request = Invite(branch, "127.0.0.1:" + transport.LocalEndPoint.Port, cseq, method, toTag, callee.EndPoint.Port);
+                request.TransportInfo = transport;
+                far.Layer.TransmitMessage(request);
+                return request;
+            };
+        }
+
         [Fact]
         public void TransactionIDs_MatchOnBranchSentByAndMethod_AckJoinsTheInvite_OldBranchesUseCallIdTagsAndCSeq()
         {
@@ -94,30 +110,21 @@ namespace Ozeki.Tests.VoIP
         {
             using var far = new SipStack();
             using var callee = new LayeredSipStack();
-            TransportInfo transport = far.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, callee.EndPoint, "127.0.0.1");
-            string via = "127.0.0.1:" + transport.LocalEndPoint.Port;
-            Request Send(Request request)
-            {
-                request = Invite(request.GetFirstVia().FirstViaParam.GetParam(ViaParamsType.Branch).Value, via, request.CSeq.Value, request.CSeq.Method.Token, SIPMessageTags.ToTag(request) == null ? "" : ";tag=" + SIPMessageTags.ToTag(request), callee.EndPoint.Port);
-                request.TransportInfo = transport;
-                far.Layer.TransmitMessage(request);
-                return request;
-            }
-
-            Send(Invite("z9hG4bK1", via, method: "BYE", toTag: ";tag=nope"));
+            var send = SenderTo(far, callee);
+            send("z9hG4bK1", 1, "BYE", ";tag=nope");
             Assert.Equal(481, far.Next<Response>().StatusLine.StatusCode);
             Assert.True(callee.NothingArrives(100));
 
-            Send(Invite("z9hG4bK2", via, cseq: 5));
+            send("z9hG4bK2", 5, "INVITE", "");
             Request invite = callee.Next<Request>();
             callee.Answer(invite, ResponseCodes.OK);
             string tag = SIPMessageTags.ToTag(LayeredSipStack.NextOf(far, 200));
-            Send(Invite("z9hG4bK3", via, cseq: 5, method: "ACK", toTag: ";tag=" + tag));
+            send("z9hG4bK3", 5, "ACK", ";tag=" + tag);
             Assert.Equal(MethodType.Ack, callee.Next<Request>().RequestLine.Method.Type);
 
-            Send(Invite("z9hG4bK4", via, cseq: 4, method: "INFO", toTag: ";tag=" + tag));
+            send("z9hG4bK4", 4, "INFO", ";tag=" + tag);
             LayeredSipStack.NextOf(far, 500);
-            Send(Invite("z9hG4bK5", via, cseq: 6, method: "BYE", toTag: ";tag=" + tag));
+            send("z9hG4bK5", 6, "BYE", ";tag=" + tag);
             Assert.Equal(MethodType.Bye, callee.Next<Request>().RequestLine.Method.Type);
             Assert.Equal(DialogTerminationReason.Normal, callee.Terminated.Take().Reason);
             Assert.True(callee.NothingArrives(100));
@@ -128,10 +135,7 @@ namespace Ozeki.Tests.VoIP
         {
             using var far = new SipStack();
             using var callee = new LayeredSipStack(t1: 10);
-            TransportInfo transport = far.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, callee.EndPoint, "127.0.0.1");
-            Request invite = Invite("z9hG4bK1", "127.0.0.1:" + transport.LocalEndPoint.Port, port: callee.EndPoint.Port);
-            invite.TransportInfo = transport;
-            far.Layer.TransmitMessage(invite);
+            SenderTo(far, callee)("z9hG4bK1", 1, "INVITE", "");
             callee.Answer(callee.Next<Request>(), ResponseCodes.OK);
 
             Assert.True(callee.Terminated.TryTake(out DialogTerminatedArgs ended, 5000));
@@ -149,10 +153,7 @@ namespace Ozeki.Tests.VoIP
         {
             using var far = new SipStack();
             using var callee = new LayeredSipStack(t1: 10);
-            TransportInfo transport = far.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, callee.EndPoint, "127.0.0.1");
-            Request invite = Invite("z9hG4bK1", "127.0.0.1:" + transport.LocalEndPoint.Port, port: callee.EndPoint.Port);
-            invite.TransportInfo = transport;
-            far.Layer.TransmitMessage(invite);
+            SenderTo(far, callee)("z9hG4bK1", 1, "INVITE", "");
             callee.Answer(callee.Next<Request>(), ResponseCodes.BusyHere);
 
             Assert.Equal("error TIMEOUT INVITE", callee.NextReport());
@@ -217,10 +218,7 @@ namespace Ozeki.Tests.VoIP
         {
             using var far = new SipStack();
             using var callee = new LayeredSipStack();
-            TransportInfo transport = far.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, callee.EndPoint, "127.0.0.1");
-            Request cancel = Invite("z9hG4bK1", "127.0.0.1:" + transport.LocalEndPoint.Port, method: "CANCEL", port: callee.EndPoint.Port);
-            cancel.TransportInfo = transport;
-            far.Layer.TransmitMessage(cancel);
+            SenderTo(far, callee)("z9hG4bK1", 1, "CANCEL", "");
             Assert.Equal(481, far.Next<Response>().StatusLine.StatusCode);
             Assert.True(callee.NothingArrives(100));
         }
