@@ -229,4 +229,11 @@ namespace Ozeki
     public partial class OzValidator_NotEmpty
     {
     }
+
+    /// <summary>
+    /// Validator that refuses a value that is no port number (used as a type in <see cref="OzA_Validator"/>).
+    /// </summary>
+    public partial class OzValidator_Port
+    {
+    }
 }

@@ -432,6 +432,16 @@ namespace Ozeki
     {
     }
 
+    /// <summary>A password box without a second (confirming) box (form control type).</summary>
+    public partial class OzGPC_PasswordBoxSimple : OzGPC
+    {
+    }
+
+    /// <summary>A port number editor (form control type).</summary>
+    public partial class OzGPC_PortEditor : OzGPC
+    {
+    }
+
     /// <summary>A multi-line text box (form control type).</summary>
     public partial class OzGPC_TextArea : OzGPC
     {

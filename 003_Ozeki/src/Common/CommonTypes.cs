@@ -113,3 +113,34 @@ namespace Ozeki
         }
     }
 }
+
+namespace Ozeki.Common
+{
+    /// <summary>
+    /// Number helpers.
+    /// </summary>
+    public static class MathHelper
+    {
+        /// <summary>
+        /// The value kept between min and max.
+        /// </summary>
+        public static int Clamp(int value, int min, int max)
+        {
+            return Math.Min(Math.Max(value, min), max);
+        }
+    }
+
+    /// <summary>
+    /// Makes IDs that are unique within the program.
+    /// </summary>
+    public static class UniqueIdGenerator
+    {
+        /// <summary>
+        /// A new unique ID (32 hex digits).
+        /// </summary>
+        public static string GenerateId()
+        {
+            return Guid.NewGuid().ToString("N");
+        }
+    }
+}

@@ -30,8 +30,18 @@ namespace Ozeki.Common
     /// </summary>
     public enum ErrorCode
     {
+        /// <summary>A general error (a value out of its range).</summary>
+        General = 1,
+        /// <summary>The SIP provider (domain) of an account is invalid.</summary>
+        SipProvider = 2,
+        /// <summary>The outbound proxy of an account is invalid.</summary>
+        SipOutboundProxy = 3,
         /// <summary>The Opus decoder could not be set up.</summary>
         OPUS_DecoderInitializeFailed = 20100,
+        /// <summary>A SIP line was created (log 70037).</summary>
+        UasCreated = 70037,
+        /// <summary>A SIP line was disposed (log 70038).</summary>
+        UacClosed = 70038,
     }
 
     /// <summary>

@@ -8,5 +8,8 @@ namespace Ozeki.VoIP
     public interface IDialogLayer : ISIPProtocolLayer, IDialogMessageHelper
     {
         void RegisterExtension(AbstractExtensionFactory abstractExtensionFactory);
+
+        /// <summary>Sends a request or answer of the user agent down the stack.</summary>
+        void TransmitMessage(SIPMessage msg);
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Ozeki.VoIP;
-using OzNetSIP;
 
 namespace Ozeki.VoIP
 {

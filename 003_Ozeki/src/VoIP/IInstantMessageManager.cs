@@ -6,7 +6,7 @@ namespace Ozeki.VoIP
     /// Instant message manager for sending and receiving instant messages  
     /// and the responses for the outgoing messages.
     /// </summary>
-    public interface IInstantMessageManager
+    public interface IInstantMessageManager : IInstantMessageReceiver
     {
         /// <summary> Occurs when a response of an outgoing instant message is received. </summary>
         event EventHandler<SIPInstantMessageResult>? ResponseReceived;

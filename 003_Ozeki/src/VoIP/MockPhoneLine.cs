@@ -1,7 +1,6 @@
 using Ozeki.Media;
 using Ozeki.Common;
 using System.Net;
-using Ozeki.VoIP.Events;
 using System.Collections.Generic;
 
 namespace Ozeki.VoIP

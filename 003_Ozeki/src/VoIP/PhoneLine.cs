@@ -1,4 +1,3 @@
-using Ozeki.VoIP.Events;
 using Ozeki.Media;
 using Ozeki.Common;
 using System;

@@ -1,5 +1,4 @@
 using Ozeki.Common;
-using Ozeki.VoIP.Events;
 using Ozeki.Network;
 using System.Net;
 
