@@ -18,7 +18,7 @@ namespace Ozeki.VoIP
         /// <summary>The transport towards the registrar (the listened one of a direct-IP line); null while there is none.</summary>
         TransportInfo TransportInfo { get; }
 
-        /// <summary>The transport to use (made again when it was removed); null if it cannot be made.</summary>
+        /// <summary>The transport to use (made again when it was removed, not after Close); null if there is none.</summary>
         TransportInfo GetTransport();
 
         /// <summary>A transport from the client's local end point to the remote one.</summary>
@@ -57,7 +57,7 @@ namespace Ozeki.VoIP
         /// <summary>Unregisters; false when the client is not registered.</summary>
         bool SendUnregisterRequest();
 
-        /// <summary>Stops re-registering (and unregisters a registered client).</summary>
+        /// <summary>Stops re-registering.</summary>
         void Close();
     }
 
@@ -276,6 +276,7 @@ namespace Ozeki.VoIP
         private readonly PhoneLineConfiguration _config;
         private readonly bool _listens;
         private TransportInfo _transport;
+        private bool _closed;
 
         /// <summary>Creates the manager and its transport.</summary>
         public TransportManager(SIPUAManagerBaseArgs args, SIPClientNetworkInfo networkInfo, PhoneLineConfiguration config)
@@ -301,7 +302,7 @@ namespace Ozeki.VoIP
         {
             lock (Sync)
             {
-                if (_transport != null)
+                if (_transport != null || _closed)
                 {
                     return _transport;
                 }
@@ -425,9 +426,10 @@ namespace Ozeki.VoIP
             }
         }
 
-        /// <summary>Drops the transport.</summary>
+        /// <summary>Drops the transport for good.</summary>
         public void Close()
         {
+            _closed = true;
             Remove();
         }
 
@@ -549,15 +551,11 @@ namespace Ozeki.VoIP
             return true;
         }
 
-        /// <summary>Stops re-registering; a registered client unregisters.</summary>
+        /// <summary>Stops re-registering (the client closed its transport before).</summary>
         public void Close()
         {
             _closed = true;
             _reRegisterTimer.Change(Timeout.Infinite, Timeout.Infinite);
-            if (RegInfo.IsRegistered)
-            {
-                SendUnregisterRequest();
-            }
         }
 
         private void ReRegister()
