@@ -396,7 +396,14 @@ namespace Ozeki.VoIP
         {
             TransportInfo transport = _transport;
             ITransport socket = transport == null ? null : _selector.GetTransport(transport);
-            socket?.Send(new StringPacket("\r\n\r\n"), transport.RemoteEndPoint);
+            try
+            {
+                socket?.Send(new StringPacket("\r\n\r\n"), transport.RemoteEndPoint);
+            }
+            catch (Exception e) when (e is System.Net.Sockets.SocketException || e is ObjectDisposedException)
+            {
+                LogManager.LogWithCode(Logger, 70039);
+            }
         }
 
         /// <summary>Drops the transport; the next request makes it again.</summary>

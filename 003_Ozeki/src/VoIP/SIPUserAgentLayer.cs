@@ -236,7 +236,7 @@ namespace Ozeki.VoIP
             {
                 (ItsLowerLayer as IDialogLayer)?.TransmitMessage(request);
             }
-            catch (VoIPException)
+            catch (Exception e) when (e is VoIPException || e is System.Net.Sockets.SocketException || e is ObjectDisposedException)
             {
                 if (id != null && _pending.TryRemove(id, out var entry))
                 {

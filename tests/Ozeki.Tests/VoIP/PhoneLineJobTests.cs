@@ -224,6 +224,7 @@ namespace Ozeki.Tests.VoIP
                     Receive(server);
                 }
                 Assert.False(CRLFWithin(server, 1000));
+                line.Dispose();
             }
             finally
             {

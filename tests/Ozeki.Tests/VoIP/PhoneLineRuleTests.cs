@@ -76,6 +76,7 @@ namespace Ozeki.Tests.VoIP
                 Assert.Equal(40, ExpiresOf(renewal));
                 Assert.False(states.TryTake(out _, 300));
                 Assert.Equal(RegState.RegistrationSucceeded, line.RegState);
+                line.Dispose();
             }
             finally
             {
