@@ -1,4 +1,4 @@
-// Stands in for the host program: the string helper the network library (003) calls.
+// Stands in for the host program: the string helpers the network library (003) calls.
 
 using System.Net;
 
@@ -15,6 +15,20 @@ namespace Ozeki
         public static string UrlDecode(string text)
         {
             return WebUtility.UrlDecode(text);
+        }
+
+        /// <summary>
+        /// A random text of 16 lower-case letters and digits.
+        /// </summary>
+        public static string RandomString()
+        {
+            const string letters = "abcdefghijklmnopqrstuvwxyz0123456789";
+            char[] text = new char[16];
+            for (int i = 0; i < text.Length; i++)
+            {
+                text[i] = letters[System.Security.Cryptography.RandomNumberGenerator.GetInt32(letters.Length)];
+            }
+            return new string(text);
         }
     }
 }

@@ -70,4 +70,29 @@ namespace Ozeki.Common
         /// <summary>The error number.</summary>
         public int ErrorCode { get; private set; }
     }
+
+    /// <summary>
+    /// Runs calls into native libraries: the errors such a call raises (a library or entry point
+    /// that is missing or of the wrong kind, a native fault) are caught and reported as false.
+    /// </summary>
+    public static class NativeExceptions
+    {
+        /// <summary>
+        /// Runs the action; false when it failed in native code. Other exceptions pass on.
+        /// </summary>
+        public static bool Try(Action action)
+        {
+            try
+            {
+                action();
+                return true;
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException
+                || ex is BadImageFormatException || ex is System.Runtime.InteropServices.ExternalException
+                || ex is System.Runtime.InteropServices.MarshalDirectiveException)
+            {
+                return false;
+            }
+        }
+    }
 }

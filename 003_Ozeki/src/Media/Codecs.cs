@@ -94,7 +94,10 @@ namespace Ozeki.Media
         public int PayloadType { get; private set; }
 
         /// <summary>The payload number as a payload type.</summary>
-        public CodecPayloadType CodecType => (CodecPayloadType)PayloadType;
+        public Ozeki.Media.CodecPayloadType CodecType => (Ozeki.Media.CodecPayloadType)PayloadType;
+
+        /// <summary>The RTP payload number (another name of <see cref="PayloadType"/>).</summary>
+        public int CodecPayloadType => PayloadType;
 
         /// <summary>The SDP encoding name.</summary>
         public string EncodingName { get; private set; }
@@ -119,6 +122,24 @@ namespace Ozeki.Media
 
         /// <summary>Any extra data given with the description.</summary>
         public object Tag { get; private set; }
+
+        /// <summary>
+        /// True for a description of the same payload number, encoding name (in any case), clock
+        /// rate and channels.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is CodecDescription other && other.PayloadType == PayloadType && other.ClockRate == ClockRate
+                && other.Channels == Channels && string.Equals(other.EncodingName, EncodingName, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The hash of the payload number and clock rate.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(PayloadType, ClockRate);
+        }
 
         /// <summary>
         /// "payload name/rate/channels".

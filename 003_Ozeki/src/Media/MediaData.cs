@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Ozeki
 {
@@ -381,6 +382,24 @@ namespace Ozeki.Media
 
         /// <summary>The time stamp.</summary>
         public long Timestamp { get; set; }
+
+        private List<Ozeki.VoIP.RTPPacket> _rtpPackets = new List<Ozeki.VoIP.RTPPacket>();
+
+        /// <summary>
+        /// The RTP packets the data came in (empty when it did not come over RTP).
+        /// </summary>
+        public List<Ozeki.VoIP.RTPPacket> GetRtpPackets()
+        {
+            return _rtpPackets;
+        }
+
+        /// <summary>
+        /// Sets the RTP packets the data came in.
+        /// </summary>
+        public void SetRtpPackets(List<Ozeki.VoIP.RTPPacket> rtpPackets)
+        {
+            _rtpPackets = rtpPackets ?? new List<Ozeki.VoIP.RTPPacket>();
+        }
     }
 
     /// <summary>

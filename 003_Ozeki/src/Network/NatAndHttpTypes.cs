@@ -23,6 +23,18 @@ namespace Ozeki.Network
     }
 
     /// <summary>
+    /// The NAT manager: what NAT detection found out about the network.
+    /// </summary>
+    public partial class NatManager
+    {
+        /// <summary>
+        /// True when a port-restricted cone NAT was detected: a media channel then opens the
+        /// binding by sending to its peer first.
+        /// </summary>
+        public static bool PortRestrictedConeNAT { get; set; }
+    }
+
+    /// <summary>
     /// The NAT settings.
     /// </summary>
     public interface INatConfiguration

@@ -237,6 +237,8 @@ namespace Ozeki.VoIP
             if (_rtcpTransport != null)
                 _rtcpTransport.Connect(remoteEp.Address.ToString(), port);
 
+            // A later connect (re-INVITE) must not add the handler a second time.
+            _rtcpManager.ReportReadyToSend -= RtcpManager_ReportReadyToSend;
             _rtcpManager.ReportReadyToSend += RtcpManager_ReportReadyToSend;
 
              _rtcpManager.Start();

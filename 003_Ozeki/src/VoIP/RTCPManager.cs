@@ -411,7 +411,9 @@ namespace Ozeki.VoIP
                 initial: true);
 
             // The first interval is halved as an initial interval; the handler is attached before
-            // starting so that the first tick is not missed.
+            // starting so that the first tick is not missed. The start counts as activity, so
+            // reports go on while the peer has sent nothing yet.
+            _lastPacketArrivalTicks = Environment.TickCount64;
             _sendReportTimer.Stop();
             _sendReportTimer.Interval = (double)(initialInterval * 1000);
             _sendReportTimer.Elapsed += SendReportTimer_Elapsed;

@@ -4,7 +4,7 @@ namespace Ozeki.Media
     /// Pass-through codec for RTP telephone events: the payload is not transcoded, so Encode and
     /// Decode return their input unchanged.
     /// </summary>
-    class DTMFEventCodec : ICodec, ICodecFactory
+    public class DTMFEventCodec : ICodec, ICodecFactory
     {
         public DTMFEventCodec()
         {
