@@ -71,30 +71,6 @@ namespace Ozeki.VoIP
     }
 
     /// <summary>
-    /// A media channel with the description of its local end for SDP.
-    /// </summary>
-    public class MediaChannelInfo
-    {
-        /// <summary>
-        /// Creates the info.
-        /// </summary>
-        public MediaChannelInfo(MediaChannel mediaChannel, MediaChannelDescription mediaChannelDescription)
-        {
-            MediaChannel = mediaChannel;
-            MediaChannelDescription = mediaChannelDescription;
-        }
-
-        /// <summary>The channel.</summary>
-        public MediaChannel MediaChannel { get; private set; }
-
-        /// <summary>The description of the local end (media, port, protocol, address).</summary>
-        public MediaChannelDescription MediaChannelDescription { get; private set; }
-
-        /// <summary>The local RTP port.</summary>
-        public int Port => MediaChannel.LocalPort;
-    }
-
-    /// <summary>
     /// Creates media channels together with the description of their local end.
     /// </summary>
     public interface IMediaChannelInfoFactory
