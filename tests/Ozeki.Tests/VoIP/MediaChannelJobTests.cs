@@ -78,11 +78,11 @@ namespace Ozeki.Tests.VoIP
             Assert.Equal(expected, received.ToArray());
 
             // Key 5 pressed and released: the event packets arrive with the key.
-            alice.SendRTPEvent(TelephoneEvent, new AudioData(new AudioFormat(), new byte[] { 5, 0x0A, 0x00, 0xA0 }, 200));
-            alice.SendRTPEvent(TelephoneEvent, new AudioData(new AudioFormat(), new byte[] { 5, 0x8A, 0x03, 0x20 }, 200));
+            alice.SendRTPEvent(TelephoneEvent, new AudioData(new AudioFormat(), new byte[] { (byte)DtmfNamedEvents.Dtmf5, 0x0A, 0x00, 0xA0 }, 200));
+            alice.SendRTPEvent(TelephoneEvent, new AudioData(new AudioFormat(), new byte[] { (byte)DtmfNamedEvents.Dtmf5, 0x8A, 0x03, 0x20 }, 200));
             Assert.True(events.TryTake(out byte[] pressed, 5000));
             Assert.True(events.TryTake(out byte[] released, 5000));
-            Assert.Equal(5, pressed[0]);
+            Assert.Equal(DtmfNamedEvents.Dtmf5, (DtmfNamedEvents)pressed[0]);
             Assert.Equal(0x8A, released[1]);
 
             // Each side reports at once when its RTCP starts; the reports come from the other's SSRC.
