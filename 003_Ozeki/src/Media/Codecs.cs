@@ -80,6 +80,7 @@ namespace Ozeki.Media
             int bitRate = 0, int packetizationTime = 0, string fmtp = null, object tag = null)
         {
             PayloadType = payloadType;
+            CodecType = (Ozeki.Media.CodecPayloadType)payloadType;
             EncodingName = encodingName;
             ClockRate = clockRate;
             Channels = channels;
@@ -93,8 +94,11 @@ namespace Ozeki.Media
         /// <summary>The RTP payload number.</summary>
         public int PayloadType { get; private set; }
 
-        /// <summary>The payload number as a payload type.</summary>
-        public Ozeki.Media.CodecPayloadType CodecType => (Ozeki.Media.CodecPayloadType)PayloadType;
+        /// <summary>
+        /// The codec as a payload type: the payload number's, or the codec's own where a dynamic
+        /// number stands for it.
+        /// </summary>
+        public Ozeki.Media.CodecPayloadType CodecType { get; internal set; }
 
         /// <summary>The RTP payload number (another name of <see cref="PayloadType"/>).</summary>
         public int CodecPayloadType => PayloadType;

@@ -81,15 +81,15 @@ namespace Ozeki.Network
             RemoteAddress = host;
             RemotePort = port;
             
-            if (receiveSocketAsyncEventArgs != null)
+            // The receive loop takes datagrams from any source, so a running one goes on for the
+            // new remote end point. (A second loop started here, from a handler of the first,
+            // handed on the waiting datagrams before the one being handled, and the retired loop
+            // dropped the next datagram it took.)
+            if (receiveSocketAsyncEventArgs == null)
             {
-                // The old receive may still be pending on the socket; tagging it makes its
-                // completion retire it, so only one loop keeps receiving.
-                receiveSocketAsyncEventArgs.UserToken = unusableEventArg;
+                receiveSocketAsyncEventArgs = socketEventArgsPool.CreateReceiveSocketEventArgs(remoteEndPoint);
+                StartReceiveLoop(receiveSocketAsyncEventArgs);
             }
-            
-            receiveSocketAsyncEventArgs = socketEventArgsPool.CreateReceiveSocketEventArgs(remoteEndPoint);
-            StartReceiveLoop(receiveSocketAsyncEventArgs);
 
             IsConnected = true;
             LogManager.LogWithCode(logger, 10001, host, port);

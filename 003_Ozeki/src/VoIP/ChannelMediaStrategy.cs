@@ -55,13 +55,14 @@ namespace Ozeki.VoIP
 
         /// <summary>
         /// The descriptions of the codecs the channel can send with, under the remote payload
-        /// numbers.
+        /// numbers, each with its codec's own payload type (so a codec under a dynamic number is
+        /// still found by its type).
         /// </summary>
         public IEnumerable<CodecDescription> GetCodecDescriptions()
         {
             return _remoteCodecs.Where(pair => pair.Value != null).Select(pair => new CodecDescription(pair.Key,
                 pair.Value.EncodingName, pair.Value.SampleRate, pair.Value.Channels, pair.Value.MediaType,
-                pair.Value.Bitrate, pair.Value.PacketizationTime, pair.Value.GetFmtp())).ToList();
+                pair.Value.Bitrate, pair.Value.PacketizationTime, pair.Value.GetFmtp()) { CodecType = pair.Value.PayloadType }).ToList();
         }
 
         /// <summary>

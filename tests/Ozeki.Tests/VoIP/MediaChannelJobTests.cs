@@ -124,6 +124,43 @@ namespace Ozeki.Tests.VoIP
         }
 
         [Fact]
+        public void Channel_TurnsToAPeerSendingFromAnotherPort_KeepingItsPacketsInOrder()
+        {
+            using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            MediaChannel channel = CreatePcmuChannel(CreateFactory());
+            var frames = new BlockingCollection<byte>();
+            channel.MediaDataReceived += (s, e) => frames.Add(e.MediaData.Data.Any(b => b != 0) ? (byte)1 : (byte)0);
+            // Connected to a port the peer does not send from: the first packet turns the channel
+            // to the peer's source (symmetric RTP), and no packet is lost or overtaken on the way.
+            channel.ConnectToRemoteHost("127.0.0.1", Loopback.FreePort(), null);
+            var target = new IPEndPoint(IPAddress.Loopback, channel.LocalPort);
+            var pcmu = new CodecG711uLaw();
+            byte[] silence = pcmu.Encode(new byte[320]);
+            byte[] loud = pcmu.Encode(Tone(160));
+            var sent = new List<byte>();
+            for (int i = 0; i < 12; i++)
+            {
+                bool isLoud = i % 3 == 0;
+                var packet = new RTPPacket { PayloadType = 0, SequenceNumber = (ushort)(100 + i), Timestamp = (uint)(160 * i), SSRCIdentifier = 77 };
+                packet.SetPayload(isLoud ? loud : silence, 160);
+                peer.Send(packet.Bytes, target);
+                sent.Add(isLoud ? (byte)1 : (byte)0);
+                if (i >= 5)
+                {
+                    Thread.Sleep(20);
+                }
+            }
+            var received = new List<byte>();
+            while (received.Count < sent.Count && frames.TryTake(out byte frame, 3000))
+            {
+                received.Add(frame);
+            }
+            Assert.Equal(sent, received);
+            Assert.Equal(((IPEndPoint)peer.Client.LocalEndPoint).Port, channel.RemotePort);
+            channel.Close();
+        }
+
+        [Fact]
         public void RtpHeader_WritesAndReadsFields_CsrcExtensionAndPadding()
         {
             var packet = new RTPPacket { Marker = 1, PayloadType = 101, SequenceNumber = 0xFFFF, Timestamp = 0x89ABCDEF, SSRCIdentifier = 0x01020304 };
