@@ -80,6 +80,7 @@ namespace Ozeki.Media
             int bitRate = 0, int packetizationTime = 0, string fmtp = null, object tag = null)
         {
             PayloadType = payloadType;
+            CodecType = (Ozeki.Media.CodecPayloadType)payloadType;
             EncodingName = encodingName;
             ClockRate = clockRate;
             Channels = channels;
@@ -93,8 +94,14 @@ namespace Ozeki.Media
         /// <summary>The RTP payload number.</summary>
         public int PayloadType { get; private set; }
 
-        /// <summary>The payload number as a payload type.</summary>
-        public CodecPayloadType CodecType => (CodecPayloadType)PayloadType;
+        /// <summary>
+        /// The codec as a payload type: the payload number's, or the codec's own where a dynamic
+        /// number stands for it.
+        /// </summary>
+        public Ozeki.Media.CodecPayloadType CodecType { get; internal set; }
+
+        /// <summary>The RTP payload number (another name of <see cref="PayloadType"/>).</summary>
+        public int CodecPayloadType => PayloadType;
 
         /// <summary>The SDP encoding name.</summary>
         public string EncodingName { get; private set; }
@@ -119,6 +126,24 @@ namespace Ozeki.Media
 
         /// <summary>Any extra data given with the description.</summary>
         public object Tag { get; private set; }
+
+        /// <summary>
+        /// True for a description of the same payload number, encoding name (in any case), clock
+        /// rate and channels.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is CodecDescription other && other.PayloadType == PayloadType && other.ClockRate == ClockRate
+                && other.Channels == Channels && string.Equals(other.EncodingName, EncodingName, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The hash of the payload number and clock rate.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(PayloadType, ClockRate);
+        }
 
         /// <summary>
         /// "payload name/rate/channels".

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using Ozeki.Media;
 
 namespace Ozeki.VoIP
 {
@@ -18,6 +20,26 @@ namespace Ozeki.VoIP
 
         /// <summary>The session-level connection address ("c=IN IP4 addr"), or null.</summary>
         public string ConnectionAddress => SDPMedia.AddressOf(SessionLines);
+
+        /// <summary>The audio and video media descriptions, in order.</summary>
+        public List<MediaChannelDescription> MediaChannels => Media
+            .Where(m => m.MediaType == "audio" || m.MediaType == "video")
+            .Select(m => new MediaChannelDescription(m, ConnectionAddress)).ToList();
+
+        /// <summary>
+        /// The description as text: the session lines, then each media line with its lines, each
+        /// ended by CRLF.
+        /// </summary>
+        public override string ToString()
+        {
+            StringBuilder text = new StringBuilder();
+            SDPMedia.WriteLines(text, SessionLines);
+            foreach (SDPMedia media in Media)
+            {
+                text.Append(media);
+            }
+            return text.ToString();
+        }
 
         /// <summary>
         /// Reads a session description; throws <see cref="FormatException"/> when a line is not
@@ -101,6 +123,30 @@ namespace Ozeki.VoIP
             Port = port;
             Protocol = parts[2];
             Formats = parts.Skip(3).ToList();
+        }
+
+        /// <summary>
+        /// The media line and the lines under it, each ended by CRLF.
+        /// </summary>
+        public override string ToString()
+        {
+            StringBuilder text = new StringBuilder();
+            text.Append("m=").Append(MediaType).Append(' ').Append(Port).Append(' ').Append(Protocol);
+            foreach (string format in Formats)
+            {
+                text.Append(' ').Append(format);
+            }
+            text.Append("\r\n");
+            WriteLines(text, Lines);
+            return text.ToString();
+        }
+
+        internal static void WriteLines(StringBuilder text, IEnumerable<KeyValuePair<char, string>> lines)
+        {
+            foreach (KeyValuePair<char, string> line in lines)
+            {
+                text.Append(line.Key).Append('=').Append(line.Value).Append("\r\n");
+            }
         }
 
         internal static string AddressOf(IEnumerable<KeyValuePair<char, string>> lines)
