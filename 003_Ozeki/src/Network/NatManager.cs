@@ -31,7 +31,7 @@ namespace Ozeki.Network
     /// Finds public addresses as the NAT configuration says: the static address of a manual
     /// configuration, or the mapped address a STUN server (RFC 5389 Binding request) reports.
     /// </summary>
-    public class NatManager : INatManager
+    public partial class NatManager : INatManager
     {
         private const uint MagicCookie = 0x2112A442;
 
