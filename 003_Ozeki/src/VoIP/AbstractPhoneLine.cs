@@ -12,7 +12,7 @@ namespace Ozeki.VoIP
     /// endpoint, property and dispose events. Subclasses supply the calls, the registration and the
     /// disposal.
     /// </summary>
-    public abstract class AbstractPhoneLine : IPhoneLine, ISIPClient, ISIPClientConfigurable, IExtensionBase, INotifyPropertyChanged
+    public abstract class AbstractPhoneLine : IPhoneLine, IIncomingCallManager, ISIPClient, ISIPClientConfigurable, IExtensionBase, INotifyPropertyChanged
     {
         /// <summary>
         /// Occurs when the state of a registration has been changed.
@@ -33,6 +33,25 @@ namespace Ozeki.VoIP
         /// Occurs an extension has been disposed.
         /// </summary>
         public event EventHandler Disposed;
+
+        /// <summary>
+        /// Occurs when a call comes in to the line.
+        /// </summary>
+        public event EventHandler<IncomingCallEventArgs> IncomingCall;
+
+        /// <summary>
+        /// Raises IncomingCall.
+        /// </summary>
+        protected virtual void OnIncomingCall(IncomingCallEventArgs args)
+        {
+            IncomingCall?.Invoke(this, args);
+        }
+
+        /// <summary>
+        /// Creates a call to the target ("user" at the account's domain, "user@host[:port]" or a
+        /// SIP URI); Start sends its INVITE.
+        /// </summary>
+        public abstract IPhoneCall Dial(string target);
 
         /// <summary>
         /// Gets a value indicating whether this <see cref="IPhoneLine" /> is in a do-not-disturb mode.

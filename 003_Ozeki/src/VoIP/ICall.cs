@@ -1,4 +1,3 @@
-using OzNetSIP;
 using System;
 using Ozeki.Media;
 using Ozeki.Common;

@@ -161,6 +161,8 @@ namespace Ozeki.VoIP
             // this line's property.
             _sipClient.InstanceInfo.RegInfo.PropertyChanged += RegInfo_PropertyChanged;
             _sipClient.Closed += SipLine_Closed;
+            _sipClient.Calls.Line = this;
+            _sipClient.Calls.IncomingCall += (s, e) => OnIncomingCall(e);
             Logger = _sipClient.Logger;
         }
 
@@ -241,6 +243,11 @@ namespace Ozeki.VoIP
         {
             int i;
             phoneCallList.TryRemove(call, out i);
+        }
+
+        public override IPhoneCall Dial(string target)
+        {
+            return _sipClient.Calls.CreateCall(this, target);
         }
 
         public override void Register()

@@ -48,6 +48,12 @@ namespace Ozeki.VoIP
             get; private set;
         }
 
+        /// <summary>The calls of the client.</summary>
+        public PhoneCallManager Calls
+        {
+            get; private set;
+        }
+
         public SIPUAC(SIPUACInstanceInfo instanceInfo, SIPClientNetworkInfo networkInfo, PhoneLineConfiguration config, DependencyContainer container)
             :base(instanceInfo,config)
         {
@@ -77,6 +83,7 @@ namespace Ozeki.VoIP
             this.OwnContainer.AddDependency<IInstantMessageReceiver>(() => { return InstantMessaging; }, true);
             
             Subscribe = new SubscribeManager(_parameters);
+            this.Calls = new PhoneCallManager(_parameters);
             // Keep-alive is built last because it depends on both Register and Options.
             this.KeepAliveManager = new KeepAliveManager(_parameters, config, this.Register, this.Options);
             LogManager.LogWithCode(this.Logger, ErrorCode.UasCreated, config.TransportType, config.ExpirationTime, config.NatConfig.TraversalMethodType, config.NatConfig.AutoDetect,
@@ -129,6 +136,7 @@ namespace Ozeki.VoIP
         /// </summary>
         public override void Close()
         {
+            this.Calls.Close();
             this.Transport.Close();
             Register.RegStateChanged -= Register_RegStateChanged;
             Register.Close();

@@ -209,7 +209,7 @@ namespace Ozeki.VoIP
         private readonly ConcurrentDictionary<TransactionID, KeyValuePair<Request, ISIPRequestSender>> _pending = new ConcurrentDictionary<TransactionID, KeyValuePair<Request, ISIPRequestSender>>();
 
         /// <summary>The methods the user agent takes, in the Allow header of its answers.</summary>
-        public static readonly string[] AllowedMethods = { "OPTIONS", "MESSAGE", "NOTIFY" };
+        public static readonly string[] AllowedMethods = { "OPTIONS", "MESSAGE", "NOTIFY", "INVITE", "ACK", "BYE", "CANCEL", "INFO", "REFER" };
 
         /// <summary>Creates the layer over the instances of the container.</summary>
         public SIPUserAgentLayer(DependencyContainer container)
@@ -276,27 +276,49 @@ namespace Ozeki.VoIP
             }
             var request = (Request)msg;
             MethodType method = request.CSeq.Method.Type;
+            IUserAgentInstance instance = _instances.Clients.FirstOrDefault(c => c.Recognize(request));
             if (method == MethodType.Ack)
             {
+                // An ACK is never answered; the call of an answered INVITE takes it.
+                instance?.GetManager<IInDialogRequestReceiver>()?.OnInDialogRequest(request);
                 return;
             }
-            IUserAgentInstance instance = _instances.Clients.FirstOrDefault(c => c.Recognize(request));
             if (instance == null)
             {
                 SendResponse(CreateResponse(request, ResponseCodes.NotFound));
                 return;
             }
             bool handled = false;
+            bool inDialog = SIPMessageTags.ToTag(request) != null;
+            IInDialogRequestReceiver calls = instance.GetManager<IInDialogRequestReceiver>();
             switch (request.CSeq.Method.Token.ToUpperInvariant())
             {
                 case "OPTIONS":
                     handled = Deliver<IOptionsReceiver>(instance, r => r.OnOptionsReceived(request));
                     break;
                 case "MESSAGE":
-                    handled = Deliver<IInstantMessageReceiver>(instance, r => r.OnMessageReceived(request));
+                    handled = (inDialog && calls != null && calls.OnInDialogRequest(request))
+                        || Deliver<IInstantMessageReceiver>(instance, r => r.OnMessageReceived(request));
                     break;
                 case "NOTIFY":
-                    handled = Deliver<ISubscribeReceiver>(instance, r => r.OnNotifyReceived(request));
+                    handled = (inDialog && calls != null && calls.OnInDialogRequest(request))
+                        || Deliver<ISubscribeReceiver>(instance, r => r.OnNotifyReceived(request));
+                    break;
+                case "INVITE":
+                    handled = Deliver<IInviteReceiver>(instance, r => r.OnInviteReceived(request));
+                    break;
+                case "BYE":
+                case "CANCEL":
+                case "INFO":
+                case "REFER":
+                    if (calls != null)
+                    {
+                        handled = true;
+                        if (!calls.OnInDialogRequest(request) && method != MethodType.Cancel)
+                        {
+                            SendResponse(CreateResponse(request, ResponseCodes.CallTransactionDoesNotExist));
+                        }
+                    }
                     break;
             }
             if (!handled)

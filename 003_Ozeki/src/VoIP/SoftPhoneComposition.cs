@@ -74,6 +74,7 @@ namespace Ozeki.VoIP
             container.AddDependency<IUserAgentLayer>(() => new SIPUserAgentLayer(container), true);
             // Phone lines
             container.AddDependency(() => new PhoneLineContainer(), true);
+            container.AddDependency<IMediaChannelFactory>(() => new MediaChannelFactory(container.Resolve<ITransportFactoryContainer>(), null), true);
             container.AddDependency<IServerTransportRemover>(() => new ServerTransportRemover(container), true);
             container.AddDependency<ISIPClientFactory>(() => new SIPClientFactory(container), true);
             return container;

@@ -377,20 +377,9 @@ namespace Ozeki.VoIP
     {
     }
 
-    /// <summary>A phone call of a line (the calls step fills it).</summary>
-    public interface IPhoneCall
+    /// <summary>A phone call of a line.</summary>
+    public interface IPhoneCall : ICall
     {
-    }
-
-    /// <summary>
-    /// The base of the calls a phone line makes and takes (the calls step fills it).
-    /// </summary>
-    public abstract class AbstractLocalCall : IPhoneCall
-    {
-        /// <summary>The answer to an instant message of the call's line arrived.</summary>
-        public virtual void OnInstantMessageResponseReceived(SIPInstantMessageResult result)
-        {
-        }
     }
 
     /// <summary>

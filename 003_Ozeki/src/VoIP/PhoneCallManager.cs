@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using Ozeki.Common;
+using Ozeki.Media;
+using Ozeki.Network;
+
+namespace Ozeki.VoIP
+{
+    /// <summary>Receives the INVITE requests of a client.</summary>
+    public interface IInviteReceiver
+    {
+        /// <summary>An INVITE came to the client (a new call, or a re-INVITE in a call).</summary>
+        void OnInviteReceived(Request request);
+    }
+
+    /// <summary>Receives the requests of a client's calls (ACK, BYE, CANCEL, INFO, REFER, in-dialog MESSAGE and NOTIFY).</summary>
+    public interface IInDialogRequestReceiver
+    {
+        /// <summary>False when no call of the client has the request's Call-ID.</summary>
+        bool OnInDialogRequest(Request request);
+    }
+
+    /// <summary>
+    /// The calls of a SIP client: makes the outgoing ones of its line, takes the incoming INVITEs
+    /// (raising IncomingCall) and hands each request of a call to the call; the calls build their
+    /// requests and media channels through it.
+    /// </summary>
+    public class PhoneCallManager : SIPUAManagerBase, IIncomingCallManager, IInviteReceiver, IInDialogRequestReceiver
+    {
+        private static readonly Dictionary<int, ICodec> Codecs = new Dictionary<int, ICodec>
+        {
+            { 0, new CodecG711uLaw() }, { 8, new CodecG711ALaw() }, { CallOfferAnswer.TelephoneEvent, new DTMFEventCodec() }
+        };
+
+        private readonly ConcurrentDictionary<string, PhoneCall> _calls = new ConcurrentDictionary<string, PhoneCall>();
+        private readonly ConcurrentDictionary<MediaChannel, int> _codecs = new ConcurrentDictionary<MediaChannel, int>();
+        private readonly DependencyContainer _container;
+
+        /// <summary>Creates the manager; it receives the client's INVITEs and the requests of its calls.</summary>
+        public PhoneCallManager(SIPUAManagerBaseArgs args)
+            : base(args)
+        {
+            _container = args.Container;
+            args.Client.OwnContainer.AddDependency<IInviteReceiver>(() => this, true);
+            args.Client.OwnContainer.AddDependency<IInDialogRequestReceiver>(() => this, true);
+        }
+
+        /// <summary>The line the calls belong to.</summary>
+        public AbstractPhoneLine Line { get; set; }
+
+        /// <summary>Raised for each call that comes in.</summary>
+        public event EventHandler<IncomingCallEventArgs> IncomingCall;
+
+        /// <summary>The user agent layer the calls send through.</summary>
+        internal new IUserAgentLayer UserAgentLayer => base.UserAgentLayer;
+
+        /// <summary>A new outgoing call of the line to the target ("user", "user@host[:port]" or a SIP URI); Start sends it.</summary>
+        public PhoneCall CreateCall(AbstractPhoneLine line, string target)
+        {
+            var call = new PhoneCall(this, line, ToAddress(target));
+            Add(call);
+            return call;
+        }
+
+        private void Add(PhoneCall call)
+        {
+            _calls[call.CallID] = call;
+            Line?.AddPhoneCall(call);
+            call.CallStateChanged += (s, e) =>
+            {
+                if (e.State.IsCallEnded())
+                {
+                    _calls.TryRemove(new KeyValuePair<string, PhoneCall>(call.CallID, call));
+                }
+            };
+        }
+
+        /// <summary>The SIP address of a target; a bare user is at the account's domain.</summary>
+        internal SIPAddress ToAddress(string target)
+        {
+            TransportInfo own = Client.Transport.TransportInfo;
+            return ToRecipient(target, Account.GetSIPHostPort(own?.Protocol ?? TransportType.Udp));
+        }
+
+        /// <summary>The transport to the target: the registrar's, or for a direct-IP line one straight to the target's host.</summary>
+        internal TransportInfo TransportTo(SIPAddress target)
+        {
+            TransportInfo own = Client.Transport.GetTransport();
+            if (own == null || ((ISIPConfiguration)Client.BaseConfig).UseOutboundProxyAddress)
+            {
+                return own;
+            }
+            IPEndPoint remote = IPEndPointResolver.CreateIPEndPoint(target.Host, target.Port, own.Protocol, false);
+            return remote == null ? null : Client.Transport.GetTransportTo(remote);
+        }
+
+        /// <summary>A request of the client's identity with the body (an INVITE's offer).</summary>
+        internal Request CreateCallRequest(Method method, SIPAddress target, TransportInfo transport, string callID, string sdp)
+        {
+            return CreateRequest(method, target, transport, callID, body: sdp, contentType: "application/sdp");
+        }
+
+        /// <summary>The request again with the credentials the challenge asks for.</summary>
+        internal Request AuthorizeRequest(Request request, Response challenge)
+        {
+            return Authorize(request, challenge);
+        }
+
+        /// <summary>Sends a request of a call's dialog (one authenticated retry).</summary>
+        internal void SendInDialog(Request request, Action<Request, Response> onFinalResponse, Action<Request, TransactionErrorInfo> onError)
+        {
+            Send(request, onFinalResponse, onError);
+        }
+
+        /// <summary>The dialog of the ID, or null.</summary>
+        internal ISIPDialog FindDialog(DialogID id)
+        {
+            return _container.Resolve<IDialogContainer>().TryGetDialog(id);
+        }
+
+        /// <summary>
+        /// An audio channel on the local address sending G.711 (PCMU first) and RFC 4733 events,
+        /// RTCP multiplexed on the RTP port.
+        /// </summary>
+        internal MediaChannel CreateChannel(string localAddress)
+        {
+            MediaChannel channel = _container.Resolve<IMediaChannelFactory>().CreateMediaChannel(localAddress, MediaType.Audio, -1, new RtcpInfo { IsMultiplexed = true });
+            if (channel == null)
+            {
+                return null;
+            }
+            channel.SetMediaStrategy(new ChannelMediaStrategy(channel.ChannelID, MediaType.Audio, Codecs, Codecs, new Dictionary<int, object>()));
+            SetCodec(channel, 0);
+            return channel;
+        }
+
+        /// <summary>The channel sends the codec of the payload type (and telephone events).</summary>
+        internal void SetCodec(MediaChannel channel, int payloadType)
+        {
+            _codecs[channel] = payloadType;
+            channel.SetDefaultPayloadTypes(new List<CodecPayloadType> { (CodecPayloadType)payloadType, CodecPayloadType.telephone_event });
+        }
+
+        /// <summary>The payload type the channel sends.</summary>
+        internal int CodecOf(MediaChannel channel)
+        {
+            return channel != null && _codecs.TryGetValue(channel, out int payload) ? payload : 0;
+        }
+
+        /// <summary>
+        /// A new INVITE becomes an incoming call: 180, IncomingCall (answered at once on an
+        /// auto-answer line, one with Replaces of a call taken at once in its place); a busy answer
+        /// on a do-not-disturb line. An INVITE in a call is its re-INVITE.
+        /// </summary>
+        public void OnInviteReceived(Request request)
+        {
+            if (SIPMessageTags.ToTag(request) != null)
+            {
+                if (_calls.TryGetValue(request.CallID.Value, out PhoneCall existing))
+                {
+                    existing.OnReInvite(request);
+                }
+                else
+                {
+                    UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, ResponseCodes.CallTransactionDoesNotExist));
+                }
+                return;
+            }
+            if (_calls.ContainsKey(request.CallID.Value))
+            {
+                return;
+            }
+            if (Line != null && Line.DoNotDisturb)
+            {
+                UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, ResponseCodes.BusyHere));
+                return;
+            }
+            var call = new PhoneCall(this, Line, request);
+            Add(call);
+            UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, ResponseCodes.Ringing));
+            call.CallStateManager.SetState(CallState.Ringing, (int)ResponseCodes.Ringing);
+            PhoneCall replaced = FindReplaced(PhoneCall.Header(request, "Replaces"));
+            if (replaced != null)
+            {
+                replaced.ReplaceBy(call);
+                return;
+            }
+            IncomingCall?.Invoke(Line, new IncomingCallEventArgs(call));
+            if (Line != null && Line.AutoAnswer)
+            {
+                call.Answer();
+            }
+        }
+
+        /// <summary>The call a Replaces value ("call-id;to-tag=..;from-tag=..") names on this side, or null.</summary>
+        private PhoneCall FindReplaced(string replaces)
+        {
+            if (string.IsNullOrEmpty(replaces))
+            {
+                return null;
+            }
+            string[] parts = replaces.Split(';');
+            string toTag = parts.Skip(1).Select(p => p.Trim()).Where(p => p.StartsWith("to-tag=", StringComparison.OrdinalIgnoreCase)).Select(p => p.Substring(7)).FirstOrDefault();
+            return _calls.TryGetValue(parts[0].Trim(), out PhoneCall call) && call.Dialog != null && call.Dialog.DialogID.LocalTag == toTag ? call : null;
+        }
+
+        /// <summary>Hands the request to the call of its Call-ID.</summary>
+        public bool OnInDialogRequest(Request request)
+        {
+            if (!_calls.TryGetValue(request.CallID?.Value ?? string.Empty, out PhoneCall call))
+            {
+                return false;
+            }
+            switch (request.CSeq.Method.Token.ToUpperInvariant())
+            {
+                case "ACK":
+                    call.OnAck(request);
+                    break;
+                case "BYE":
+                    call.OnBye(request);
+                    break;
+                case "CANCEL":
+                    call.OnCancel(request);
+                    break;
+                case "INFO":
+                    call.OnInfo(request);
+                    break;
+                case "MESSAGE":
+                    call.OnMessage(request);
+                    break;
+                case "REFER":
+                    call.OnRefer(request);
+                    break;
+                case "NOTIFY":
+                    call.OnNotify(request);
+                    break;
+                default:
+                    return false;
+            }
+            return true;
+        }
+
+        /// <summary>Ends every call of the client.</summary>
+        public void Close()
+        {
+            foreach (PhoneCall call in _calls.Values.ToList())
+            {
+                call.HangUp();
+            }
+        }
+    }
+}
