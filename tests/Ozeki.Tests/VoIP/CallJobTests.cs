@@ -134,5 +134,166 @@ namespace Ozeki.Tests.VoIP
                 composition.Close();
             }
         }
+
+        [Fact]
+        public void BusyRefusalAndCancelBeforeAnswer_EndTheCallersCall()
+        {
+            var composition = Compose();
+            try
+            {
+                AbstractPhoneLine alice = DirectLine(composition, out _);
+                AbstractPhoneLine bob = DirectLine(composition, out int bobPort);
+                var incoming = new BlockingCollection<IPhoneCall>();
+                bob.IncomingCall += (s, e) => incoming.Add(e.Item);
+
+                IPhoneCall refused = alice.Dial("bob@127.0.0.1:" + bobPort);
+                var refusedStates = States(refused);
+                refused.Start();
+                IPhoneCall busy = Next(incoming);
+                WaitFor(refusedStates, CallState.Ringing);
+                Assert.True(busy.Respond(ResponseCodes.BusyHere));
+                Assert.Equal(486, WaitFor(refusedStates, CallState.Busy).StatusCode);
+                Assert.Equal(CallState.Busy, busy.CallState);
+
+                IPhoneCall cancelled = alice.Dial("bob@127.0.0.1:" + bobPort);
+                var cancelledStates = States(cancelled);
+                cancelled.Start();
+                IPhoneCall ringing = Next(incoming);
+                var ringingStates = States(ringing);
+                WaitFor(cancelledStates, CallState.Ringing);
+                cancelled.HangUp();
+                Assert.Equal(487, WaitFor(cancelledStates, CallState.Cancelled).StatusCode);
+                WaitFor(ringingStates, CallState.Cancelled);
+                Assert.Empty(alice.PhoneCalls);
+                Assert.Empty(bob.PhoneCalls);
+            }
+            finally
+            {
+                composition.Close();
+            }
+        }
+
+        [Fact]
+        public void DtmfInfoAndMessagesInACall_ArriveWithTheirContent()
+        {
+            var composition = Compose();
+            try
+            {
+                AbstractPhoneLine alice = DirectLine(composition, out _);
+                AbstractPhoneLine bob = DirectLine(composition, out int bobPort);
+                var call = Connect(alice, bob, "bob@127.0.0.1:" + bobPort);
+                var keys = new BlockingCollection<DtmfNamedEvents>();
+                call.Callee.DtmfReceived += (s, e) => keys.Add(e.Item);
+
+                Assert.True(call.Caller.StartDTMFSignal(DtmfNamedEvents.Dtmf5, DtmfSignalingMode.RFC2833));
+                Assert.True(call.Caller.StopDTMFSignal(DtmfNamedEvents.Dtmf5) > 0);
+                Assert.Equal(DtmfNamedEvents.Dtmf5, Next(keys));
+                Assert.True(call.Caller.StartDTMFSignal(DtmfNamedEvents.DtmfHashMark, DtmfSignalingMode.SIPINFO));
+                Assert.Equal(DtmfNamedEvents.DtmfHashMark, Next(keys));
+
+                var infos = new BlockingCollection<InfoData>();
+                var infoAnswers = new BlockingCollection<SIPInfoResponse>();
+                call.Callee.InfoDataReceived += (s, e) => infos.Add(e.Item);
+                call.Caller.InfoResponseReceived += (s, e) => infoAnswers.Add(e);
+                Assert.True(call.Caller.SendInfo(new InfoData("application", "x-note", "page 2")));
+                InfoData info = Next(infos);
+                Assert.Equal("page 2", info.Content);
+                Assert.Equal("x-note", info.Subtype);
+                Assert.Equal(200, Next(infoAnswers).StatusCode);
+
+                var messages = new BlockingCollection<InstantMessage>();
+                var messageAnswers = new BlockingCollection<SIPInstantMessageResult>();
+                call.Caller.InstantMessageReceived += (s, e) => messages.Add(e);
+                call.Callee.InstantMessageResponseReceived += (s, e) => messageAnswers.Add(e);
+                Assert.True(call.Callee.SendInstantMessage("Hello in the call"));
+                Assert.Equal("Hello in the call", Next(messages).Content);
+                Assert.Equal(200, Next(messageAnswers).StatusCode);
+                call.Caller.HangUp();
+            }
+            finally
+            {
+                composition.Close();
+            }
+        }
+
+        [Fact]
+        public void HoldAndUnhold_ChangeBothStatesAndTheMediaDirection()
+        {
+            var composition = Compose();
+            try
+            {
+                AbstractPhoneLine alice = DirectLine(composition, out _);
+                AbstractPhoneLine bob = DirectLine(composition, out int bobPort);
+                var call = Connect(alice, bob, "bob@127.0.0.1:" + bobPort);
+
+                call.Caller.Hold();
+                WaitFor(call.CallerStates, CallState.LocalHeld);
+                WaitFor(call.CalleeStates, CallState.RemoteHeld);
+                Assert.Equal(MediaDirection.SendOnly, call.Caller.MediaDirection);
+                Assert.Equal(MediaDirection.RecvOnly, call.Callee.MediaDirection);
+                AssertAudioFlows(call.Caller, call.Callee, 440);
+
+                call.Caller.Unhold();
+                WaitFor(call.CallerStates, CallState.InCall);
+                WaitFor(call.CalleeStates, CallState.InCall);
+                Assert.Equal(MediaDirection.SendRecv, call.Callee.MediaDirection);
+                AssertAudioFlows(call.Callee, call.Caller, 1000);
+                call.Callee.HangUp();
+                WaitFor(call.CallerStates, CallState.Completed);
+            }
+            finally
+            {
+                composition.Close();
+            }
+        }
+
+        [Fact]
+        public void BlindAndAttendedTransfer_MoveTheCallToTheTarget()
+        {
+            var composition = Compose();
+            try
+            {
+                AbstractPhoneLine alice = DirectLine(composition, out int alicePort);
+                AbstractPhoneLine bob = DirectLine(composition, out int bobPort);
+                AbstractPhoneLine carol = DirectLine(composition, out int carolPort);
+                var carolCalls = new BlockingCollection<IPhoneCall>();
+                carol.IncomingCall += (s, e) => carolCalls.Add(e.Item);
+
+                // Blind: Alice sends Bob on to Carol and leaves.
+                var first = Connect(alice, bob, "bob@127.0.0.1:" + bobPort);
+                var transfer = new BlockingCollection<TransferState>();
+                first.Caller.TransferStateChanged += (s, e) => transfer.Add(e.Item);
+                first.Caller.BlindTransfer("carol@127.0.0.1:" + carolPort);
+                IPhoneCall atCarol = Next(carolCalls);
+                var atCarolStates = States(atCarol);
+                atCarol.Answer();
+                WaitFor(atCarolStates, CallState.InCall);
+                WaitFor(first.CallerStates, CallState.Completed);
+                WaitFor(first.CalleeStates, CallState.Completed);
+                Assert.Contains(TransferState.Accepted, transfer.ToArray());
+                Assert.Equal(TransferState.Completed, transfer.ToArray().Last());
+                atCarol.HangUp();
+
+                // Attended: Alice talks to Bob and to Carol, then joins them.
+                var toBob = Connect(alice, bob, "bob@127.0.0.1:" + bobPort);
+                var toCarol = Connect(alice, carol, "carol@127.0.0.1:" + carolPort);
+                var attended = new BlockingCollection<TransferState>();
+                toBob.Caller.TransferStateChanged += (s, e) => attended.Add(e.Item);
+                toBob.Caller.AttendedTransfer((ICall)toCarol.Caller);
+                WaitFor(toCarol.CallerStates, CallState.Completed);
+                WaitFor(toBob.CallerStates, CallState.Completed);
+                WaitFor(toBob.CalleeStates, CallState.Completed);
+                Assert.Contains(TransferState.Completed, attended.ToArray());
+                IPhoneCall joined = Assert.Single(bob.PhoneCalls);
+                Assert.Equal(CallState.InCall, joined.CallState);
+                IPhoneCall carolSide = Assert.Single(carol.PhoneCalls);
+                Assert.Equal(CallState.InCall, carolSide.CallState);
+                AssertAudioFlows(joined, carolSide, 440);
+            }
+            finally
+            {
+                composition.Close();
+            }
+        }
     }
 }
