@@ -1,7 +1,6 @@
 using System;
 using Ozeki.Media;
 using Ozeki.Network;
-using OzNetSIP;
 
 namespace Ozeki.VoIP
 {

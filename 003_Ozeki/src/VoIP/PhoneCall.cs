@@ -268,7 +268,7 @@ namespace Ozeki.VoIP
         private bool _dtmfActive;
         private readonly Stopwatch _dtmfTime = new Stopwatch();
         private PhoneCall _transferCall;
-        private Request _refer;
+        private InDialogRequestTask _reInviteTask;
 
         /// <summary>An outgoing call to the target (not started).</summary>
         internal PhoneCall(PhoneCallManager manager, AbstractPhoneLine line, SIPAddress target)
@@ -276,6 +276,7 @@ namespace Ozeki.VoIP
         {
             _manager = manager;
             _target = target;
+            InitRequests();
         }
 
         /// <summary>An incoming call of the INVITE.</summary>
@@ -284,7 +285,21 @@ namespace Ozeki.VoIP
         {
             _manager = manager;
             _invite = invite;
+            InitRequests();
         }
+
+        private void InitRequests()
+        {
+            RequestContainer = new CallRequestTaskContainer();
+            CallRequestScheduler = new CallRequestScheduler("Call " + CallID, RequestContainer);
+            CallRequestScheduler.RequestFinished += (s, e) => RequestContainer.RemoveRequest(e.Item.RequestID);
+        }
+
+        /// <summary>The in-call requests waiting or running (one re-INVITE at a time).</summary>
+        public CallRequestTaskContainer RequestContainer { get; private set; }
+
+        /// <summary>Runs the call's re-INVITEs one after the other.</summary>
+        public CallRequestScheduler CallRequestScheduler { get; private set; }
 
         /// <summary>Headers the outgoing INVITE carries besides the usual ones (Replaces of an attended transfer).</summary>
         internal List<Header> ExtraInviteHeaders { get; } = new List<Header>();
@@ -402,19 +417,39 @@ namespace Ozeki.VoIP
             ReInvite(MediaDirection.SendRecv);
         }
 
+        /// <summary>
+        /// Queues a re-INVITE offering the direction; it is made and sent when the one before it
+        /// got its final answer.
+        /// </summary>
         private void ReInvite(MediaDirection wish)
         {
-            Request reInvite;
-            lock (_sync)
+            if (!CallState.IsInCall() || _dialog == null)
             {
-                if (!CallState.IsInCall() || _dialog == null)
-                {
-                    return;
-                }
-                _wish = wish;
-                reInvite = WithBody(_dialog.CreateRequest(MethodType.Invite), Describe(new[] { _manager.CodecOf(_channel) }, wish));
+                return;
             }
-            _manager.UserAgentLayer.SendRequest(reInvite, this);
+            InDialogRequestTask task = null;
+            task = new InDialogRequestTask("INVITE", CallID, () =>
+            {
+                lock (_sync)
+                {
+                    if (!CallState.IsInCall() || _channel == null)
+                    {
+                        return null;
+                    }
+                    _wish = wish;
+                    _reInviteTask = task;
+                    return WithBody(_dialog.CreateRequest(MethodType.Invite), Describe(new[] { _manager.CodecOf(_channel) }, wish));
+                }
+            }, request => _manager.UserAgentLayer.SendRequest(request, this));
+            CallRequestScheduler.EnqueueRequest(task);
+            CallRequestScheduler.TryStartNextRequest();
+        }
+
+        private void FinishReInvite()
+        {
+            InDialogRequestTask task = _reInviteTask;
+            _reInviteTask = null;
+            task?.Finish();
         }
 
         /// <inheritdoc/>
@@ -622,7 +657,6 @@ namespace Ozeki.VoIP
                 }
                 uri = uri.Substring(0, question);
             }
-            _refer = refer;
             OnTransferStateChanged(TransferState.Trying);
             PhoneCall call = _manager.CreateCall(Line, uri.StartsWith("sip:", StringComparison.OrdinalIgnoreCase) ? uri.Substring(4) : uri);
             if (replaces != null)
@@ -726,6 +760,10 @@ namespace Ozeki.VoIP
                     return;
                 }
             }
+            if (reInvite && code >= 300)
+            {
+                FinishReInvite();
+            }
             if (code >= 300)
             {
                 if (!reInvite)
@@ -753,12 +791,20 @@ namespace Ozeki.VoIP
                 return;
             }
             CallStateManager.SetState(CallStateManager.StateOfDirection(_direction), code, response.StatusLine.ReasonPhrase);
+            if (reInvite)
+            {
+                FinishReInvite();
+            }
         }
 
         /// <inheritdoc/>
         void ISIPRequestSender.OnRequestError(Request request, TransactionErrorInfo error)
         {
-            if (SIPMessageTags.ToTag(request) == null)
+            if (SIPMessageTags.ToTag(request) != null)
+            {
+                FinishReInvite();
+            }
+            else
             {
                 CloseMedia();
                 CallStateManager.SetCallError(error == TransactionErrorInfo.TIMEOUT ? CallError.RequestTimedOut : CallError.ConnectionError,
@@ -873,6 +919,48 @@ namespace Ozeki.VoIP
             message.AddHeader(new ContentType(new VoIPMediaType(type[0], type.Length > 1 ? type[1] : string.Empty), null));
             message.SetBody(body);
             return message;
+        }
+
+        /// <summary>An in-call request run by the call's scheduler: made when it starts, finished by its final answer.</summary>
+        private sealed class InDialogRequestTask : AbstractCallRequestTask
+        {
+            private readonly string _method;
+            private readonly string _callID;
+            private readonly Func<Request> _create;
+            private readonly Action<Request> _send;
+            private Request _request;
+
+            public InDialogRequestTask(string method, string callID, Func<Request> create, Action<Request> send)
+            {
+                _method = method;
+                _callID = callID;
+                _create = create;
+                _send = send;
+            }
+
+            public override string Type => _method;
+
+            public override CallRequestTaskID Init()
+            {
+                _request = _create();
+                return RequestID = new CallRequestTaskID(_method, _request?.CSeq.Value ?? 0, _callID, true);
+            }
+
+            protected override bool OnStart()
+            {
+                if (_request == null)
+                {
+                    OnFinished();
+                    return false;
+                }
+                _send(_request);
+                return true;
+            }
+
+            public void Finish()
+            {
+                OnFinished();
+            }
         }
 
         internal static string Header(SIPMessage message, string name)
