@@ -5,9 +5,10 @@ namespace Softphone
 {
     /// <summary>
     /// The library's short example: builds the softphone composition, creates a phone line from
-    /// the account on the command line, registers, sends an instant message and prints the
-    /// registration states, the answer and the messages that arrive until Enter (or the end of
-    /// the input).
+    /// the account on the command line, registers, sends an instant message, calls the recipient
+    /// (one DTMF key, then hang-up) and prints the registration and call states, the answer and
+    /// the messages, calls and keys that arrive until Enter (or the end of the input); incoming
+    /// calls are answered at once.
     /// </summary>
     public static class Program
     {
@@ -39,6 +40,14 @@ namespace Softphone
                 answers.Add(e);
             };
 
+            line.AutoAnswer = true;
+            line.IncomingCall += (s, e) =>
+            {
+                Console.WriteLine($"Call from {e.Item.OtherParty}");
+                e.Item.DtmfReceived += (c, key) => Console.WriteLine($"Key pressed: {key.Item}");
+                e.Item.CallStateChanged += (c, state) => Console.WriteLine($"Incoming call: {state.State}");
+            };
+
             line.Register();
             if (!WaitFor(states, state => state == RegState.RegistrationSucceeded || state == RegState.Error, out RegState registered) || registered != RegState.RegistrationSucceeded)
             {
@@ -49,6 +58,25 @@ namespace Softphone
 
             line.InstantMessaging.SendMessage(new InstantMessage(Guid.NewGuid().ToString("N"), user, args[3], text, "text/plain"));
             answers.TryTake(out _, TimeSpan.FromSeconds(10));
+
+            IPhoneCall call = line.Dial(args[3]);
+            var callStates = new BlockingCollection<CallState>();
+            call.CallStateChanged += (s, e) =>
+            {
+                Console.WriteLine($"Call: {e.State} {(e.StatusCode > 0 ? e.StatusCode.ToString() : string.Empty)}");
+                callStates.Add(e.State);
+            };
+            call.Start();
+            while (callStates.TryTake(out CallState callState, TimeSpan.FromSeconds(10)) && !callState.IsCallEnded())
+            {
+                if (callState == CallState.InCall)
+                {
+                    call.StartDTMFSignal(DtmfNamedEvents.Dtmf1);
+                    Thread.Sleep(100);
+                    call.StopDTMFSignal(DtmfNamedEvents.Dtmf1);
+                    call.HangUp();
+                }
+            }
 
             Console.WriteLine("Press Enter to unregister and quit.");
             Console.ReadLine();
