@@ -322,7 +322,7 @@ namespace Ozeki.VoIP
                 {
                     return;
                 }
-                TransportInfo transport = _manager.TransportTo(_target);
+                TransportInfo transport = _manager.TransportToTarget(_target);
                 if (transport == null || !CreateChannel(transport))
                 {
                     CallStateManager.SetCallError(CallError.ConnectionError, 0, "No transport");
@@ -623,11 +623,7 @@ namespace Ozeki.VoIP
         internal void OnMessage(Request message)
         {
             _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(message, ResponseCodes.OK));
-            VoIPMediaType type = message.GetHeader<ContentType>()?.MediaType;
-            SIPAddress from = message.From.ToSIPAddress();
-            SIPAddress to = message.To.ToSIPAddress();
-            OnInstantMessageReceived(new InstantMessage(message.CallID.Value, from.UserName + "@" + from.Address, to.UserName + "@" + to.Address,
-                message.Body, type == null ? "text/plain" : type.Type + "/" + type.SubType));
+            OnInstantMessageReceived(InstantMessage.FromRequest(message));
         }
 
         /// <summary>

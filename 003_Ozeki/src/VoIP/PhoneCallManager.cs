@@ -86,15 +86,9 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>The transport to the target: the registrar's, or for a direct-IP line one straight to the target's host.</summary>
-        internal TransportInfo TransportTo(SIPAddress target)
+        internal TransportInfo TransportToTarget(SIPAddress target)
         {
-            TransportInfo own = Client.Transport.GetTransport();
-            if (own == null || ((ISIPConfiguration)Client.BaseConfig).UseOutboundProxyAddress)
-            {
-                return own;
-            }
-            IPEndPoint remote = IPEndPointResolver.CreateIPEndPoint(target.Host, target.Port, own.Protocol, false);
-            return remote == null ? null : Client.Transport.GetTransportTo(remote);
+            return TransportTo(target);
         }
 
         /// <summary>A request of the client's identity with the body (an INVITE's offer).</summary>

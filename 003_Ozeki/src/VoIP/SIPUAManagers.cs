@@ -203,6 +203,22 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>
+        /// The transport to a recipient: the client's own (towards the registrar), or for a line
+        /// that does not go through a registrar one straight to the recipient's host; null when
+        /// there is none.
+        /// </summary>
+        protected TransportInfo TransportTo(SIPAddress recipient)
+        {
+            TransportInfo own = Client.Transport.GetTransport();
+            if (own == null || ((ISIPConfiguration)Client.BaseConfig).UseOutboundProxyAddress)
+            {
+                return own;
+            }
+            IPEndPoint remote = IPEndPointResolver.CreateIPEndPoint(recipient.Host, recipient.Port, own.Protocol, false);
+            return remote == null ? null : Client.Transport.GetTransportTo(remote);
+        }
+
+        /// <summary>
         /// The SIP address of a recipient given as "user", "user@host[:port]" or a sip: URI;
         /// a bare user is at the account's domain.
         /// </summary>
@@ -807,13 +823,7 @@ namespace Ozeki.VoIP
                 return false;
             }
             SIPAddress recipient = ToRecipient(message.Recipient, Account.GetSIPHostPort(own.Protocol));
-            TransportInfo transport = own;
-            if (!((ISIPConfiguration)Client.BaseConfig).UseOutboundProxyAddress)
-            {
-                IPEndPoint remote = IPEndPointResolver.CreateIPEndPoint(recipient.Host, recipient.Port, own.Protocol, false);
-                transport = remote == null ? null : Client.Transport.GetTransportTo(remote);
-            }
-            return Send(message, recipient, transport);
+            return Send(message, recipient, TransportTo(recipient));
         }
 
         /// <summary>Sends the message straight to the end point ("host:port").</summary>
@@ -857,12 +867,9 @@ namespace Ozeki.VoIP
         public void OnMessageReceived(Request request)
         {
             UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, ResponseCodes.OK));
-            SIPAddress from = request.From.ToSIPAddress();
-            SIPAddress to = request.To.ToSIPAddress();
-            VoIPMediaType type = request.GetHeader<ContentType>()?.MediaType;
-            string contentType = type == null ? "text/plain" : type.Type + "/" + type.SubType;
-            LogManager.LogWithCode(Logger, 70053, from, request.Body, contentType);
-            MessageReceived?.Invoke(this, new InstantMessage(request.CallID?.Value, from.UserName + "@" + from.Address, to.UserName + "@" + to.Address, request.Body, contentType));
+            InstantMessage message = InstantMessage.FromRequest(request);
+            LogManager.LogWithCode(Logger, 70053, request.From.ToSIPAddress(), request.Body, message.ContentType);
+            MessageReceived?.Invoke(this, message);
         }
     }
 

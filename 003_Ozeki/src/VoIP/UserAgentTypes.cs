@@ -78,6 +78,16 @@ namespace Ozeki.VoIP
             ContentType = string.IsNullOrEmpty(contentType) ? "text/plain" : contentType;
         }
 
+        /// <summary>The message of a MESSAGE request: sender and recipient as user@host, its body and Content-Type.</summary>
+        public static InstantMessage FromRequest(Request request)
+        {
+            SIPAddress from = request.From.ToSIPAddress();
+            SIPAddress to = request.To.ToSIPAddress();
+            VoIPMediaType type = request.GetHeader<ContentType>()?.MediaType;
+            return new InstantMessage(request.CallID?.Value, from.UserName + "@" + from.Address, to.UserName + "@" + to.Address,
+                request.Body, type == null ? "text/plain" : type.Type + "/" + type.SubType);
+        }
+
         /// <summary>The ID of the message (the Call-ID of its request).</summary>
         public string ID { get; private set; }
 
