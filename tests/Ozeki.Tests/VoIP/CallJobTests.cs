@@ -40,6 +40,16 @@ namespace Ozeki.Tests.VoIP
             return composition.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", port));
         }
 
+        /// <summary>A line of the user (password: the name and "pw") registered with the registrar.</summary>
+        private static AbstractPhoneLine Registered(SoftPhoneComposition composition, string user, int registrarPort)
+        {
+            AbstractPhoneLine line = composition.PhoneLineFactory.CreatePhoneLine(Config(user, user + "pw", registrarPort));
+            var states = PhoneLineJobTests.States(line);
+            line.Register();
+            Assert.Equal(RegState.RegistrationSucceeded, NextState(states).State);
+            return line;
+        }
+
         /// <summary>A call from one line to the other, answered; both sides in call.</summary>
         private static (IPhoneCall Caller, IPhoneCall Callee, BlockingCollection<CallStateChangedArgs> CallerStates, BlockingCollection<CallStateChangedArgs> CalleeStates)
             Connect(AbstractPhoneLine from, AbstractPhoneLine to, string target)
@@ -119,20 +129,43 @@ namespace Ozeki.Tests.VoIP
                 DialAnswerTalkAndHangUp(alice, bob, "bob@127.0.0.1:" + bobPort);
 
                 using var kamailio = new Kamailio();
-                AbstractPhoneLine registeredAlice = composition.PhoneLineFactory.CreatePhoneLine(Config("alice", "alicepw", kamailio.Port));
-                AbstractPhoneLine registeredBob = composition.PhoneLineFactory.CreatePhoneLine(Config("bob", "bobpw", kamailio.Port));
-                var aliceStates = PhoneLineJobTests.States(registeredAlice);
-                var bobStates = PhoneLineJobTests.States(registeredBob);
-                registeredAlice.Register();
-                registeredBob.Register();
-                Assert.Equal(RegState.RegistrationSucceeded, NextState(aliceStates).State);
-                Assert.Equal(RegState.RegistrationSucceeded, NextState(bobStates).State);
+                AbstractPhoneLine registeredAlice = Registered(composition, "alice", kamailio.Port);
+                AbstractPhoneLine registeredBob = Registered(composition, "bob", kamailio.Port);
                 DialAnswerTalkAndHangUp(registeredAlice, registeredBob, "bob");
             }
             finally
             {
                 composition.Close();
             }
+        }
+
+        private static void RefuseBusyAndCancel(AbstractPhoneLine alice, AbstractPhoneLine bob, string target)
+        {
+            var incoming = new BlockingCollection<IPhoneCall>();
+            EventHandler<IncomingCallEventArgs> handler = (s, e) => incoming.Add(e.Item);
+            bob.IncomingCall += handler;
+
+            IPhoneCall refused = alice.Dial(target);
+            var refusedStates = States(refused);
+            refused.Start();
+            IPhoneCall busy = Next(incoming);
+            WaitFor(refusedStates, CallState.Ringing);
+            Assert.True(busy.Respond(ResponseCodes.BusyHere));
+            Assert.Equal(486, WaitFor(refusedStates, CallState.Busy).StatusCode);
+            Assert.Equal(CallState.Busy, busy.CallState);
+
+            IPhoneCall cancelled = alice.Dial(target);
+            var cancelledStates = States(cancelled);
+            cancelled.Start();
+            IPhoneCall ringing = Next(incoming);
+            var ringingStates = States(ringing);
+            WaitFor(cancelledStates, CallState.Ringing);
+            cancelled.HangUp();
+            Assert.Equal(487, WaitFor(cancelledStates, CallState.Cancelled).StatusCode);
+            WaitFor(ringingStates, CallState.Cancelled);
+            Assert.Empty(alice.PhoneCalls);
+            Assert.Empty(bob.PhoneCalls);
+            bob.IncomingCall -= handler;
         }
 
         [Fact]
@@ -143,29 +176,12 @@ namespace Ozeki.Tests.VoIP
             {
                 AbstractPhoneLine alice = DirectLine(composition, out _);
                 AbstractPhoneLine bob = DirectLine(composition, out int bobPort);
-                var incoming = new BlockingCollection<IPhoneCall>();
-                bob.IncomingCall += (s, e) => incoming.Add(e.Item);
+                RefuseBusyAndCancel(alice, bob, "bob@127.0.0.1:" + bobPort);
 
-                IPhoneCall refused = alice.Dial("bob@127.0.0.1:" + bobPort);
-                var refusedStates = States(refused);
-                refused.Start();
-                IPhoneCall busy = Next(incoming);
-                WaitFor(refusedStates, CallState.Ringing);
-                Assert.True(busy.Respond(ResponseCodes.BusyHere));
-                Assert.Equal(486, WaitFor(refusedStates, CallState.Busy).StatusCode);
-                Assert.Equal(CallState.Busy, busy.CallState);
-
-                IPhoneCall cancelled = alice.Dial("bob@127.0.0.1:" + bobPort);
-                var cancelledStates = States(cancelled);
-                cancelled.Start();
-                IPhoneCall ringing = Next(incoming);
-                var ringingStates = States(ringing);
-                WaitFor(cancelledStates, CallState.Ringing);
-                cancelled.HangUp();
-                Assert.Equal(487, WaitFor(cancelledStates, CallState.Cancelled).StatusCode);
-                WaitFor(ringingStates, CallState.Cancelled);
-                Assert.Empty(alice.PhoneCalls);
-                Assert.Empty(bob.PhoneCalls);
+                using var kamailio = new Kamailio();
+                AbstractPhoneLine registeredAlice = Registered(composition, "alice", kamailio.Port);
+                AbstractPhoneLine registeredBob = Registered(composition, "bob", kamailio.Port);
+                RefuseBusyAndCancel(registeredAlice, registeredBob, "bob");
             }
             finally
             {
