@@ -200,8 +200,10 @@ namespace Ozeki.VoIP
     /// The user agent layer on top of the dialog layer. An incoming request goes to the receiver
     /// of its method of the first active instance whose source identifier claims it (OPTIONS to
     /// <see cref="IOptionsReceiver"/>, MESSAGE to <see cref="IInstantMessageReceiver"/>, NOTIFY to
-    /// <see cref="ISubscribeReceiver"/>); a request nobody takes gets 404, a method no receiver
-    /// handles 405 with the allowed methods.
+    /// <see cref="ISubscribeReceiver"/>, INVITE to <see cref="IInviteReceiver"/>; ACK, BYE, CANCEL,
+    /// INFO, REFER and MESSAGE or NOTIFY in a dialog to the call they belong to through
+    /// <see cref="IInDialogRequestReceiver"/>, 481 when there is none); a request nobody takes gets
+    /// 404, a method no receiver handles 405 with the allowed methods.
     /// </summary>
     public class SIPUserAgentLayer : IUserAgentLayer, ISIPProtocolLayer, ISIPTransactionUser
     {
