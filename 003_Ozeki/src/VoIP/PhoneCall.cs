@@ -266,6 +266,7 @@ namespace Ozeki.VoIP
         private long _sdpVersion;
         private bool _authenticated;
         private bool _dtmfActive;
+        private bool _cancelled;
         private readonly Stopwatch _dtmfTime = new Stopwatch();
         private PhoneCall _transferCall;
         private InDialogRequestTask _reInviteTask;
@@ -400,7 +401,9 @@ namespace Ozeki.VoIP
             }
             else if (!IsIncoming && state.IsInSetupCall() && _invite != null)
             {
-                // The 487 of the INVITE ends the call as Cancelled.
+                // The 487 of the INVITE ends the call as Cancelled; a 200 that crosses the CANCEL
+                // is ended by BYE.
+                _cancelled = true;
                 _manager.UserAgentLayer.SendRequest(SIPTransaction.CreateCancel(_invite), null);
             }
         }
@@ -781,8 +784,9 @@ namespace Ozeki.VoIP
             {
                 applied = ApplyRemote(SdpOf(response), false);
             }
-            if (!applied)
+            if (!applied || (_cancelled && !reInvite))
             {
+                CallStateManager.SetState(CallState.InCall, code);
                 HangUp();
                 return;
             }

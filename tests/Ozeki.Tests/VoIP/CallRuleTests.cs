@@ -6,6 +6,7 @@ using Ozeki.Media;
 using Ozeki.Tests.Network;
 using Ozeki.VoIP;
 using Xunit;
+using static Ozeki.Tests.VoIP.CallJobTests;
 using static Ozeki.Tests.VoIP.PhoneLineJobTests;
 
 namespace Ozeki.Tests.VoIP
@@ -102,6 +103,49 @@ namespace Ozeki.Tests.VoIP
             }
         }
 
+        [Fact]
+        public void AnAnswerCrossingTheCancel_IsAckedAndEndedByBye()
+        {
+            var composition = Compose();
+            using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            try
+            {
+                AbstractPhoneLine alice = composition.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", Loopback.FreePort()));
+                int peerPort = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
+                IPhoneCall call = alice.Dial("peer@127.0.0.1:" + peerPort);
+                var states = States(call);
+                call.Start();
+                IPEndPoint from = null;
+                peer.Client.ReceiveTimeout = 5000;
+                string invite = Encoding.UTF8.GetString(peer.Receive(ref from));
+                Assert.StartsWith("INVITE ", invite);
+                peer.Send(Encoding.UTF8.GetBytes(Answer(invite, "180 Ringing", string.Empty)), from);
+                WaitFor(states, CallState.Ringing);
+
+                call.HangUp();
+                Assert.StartsWith("CANCEL ", Encoding.UTF8.GetString(peer.Receive(ref from)));
+                string sdp = CallOfferAnswer.CreateDescription("127.0.0.1", Loopback.FreePort(), 1, new[] { 0 }, -1, MediaDirection.SendRecv);
+                peer.Send(Encoding.UTF8.GetBytes(Answer(invite, "200 OK", "Contact: <sip:peer@127.0.0.1:" + peerPort + ">\r\nContent-Type: application/sdp\r\n", sdp)), from);
+                Assert.StartsWith("ACK ", Receive(peer, "ACK"));
+                Assert.StartsWith("BYE ", Receive(peer, "BYE"));
+                WaitFor(states, CallState.Completed);
+            }
+            finally
+            {
+                composition.Close();
+            }
+        }
+
+        /// <summary>An answer to the request text: its Via, From, Call-ID and CSeq, the To with a tag.</summary>
+        private static string Answer(string request, string status, string headers, string body = "")
+        {
+            string[] lines = request.Split("\r\n");
+            string Line(string name) => lines.First(l => l.StartsWith(name + ":", StringComparison.OrdinalIgnoreCase));
+            return "SIP/2.0 " + status + "\r\n" + string.Join("\r\n", lines.Where(l => l.StartsWith("Via:", StringComparison.OrdinalIgnoreCase)))
+                + "\r\n" + Line("From") + "\r\n" + Line("To") + ";tag=peer\r\n" + Line("Call-ID") + "\r\n" + Line("CSeq") + "\r\n"
+                + headers + "Content-Length: " + Encoding.UTF8.GetByteCount(body) + "\r\n\r\n" + body;
+        }
+
         private static string Request(string method, int port, int peerPort, string callID, string cseq, string toTag, string headers, string body)
         {
             return method + " sip:bob@127.0.0.1:" + port + " SIP/2.0\r\n"
@@ -118,8 +162,8 @@ namespace Ozeki.Tests.VoIP
             peer.Send(bytes, bytes.Length, new IPEndPoint(IPAddress.Loopback, port));
         }
 
-        /// <summary>The first answer of the status code (the others are passed over).</summary>
-        private static string Receive(UdpClient peer, string code)
+        /// <summary>The first message starting with the text (status code or method); the others are passed over.</summary>
+        private static string Receive(UdpClient peer, string start)
         {
             peer.Client.ReceiveTimeout = 5000;
             IPEndPoint from = null;
@@ -128,7 +172,7 @@ namespace Ozeki.Tests.VoIP
             {
                 text = Encoding.UTF8.GetString(peer.Receive(ref from));
             }
-            while (!text.StartsWith("SIP/2.0 " + code));
+            while (!text.StartsWith(start.Length == 3 && char.IsDigit(start[0]) ? "SIP/2.0 " + start : start + " "));
             return text;
         }
     }
