@@ -392,4 +392,35 @@ namespace Ozeki.Network
             Closed?.Invoke(this, EventArgs.Empty);
         }
     }
+    /// <summary>
+    /// A TCP factory that only accepts connections on its listened ports (TransportType.TcpPassive,
+    /// e.g. an RTSP server); its transports name that protocol, so they are found again by it.
+    /// </summary>
+    public class PassiveTCPTransportFactory : TCPTransportFactory
+    {
+        /// <summary>
+        /// Creates the factory for a local address and port range.
+        /// </summary>
+        public PassiveTCPTransportFactory(string localAddress, int portRangeMinimum, int portRangeMaximum)
+            : base(localAddress, portRangeMinimum, portRangeMaximum)
+        {
+        }
+
+        /// <summary>TCP that only accepts connections.</summary>
+        public override TransportType TransportType => TransportType.TcpPassive;
+
+        internal override TCPTransport CreateConnection(Socket socket)
+        {
+            return new PassiveTCPTransport(socket);
+        }
+
+        private class PassiveTCPTransport : TCPTransport
+        {
+            public PassiveTCPTransport(Socket socket) : base(socket)
+            {
+            }
+
+            public override TransportType Protocol => TransportType.TcpPassive;
+        }
+    }
 }

@@ -98,7 +98,7 @@ namespace Ozeki.Network
     /// transport level (a public address is asked for where it is written into a message), so it
     /// holds nothing yet; the NAT transport factories of the stack share it.
     /// </summary>
-    public class NatTransportContainer
+    public class NatTransportContainer : INatTransportFactory
     {
         /// <summary>
         /// Creates the container of the stack whose dependencies the container holds.

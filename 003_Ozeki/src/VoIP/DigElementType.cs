@@ -23,6 +23,12 @@ namespace Ozeki.VoIP
         Domain,
         NextNonce,
         RspAuth,
-        AuthParam
+        AuthParam,
+        /// <summary>Realm (other spelling).</summary>
+        realm = Realm,
+        /// <summary>Nonce (other spelling).</summary>
+        nonce = Nonce,
+        /// <summary>The digest response (other spelling).</summary>
+        response = DResponse
     }
 }

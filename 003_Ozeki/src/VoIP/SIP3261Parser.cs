@@ -38,7 +38,8 @@ namespace Ozeki.VoIP
             { "u", "Allow-Events" }, { "x", "Session-Expires" }, { "a", "Accept-Contact" },
         };
 
-        private static readonly Dictionary<string, DigElementType> _digestNames = Enum.GetValues<DigElementType>()
+        // Each value once: the enum also carries other spellings of some names.
+        private static readonly Dictionary<string, DigElementType> _digestNames = Enum.GetValues<DigElementType>().Distinct()
             .Where(t => t != DigElementType.AuthParam)
             .ToDictionary(t => DigestElement.RespString(t), t => t, StringComparer.OrdinalIgnoreCase);
 

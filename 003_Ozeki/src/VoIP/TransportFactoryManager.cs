@@ -207,6 +207,10 @@ namespace Ozeki.VoIP
                         transportFactory = new DotNetTcpClientFactory(localAddress, _minPort, _maxPort);
                     }
                     break;
+                case TransportType.TcpPassive:
+                    // Only accepts connections (the camera server's RTSP port); no shared mode.
+                    transportFactory = new PassiveTCPTransportFactory(localAddress, _minPort, _maxPort);
+                    break;
                 case TransportType.Tls:
                     // TLS ignores the share mode, so exclusive and shared requests both create a
                     // TLSTransportFactory.

@@ -36,6 +36,11 @@ namespace Ozeki.Camera
             _layer.SendMessage(transport, message);
         }
 
+        public void SendData(TransportInfo transport, byte[] data)
+        {
+            _layer.SendData(transport, data);
+        }
+
         public bool ListenPort(string localAddress, int port, TransportType protocol)
         {
             return _layer.ListenPort(localAddress, port, protocol);
