@@ -167,5 +167,22 @@ namespace Ozeki.Tests.Camera
             Assert.Equal(RtspStatusCode.Unauthorized, rtsp.Request("DESCRIBE", Url(camera) + "/other",
                 $"Authorization: Digest username=\"admin\", realm=\"OzekiStreamingServer\", nonce=\"{nonce}\", uri=\"{Url(camera)}/other\", response=\"{response}\"").StatusCode);
         }
+
+        [Fact]
+        public void TheTrial_TakesOneClientAtATime_ASecondConnectionIsClosed()
+        {
+            using var camera = new CameraServerJobTests.Camera(new OpenServer());
+            using var first = new RtspConnection(camera.Port);
+            Assert.Equal(RtspStatusCode.OK, first.Request("OPTIONS", Url(camera)).StatusCode);
+
+            using (var second = new TcpClient())
+            {
+                second.Connect(IPAddress.Loopback, camera.Port);
+                second.ReceiveTimeout = 3000;
+                Assert.Equal(0, second.GetStream().Read(new byte[16]));
+            }
+            Assert.Single(camera.Server.ConnectedClients);
+            Assert.Equal(RtspStatusCode.OK, first.Request("OPTIONS", Url(camera)).StatusCode);
+        }
     }
 }
