@@ -18,7 +18,7 @@ namespace Ozeki.Tests.Camera
 
         /// <summary>
         /// A camera server with a video sender fed H.264 frames (25 a second, a key frame each
-        /// twelfth) and an audio sender fed a 440 Hz tone; every client is joined to both streams.
+        /// twelfth) and an audio sender fed a 440 Hz tone; every client is joined to both streams while connected.
         /// </summary>
         internal sealed class Camera : IDisposable
         {
@@ -36,6 +36,11 @@ namespace Ozeki.Tests.Camera
                 {
                     Server.ConnectClientToVideoStream(e.Client);
                     Server.ConnectClientToAudioStream(e.Client);
+                };
+                Server.ClientDisconnected += (s, e) =>
+                {
+                    Server.DisconnectClientFromVideoStream(e.Client);
+                    Server.DisconnectClientFromAudioStream(e.Client);
                 };
                 Server.ClientCountChanged += (s, e) => ClientCounts.Add(Server.ConnectedClients.Count);
                 Assert.True(Server.Start());
