@@ -18,7 +18,8 @@ namespace Ozeki.Tests.Camera
 
         /// <summary>
         /// A camera server with a video sender fed H.264 frames (25 a second, a key frame each
-        /// twelfth) and an audio sender fed a 440 Hz tone; every client is joined to both streams while connected.
+        /// twelfth) and an audio sender fed a 440 Hz tone; every client is joined to both streams
+        /// while connected.
         /// </summary>
         internal sealed class Camera : IDisposable
         {
