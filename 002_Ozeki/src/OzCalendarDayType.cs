@@ -30,6 +30,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_List("Color")]
+        [OzA_Form("Color", Label = "Color", Type = typeof(OzGPC_ColorPicker), InitParameters = new object[] { "Color" }, TabPage = "General", GroupBox = "Day type")]
         public OzColor Color { get; set; }
     }
 }

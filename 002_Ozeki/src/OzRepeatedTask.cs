@@ -64,6 +64,7 @@ public class OzRepeatedTask : OzManagedItemWithName
     public string MessageText { get; set; }
     [DataMember]
     [OzA_Export("Minutes", 5)]
+    [OzA_Validator(typeof(OzValidator_NotEmpty))]
     [OzA_Form("Minutes", TabPage = "General", Type = typeof(OzGPC_CheckBoxList_Minutes), GroupBox = "Minutes", Description = "Execute this task in the following minute(s). (Check at least one minute)", GroupBoxHidden = true)]
     public OzStringList Minutes { get; set; }
 

@@ -22,6 +22,17 @@ namespace Ozeki
 		}
 
 		/// <summary>
+		/// True when the connection has an entry in a menu.
+		/// </summary>
+		bool isListed(OzC c)
+		{
+			lock (_menuLabels)
+			{
+				return _menuLabels.ContainsKey(c.ID);
+			}
+		}
+
+		/// <summary>
 		/// The label the connection was listed under (its current label when it was not listed),
 		/// forgotten from now on.
 		/// </summary>

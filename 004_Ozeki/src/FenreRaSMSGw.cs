@@ -323,6 +323,7 @@ namespace Ozeki
 			}
 
 			OzC driver = c as OzC;
+			bool listed = isListed(driver);
 			// This HTML label is also the child key of the menu entry. It is remembered under the
 			// connection's ID, so UnregisterDriverMenuItem removes this entry even after a rename.
 			String driverUrl = rememberMenuLabel(driver);
@@ -337,8 +338,12 @@ namespace Ozeki
 			// of the onclick attribute. A null name shows as empty.
 			RegisterMenuItem(_serviceProvidersMenu, driverUrl + "/Uninstall", "/SMS+Gateway/?a=Home&Uninstall=" + OzCommonStrings.UrlEncode(driver.ID), "RecycleBin_top_menu.svg").OnClickJS = "onclick=\"return confirm('Are you sure you wish to uninstall " + JavaScriptEncoder.Default.Encode(driver.Name ?? String.Empty) + "?')\"";
 
-			// Incremented only once the entry is built, not when the connection is queued.
-			_driversCountInMenu++;
+			// Incremented only once the entry is built, not when the connection is queued, and only
+			// for a connection not listed yet (a restart registers the listed ones again).
+			if (!listed)
+			{
+				_driversCountInMenu++;
+			}
 			RefreshMenu();
 		}
 
@@ -368,6 +373,7 @@ namespace Ozeki
 				return;
 			}
 
+			bool listed = isListed(u);
 			String userUrl = rememberMenuLabel(u);
 			String userIcon = GetCIcon(u);
 			String userName = u.Name;
@@ -388,7 +394,10 @@ namespace Ozeki
 				RegisterMenuItem(_usersAndApplicationsMenu, userUrl + "/Uninstall", "/SMS+Gateway/?a=Home&Uninstall=" + OzCommonStrings.UrlEncode(u.ID), "RecycleBin_top_menu.svg").OnClickJS = "onclick=\"return confirm('Are you sure you wish to uninstall " + JavaScriptEncoder.Default.Encode(userName ?? String.Empty) + "?')\"";
 			}
 
-			_usersCountInMenu++;
+			if (!listed)
+			{
+				_usersCountInMenu++;
+			}
 			RefreshMenu();
 		}
 
@@ -467,17 +476,26 @@ namespace Ozeki
 
 		public void UnregisterDriverMenuItem(IOzSMSNetConnection driver)
 		{
+			// Only a listed connection gave up a place in the menu.
+			bool listed = isListed(driver as OzC);
 			String driverUrl = forgetMenuLabel(driver as OzC);
 			UnregisterMenuItem(_serviceProvidersMenu, driverUrl);
-			_driversCountInMenu--;
+			if (listed)
+			{
+				_driversCountInMenu--;
+			}
 			RefreshMenu();
 		}
 
 		public void UnregisterUserMenuItem(IOzSMSApplication user)
 		{
+			bool listed = isListed(user as OzC);
 			String userUrl = forgetMenuLabel(user as OzC);
 			UnregisterMenuItem(_usersAndApplicationsMenu, userUrl);
-			_usersCountInMenu--;
+			if (listed)
+			{
+				_usersCountInMenu--;
+			}
 			RefreshMenu();
 		}
 
@@ -913,6 +931,8 @@ namespace Ozeki
 		{
 			OzDeliverySuccessSystem.Instance.Stop();
 			unSubscribeConnectionManagerEvents();
+			// Subscribed again by the next start; otherwise each notice would show once per start.
+			OzFeatureLicensing.Instance.OnLicenseMessageNotification -= Instance_OnLicenseMessageNotification;
 		}
 
 		void startAlarmEvents()

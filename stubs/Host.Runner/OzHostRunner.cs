@@ -1,7 +1,7 @@
 // The host's start: it does the host program's part and no more. It creates the plug-in loaders and
 // runs them, installs the apps no loader installs, starts every installed app, prints each message
-// the apps send out (and what the connection it was delivered to returned), and delivers typed lines
-// "<connection> <text>" as messages.
+// the apps send out (and what the connection it was delivered to returned) and the tray balloons, and
+// delivers typed lines "<connection> <text>" as messages (GUI and device lines are taken first).
 
 namespace Ozeki
 {
@@ -48,6 +48,7 @@ namespace Ozeki
         {
             OzMessageRouter.Instance.OnMessageOut += router_OnMessageOut;
             OzMessageRouter.Instance.OnMessageDelivered += router_OnMessageDelivered;
+            OzFeatureTrayIcon.Instance.OnBalloonHint += tray_OnBalloonHint;
 
             foreach (OzLoader loader in Loaders)
             {
@@ -81,13 +82,14 @@ namespace Ozeki
 
         /// <summary>
         /// Delivers a typed line "&lt;connection&gt; &lt;text&gt;" as a message to that connection and
-        /// returns what its In method returned (null when no such connection exists). Device lines
-        /// (see <see cref="OzDeviceHost.HandleLine"/>) are taken first and return null.
+        /// returns what its In method returned (null when no such connection exists). GUI lines
+        /// (see <see cref="OzHostGui.HandleLine"/>) and device lines (see
+        /// <see cref="OzDeviceHost.HandleLine"/>) are taken first and return null.
         /// </summary>
         public OzProcResult? Deliver(string line)
         {
             line = (line ?? "").Trim();
-            if (OzDeviceHost.HandleLine(line, _output))
+            if (OzHostGui.HandleLine(line, _output) || OzDeviceHost.HandleLine(line, _output))
             {
                 return null;
             }
@@ -126,11 +128,17 @@ namespace Ozeki
             }
             OzMessageRouter.Instance.OnMessageOut -= router_OnMessageOut;
             OzMessageRouter.Instance.OnMessageDelivered -= router_OnMessageDelivered;
+            OzFeatureTrayIcon.Instance.OnBalloonHint -= tray_OnBalloonHint;
         }
 
         private void router_OnMessageOut(object sender, OzEventArgs<OzMessage> e)
         {
             _output.WriteLine("OUT " + e.Item);
+        }
+
+        private void tray_OnBalloonHint(object sender, OzEventArgs<OzTrayStatusHint> e)
+        {
+            _output.WriteLine("TRAY " + e.Item.Title + ": " + e.Item.Text);
         }
 
         private void router_OnMessageDelivered(object sender, OzEventArgs<OzMessageDeliveryTask> e)

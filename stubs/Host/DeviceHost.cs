@@ -154,7 +154,7 @@ namespace Ozeki
             }
             if (rest.StartsWith(".") && OzMessageRouter.Instance.Find(words[0]) is OzC_DeviceSerial device)
             {
-                output.WriteLine(Call(device, words.Skip(1).ToArray()));
+                output.WriteLine(Call(device, words.Skip(1).ToArray(), output));
                 return true;
             }
             return false;
@@ -190,7 +190,7 @@ namespace Ozeki
                 : Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
         }
 
-        private static string Call(OzC_DeviceSerial device, string[] words)
+        private static string Call(OzC_DeviceSerial device, string[] words, TextWriter output)
         {
             string name = words[0].Substring(1);
             var args = words.Skip(1).ToArray();
@@ -218,6 +218,13 @@ namespace Ozeki
                 catch (TargetInvocationException ex)
                 {
                     return device.Name + "." + method.Name + " failed: " + ex.InnerException?.Message;
+                }
+                if (result is OzGPC gpc)
+                {
+                    // A panel or help page the method gives is shown as the host's GUI would show it.
+                    output.WriteLine(device.Name + "." + method.Name + ":");
+                    OzHostGui.Show(gpc, output);
+                    return "(.click <n> clicks a numbered control, .set <n> <value> changes it, .show shows the view again)";
                 }
                 return device.Name + "." + method.Name + (method.ReturnType == typeof(void) ? " called" : " = " + result);
             }

@@ -2,8 +2,8 @@
 // (OzC_DeviceSerial) with its command queue, the polling base, their configs, and the serial device
 // manager of one port, which creates the driver for each board that sends a welcome. Plain, but
 // working: commands are stamped with the device ID and a transaction number, sent one at a time (the
-// next waits until the driver reports the device ready, or a timeout), and each incoming line is
-// parsed and handed to the driver whose ID it carries.
+// next waits for the command's answer, the driver's report that the device is ready, or a timeout),
+// and each incoming line is parsed and handed to the driver whose ID it carries.
 
 using System.Globalization;
 using System.Reflection;
@@ -571,7 +571,8 @@ namespace Ozeki
     /// <summary>
     /// The command queue of one port: commands go out one at a time, stamped with the device's ID
     /// and the port's transaction number "t" (0-255, wrapping). A command of a synchronized device
-    /// holds the queue until the device is reported ready or <see cref="ResponseTimeout"/> passes.
+    /// holds the queue until its answer comes, the device is reported ready or
+    /// <see cref="ResponseTimeout"/> passes; an answer the host sends ("..._resp") holds nothing.
     /// </summary>
     public partial class OzSerialProtocol
     {
@@ -646,6 +647,31 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// Hands a line from a device to its driver. The line that answers the command waiting for
+        /// its answer (its name plus "_resp", carrying the command's device ID) frees the port after
+        /// the driver handled it, unless the driver reported the device ready already.
+        /// </summary>
+        public void HandleLine(OzC_DeviceSerial device, OzPDULineProtocol pdu, Action handle)
+        {
+            Item answered;
+            lock (_lock)
+            {
+                answered = _outstanding != null && _outstanding.Device == device
+                    && pdu.Parameters.TryGetValue("id", out string id) && id == device.ID
+                    && pdu.Command == _outstanding.Pdu.Command + "_resp" ? _outstanding : null;
+            }
+            handle();
+            lock (_lock)
+            {
+                if (answered != null && _outstanding == answered)
+                {
+                    Release();
+                    Pump();
+                }
+            }
+        }
+
         private void TimedOut()
         {
             lock (_lock)
@@ -673,7 +699,8 @@ namespace Ozeki
                 var item = _queue.First.Value;
                 _queue.RemoveFirst();
                 Send(item);
-                if (item.Device.SynchronizedTransmit)
+                // An answer the host sends to a device's event ("..._resp") gets no answer itself.
+                if (item.Device.SynchronizedTransmit && !item.Pdu.Command.EndsWith("_resp", StringComparison.Ordinal))
                 {
                     _outstanding = item;
                     item.Device.ConnectionState = OzConnectionState.Busy;
@@ -786,7 +813,7 @@ namespace Ozeki
                 OzLogger.Log(OzHW.LogSource, LogLevel.Warning, PortName + ": no device for: " + line);
                 return;
             }
-            device.HostDataReceived(pdu);
+            Protocol.HandleLine(device, pdu, () => device.HostDataReceived(pdu));
         }
 
         private void Welcome(OzPDULineProtocol pdu, string id, OzC_DeviceSerial device)

@@ -106,7 +106,7 @@ namespace Ozeki
     }
 
     /// <summary>
-    /// The host's tray icon. The stand-in has no tray: a balloon becomes a log line.
+    /// The host's tray icon. The stand-in has no tray: a balloon becomes a log line and an event.
     /// </summary>
     public partial class OzFeatureTrayIcon
     {
@@ -116,10 +116,14 @@ namespace Ozeki
         /// <summary>The last balloon shown, or null.</summary>
         public OzTrayStatusHint LastHint { get; private set; }
 
+        /// <summary>Raised for each balloon shown (the host start prints it).</summary>
+        public event EventHandler<OzEventArgs<OzTrayStatusHint>> OnBalloonHint;
+
         /// <summary>Shows a balloon hint.</summary>
         public void ShowBalloonHint(OzTrayStatusHint hint)
         {
             LastHint = hint;
+            OnBalloonHint?.Invoke(this, new OzEventArgs<OzTrayStatusHint>(hint));
             OzLogger.Log(OzLogger.DefaultLogSource, LogLevel.Info, "Tray: " + hint.Title, hint.Text);
         }
     }
@@ -340,8 +344,16 @@ namespace Ozeki
     }
 
     /// <summary>The page managing the items of a manager (its init parameter).</summary>
-    public partial class Page_Manager<T> : OzGPC
+    public partial class Page_Manager<T> : OzGPC where T : class
     {
+        /// <summary>The manager whose items the page lists.</summary>
+        public OzItemManager<T> Manager { get; private set; }
+
+        /// <summary>Creates the page of the manager.</summary>
+        public Page_Manager(OzItemManager<T> manager)
+        {
+            Manager = manager;
+        }
     }
 
     /// <summary>The connection list page.</summary>

@@ -248,6 +248,9 @@ namespace Ozeki
         {
             OnClick?.Invoke(sender, e ?? new OzAjaxUpdateArgs());
         }
+
+        /// <summary>True when something handles a click on the control.</summary>
+        public bool HasClick => OnClick != null;
     }
 
     public partial class OzAjaxUpdateArgs
@@ -457,11 +460,13 @@ namespace Ozeki
         {
         }
 
-        /// <summary>Switches, as the browser would.</summary>
+        /// <summary>Switches, as the browser would: the switch's own change handling, then its events.</summary>
         public void HostSwitch(bool on)
         {
             IsChecked = on;
-            (on ? OnSwitchOn : OnSwitchOff)?.Invoke(this, new OzAjaxUpdateArgs());
+            var e = new OzAjaxUpdateArgs { Value = on ? "true" : "false" };
+            CallOnInputValueChange(e);
+            (on ? OnSwitchOn : OnSwitchOff)?.Invoke(this, e);
         }
     }
 
@@ -800,7 +805,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// A colour from "#RRGGBB" (alpha 0) or "#AARRGGBB"; throws on other text.
+        /// A colour from "#RRGGBB" (opaque) or "#AARRGGBB"; throws on other text.
         /// </summary>
         public static OzColor FromArgbHexa(string hex)
         {
@@ -810,7 +815,7 @@ namespace Ozeki
                 throw new FormatException("Not a colour: " + hex);
             }
             uint v = uint.Parse(h, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-            return new OzColor(h.Length == 8 ? (byte)(v >> 24) : (byte)0, (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            return new OzColor(h.Length == 8 ? (byte)(v >> 24) : (byte)255, (byte)(v >> 16), (byte)(v >> 8), (byte)v);
         }
 
         /// <summary>True when all four parts are equal.</summary>

@@ -53,7 +53,14 @@ namespace Ozeki
                 var field = new OzFormField { Property = p, Form = form, Value = p.GetValue(item) };
                 if (form.Type != null && typeof(OzGPC).IsAssignableFrom(form.Type))
                 {
-                    field.Control = (OzGPC)Activator.CreateInstance(form.Type, form.InitParameters ?? new object[0]);
+                    try
+                    {
+                        field.Control = (OzGPC)Activator.CreateInstance(form.Type, form.InitParameters ?? new object[0]);
+                    }
+                    catch (MissingMethodException)
+                    {
+                        // A control type the stand-in holds without those parameters (a text area) stays out.
+                    }
                     (field.Control as IInput)?.SetValue(field.Value);
                 }
                 if (field.Value != null && field.Value != item && !(field.Control is IInput))

@@ -282,8 +282,7 @@ namespace Ozeki
         /// </summary>
         public void HostInputValueChange(OzAjaxUpdateArgs e)
         {
-            IsChecked = bool.TryParse(e?.Value, out bool v) && v;
-            CallOnInputValueChange(e);
+            HostSwitch(bool.TryParse(e?.Value, out bool v) && v);
         }
     }
 
@@ -301,9 +300,10 @@ namespace Ozeki
             Text = text;
         }
 
-        /// <summary>Called when the user clicks the button.</summary>
+        /// <summary>Called when the user clicks the button: the button's click handlers run.</summary>
         public virtual OzEventPropagation CallOnClick(OzAjaxUpdateArgs e)
         {
+            JS.HostClick(this, e);
             return OzEventPropagation.Continue;
         }
     }
@@ -378,6 +378,19 @@ namespace Ozeki
             FieldName = fieldName;
             EmptyText = emptyText;
             _filter = filter;
+        }
+
+        /// <summary>
+        /// The item offered under that text (null for the empty text).
+        /// </summary>
+        public T FindOption(string text)
+        {
+            if (text == EmptyText || string.IsNullOrEmpty(text))
+            {
+                return null;
+            }
+            return _manager.Select().Query().Where(x => _filter == null || _filter(x)).FirstOrDefault(x => string.Equals(x.ToString(), text, StringComparison.OrdinalIgnoreCase))
+                ?? throw new ArgumentException("no option " + text);
         }
 
         /// <summary>

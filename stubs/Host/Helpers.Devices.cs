@@ -33,16 +33,16 @@ namespace Ozeki
     /// </summary>
     public static partial class OzCommonStrings
     {
-        /// <summary>Reads a number in invariant culture.</summary>
+        /// <summary>Reads a number in invariant culture; a comma before the fraction counts as a dot ("12,5").</summary>
         public static bool TryToDoubleInvariant(this string text, out double value)
         {
-            return double.TryParse((text ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+            return double.TryParse((text ?? "").Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         }
 
-        /// <summary>Reads a number in invariant culture (throws when it is not one).</summary>
+        /// <summary>Reads a number as <see cref="TryToDoubleInvariant"/> does (throws when it is not one).</summary>
         public static double ToDoubleInvariant(this string text)
         {
-            return double.Parse((text ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture);
+            return double.Parse((text ?? "").Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
         /// <summary>A number as invariant text, e.g. "12.5".</summary>

@@ -2,7 +2,7 @@
 // connection sends out is reported to the host's start (OnMessageOut) and, when it names a target
 // connection that is registered with the router, delivered to that connection's In method; the result
 // is reported too (OnMessageDelivered). The host's routing table is not built here: a message without
-// a target connection is only reported.
+// a target connection is reported and stays queued in the sender's message queue.
 
 using System.Runtime.Serialization;
 
@@ -17,18 +17,22 @@ namespace Ozeki
         public string ID { get; set; } = Guid.NewGuid().ToString();
 
         /// <summary>The connection that sent the message.</summary>
+        [OzA_List("From connection")]
         public string FromConnection { get; set; }
 
         /// <summary>The connection the message goes to.</summary>
+        [OzA_List("To connection")]
         public string ToConnection { get; set; }
 
         /// <summary>The sender's address (phone number, e-mail, ...).</summary>
         public string FromAddress { get; set; }
 
         /// <summary>The recipient's address (phone number, e-mail, ...).</summary>
+        [OzA_List("To address")]
         public string ToAddress { get; set; }
 
         /// <summary>The text of the message.</summary>
+        [OzA_List("Text")]
         public string Text { get; set; }
 
         /// <summary>True for the host's own (system) messages.</summary>
@@ -138,6 +142,23 @@ namespace Ozeki
             }
         }
 
+        private OzMessageQueue _queue;
+
+        /// <summary>
+        /// The connection's message queue: the messages it sent that no connection took yet.
+        /// </summary>
+        public OzMessageQueue Queue
+        {
+            get
+            {
+                if (_queue == null)
+                {
+                    _queue = new OzMessageQueue(Name + " outbox");
+                }
+                return _queue;
+            }
+        }
+
         private OzPowerHost _powerHost;
 
         /// <summary>
@@ -243,15 +264,28 @@ namespace Ozeki
             {
                 Deliver(target, message);
             }
+            else
+            {
+                sender?.Queue.Add(message);
+            }
         }
 
         /// <summary>
-        /// Delivers a message to a connection and returns what its In method returned.
+        /// Delivers a message to a connection and returns what its In method returned; an exception
+        /// the connection throws is logged to its log source and the result is Error.
         /// </summary>
         public OzProcResult Deliver(OzC target, OzMessage message)
         {
             OzMessageDeliveryTask task = new OzMessageDeliveryTask(message) { Target = target };
-            task.Result = target.In(task);
+            try
+            {
+                task.Result = target.In(task);
+            }
+            catch (Exception ex)
+            {
+                OzLoggerAdvanced.LogException(target.LogSource, ex, target.Name + " failed on: " + message.Text);
+                task.Result = OzProcResult.Error;
+            }
             OnMessageDelivered?.Invoke(this, new OzEventArgs<OzMessageDeliveryTask>(task));
             return task.Result;
         }
