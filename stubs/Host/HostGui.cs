@@ -45,9 +45,9 @@ namespace Ozeki
                 try
                 {
                     string result = Run(verb, rest, output);
-                    if (result.Length > 0)
+                    foreach (string l in result.Length == 0 ? new string[0] : result.Split(Environment.NewLine))
                     {
-                        output.WriteLine(result);
+                        output.WriteLine(l);
                     }
                 }
                 catch (Exception ex)
@@ -629,6 +629,11 @@ namespace Ozeki
             if (managed != null && managed.GetValue(g) is IOzItemManager manager)
             {
                 Grid(manager, depth, lines);
+                object exportImport = type.GetProperty("Model")?.GetValue(g)?.GetType().GetProperty("ExportImport").GetValue(type.GetProperty("Model").GetValue(g));
+                if (exportImport != null)
+                {
+                    lines.Add(pad + "  export/import as " + exportImport.GetType().GetProperty("Extension").GetValue(exportImport));
+                }
                 return;
             }
             PropertyInfo grid = type.GetProperty("Grid");

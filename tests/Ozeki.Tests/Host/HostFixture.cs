@@ -12,11 +12,11 @@ namespace Ozeki.Tests.Host
         /// <summary>The scheduler's heartbeat entry name.</summary>
         public const string SchedulerHeartbeat = "FenreRaScheduler/scheduleExecution";
 
-        /// <summary>The host start.</summary>
-        public OzHostRunner Runner { get; }
+        /// <summary>The host start's console.</summary>
+        public HostConsole Console { get; } = new HostConsole();
 
-        /// <summary>What the host start printed.</summary>
-        public StringWriter Output { get; } = new StringWriter();
+        /// <summary>The host start.</summary>
+        public OzHostRunner Runner => Console.Runner;
 
         /// <summary>The scheduler's heartbeat, taken off its timer: tests beat it themselves.</summary>
         public OzHeartBeatEntry Heartbeat { get; }
@@ -30,7 +30,6 @@ namespace Ozeki.Tests.Host
         public HostFixture()
         {
             OzMessageRouter.Instance.OnMessageOut += (s, e) => Sent.Enqueue(e.Item);
-            Runner = new OzHostRunner(Output);
             Runner.Start();
 
             OzBackgroundThread background = OzFeatureBackground.Instance.BackgroundThreadCPUAsync;

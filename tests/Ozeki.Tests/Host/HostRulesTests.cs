@@ -16,10 +16,10 @@ namespace Ozeki.Tests.Host
         public void TypedLine_IsDeliveredToTheNamedConnection_UnknownConnectionIsReported()
         {
             Assert.Equal(OzProcResult.DONT_KNOW, _host.Runner.Deliver("scheduler hello"));
-            Assert.Contains("IN Scheduler: DONT_KNOW", _host.Output.ToString());
+            Assert.Contains("IN Scheduler: DONT_KNOW", _host.Console.Text);
 
             Assert.Null(_host.Runner.Deliver("NoSuchConnection hello"));
-            Assert.Contains("No connection named 'NoSuchConnection'", _host.Output.ToString());
+            Assert.Contains("No connection named 'NoSuchConnection'", _host.Console.Text);
         }
     }
 }

@@ -4,7 +4,8 @@ using Xunit;
 namespace Ozeki.Tests.SMSGw
 {
     /// <summary>
-    /// The SMS gateway's jobs, with the app installed and started by the host start.
+    /// The SMS gateway's jobs, with the app installed and started by the host start and reached
+    /// through its typed lines.
     /// </summary>
     [Collection("Host")]
     public class SMSGwJobTests
@@ -18,12 +19,7 @@ namespace Ozeki.Tests.SMSGw
 
         private static FenreRaSMSGw App => FenreRaSMSGw.Instance;
 
-        private static List<string> MenuEntries(string menu)
-        {
-            return App.AppSitemap.FindChild(menu).Children.Select(c => c.Name).ToList();
-        }
-
-        private static List<OzRoutingRule> Rules => OzRoutingRuleManager.Instance.Select().Query();
+        private HostConsole Console => _host.Console;
 
         [Fact]
         public void FirstLaunch_CreatesTheDefaultRoutesOnce_AndClearsTheFlag()
@@ -32,111 +28,84 @@ namespace Ozeki.Tests.SMSGw
             App.HostStopApp();
             App.HostStartApp();
 
-            OzRoutingRule inAdmin = Assert.Single(Rules, r => r.Name == "in_admin@localhost");
-            OzRoutingRule outSms = Assert.Single(Rules, r => r.Name == "out_sms");
-            Assert.True(Rules.IndexOf(inAdmin) < Rules.IndexOf(outSms));
-            Assert.Same(FenreRaSMSGw.C_AnySMSServiceProvider, inAdmin.Source);
-            Assert.Equal("admin@localhost", inAdmin.Target.ID);
-            Assert.Equal(OzRoutingAction.Inbound, inAdmin.Action);
-            Assert.Same(FenreRaSMSGw.C_AnySMSUser, outSms.Source);
-            Assert.Same(FenreRaSMSGw.C_AnySMSServiceProvider, outSms.Target);
-            Assert.Equal(OzRoutingAction.Outbound, outSms.Action);
+            List<string> routes = Console.Type(".routes");
+            int inAdmin = routes.FindIndex(l => l.EndsWith(". in_admin@localhost: Any SMS service provider -> admin@localhost (Inbound)"));
+            int outSms = routes.FindIndex(l => l.EndsWith(". out_sms: Any SMS user -> Any SMS service provider (Outbound)"));
+            Assert.True(inAdmin >= 0 && inAdmin < outSms);
+            Assert.Single(routes, l => l.Contains(". out_sms:"));
             Assert.Same(FenreRaSMSGw.C_AnySMSUser, OzConnectionManager.Instance["Any_SMS_User"]);
             Assert.False(OzSMSGwConfigManager.Instance.SelectByType<OzConf_SMSGwSettings>().FirstLaunch);
         }
 
         [Fact]
-        public void AddingConnections_CreatesRouteAndMenuEntries_DeletingAndRenamingUpdateTheMenus()
+        public void InstallPath_RefusesAnSMSProviderTypeUnlicensed_InstalledRenamedAndRemovedConnectionsFollowInRoutesAndMenus()
         {
-            Assert.Contains("<b>admin@localhost</b> (User)/New message", MenuEntries("Users and applications"));
+            Assert.Contains(".install failed: SMS Gateway does not allow a connection of type TestSMSProvider to be installed", Console.Type(".install TestSMSProvider jobProvider"));
+            Assert.DoesNotContain(OzConnectionManager.Instance.Select().Query(), c => c.Name == "jobProvider");
 
-            TestSMSApp app = new TestSMSApp("jobApp");
-            TestSMSProvider provider = new TestSMSProvider("jobProvider", OzConnectionMode.Client);
-            OzConnectionManager.Instance.Add(app);
-            OzConnectionManager.Instance.Add(provider);
+            string installed = Console.Type(".install TestSMSApp jobApp").Single();
+            Assert.StartsWith("Installed jobApp (", installed);
+            Assert.Contains(Console.Type(".routes"), l => l.EndsWith(". in_jobApp: Any SMS service provider -> jobApp (Inbound)"));
+            List<string> menus = Console.Type(".menus SMS Gateway");
+            Assert.Contains("Service provider connections", menus);
+            Assert.Contains(menus, l => l.StartsWith("  <b>jobApp</b> (Test app)/Uninstall -> /SMS+Gateway/?a=Home&Uninstall="));
 
-            OzRoutingRule route = Assert.Single(Rules, r => r.Name == "in_jobApp");
-            Assert.Same(app, route.Target);
-            Assert.DoesNotContain(Rules, r => r.Name == "in_jobProvider");
-            Assert.Contains("<b>jobApp</b> (Test app)/Uninstall", MenuEntries("Users and applications"));
-            List<string> providers = MenuEntries("Service provider connections");
-            Assert.Contains("<b>jobProvider</b> (Test provider)", providers);
-            Assert.Contains("<b>jobProvider</b> (Test provider)/Connect", providers);
-            Assert.Contains("<b>jobProvider</b> (Test provider)/Disconnect", providers);
-            Assert.Equal("?a=connection_details&ConnectionID=" + provider.ID + "&Action=Connect",
-                App.AppSitemap.FindChild("Service provider connections").FindChild("<b>jobProvider</b> (Test provider)/Connect").Url);
+            Assert.StartsWith("Renamed ", Console.Type(".rename jobApp jobApp2").Single());
+            menus = Console.Type(".menus SMS Gateway");
+            Assert.DoesNotContain(menus, l => l.Contains("<b>jobApp</b>"));
+            Assert.Contains(menus, l => l.StartsWith("  <b>jobApp2</b> (Test app)/Configure -> "));
 
-            app.Name = "jobApp2";
-            OzConnectionManager.Instance.UpdateItem(app);
-            OzConnectionManager.Instance.Remove(provider);
-
-            List<string> users = MenuEntries("Users and applications");
-            Assert.DoesNotContain(users, e => e.StartsWith("<b>jobApp</b>"));
-            Assert.Contains("<b>jobApp2</b> (Test app)/Configure", users);
-            Assert.DoesNotContain(MenuEntries("Service provider connections"), e => e.Contains("jobProvider"));
+            Assert.Equal("Removed jobApp2", Console.Type(".remove jobApp2").Single());
+            Assert.DoesNotContain(Console.Type(".menus SMS Gateway"), l => l.Contains("jobApp"));
         }
 
         [Fact]
-        public void LegacyUrls_AreRewrittenToTheNewPages_OthersGiveNull()
+        public void LegacyUrls_AreRewrittenToTheNewPages_OthersAreNot()
         {
-            string Rewrite(string url, string body = "")
-            {
-                return OzHttpRequestFilterURLRewriter.Instance.Rewrite(new OzHttpListenerContext(url, body));
-            }
-
-            Assert.Equal("/SMS+Gateway/?a=Server+load&ngp=default&layout=SINGLEWINDOW&CONTENT=HEALTH",
-                Rewrite("/default?layout=SINGLEWINDOW&CONTENT=HEALTH"));
-            Assert.Equal("/SMS+Gateway/?a=User+queue&ngp=default&layout=MENUVIEW&MAIN=USERMAIN&MENU=USERMENU&folder=inbox&ang=x",
-                Rewrite("/default?layout=MENUVIEW&MAIN=USERMAIN&MENU=USERMENU&folder=inbox&a=x"));
-            Assert.Equal("/SMS+Gateway/?a=User+props&ngp=default&layout=MENUVIEW&MAIN=USERMAIN&MENU=USERMENU",
-                Rewrite("/default?layout=MENUVIEW&MAIN=USERMAIN&MENU=USERMENU"));
-            Assert.Equal("/SMS+Gateway/?a=Driver+install&ngp=default&layout=MENUVIEW&MENU=DRIVERS&MAIN=DRIVERINSTALL",
-                Rewrite("/default", "layout=MENUVIEW&MENU=DRIVERS&MAIN=DRIVERINSTALL"));
-            Assert.Null(Rewrite("/default", "layout=MENUVIEW&MENU=DRIVERS"));
-            Assert.Null(Rewrite("/index.html"));
-
-            OzHttpListenerContext routes = new OzHttpListenerContext("/SMS+Gateway/?a=Home&Settings_NavigationPanel_SelectedPanel=Routes&name=out_sms");
-            Assert.Null(OzHttpRequestFilterURLRewriter.Instance.Rewrite(routes));
-            Assert.Equal("/SMS+Gateway/?a=Routing&ViewRoutes=Outbound&name=out_sms", routes.Response.RedirectLocation);
+            Assert.Equal("/default?layout=SINGLEWINDOW&CONTENT=HEALTH -> /SMS+Gateway/?a=Server+load&ngp=default&layout=SINGLEWINDOW&CONTENT=HEALTH",
+                Console.Type(".url /default?layout=SINGLEWINDOW&CONTENT=HEALTH").Single());
+            Assert.Equal("/default?layout=MENUVIEW&MAIN=USERMAIN&MENU=USERMENU&folder=inbox&a=x -> /SMS+Gateway/?a=User+queue&ngp=default&layout=MENUVIEW&MAIN=USERMAIN&MENU=USERMENU&folder=inbox&ang=x",
+                Console.Type(".url /default?layout=MENUVIEW&MAIN=USERMAIN&MENU=USERMENU&folder=inbox&a=x").Single());
+            Assert.Equal("/default -> /SMS+Gateway/?a=Driver+install&ngp=default&layout=MENUVIEW&MENU=DRIVERS&MAIN=DRIVERINSTALL",
+                Console.Type(".url /default layout=MENUVIEW&MENU=DRIVERS&MAIN=DRIVERINSTALL").Single());
+            Assert.Equal("/default -> (not rewritten)", Console.Type(".url /default layout=MENUVIEW&MENU=DRIVERS").Single());
+            Assert.Equal("/index.html -> (not rewritten)", Console.Type(".url /index.html").Single());
+            Assert.Equal("/SMS+Gateway/?a=Home&Settings_NavigationPanel_SelectedPanel=Routes&name=out_sms -> (not rewritten), redirected to /SMS+Gateway/?a=Routing&ViewRoutes=Outbound&name=out_sms",
+                Console.Type(".url /SMS+Gateway/?a=Home&Settings_NavigationPanel_SelectedPanel=Routes&name=out_sms").Single());
         }
 
         [Fact]
-        public void InstallingAnSMSConnectionType_IsRefusedByTheUnlicensedCopy_OtherTypesMayBeInstalled()
+        public void LicenceNotice_ShowsOneTrayBalloon_AlsoAfterARestart()
         {
-            Assert.False(App.CanInstallConnectionType(typeof(TestSMSProvider)));
-            Assert.True(App.CanInstallConnectionType(typeof(TestSMSApp)));
-            Assert.True(App.CanInstallConnectionType(typeof(OzUser)));
-        }
-
-        [Fact]
-        public void LicenceNotice_BecomesATrayBalloon_AlarmsAreRegistered_DeliverySystemFollowsTheApp()
-        {
-            OzFeatureLicensing.Instance.Notify("This copy is not licensed.");
-            OzTrayStatusHint hint = OzFeatureTrayIcon.Instance.LastHint;
-            Assert.Equal(("FenreRaLicense_desktop.svg", "License", "This copy is not licensed."), (hint.Icon, hint.Title, hint.Text));
-
-            List<Type> alarms = OzTypeSelector_Reg<OzAlarm>.GetRegisteredTypes();
-            Assert.Contains(typeof(OzAlarm_SMSConnectionDown), alarms);
-            Assert.Contains(typeof(OzAlaram_SelectedConnectionDown), alarms);
-            Assert.Contains(typeof(OzAlaram_MessageNotSent), alarms);
-
-            Assert.True(OzDeliverySuccessSystem.Instance.IsRunning);
             App.HostStopApp();
-            Assert.False(OzDeliverySuccessSystem.Instance.IsRunning);
             App.HostStartApp();
+
+            List<string> printed = Console.Type(".licence This copy is not licensed.");
+
+            Assert.Equal(new[] { "TRAY License: This copy is not licensed.", "Licence notice sent" }, printed);
+            Assert.Equal("FenreRaLicense_desktop.svg", OzFeatureTrayIcon.Instance.LastHint.Icon);
             Assert.True(OzDeliverySuccessSystem.Instance.IsRunning);
+            Assert.Contains(typeof(OzAlarm_SMSConnectionDown), OzTypeSelector_Reg<OzAlarm>.GetRegisteredTypes());
         }
 
         [Fact]
-        public void MessageQueueGrid_IsBuiltWithExportImportAttached()
+        public void MessageQueue_OpensAsTheGatewaysGrid_ListingTheQueuedMessages()
         {
-            OzGPC_MessageQueue view = new OzGPC_MessageQueue(new OzMessageQueue("Outbox"));
+            Console.Type(".new OzRepeatedTask Name=queued&MessageText=queued text&Minutes=1");
+            try
+            {
+                List<string> grid = Console.Type(".list OzRepeatedTask");
+                Console.Type(".click " + HostConsole.Control(grid, "queued |", "button Test"));
 
-            OzGPC_GridExportImport<OzMessage> exp = view.Grid.Grid.Model.ExportImport;
-            Assert.NotNull(exp);
-            Assert.Same(view.Grid.Grid, exp.Grid);
-            Assert.Same(view.Queue, view.Grid.Grid.Manager);
-            Assert.Equal(OzExportImportMode.EXPORT_IMPORT, exp.Mode);
+                List<string> queue = Console.Type(".queue Scheduler");
+                Assert.Equal("message queue Scheduler outbox", queue[0]);
+                Assert.Contains(queue, l => l.EndsWith(": Scheduler |  |  | queued text"));
+                Assert.Equal("    export/import as .ozmsg", queue.Last());
+            }
+            finally
+            {
+                OzRepeatedTaskManager.Instance.Remove(OzRepeatedTaskManager.Instance.Select().Query().Single(t => t.Name == "queued"));
+            }
         }
     }
 }

@@ -4,23 +4,48 @@ namespace Ozeki.Tests.SMSGw
     [OzA_NiceTypeName("Test app")]
     public class TestSMSApp : OzC, IOzSMSApplication
     {
-        public OzVisibility Visibility { get; set; } = OzVisibility.Auto;
-
-        public OzDefaultRouteOption RouteOption { get; set; }
-
         public TestSMSApp(string name)
         {
             Name = name;
         }
+    }
+
+    [OzA_NiceTypeName("Hidden test app")]
+    public class TestHiddenSMSApp : TestSMSApp
+    {
+        public TestHiddenSMSApp(string name) : base(name)
+        {
+        }
 
         public override OzVisibility GetVisiblity()
         {
-            return Visibility;
+            return OzVisibility.None;
+        }
+    }
+
+    [OzA_NiceTypeName("Unrouted test app")]
+    public class TestNoMessageSMSApp : TestSMSApp
+    {
+        public TestNoMessageSMSApp(string name) : base(name)
+        {
         }
 
         public override OzDefaultRouteOption GetDefaultRouteOption()
         {
-            return RouteOption;
+            return OzDefaultRouteOption.RouteNoMessage;
+        }
+    }
+
+    [OzA_NiceTypeName("Outbound-only test app")]
+    public class TestNoInboundSMSApp : TestSMSApp
+    {
+        public TestNoInboundSMSApp(string name) : base(name)
+        {
+        }
+
+        public override OzDefaultRouteOption GetDefaultRouteOption()
+        {
+            return OzDefaultRouteOption.RouteNoMessage_Inbound;
         }
     }
 
@@ -28,10 +53,9 @@ namespace Ozeki.Tests.SMSGw
     [OzA_NiceTypeName("Test provider")]
     public class TestSMSProvider : OzC, IOzSMSNetConnection
     {
-        public TestSMSProvider(string name, OzConnectionMode mode)
+        public TestSMSProvider(string name)
         {
             Name = name;
-            ConnectionMode = mode;
         }
     }
 }

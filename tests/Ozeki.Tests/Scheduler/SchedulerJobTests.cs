@@ -127,29 +127,33 @@ namespace Ozeki.Tests.Scheduler
         }
 
         [Fact]
-        public void RepeatedTask_IsSentOnItsMinute_TestButtonSendsAtOnce_SwitchSavesEnabled()
+        public void RepeatedTask_CreatedFromItsForm_IsSentOnItsMinute_GridTestButtonSendsAtOnce_SwitchSavesEnabled()
         {
-            OzRepeatedTask task = SchedulerRuleTests.NewTask("job5", "job5 text", minutes: new[] { "2" });
+            HostConsole console = _host.Console;
+            Assert.Contains("Refused: Minutes must not be empty", console.Type(".new OzRepeatedTask Name=job5none&ToConnection=SMS&MessageText=none"));
+            Assert.Contains("Added job5; SMS -> job5 text", console.Type(".new OzRepeatedTask Name=job5&ToConnection=SMS&MessageText=job5 text&Minutes=2,40&Hours=10"));
+            OzRepeatedTask task = RepeatedTask("job5");
             List<OzRepeatedTask> saved = new List<OzRepeatedTask>();
             EventHandler<OzEventArgs<OzRepeatedTask>> onUpdated = (s, e) => saved.Add(e.Item);
             OzRepeatedTaskManager.Instance.OnItemUpdated += onUpdated;
             try
             {
+                Assert.Null(RepeatedTask("job5none"));
                 task.Execute(new DateTime(2031, 3, 4, 10, 0, 0), new DateTime(2031, 3, 4, 10, 5, 0));
                 OzMessage sent = Assert.Single(_host.SentWithText("job5 text"));
                 Assert.Equal("SMS", sent.ToConnection);
                 Assert.Equal("2031.03.04 10:02", task.LastExecutionTime);
                 Assert.Equal(new[] { task }, saved);
 
-                task.Enabled = false;
-                new OzGPC_TaskTestButton(task).CallOnClick(new OzAjaxUpdateArgs());
+                List<string> grid = console.Type(".list OzRepeatedTask");
+                Assert.Contains(grid, l => l.Contains("job5 | SMS |  | job5 text | 2031.03.04 10:02 | ["));
+                Assert.Contains("Clicked [" + HostConsole.Control(grid, "job5 |", "switch on") + "]", console.Type(".click " + HostConsole.Control(grid, "job5 |", "switch on")));
+                Assert.False(task.Enabled);
+                console.Type(".click " + HostConsole.Control(grid, "job5 |", "button Test"));
                 Assert.Equal(2, _host.SentWithText("job5 text").Count);
-
-                OzGPC_TaskSwitch toggle = new OzGPC_TaskSwitch(task);
-                Assert.False(toggle.IsChecked);
-                toggle.HostInputValueChange(new OzAjaxUpdateArgs { Value = "true" });
+                Assert.Contains(console.Type(".set " + HostConsole.Control(grid, "job5 |", "switch") + " on"), l => l.Contains("job5 |") && l.Contains("switch on"));
                 Assert.True(task.Enabled);
-                Assert.Equal(3, saved.Count);
+                Assert.Equal(4, saved.Count);
             }
             finally
             {
@@ -159,7 +163,44 @@ namespace Ozeki.Tests.Scheduler
         }
 
         [Fact]
-        public void Pages_MenuToolbarAndPowers_Build()
+        public void CalendarDayTypesAndDays_CreatedFromTheirForms_ExcludeAndIncludeTheirTasks()
+        {
+            HostConsole console = _host.Console;
+            Assert.Contains("Added Feast", console.Type(".new OzCalendarDayType Name=Feast&Color=#00FF00"));
+            OzCalendarDayType feast = OzCalendarDayTypeManager_TaskScheduler.Instance.Select().Query().Single(t => t.Name == "Feast");
+            console.Type(".new OzCalendarDay Date=2031.03.04&Type=Feast");
+            OzCalendarDay day = OzCalendarDayManager_TaskScheduler.Instance.Select().Query().Single(d => d.Day == "2031.03.04");
+            console.Type(".new OzRepeatedTask Name=calEx&ToConnection=SMS&MessageText=cal ex&Minutes=1&ExcludeDay=Feast");
+            console.Type(".new OzRepeatedTask Name=calIn&ToConnection=SMS&MessageText=cal in&Minutes=1&DayOfWeek=Monday&IncludeDay=Feast");
+            try
+            {
+                Assert.IsType<OzCalendarDayEditable>(day);
+                Assert.Equal(new[] { feast.ID }, day.DayType);
+                Assert.Contains(console.Type(".page Scheduler/Calendar"), l => l.Contains("3: Feast | #00FF00"));
+
+                foreach (DateTime from in new[] { new DateTime(2031, 3, 4, 10, 0, 0), new DateTime(2031, 3, 5, 10, 0, 0) })
+                {
+                    RepeatedTask("calEx").Execute(from, from.AddMinutes(5));
+                    RepeatedTask("calIn").Execute(from, from.AddMinutes(5));
+                }
+
+                // The feast day (a Tuesday) stops the excluded task and lets the Monday-only task run.
+                Assert.Equal("2031.03.05 10:01", RepeatedTask("calEx").LastExecutionTime);
+                Assert.Single(_host.SentWithText("cal ex"));
+                Assert.Equal("2031.03.04 10:01", RepeatedTask("calIn").LastExecutionTime);
+                Assert.Single(_host.SentWithText("cal in"));
+            }
+            finally
+            {
+                OzRepeatedTaskManager.Instance.Remove(RepeatedTask("calEx"));
+                OzRepeatedTaskManager.Instance.Remove(RepeatedTask("calIn"));
+                OzCalendarDayManager_TaskScheduler.Instance.Remove(day);
+                OzCalendarDayTypeManager_TaskScheduler.Instance.Remove(feast);
+            }
+        }
+
+        [Fact]
+        public void Pages_OpenFromTheMenu_ToolbarAndPowersBuild()
         {
             FenreRaScheduler app = FenreRaScheduler.Instance;
             OzGSN root = OzSiteMap.Instance.FindChild("Scheduler");
@@ -167,27 +208,29 @@ namespace Ozeki.Tests.Scheduler
             Assert.Contains(OzUserGroupManager.Instance.GroupAdministrators, root.AllowedUserGroups);
             Assert.Equal(new[] { "/Scheduler/Home", "|", "/Scheduler/Calendar", "/Scheduler/Days", "|", "/Scheduler/Log" }, root.Toolbar.Items);
 
-            List<OzGSN> pages = root.Children.SelectMany(menu => menu.Children).Where(n => n.PageType != null).ToList();
-            Assert.Equal(new[] { "Home", "Calendar", "Days", "Preferences", "Log" }, pages.Select(p => p.Name));
-            Dictionary<string, object> built = pages.ToDictionary(p => p.Name, p => Activator.CreateInstance(p.PageType));
+            HostConsole console = _host.Console;
+            List<string> menus = console.Type(".menus Scheduler");
+            Assert.Equal(new[] { "File", "  Home [Page_Scheduler_Home]", "  Calendar [Page_Scheduler_Calendar]", "  Days [Page_Scheduler_Days]", "  ---- (hidden)",
+                "  Preferences [Page_Scheduler_Details]", "Help", "  Log [Page_Scheduler_Log]" }, menus);
 
-            Page_Scheduler_Home home = (Page_Scheduler_Home)built["Home"];
-            Assert.Equal(new[] { "Repeated task", "One time task" }, home.Tabs.Select(t => t.Header));
-            OzGPC_GWF<OzRepeatedTask> grid = Assert.IsType<OzGPC_GWF<OzRepeatedTask>>(home.Tabs[0].Content);
-            Assert.Same(OzRepeatedTaskManager.Instance, grid.Grid.Manager);
-            Assert.Equal(".ozscrts", grid.Grid.Model.ExportImport.Extension);
-            Assert.Equal(".ozscots", ((OzGPC_GWF<OzOneTimeTask>)home.Tabs[1].Content).Grid.Model.ExportImport.Extension);
+            List<string> home = console.Type(".page Scheduler/Home");
+            Assert.Equal("tab Repeated task", home[0]);
+            Assert.Contains("  grid of Repeated Task (0 rows): Task name | To connection | To address | Message text | Last execution | Enable | Test", home);
+            Assert.Contains("    export/import as .ozscrts", home);
+            Assert.Contains("tab One time task", home);
+            Assert.Contains("    export/import as .ozscots", home);
+            List<string> days = console.Type(".page Scheduler/Days");
+            Assert.Equal(new[] { "grid of Day type (2 rows): Name | Color", "  1: Holiday | #FF0000", "  2: Workday | #FFA500", "grid of Special day (0 rows): Day" }, days);
+            Assert.Equal(new[] { "Page_Scheduler_Details", "  OzGPC_Container" }, console.Type(".page Scheduler/Preferences"));
+            Assert.Equal(new[] { "log viewer of 'Task scheduler' (last 500 lines)" }, console.Type(".page Scheduler/Log"));
+            Assert.Contains("choice (- Not defined -, Holiday, Workday)", console.Type(".form OzRepeatedTask").Select(l => l.Trim()));
 
-            Assert.Same(OzCalendarDayManager_TaskScheduler.Instance, ((Page_Scheduler_Calendar)built["Calendar"]).DayManager);
-            Assert.Same(OzCalendarDayTypeManager_TaskScheduler.Instance, ((Page_Scheduler_Days)built["Days"]).DayTypeManager);
-            Page_Scheduler_Details details = (Page_Scheduler_Details)built["Preferences"];
-            details.IndexB(new OzHttpRequestParams());
-            Assert.NotNull(details.Content);
-            OzGPC_Logviewer viewer = Assert.IsType<OzGPC_Logviewer>(Assert.Single(((Page_Scheduler_Log)built["Log"]).Items));
-            Assert.Same(app.SchedulerLogSource, viewer.Source);
-
-            Assert.Equal(new[] { "- Not defined -", "Holiday", "Workday" }, new OzGPC_ComboBoxDay().GetOptions());
             Assert.Equal(new[] { "OzPowerEventLog", "OzPowerFolderList", "OzPowerChat", "OzPowerChat_ForwardOutToNetwork", "OzPowerFriendManagement" }, app.PowerHost.GetPowerNames());
+        }
+
+        private static OzRepeatedTask RepeatedTask(string name)
+        {
+            return OzRepeatedTaskManager.Instance.Select().Query().Find(t => t.Name == name);
         }
 
         private static OzOneTimeTask OneTimeTask(string name)
