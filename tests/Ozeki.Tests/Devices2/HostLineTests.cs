@@ -1,0 +1,110 @@
+using System.Diagnostics;
+using Ozeki.Tests.Host;
+using Xunit;
+
+namespace Ozeki.Tests.Devices2
+{
+    /// <summary>
+    /// Devices operated through the host start's typed lines: driver lines that read a comma
+    /// fraction or throw, colour steps, the command queue freed by answers, and the panels, help
+    /// pages and settings forms shown and clicked.
+    /// </summary>
+    [Collection("Host")]
+    public class HostLineTests
+    {
+        private readonly HostConsole _console;
+
+        public HostLineTests(HostFixture host)
+        {
+            _console = host.Console;
+        }
+
+        private string BareBoard(params string[] welcomes)
+        {
+            string printed = _console.Type("board").Single();
+            string port = printed.Substring("Bare board on ".Length).Split(':')[0];
+            foreach (string welcome in welcomes)
+            {
+                _console.Type(port + " " + welcome);
+            }
+            return port;
+        }
+
+        private int Count(string text)
+        {
+            return _console.Text.Split('\n').Count(l => l.Contains(text));
+        }
+
+        [Fact]
+        public void DriverLines_ReadACommaFraction_AndAThrowingDriverIsReportedWhileTheStartGoesOn()
+        {
+            _console.Type("attach OzServoControllerEmulator LnServo");
+            _console.Type("LnServo 45,5");
+            _console.WaitFor(" > c=go&x=45.50&");
+
+            _console.Type("attach OzBuzzerControllerEmulator LnThrow");
+            List<string> printed = _console.Type("LnThrow 440, 1e300");
+            Assert.Contains(printed, l => l.StartsWith("IN ") && l.EndsWith(": Error"));
+            Assert.Contains(printed, l => l.StartsWith("LOG ") && l.Contains("LnThrow failed on: 440, 1e300 OverflowException"));
+            _console.Type("LnThrow 440, 1");
+            _console.WaitFor(" > c=setbuzz&freq=440&length=1000&");
+        }
+
+        [Fact]
+        public void HexColour_IsOpaque_SoLighterAndDarkerScaleIt()
+        {
+            _console.Type("attach OzRgbLedControllerEmulator LnLed");
+            _console.Type("LnLed 0000FF");
+            _console.Type("LnLed lighter");
+            _console.Type("LnLed darker");
+
+            _console.WaitFor(" > c=setrgbled&red=0&green=0&blue=229&");
+            Assert.Equal(2, Count(" > c=setrgbled&red=0&green=0&blue=255&"));
+        }
+
+        [Fact]
+        public void CommandQueue_IsFreedByTheCommandsAnswer_AndAnAcknowledgementHoldsNothing()
+        {
+            string port = BareBoard("c=welcome&id=LnIr01&type=OzIRTransceiver&pos=1&name=LnIr&t=0",
+                "c=welcome&id=LnRot1&type=OzRotaryController&pos=2&name=LnRot&t=0");
+            _console.Type(port + " c=rotarychange&button=1&left=0&right=0&id=LnRot1&t=3");
+            _console.WaitFor(" > c=rotarychange_resp&button=1&left=0&right=0&id=LnRot1&");
+
+            Stopwatch watch = Stopwatch.StartNew();
+            _console.Type("LnIr .SendKeyCode samsung 0x1");
+            _console.WaitFor(" > c=send&type=samsung&value=0x1&id=LnIr01&");
+            _console.Type("LnIr .SendKeyCode samsung 0x2");
+            _console.Type(port + " c=send_resp&type=samsung&value=0x1&id=LnIr01&t=5");
+            _console.WaitFor(" > c=send&type=samsung&value=0x2&id=LnIr01&");
+
+            Assert.True(watch.ElapsedMilliseconds < 1500, "the port waited for the timeout: " + watch.ElapsedMilliseconds + " ms");
+            Assert.DoesNotContain("No answer to: c=rotarychange_resp", _console.Text);
+        }
+
+        [Fact]
+        public void PanelHelpPageAndSettingsForm_ShowTheirControls_ClickedControlsSendTheirCommands()
+        {
+            _console.Type("attach OzBuzzerControllerEmulator LnPanel");
+            List<string> panel = _console.Type("LnPanel .HostInitGUI");
+            Assert.Equal(new[] { "LnPanel.HostInitGUI:", "panel of Buzzer (LnPanel)", "  Frequency (Hz): ", "  [1] input freq = 300", "  Duration (ms): ",
+                "  [2] input duration = 1000", "  [3] button Play", "  [4] button Melody" }, panel.Take(8));
+            Assert.Contains("  [1] input freq = 523", _console.Type(".set 1 523"));
+            _console.Type(".click 3");
+            _console.WaitFor(" > c=setbuzz&freq=523&length=1000&");
+
+            List<string> help = _console.Type("LnPanel .GetHelpGPC");
+            Assert.Contains("  board ArduinoMega: sketches ArduinoMega2560.OzBuzzerControllerTest.ino; wiring Buzzer_Mega.png; libraries OzIDManager.h, OzBuzzerController.h; parts Arduino Mega 2560, Buzzer, Resistor 100Ω", help);
+            Assert.Contains("  command Set Buzz command: c=setbuzz&freq=300&length=1000&id=A47vvH&t=0", help);
+
+            BareBoard("c=welcome&id=LnRgb1&type=OzRgbSensor&pos=1&name=LnRgb&t=0");
+            List<string> form = _console.Type(".form LnRgb");
+            Assert.Contains(form, l => l.Trim() == "dialog RGB Sensor Calibration (hidden)");
+            Assert.Equal(9, form.Count(l => l.Contains(" limit/") && l.EndsWith(") = 0")));
+            _console.Type(".click " + HostConsole.Control(form, "button Calibrate", "button Calibrate"));
+            List<string> shown = _console.Type(".show");
+            Assert.Contains(shown, l => l.Trim() == "dialog RGB Sensor Calibration");
+            _console.Type(".click " + HostConsole.Control(shown, "button Measure Black", "button Measure Black"));
+            _console.WaitFor(" > c=getvalue&id=LnRgb1&");
+        }
+    }
+}
