@@ -10,6 +10,7 @@ namespace Ozeki.Tests.Host
     public sealed class HostConsole : TextWriter
     {
         private readonly List<string> _lines = new List<string>();
+        private readonly List<int> _threads = new List<int>();
 
         public HostConsole()
         {
@@ -32,11 +33,15 @@ namespace Ozeki.Tests.Host
             lock (_lines)
             {
                 _lines.Add(value);
+                _threads.Add(Environment.CurrentManagedThreadId);
                 Monitor.PulseAll(_lines);
             }
         }
 
-        /// <summary>Types a line and returns the lines printed while it was taken.</summary>
+        /// <summary>
+        /// Types a line and returns the lines printed while it was taken (on the typing thread: not
+        /// the lines a port or timer printed meanwhile).
+        /// </summary>
         public List<string> Type(string line)
         {
             int from;
@@ -47,7 +52,8 @@ namespace Ozeki.Tests.Host
             Runner.Deliver(line);
             lock (_lines)
             {
-                return _lines.Skip(from).ToList();
+                int thread = Environment.CurrentManagedThreadId;
+                return _lines.Where((l, i) => i >= from && _threads[i] == thread).ToList();
             }
         }
 
