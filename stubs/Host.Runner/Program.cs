@@ -17,6 +17,8 @@ namespace Ozeki
             host.Start();
             Console.WriteLine("Type '<connection> <text>' to send a message (for example: Scheduler schedule 'name' 'text' 2030.1.2 8:05). End the input to stop.");
             Console.WriteLine("Devices: 'attach <EmulatorClass> [name] [port]', 'board' (a bare board; then '<port> <line>'), '<device> <text>', '<device> .<Method> [args]'.");
+            Console.WriteLine("GUI: '.page <app>/<page>', '.menus <app>', '.list <Type>', '.new <Type> key=value&...', '.form <Type or connection>', '.click <n>', '.set <n> <value>', '.show',");
+            Console.WriteLine("     '.install <Type> [args]', '.rename <connection> <name>', '.remove <connection>', '.routes', '.url <url> [body]', '.licence <text>', '.queue <connection>'.");
 
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -134,7 +134,7 @@ namespace Ozeki
         /// <summary>
         /// Shows the settings form of an item (with a device's settings) as the current view.
         /// </summary>
-        public static void ShowForm(object item, TextWriter output)
+        private static void ShowForm(object item, TextWriter output)
         {
             lock (_lock)
             {
@@ -204,7 +204,7 @@ namespace Ozeki
         /// <summary>
         /// The loaded class of that name (in any namespace).
         /// </summary>
-        public static Type FindType(string name)
+        private static Type FindType(string name)
         {
             return AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException) { return new Type[0]; } })
@@ -246,7 +246,7 @@ namespace Ozeki
         /// description) and sets it; a field left empty that must not be empty refuses the item;
         /// then the item goes to its type's manager.
         /// </summary>
-        public static string NewItem(Type type, string pairs)
+        private static string NewItem(Type type, string pairs)
         {
             object item = Activator.CreateInstance(Creatable(type));
             List<OzFormField> fields = OzSettingsForm.Read(item);
@@ -304,7 +304,7 @@ namespace Ozeki
             }
             if (t == typeof(OzColor))
             {
-                return OzColorTypeConverter.convertFromColorName(value, out OzColor named) ? named : OzColor.FromArgbHexa(value);
+                return FieldColor(value);
             }
             return OzDeviceHost.ConvertArg(value, t);
         }
@@ -314,7 +314,7 @@ namespace Ozeki
         /// gateway app must allow the type first; the words are the arguments of its constructor
         /// (or its name, for a type created without arguments).
         /// </summary>
-        public static OzC Install(Type type, string[] words)
+        private static OzC Install(Type type, string[] words)
         {
             if (!typeof(OzC).IsAssignableFrom(type))
             {
@@ -355,6 +355,10 @@ namespace Ozeki
                 return "No control [" + number + "] in the view";
             }
             OzGPC c = _controls[number - 1];
+            if (value != null && (c is OzGPC_Button || c is OzGPC_Submit))
+            {
+                return "[" + number + "] is a button: .click " + number + " clicks it";
+            }
             switch (c)
             {
                 case OzGPC_Button b:
@@ -401,6 +405,7 @@ namespace Ozeki
             return (value == null ? "Clicked [" : "Set [") + number + "]";
         }
 
+        /// <summary>A colour by its name or as hex digits ("#00FF00").</summary>
         private static OzColor FieldColor(string value)
         {
             return OzColorTypeConverter.convertFromColorName(value, out OzColor named) ? named : OzColor.FromArgbHexa(value);
