@@ -95,10 +95,10 @@ namespace Ozeki.Tests.Scheduler
         [Fact]
         public void DueOneTimeTask_IsSentAtTheNextBeatAndRemoved_LaterTaskStays()
         {
-            OzOneTimeTask due = new OzOneTimeTask { Name = "job3due", MessageText = "due text", ToConnection = "Elsewhere", ToAddress = "+3630", TimeStamp = DateTime.Now.AddMinutes(-1) };
-            OzOneTimeTask later = new OzOneTimeTask { Name = "job3later", MessageText = "later text", TimeStamp = DateTime.Now.AddHours(1) };
-            Assert.True(OzOneTimeTaskManager.Instance.Add(due));
-            Assert.True(OzOneTimeTaskManager.Instance.Add(later));
+            string at = "&TimeStamp=" + DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            Assert.StartsWith("Added ", _host.Console.Type(".new OzOneTimeTask Name=job3due&MessageText=due text&ToConnection=Elsewhere&ToAddress=+3630" + at).Single());
+            Assert.StartsWith("Added ", _host.Console.Type(".new OzOneTimeTask Name=job3later&MessageText=later text").Single());
+            OzOneTimeTask later = OneTimeTask("job3later");
             try
             {
                 _host.Heartbeat.Beat();
