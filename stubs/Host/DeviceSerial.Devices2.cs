@@ -1,9 +1,7 @@
 // Stands in for the host program's device pages and device manager: what they call on a serial device
-// driver when a user opens its panel, saves its settings form, clicks a button on it or gives it
-// settings as tags (plain: each hook runs the driver's own override), and the driver class a welcome
-// names when no loader registered it.
-
-using System.Reflection;
+// driver when a user opens its panel, saves its settings form or gives it settings as tags (plain:
+// each hook runs the driver's own override), and the driver class a welcome names when no loader
+// registered it.
 
 namespace Ozeki
 {
@@ -16,22 +14,6 @@ namespace Ozeki
         public OzGPC_Device HostInitGUI()
         {
             return InitGUI() ?? GetTestGPC() as OzGPC_Device;
-        }
-
-        /// <summary>
-        /// Clicks a button of a control on the device's settings form, as the user does: the
-        /// control the form shows for that property and its button field (e.g. "Calibration _measureBlack").
-        /// </summary>
-        public string HostClickSetting(string property, string button)
-        {
-            var control = OzSettingsForm.Read(this).FirstOrDefault(f => f.Property.Name == property)?.Control;
-            var field = control?.GetType().GetField(button, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            if (!(field?.GetValue(control) is OzGPC target))
-            {
-                return "no button " + button + " on the form control of " + property;
-            }
-            target.JS.HostClick(control, null);
-            return "clicked";
         }
 
         /// <summary>

@@ -277,13 +277,6 @@ namespace Ozeki
         {
         }
 
-        /// <summary>
-        /// Takes the user's change from the browser ("true"/"false") as the host does.
-        /// </summary>
-        public void HostInputValueChange(OzAjaxUpdateArgs e)
-        {
-            HostSwitch(bool.TryParse(e?.Value, out bool v) && v);
-        }
     }
 
     /// <summary>
