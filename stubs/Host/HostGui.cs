@@ -355,6 +355,10 @@ namespace Ozeki
                 return "No control [" + number + "] in the view";
             }
             OzGPC c = _controls[number - 1];
+            if (!c.Enabled)
+            {
+                return "[" + number + "] is disabled";
+            }
             if (value != null && (c is OzGPC_Button || c is OzGPC_Submit))
             {
                 return "[" + number + "] is a button: .click " + number + " clicks it";
@@ -465,7 +469,7 @@ namespace Ozeki
         private static string Number(OzGPC c, string text)
         {
             _controls.Add(c);
-            return "[" + _controls.Count + "] " + text;
+            return "[" + _controls.Count + "] " + text + (c.Enabled ? "" : " (disabled)");
         }
 
         private static string Leaf(OzGPC g)
