@@ -93,6 +93,10 @@ namespace Ozeki
                     return "Renamed " + renamed.ID + " to " + after;
                 case "remove":
                     OzC removed = Connection(first);
+                    if (OzConnectionManager.Instance.IsProtected(removed))
+                    {
+                        return removed.Name + " is protected and can't be removed";
+                    }
                     return OzConnectionManager.Instance.Remove(removed) ? "Removed " + removed.Name : "Not removed: " + removed.Name;
                 case "routes":
                     return string.Join(Environment.NewLine, OzRoutingRuleManager.Instance.Select().Query()
