@@ -96,7 +96,7 @@ namespace Ozeki.Tests.Devices2
             Assert.Contains("  board ArduinoMega: sketches ArduinoMega2560.OzBuzzerControllerTest.ino; wiring Buzzer_Mega.png; libraries OzIDManager.h, OzBuzzerController.h; parts Arduino Mega 2560, Buzzer, Resistor 100Ω", help);
             Assert.Contains("  command Set Buzz command: c=setbuzz&freq=300&length=1000&id=A47vvH&t=0", help);
 
-            BareBoard("c=welcome&id=LnRgb1&type=OzRgbSensor&pos=1&name=LnRgb&t=0");
+            string port = BareBoard("c=welcome&id=LnRgb1&type=OzRgbSensor&pos=1&name=LnRgb&t=0");
             List<string> form = _console.Type(".form LnRgb");
             Assert.Contains(form, l => l.Trim() == "dialog RGB Sensor Calibration (hidden)");
             Assert.Equal(9, form.Count(l => l.Contains(" limit/") && l.EndsWith(") = 0")));
@@ -105,6 +105,11 @@ namespace Ozeki.Tests.Devices2
             Assert.Contains(shown, l => l.Trim() == "dialog RGB Sensor Calibration");
             _console.Type(".click " + HostConsole.Control(shown, "button Measure Black", "button Measure Black"));
             _console.WaitFor(" > c=getvalue&id=LnRgb1&");
+
+            // The reading answers the measurement: the port is free and the second click is taken at once.
+            _console.Type(port + " c=getvalue_resp&r=100&g=110&b=120&id=LnRgb1&t=0");
+            _console.Type(".click " + HostConsole.Control(_console.Type(".show"), "button Measure White", "button Measure White"));
+            _console.WaitFor(" > c=getvalue&id=LnRgb1&t=1");
         }
     }
 }
