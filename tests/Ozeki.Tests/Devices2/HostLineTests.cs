@@ -39,6 +39,8 @@ namespace Ozeki.Tests.Devices2
         public void DriverLines_ReadACommaFraction_AndAThrowingDriverIsReportedWhileTheStartGoesOn()
         {
             _console.Type("attach OzServoControllerEmulator LnServo");
+            // The board announces its six motors after its welcome.
+            Assert.True(SpinWait.SpinUntil(() => ((OzServoController)OzMessageRouter.Instance.Find("LnServo")).Motors.Count == 6, 3000));
             _console.Type("LnServo 45,5");
             _console.WaitFor(" > c=go&x=45.50&");
 
