@@ -566,7 +566,6 @@ namespace Ozeki
                     {
                         Walk(part, depth + 1, lines, seen);
                     }
-                    Fields(g, depth + 1, lines, seen);
                     lock (d.Events)
                     {
                         lines.AddRange(d.Events.Select(e => pad + "  event: " + e));

@@ -113,5 +113,40 @@ namespace Ozeki.Tests.Devices2
             _console.Type(".click " + HostConsole.Control(_console.Type(".show"), "button Measure White", "button Measure White"));
             _console.WaitFor(" > c=getvalue&id=LnRgb1&t=1");
         }
+
+        public static IEnumerable<object[]> PanelActions()
+        {
+            yield return Row("OzAnalogSensor", new[] { ".click 1" }, "c=getvalue");
+            yield return Row("OzTemperatureController", new[] { ".set 2 50", ".click 3", ".set 1 60", ".set 4 off" },
+                "c=setheaterinfo&interval=2000&state=1", "c=settemp&temp=50", "c=settemp&temp=60", "c=setheaterinfo&interval=2000&state=0");
+            yield return Row("OzGyroscopeSensor", new[] { ".click 2", "{port} c=auto_conf_resp&sample_size=1000&id=Act001&t=3", ".set 3 Eight", ".set 4 FiveHundred", ".set 5 One", ".click 6", ".click 7" },
+                "c=auto_conf&sample_size=1000", "c=set&acc_range=8&gyro_range=500&clk_source=1", "c=getvalue");
+            yield return Row("OzIRTransceiver", new[] { ".set 1 sony_0xa90", ".click 2", ".set 1 0xf53b340c", ".click 2", ".set 1", ".click 2" },
+                "c=send&type=sony&value=0xa90", "c=send&type=&value=0xf53b340c");
+            yield return Row("OzRF24Transceiver", new[] { ".click 2", ".set 1 Hello world!", ".click 2" }, "c=send&text=Hello world!");
+        }
+
+        private static object[] Row(string type, string[] typed, params string[] sent)
+        {
+            return new object[] { type, typed, sent };
+        }
+
+        [Theory]
+        [MemberData(nameof(PanelActions))]
+        public void PanelControls_ClickedAndChangedFromTheStart_SendTheirDriversCommands(string type, string[] typed, string[] sent)
+        {
+            var device = Boards.Bare<OzC_DeviceSerial>("c=welcome&id=Act001&type=" + type + "&pos=1&name=Act" + type + "&t=0", out var board);
+            _console.Type("Act" + type + " .HostInitGUI");
+
+            foreach (string line in typed)
+            {
+                // "{port}" types a line as the board.
+                _console.Type(line.Replace("{port}", board.Manager.PortName));
+            }
+
+            Assert.Equal(sent, board.SentTo(device, sent.Length));
+            Thread.Sleep(150);
+            Assert.Equal(sent.Length, board.Sent.Count);
+        }
     }
 }

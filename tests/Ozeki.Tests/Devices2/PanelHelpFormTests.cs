@@ -7,7 +7,7 @@ namespace Ozeki.Tests.Devices2
     /// <summary>
     /// The web-GUI pieces of every driver, for a driver connected by its board's welcome: its panel
     /// (test and input parts), its help page (boards, sketches, libraries, wiring, parts and the
-    /// documented protocol) and its settings form; then the panel controls that send commands.
+    /// documented protocol) and its settings form.
     /// </summary>
     public class PanelHelpFormTests
     {
@@ -109,69 +109,6 @@ namespace Ozeki.Tests.Devices2
             Assert.All(pickers, p => Assert.Equal((0, 255), (p.Minimum, p.Maximum)));
             var calibrate = OzSettingsForm.Read(rgb).Single().Control;
             Assert.Equal("Please calibrate your sensor", Boards.Control<OzGPC_Label>(calibrate, "_calibratedLabel").Text);
-        }
-
-        public static IEnumerable<object[]> PanelActions()
-        {
-            yield return Row("OzAnalogSensor", (p, t) => Boards.Click(p, "_buttonGetValue"), "c=getvalue");
-            yield return Row("OzTemperatureController", (p, t) =>
-            {
-                Boards.Control<OzGPC_TextBox>(t, "_textboxSetTemp").Value = "50";
-                Boards.Click(t, "_buttonSetTemp");
-                Boards.Control<OzGPC_Thermostat>(t, "_myThermostat").HostChange(60);
-                Boards.Control<OzGPC_SwitchButton>(t, "_checkboxHeaterInfo").HostSwitch(false);
-            }, "c=setheaterinfo&interval=2000&state=1", "c=settemp&temp=50", "c=settemp&temp=60", "c=setheaterinfo&interval=2000&state=0");
-            yield return Row("OzGyroscopeSensor", (p, t) =>
-            {
-                Boards.Click(p, "_btAutoConf");
-                Boards.Control<OzGPC_ComboBox_Enum<GyroAccelRange>>(p, "_comboAccelRange").Value = GyroAccelRange.Eight;
-                Boards.Control<OzGPC_ComboBox_Enum<GyroRange>>(p, "_comboGyroRange").Value = GyroRange.FiveHundred;
-                Boards.Control<OzGPC_ComboBox_Enum<GyroClockSource>>(p, "_comboClock").Value = GyroClockSource.One;
-                Boards.Click(p, "_btSet");
-                Boards.Click(p, "_btGetInfo");
-            }, "c=auto_conf&sample_size=1000", "c=set&acc_range=8&gyro_range=500&clk_source=1", "c=getvalue");
-            yield return Row("OzIRTransceiver", (p, t) =>
-            {
-                foreach (var code in new[] { "sony_0xa90", "0xf53b340c", "" })
-                {
-                    Boards.Control<OzGPC_TextBox>(p, "_textbox").Value = code;
-                    Boards.Click(p, "_buttonSend");
-                }
-            }, "c=send&type=sony&value=0xa90", "c=send&type=&value=0xf53b340c");
-            yield return Row("OzRF24Transceiver", (p, t) =>
-            {
-                Boards.Click(p, "_buttonSendMessage");
-                Boards.Control<OzGPC_TextBox>(p, "_tbMessage").Value = "Hello world!";
-                Boards.Click(p, "_buttonSendMessage");
-            }, "c=send&text=Hello world!");
-            yield return Row("OzRgbSensor", (p, t) =>
-            {
-                Boards.Click(p, "_buttonMeasure");
-                var sensor = (OzRgbSensor)p.ControlledDevice;
-                sensor.MaxValues = new OzRgbData(1100, 1100, 1100);
-                sensor.MinValues = new OzRgbData(100, 100, 100);
-                Boards.Click(p, "_buttonMeasure");
-            }, "c=getvalue");
-        }
-
-        private static object[] Row(string type, Action<OzGPC_Device, OzGPC> act, params string[] lines)
-        {
-            return new object[] { type, act, lines };
-        }
-
-        [Theory]
-        [MemberData(nameof(PanelActions))]
-        public void PanelControls_SendTheirDriversCommands(string type, Action<OzGPC_Device, OzGPC> act, string[] lines)
-        {
-            var device = Boards.Bare<OzC_DeviceSerial>("c=welcome&id=Act001&type=" + type + "&pos=1&t=0", out var board);
-            var panel = device.HostInitGUI();
-            var test = panel.GetTestGPC();
-
-            act(panel, test);
-
-            Assert.Equal(lines, board.SentTo(device, lines.Length));
-            Thread.Sleep(150);
-            Assert.Equal(lines.Length, board.Sent.Count);
         }
     }
 }
