@@ -460,9 +460,10 @@ namespace Ozeki
                 // A control that takes the item acts on it (e.g. a calibration's buttons).
                 Walk(f.Control, depth + 1, lines, seen);
             }
-            else if (f.Control != null && Leaf(f.Control) is string choice && choice.StartsWith("choice ("))
+            else if (f.Control?.GetType().GetMethod("GetOptions") != null)
             {
-                lines.Add(new string(' ', (depth + 1) * 2) + choice);
+                // The choices a combo box over a manager offers.
+                lines.Add(new string(' ', (depth + 1) * 2) + Leaf(f.Control));
             }
             foreach (OzFormField sub in f.Fields)
             {
