@@ -18,12 +18,12 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// A random text of 16 lower-case letters and digits.
+        /// A random text of lower-case letters and digits (16 unless a length is given).
         /// </summary>
-        public static string RandomString()
+        public static string RandomString(int length = 16)
         {
             const string letters = "abcdefghijklmnopqrstuvwxyz0123456789";
-            char[] text = new char[16];
+            char[] text = new char[length];
             for (int i = 0; i < text.Length; i++)
             {
                 text[i] = letters[System.Security.Cryptography.RandomNumberGenerator.GetInt32(letters.Length)];

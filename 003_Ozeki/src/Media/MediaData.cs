@@ -147,6 +147,8 @@ namespace Ozeki.Media
         H263_OLD = H263_1998,
         /// <summary>MPEG-4 audio (dynamic).</summary>
         MPEG4_Audio_A2 = 109,
+        /// <summary>MPEG-4 part 2 video (MP4V-ES, a dynamic payload).</summary>
+        MPEG4 = 110,
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using Ozeki.Media;
 using System;
 using System.Threading.Tasks;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Net;
 
 namespace Ozeki.Camera
@@ -855,10 +856,10 @@ namespace Ozeki.Camera
         {
             switch (e.ErrorType)
             {
-                // The RTSP NoError type is mapped to ConnectionFailure, and every other type
-                // except Authentication raises no error. The state still becomes Disconnected in
-                // every case.
-                case RtspErrorType.NoError:
+                // A connection error is a ConnectionFailure, an authentication error an
+                // AuthenticationFailure; NoData raises no error. The state still becomes
+                // Disconnected in every case.
+                case RtspErrorType.Connection:
                     OnCameraErrorOccured(IPCameraError.ConnectionFailure);
                     break;
                 case RtspErrorType.Authentication:

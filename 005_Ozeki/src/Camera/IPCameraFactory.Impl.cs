@@ -3,10 +3,7 @@ using System.Collections.Concurrent;
 using Ozeki.Common;
 using Ozeki.Media;
 using Ozeki.Network;
-using Ozeki.Media.SipIPCamera;
 
-using Ozeki.Camera.Events;
-using Ozeki.Camera.EventArgs;
 
 namespace Ozeki.Camera
 {

@@ -1,7 +1,4 @@
-using Ozeki.Camera.EventArgs;
-using Ozeki.Camera.Events;
 using Ozeki.Common;
-using Ozeki.Media.SipIPCamera;
 using Ozeki.Network;
 using System;
 

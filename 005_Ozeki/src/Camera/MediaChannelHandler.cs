@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Ozeki.Camera;
 using Ozeki.Common;
 using Ozeki.Media;
@@ -45,7 +46,7 @@ internal class MediaChannelHandler
 		{
 			// Values below 1 are raised to 1.
 			_dataTimeout = ((value <= 1) ? 1 : value);
-			_noDataTimer.Interval = _dataTimeout;
+			_noDataTimer.Interval = _dataTimeout * 1000;
 		}
 	}
 

@@ -103,9 +103,8 @@ namespace Ozeki.Camera
                 case TransportType.TCP:
                     transportSpec = new TransportSpec(new ProtocolTransportParam("RTP/AVP/TCP"));
                     transportSpec.Add(transportParam);
-                    // Interleaved channels: track 0 uses 0-1, track 1 uses 2-3, track 2 uses 3-4,
-                    // so from track 2 on the pair overlaps the previous track's RTCP channel.
-                    InterleavedTransportParam interleaveTransportParam = new InterleavedTransportParam(trackIndex == 0 ? "0-1" : ((trackIndex + 1).ToString() + "-" + (trackIndex + 2).ToString()));
+                    // Interleaved channels: track 0 uses 0-1, track 1 uses 2-3, track 2 uses 4-5.
+                    InterleavedTransportParam interleaveTransportParam = new InterleavedTransportParam((2 * trackIndex).ToString() + "-" + (2 * trackIndex + 1).ToString());
                     transportSpec.Add(interleaveTransportParam);
                     break;
             }
@@ -237,16 +236,16 @@ namespace Ozeki.Camera
             switch (track.Type)
             {
                 case MediaType.Audio:
-                    // The port in the camera URI, when given, overrides the configured audio RTP
-                    // port.
-                    rtpPort = uri.Port > 0 ? uri.Port : _connectionInfo.AudioRtpPort;
+                    // The server's audio RTP port is known only from the SETUP reply; until
+                    // then it is 0 and the channel only listens.
+                    rtpPort = _connectionInfo.AudioRtpPort;
                     AudioChannel = _mediaChannelHandler.CreateMediaChannel(ip, rtpPort, MediaType.Audio);
                     port = AudioChannel.Port;
                     break;
                 case MediaType.Video:
-                    // The port in the camera URI, when given, overrides the configured video RTP
-                    // port.
-                    rtpPort = uri.Port > 0 ? uri.Port : _connectionInfo.VideoRtpPort;
+                    // The server's video RTP port is known only from the SETUP reply; until
+                    // then it is 0 and the channel only listens.
+                    rtpPort = _connectionInfo.VideoRtpPort;
                     VideoChannel = _mediaChannelHandler.CreateMediaChannel(ip, rtpPort, MediaType.Video);
                     port = VideoChannel.Port;
                     break;
