@@ -137,6 +137,11 @@ namespace Ozeki.Camera
         /// </summary>
         /// <param name="sender">Contains a reference to the object that raised the event.</param>
         /// <param name="e">Object with new state that raised the event.</param>
+        void camera_SetupCompleted(object sender, GenericEventArgs<RtspClientInfo> e)
+        {
+            SetupCompleted?.Invoke(this, e);
+        }
+
         void camera_CameraStateChanged(object sender, CameraStateEventArgs e)
         {
             // Two events are raised in a fixed order: first the detailed CameraStateChanged, then
@@ -522,6 +527,7 @@ namespace Ozeki.Camera
             this._camera.RtspUriReceived += new EventHandler<CameraRtspUriEventArgs>(camera_RtspUriReceived);
             this._camera.AuthenticationRequested += new EventHandler<CameraErrorEventArgs>(camera_AuthenticationRequested);            
             this._camera.Disposed += new EventHandler<EventArgs>(_camera_Disposed);            
+            this._camera.SetupCompleted += camera_SetupCompleted;
         }
 
         /// <summary>
@@ -536,6 +542,7 @@ namespace Ozeki.Camera
             this._camera.RtspUriReceived -= new EventHandler<CameraRtspUriEventArgs>(camera_RtspUriReceived);
             this._camera.AuthenticationRequested -= new EventHandler<CameraErrorEventArgs>(camera_AuthenticationRequested);
             this._camera.Disposed -= new EventHandler<EventArgs>(_camera_Disposed);            
+            this._camera.SetupCompleted -= camera_SetupCompleted;
         }
     }
 }

@@ -99,7 +99,7 @@ namespace Ozeki.Tests.Camera
         [Fact]
         public void IPCamera_ServerGoesAway_RaisesConnectionLost()
         {
-            var server = new CameraServerJobTests.Camera(new CameraServer());
+            var server = new CameraServerJobTests.Camera(new PasswordServer("secret"));
             using var camera = new IPCamera($"rtsp://127.0.0.1:{server.Port}/live", "admin", "secret", CameraTransportType.TCP);
             camera.ConnectionLostTimeout = 1;
             var watch = new Watch(camera);
@@ -111,5 +111,92 @@ namespace Ozeki.Tests.Camera
             Assert.Equal(IPCameraError.ConnectionLost, error);
             watch.Until(CameraState.Disconnected);
         }
+    
+        [Fact]
+        public void RegisteredClientInfo_ConnectsWithoutAskingForTheMethods()
+        {
+            using var server = new CameraServerJobTests.Camera(new CameraServer());
+            string url = $"rtsp://127.0.0.1:{server.Port}/live";
+            RtspClientInfo learned = null;
+            using (var first = new IPCamera(url, "user", "any", CameraTransportType.TCP))
+            {
+                var watch = new Watch(first);
+                first.SetupCompleted += (s, e) => learned = e.Item;
+                first.Start();
+                watch.Until(CameraState.Capturing);
+                Assert.Contains(first.Log.Rtsp.GetHeads(), head => head.Message.Contains("Public:"));
+                first.Stop();
+                watch.Until(CameraState.Disconnected);
+            }
+            server.WaitForNoClient();
+
+            // The stored description, as a program would keep it, registered as a new run would
+            // (the first client leaves the factory's list first).
+            Assert.True(RtspClientFactory.RemoveClient(new RtspConfig(url, new System.Net.NetworkCredential("user", "any"), Ozeki.Network.TransportType.Tcp)));
+            var serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(RtspClientInfo));
+            var stored = new MemoryStream();
+            serializer.WriteObject(stored, learned);
+            stored.Position = 0;
+            Assert.True(RtspClientFactory.RegisterClient((RtspClientInfo)serializer.ReadObject(stored)));
+
+            using var second = new IPCamera(url, "user", "any", CameraTransportType.TCP);
+            var secondWatch = new Watch(second);
+            second.Start();
+            secondWatch.Until(CameraState.Capturing);
+            Assert.Contains(second.Log.Rtsp.GetHeads(), head => head.Message.Contains("application/sdp"));
+            Assert.DoesNotContain(second.Log.Rtsp.GetHeads(), head => head.Message.Contains("Public:"));
+            secondWatch.NextPicture();
+        }
+
+        [Fact]
+        public void OzekiCamera_OpensTheIPCameraOfTheConnectionString_AndForwardsItsState()
+        {
+            using var server = new CameraServerJobTests.Camera(new PasswordServer("secret"));
+            using var camera = new OzekiCamera($"Host=rtsp://127.0.0.1:{server.Port}/live;User=admin;Password=secret;Transport=TCP");
+            var watch = new Watch(camera);
+            var senders = new BlockingCollection<object>();
+            camera.CameraStateChanged += (s, e) => senders.Add(s);
+
+            Assert.Equal(CameraType.RTSP, camera.Type);
+            camera.Start();
+            watch.Until(CameraState.Capturing);
+            Assert.Same(camera, senders.Take());
+            Assert.Equal(Width, watch.NextPicture().Format.Width);
+        }
+
+        [Fact]
+        public void SplitCamera_TwoCamerasInOneRow_GivesGridPicturesHoldingBoth()
+        {
+            using var leftServer = new CameraServerJobTests.Camera(new CameraServer());
+            using var rightServer = new CameraServerJobTests.Camera(new CameraServer());
+            using var left = new IPCamera($"rtsp://127.0.0.1:{leftServer.Port}/live", "user", "any", CameraTransportType.TCP);
+            using var right = new IPCamera($"rtsp://127.0.0.1:{rightServer.Port}/live", "user", "any", CameraTransportType.UDP);
+            var cameras = new List<KeyValuePair<ICamera, IVideoSender>>
+            {
+                new KeyValuePair<ICamera, IVideoSender>(left, left.VideoChannel),
+                new KeyValuePair<ICamera, IVideoSender>(right, right.VideoChannel),
+            };
+            using var split = new SplitCamera(new SplitCameraSettings(cameras, 2 * Width, Height, rows: 1, columns: 2));
+            var grids = new BlockingCollection<VideoData>();
+            split.VideoChannel.DataSent += (s, e) => grids.Add(e);
+
+            // The grid takes a camera's pictures once the camera reports Connected.
+            split.Connect();
+            split.Start();
+            left.Start();
+            right.Start();
+
+            Assert.Equal(new OzResolution(2 * Width, Height).ToString(), split.Resolution.ToString());
+            VideoData grid;
+            do
+            {
+                Assert.True(grids.TryTake(out grid, 5000), "no grid picture holding both cameras");
+                Assert.Equal((2 * Width, Height), (grid.Format.Width, grid.Format.Height));
+            }
+            while (Pixel(grid, Width / 4) == 0 || Pixel(grid, Width + Width / 4) == 0);
+        }
+
+        // The red byte of a pixel in the middle row of a grid picture.
+        private static byte Pixel(VideoData grid, int x) => grid.Data[(Height / 2 * grid.Format.Width + x) * 3 + 2];
     }
 }
