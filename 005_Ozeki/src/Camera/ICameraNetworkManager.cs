@@ -2,7 +2,6 @@ using Ozeki.Common;
 using System.Collections.ObjectModel;
 using Ozeki.Network;
 using System.Net.Sockets;
-using Ozeki.VoIP.SDK;
 using Ozeki.VoIP;
 using Ozeki.Media;
 
