@@ -26,6 +26,7 @@ namespace Ozeki.Camera
         private Challenge _challenge;
         private bool _authenticationAnswered;
         private bool _sessionHasTimeout;
+        private bool _mediaOpen;
 
         internal RtspStateHandler(DependencyContainer container, RtspConnectionInfo connectionInfo, MediaChannelHandler mediaChannelHandler, RtspClientInfo clientInfo)
         {
@@ -163,7 +164,14 @@ namespace Ozeki.Camera
             {
                 return Fail(RtspErrorType.Connection, "The description is empty.");
             }
-            ConnectionInfo.SetSDP(response.Body);
+            try
+            {
+                ConnectionInfo.SetSDP(response.Body);
+            }
+            catch (FormatException ex)
+            {
+                return Fail(RtspErrorType.Connection, "The description is not SDP: " + ex.Message);
+            }
             _clientInfo.SDP = response.Body;
             ContentBaseHeader contentBase = response.GetHeader<ContentBaseHeader>();
             if (contentBase != null && !string.IsNullOrEmpty(contentBase.GetValue()))
@@ -200,6 +208,7 @@ namespace Ozeki.Camera
                 RtspRequest setup = RequestFactory.CreateSetupRequest(TrackIndex);
                 if (setup != null)
                 {
+                    _mediaOpen = true;
                     return Authorize(setup);
                 }
             }
@@ -313,9 +322,16 @@ namespace Ozeki.Camera
             }
         }
 
+        // Stops the keep-alive, closes the session's media channels and lets the client close.
         private void FinishTeardown()
         {
             _keepAliveTimer.Stop();
+            if (_mediaOpen)
+            {
+                _mediaOpen = false;
+                RequestFactory.VideoChannel?.MediaChannel.Close();
+                RequestFactory.AudioChannel?.MediaChannel.Close();
+            }
             TeardownRequested?.Invoke(this, EventArgs.Empty);
         }
 

@@ -73,6 +73,8 @@ namespace Ozeki.Tests.Camera
             VideoData picture = watch.NextPicture();
             Assert.Equal((VideoType.RAW, Width, Height), (picture.Format.CodecType, picture.Format.Width, picture.Format.Height));
             Assert.Equal(Width * Height * 3, picture.Data.Length);
+            // The trial's mark: black and white blocks along the bottom rows.
+            Assert.Equal(new byte[] { 0, 0, 0, 255, 255, 255 }, picture.Data.Skip(((Height - 1) * Width + 7) * 3).Take(6));
             Assert.True(watch.Audio.TryTake(out AudioData tone, 5000), "no audio");
             Assert.Contains(tone.Data.Where((b, i) => i % 2 == 1), b => b != 0 && b != 255);
 
