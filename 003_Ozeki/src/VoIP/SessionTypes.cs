@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Ozeki.Common;
+
+namespace Ozeki.VoIP
+{
+    /// <summary>
+    /// How the PBX carries the media of a session.
+    /// </summary>
+    public enum SessionMode
+    {
+        /// <summary>The media goes straight between the parties: each gets the other's SDP.</summary>
+        ForceP2P,
+        /// <summary>The media goes through the PBX's relay.</summary>
+        ForceRelay,
+    }
+
+    /// <summary>
+    /// The states of a PBX session.
+    /// </summary>
+    public enum SessionState
+    {
+        /// <summary>The session was created but not started.</summary>
+        Created,
+        /// <summary>The callee is being called.</summary>
+        Setup,
+        /// <summary>The callee rings.</summary>
+        Ringing,
+        /// <summary>The parties talk.</summary>
+        InCall,
+        /// <summary>The caller put the call on hold.</summary>
+        CallerHeld,
+        /// <summary>The callee put the call on hold.</summary>
+        CalleeHeld,
+        /// <summary>A party asked for a transfer and it is accepted.</summary>
+        Transferring,
+        /// <summary>A party asked for a transfer, not yet accepted or refused.</summary>
+        TransferRequested,
+        /// <summary>The session ended because its call was transferred.</summary>
+        TransferCompleted,
+        /// <summary>The caller hung up.</summary>
+        CallerHungUp,
+        /// <summary>The callee hung up.</summary>
+        CalleeHungUp,
+        /// <summary>The caller cancelled before the answer.</summary>
+        Cancelled,
+        /// <summary>The callee was busy or declined.</summary>
+        Busy,
+        /// <summary>The callee was not found.</summary>
+        NotFound,
+        /// <summary>The callee did not answer within the ring time.</summary>
+        NotAnswered,
+        /// <summary>The callee redirected the call.</summary>
+        Redirected,
+        /// <summary>The session failed.</summary>
+        Error,
+        /// <summary>The session was closed by the PBX.</summary>
+        Aborted,
+    }
+
+    /// <summary>
+    /// The groups of session states.
+    /// </summary>
+    public static class SessionStateEx
+    {
+        /// <summary>True while the callee rings.</summary>
+        public static bool IsRinging(this SessionState state)
+        {
+            return state == SessionState.Ringing;
+        }
+
+        /// <summary>True before the callee rings.</summary>
+        public static bool IsSetup(this SessionState state)
+        {
+            return state == SessionState.Created || state == SessionState.Setup;
+        }
+
+        /// <summary>True while the parties are connected (also on hold and during a transfer).</summary>
+        public static bool IsInCall(this SessionState state)
+        {
+            return state == SessionState.InCall || state == SessionState.CallerHeld || state == SessionState.CalleeHeld ||
+                   state == SessionState.Transferring || state == SessionState.TransferRequested;
+        }
+
+        /// <summary>True for every final state.</summary>
+        public static bool IsSessionEnded(this SessionState state)
+        {
+            return state.IsCompleted() || state.IsTransferEnded() || state.IsSessionEndedWithError() ||
+                   state == SessionState.Cancelled || state == SessionState.Redirected || state == SessionState.Aborted;
+        }
+
+        /// <summary>True when the callee could not be reached: busy, not found, not answered or an error.</summary>
+        public static bool IsSessionEndedWithError(this SessionState state)
+        {
+            return state == SessionState.Busy || state == SessionState.NotFound || state == SessionState.NotAnswered ||
+                   state == SessionState.Error;
+        }
+
+        /// <summary>True when a connected call ended by a hang-up.</summary>
+        public static bool IsCompleted(this SessionState state)
+        {
+            return state == SessionState.CallerHungUp || state == SessionState.CalleeHungUp;
+        }
+
+        /// <summary>True when the session ended by a transfer.</summary>
+        public static bool IsTransferEnded(this SessionState state)
+        {
+            return state == SessionState.TransferCompleted;
+        }
+    }
+
+    /// <summary>
+    /// Why a session was created: a new call or a transfer.
+    /// </summary>
+    public enum SessionCreationMode
+    {
+        /// <summary>A new call.</summary>
+        Normal,
+        /// <summary>A blind transfer: the caller was already in a call.</summary>
+        BlindTransfer,
+        /// <summary>An attended transfer: both parties were already in calls.</summary>
+        AttendedTransfer,
+    }
+
+    /// <summary>
+    /// The IDs a session is created with: its master, parent, own ID and the sessions it replaces
+    /// by a transfer. A null ID is generated by the session.
+    /// </summary>
+    public class SessionIds
+    {
+        /// <summary>IDs of a new master session.</summary>
+        public SessionIds(string masterSessionId)
+            : this(masterSessionId, null, null)
+        {
+        }
+
+        /// <summary>IDs of a session under a master and a parent.</summary>
+        public SessionIds(string masterSessionId, string parentSessionId, string sessionId)
+            : this(masterSessionId, parentSessionId, sessionId, null)
+        {
+        }
+
+        /// <summary>IDs of a session that replaces a transferred one.</summary>
+        public SessionIds(string masterSessionId, string parentSessionId, string sessionId, string transferredSession)
+            : this(masterSessionId, parentSessionId, sessionId, transferredSession, null)
+        {
+        }
+
+        /// <summary>IDs of a session that joins two transferred ones.</summary>
+        public SessionIds(string masterSessionId, string parentSessionId, string sessionId, string transferredSession, string transferredSession2)
+        {
+            MasterSessionId = masterSessionId;
+            ParentSessionId = parentSessionId;
+            SessionId = sessionId;
+            TransferredSession = transferredSession;
+            TransferredSession2 = transferredSession2;
+        }
+
+        /// <summary>The master session's ID.</summary>
+        public string MasterSessionId { get; private set; }
+
+        /// <summary>The parent session's ID.</summary>
+        public string ParentSessionId { get; private set; }
+
+        /// <summary>The session's own ID.</summary>
+        public string SessionId { get; private set; }
+
+        /// <summary>The ID of the session transferred into this one.</summary>
+        public string TransferredSession { get; private set; }
+
+        /// <summary>The ID of the second session joined by an attended transfer.</summary>
+        public string TransferredSession2 { get; private set; }
+    }
+
+    /// <summary>
+    /// Runs a session's work one piece after the other, off the caller's thread, so the signalling
+    /// of the two legs does not overtake itself.
+    /// </summary>
+    public class SessionTaskScheduler
+    {
+        private readonly Queue<Action> _tasks = new Queue<Action>();
+        private bool _running;
+
+        /// <summary>Creates the scheduler of the session.</summary>
+        public SessionTaskScheduler(string sessionId)
+        {
+            SessionId = sessionId;
+        }
+
+        /// <summary>The session's ID.</summary>
+        public string SessionId { get; private set; }
+
+        /// <summary>Queues the work; it runs after everything queued before it.</summary>
+        public void Schedule(Action task)
+        {
+            lock (_tasks)
+            {
+                _tasks.Enqueue(task);
+                if (_running)
+                    return;
+                _running = true;
+            }
+
+            ThreadPool.QueueUserWorkItem(_ => RunAll());
+        }
+
+        private void RunAll()
+        {
+            while (true)
+            {
+                Action task;
+                lock (_tasks)
+                {
+                    if (_tasks.Count == 0)
+                    {
+                        _running = false;
+                        return;
+                    }
+                    task = _tasks.Dequeue();
+                }
+
+                try
+                {
+                    task();
+                }
+                catch (Exception ex)
+                {
+                    LogManager.GetLogger("PBX.Session." + SessionId).Log(LogLevel.Error, 0, ex.ToString());
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Maps the status code of a failed or finished transferred call to the transfer state the
+    /// transferor is told.
+    /// </summary>
+    public static class TransferStateEx
+    {
+        /// <summary>The transfer state of a SIP status code.</summary>
+        public static TransferState FromStatusCode(int statusCode)
+        {
+            if (statusCode >= 100 && statusCode < 200)
+                return TransferState.Trying;
+            if (statusCode >= 200 && statusCode < 300)
+                return TransferState.Completed;
+
+            switch (statusCode)
+            {
+                case 403:
+                case 603:
+                    return TransferState.Rejected;
+                case 404:
+                    return TransferState.NotFound;
+                case 480:
+                case 486:
+                case 600:
+                    return TransferState.Busy;
+                default:
+                    return TransferState.Failed;
+            }
+        }
+    }
+}
