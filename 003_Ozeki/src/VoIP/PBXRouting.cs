@@ -114,28 +114,6 @@ namespace Ozeki.VoIP
     }
 
     /// <summary>
-    /// A dial plan's answer that redirects the caller (3xx).
-    /// </summary>
-    public class RedirectDestination : IDialplanResult
-    {
-        /// <summary>Creates the redirection.</summary>
-        public RedirectDestination(RedirectionInfo redirectionInfo, string reasonPhrase = null)
-        {
-            RedirectionInfo = redirectionInfo;
-            ReasonPhrase = reasonPhrase;
-        }
-
-        /// <summary>Where to and how.</summary>
-        public RedirectionInfo RedirectionInfo { get; private set; }
-
-        /// <summary>The reason phrase of the answer (null: the standard one).</summary>
-        public string ReasonPhrase { get; private set; }
-
-        /// <summary>Always <see cref="RoutingResultType.Redirect"/>.</summary>
-        public RoutingResultType Type => RoutingResultType.Redirect;
-    }
-
-    /// <summary>
     /// A dial plan's answer that refuses the call.
     /// </summary>
     public class RejectDestination : IDialplanResult
@@ -160,7 +138,7 @@ namespace Ozeki.VoIP
     /// <summary>
     /// The error a call that could not be connected is answered with.
     /// </summary>
-    public class RoutingErrorResponse
+    public partial class RoutingErrorResponse
     {
         /// <summary>Creates the error of a status code.</summary>
         public RoutingErrorResponse(int statusCode, string reasonPhrase = null)
@@ -180,15 +158,6 @@ namespace Ozeki.VoIP
 
         /// <summary>The reason phrase (null: the standard one).</summary>
         public string ReasonPhrase { get; private set; }
-
-        /// <summary>The final answer to the caller's INVITE.</summary>
-        public InviteResponseArgs ToInviteResponseArgs()
-        {
-            var args = new InviteResponseArgs(StatusCode);
-            if (!string.IsNullOrEmpty(ReasonPhrase))
-                args.ReasonPhrase = ReasonPhrase;
-            return args;
-        }
 
         /// <inheritdoc />
         public override string ToString()
@@ -243,25 +212,13 @@ namespace Ozeki.VoIP
     /// <summary>
     /// The state of routing a call: who calls, what was dialed, what was tried and how it failed.
     /// </summary>
-    public class RouteParams
+    public partial class RouteParams
     {
         /// <summary>Creates the parameters of a new call.</summary>
         public RouteParams()
         {
             PreExistingRouteSet = new List<Destination>();
             RouteState = RoutingState.Calling;
-        }
-
-        /// <summary>The parameters of a call a SIP leg started.</summary>
-        public static RouteParams FromSIPCall(ISessionCall call)
-        {
-            return new RouteParams
-            {
-                CallID = call.CallID,
-                SourceExtension = call.Owner,
-                SourceInitialDialInfo = call.DialInfo,
-                Dialed = new Destination(call.DialInfo),
-            };
         }
 
         /// <summary>The Call-ID of the caller's leg.</summary>
@@ -297,12 +254,6 @@ namespace Ozeki.VoIP
         /// <summary>True for a call that came in to the PBX (answered with an error when not connected).</summary>
         public bool IsIncomingCall { get; set; }
 
-        /// <summary>The party a blind transfer moves (null for other calls).</summary>
-        public ISessionCall Transferee { get; set; }
-
-        /// <summary>True when the call is a blind transfer's.</summary>
-        public bool IsTransferredCall => Transferee != null;
-
         /// <inheritdoc />
         public override string ToString()
         {
@@ -334,7 +285,6 @@ namespace Ozeki.VoIP
             Error = routeParams.Error;
             PrevDialedDestination = routeParams.PrevDialedDestination;
             PreExistingRouteSet = routeParams.PreExistingRouteSet.AsReadOnly();
-            IsTransferredCall = routeParams.IsTransferredCall;
         }
 
         /// <summary>The Call-ID of the caller's leg.</summary>
@@ -360,9 +310,6 @@ namespace Ozeki.VoIP
 
         /// <summary>The destinations already tried.</summary>
         public IReadOnlyList<Destination> PreExistingRouteSet { get; private set; }
-
-        /// <summary>True when the call is a blind transfer's.</summary>
-        public bool IsTransferredCall { get; private set; }
     }
 
     /// <summary>
@@ -514,17 +461,5 @@ namespace Ozeki.VoIP
         {
             return defaultSessionMode;
         }
-    }
-
-    /// <summary>
-    /// Decides whether a party may transfer a session.
-    /// </summary>
-    public interface ITransferFilter
-    {
-        /// <summary>True when the attended transfer may go on.</summary>
-        bool IsAttendedTransferAllowed(CallSession session, SessionAttendedTransferEventArgs e);
-
-        /// <summary>True when the blind transfer may go on.</summary>
-        bool IsBlindTransferAllowed(CallSession session, SessionBlindTransferEventArgs e);
     }
 }

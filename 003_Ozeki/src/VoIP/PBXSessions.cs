@@ -7,6 +7,73 @@ using Ozeki.Media;
 namespace Ozeki.VoIP
 {
     /// <summary>
+    /// A dial plan's answer that redirects the caller (3xx).
+    /// </summary>
+    public class RedirectDestination : IDialplanResult
+    {
+        /// <summary>Creates the redirection.</summary>
+        public RedirectDestination(RedirectionInfo redirectionInfo, string reasonPhrase = null)
+        {
+            RedirectionInfo = redirectionInfo;
+            ReasonPhrase = reasonPhrase;
+        }
+
+        /// <summary>Where to and how.</summary>
+        public RedirectionInfo RedirectionInfo { get; private set; }
+
+        /// <summary>The reason phrase of the answer (null: the standard one).</summary>
+        public string ReasonPhrase { get; private set; }
+
+        /// <summary>Always <see cref="RoutingResultType.Redirect"/>.</summary>
+        public RoutingResultType Type => RoutingResultType.Redirect;
+    }
+
+    public partial class RoutingErrorResponse
+    {
+        /// <summary>The final answer to the caller's INVITE.</summary>
+        public InviteResponseArgs ToInviteResponseArgs()
+        {
+            var args = new InviteResponseArgs(StatusCode);
+            if (!string.IsNullOrEmpty(ReasonPhrase))
+                args.ReasonPhrase = ReasonPhrase;
+            return args;
+        }
+    }
+
+    public partial class RouteParams
+    {
+        /// <summary>The parameters of a call a SIP leg started.</summary>
+        public static RouteParams FromSIPCall(ISessionCall call)
+        {
+            return new RouteParams
+            {
+                CallID = call.CallID,
+                SourceExtension = call.Owner,
+                SourceInitialDialInfo = call.DialInfo,
+                Dialed = new Destination(call.DialInfo),
+            };
+        }
+
+        /// <summary>The party a blind transfer moves (null for other calls).</summary>
+        public ISessionCall Transferee { get; set; }
+
+        /// <summary>True when the call is a blind transfer's.</summary>
+        public bool IsTransferredCall => Transferee != null;
+    }
+
+    /// <summary>
+    /// Decides whether a party may transfer a session.
+    /// </summary>
+    public interface ITransferFilter
+    {
+        /// <summary>True when the attended transfer may go on.</summary>
+        bool IsAttendedTransferAllowed(CallSession session, SessionAttendedTransferEventArgs e);
+
+        /// <summary>True when the blind transfer may go on.</summary>
+        bool IsBlindTransferAllowed(CallSession session, SessionBlindTransferEventArgs e);
+    }
+
+    /// <summary>
     /// A call leg the PBX joins into a session: a SIP call of an extension or a call of the PBX itself.
     /// </summary>
     public interface ISessionCall : IBaseCall

@@ -1,0 +1,136 @@
+using Ozeki.VoIP;
+using Xunit;
+
+namespace Ozeki.Tests.VoIP
+{
+    /// <summary>
+    /// The PBX's routing rules: the default dial plan, re-routing while a destination is not
+    /// found, not found against not available, the dial plan's redirect and reject, the limit of
+    /// attempts and the routing history.
+    /// </summary>
+    public class PbxRuleTests
+    {
+        private sealed class Extension : IExtensionBase
+        {
+            public Extension(string id) { ExtensionID = id; }
+            public string ExtensionID { get; }
+            public string Type => "test";
+            public void OnMessageReceived(Message message) { }
+        }
+
+        /// <summary>A dial plan that answers from a function of the route info.</summary>
+        private sealed class Dialplan : IDialplanProvider
+        {
+            private readonly Func<RouteInfo, IDialplanResult> _rule;
+            public Dialplan(Func<RouteInfo, IDialplanResult> rule) { _rule = rule; }
+            public List<RouteInfo> Asked { get; } = new List<RouteInfo>();
+            public string Name => "test";
+            public IDialplanResult GetDestination(RouteInfo routeInfo) { Asked.Add(routeInfo); return _rule(routeInfo); }
+            public SessionMode GetSessionMode(IBaseCall caller, IBaseCall callee, SessionMode defaultSessionMode) => defaultSessionMode;
+        }
+
+        private static ExtensionContainer Extensions(params string[] ids)
+        {
+            var container = new ExtensionContainer(new RoutingHistory());
+            foreach (string id in ids)
+            {
+                container.TryAddExtension(new Extension(id));
+            }
+            return container;
+        }
+
+        private static RouteParams Call(string callID, string dialed)
+        {
+            return new RouteParams
+            {
+                CallID = callID,
+                Dialed = new Destination(new DialInfo(new SIPAddress(dialed, "127.0.0.1"), "100")),
+                IsIncomingCall = true,
+            };
+        }
+
+        [Fact]
+        public void DefaultDialplanConnectsTheDialedExtensionAndOnlyANewCall()
+        {
+            var extensions = Extensions("200");
+            var router = new CallRouter(25, extensions, new DefaultDialplanProvider());
+
+            RoutingResult result = router.Route(Call("c1", "200"));
+            Assert.Equal(RoutingResultStatus.Connect, result.Status);
+            Assert.Equal("200", result.DestinationExtension.ExtensionID);
+            Assert.Equal(25, result.DialplanDestination.RingTime);
+            Assert.Equal("200", result.CalleeDialInfo.Dialed);
+
+            RoutingResult unknown = router.Route(Call("c2", "201"));
+            Assert.Equal(RoutingResultStatus.ExtensionNotFound, unknown.Status);
+            Assert.Equal(404, router.LastRouteParams.Error.StatusCode);
+            Assert.Equal(new[] { "201" }, extensions.RoutingHistory.GetRoutingHistory("c2").Select(d => d.ExtensionID));
+
+            // A re-route after busy or no answer: the default dial plan has nothing more, and the
+            // destination that was found and failed is "not available", not "not found".
+            var busy = Call("c3", "200");
+            busy.RouteState = RoutingState.Busy;
+            busy.Error = new RoutingErrorResponse(486);
+            Assert.Equal(RoutingResultStatus.ExtensionNotAvailable, router.Route(busy).Status);
+            Assert.Equal(486, router.LastRouteParams.Error.StatusCode);
+            var noAnswer = Call("c4", "200");
+            noAnswer.RouteState = RoutingState.NoAnswer;
+            Assert.Equal(RoutingResultStatus.ExtensionNotAvailable, router.Route(noAnswer).Status);
+        }
+
+        [Fact]
+        public void NotFoundDestinationIsReroutedWithTheFailureUntilOneConnects()
+        {
+            var extensions = Extensions("300");
+            var dialplan = new Dialplan(info => info.RouteState == RoutingState.NotFound ? new Destination("300") : info.Dialed);
+            var router = new CallRouter(60, extensions, dialplan);
+
+            RoutingResult result = router.Route(Call("c1", "201"));
+
+            Assert.Equal(RoutingResultStatus.Connect, result.Status);
+            Assert.Equal("300", result.DestinationExtension.ExtensionID);
+            // The second question tells the dial plan what failed and how.
+            Assert.Equal(2, dialplan.Asked.Count);
+            Assert.Equal(RoutingState.NotFound, dialplan.Asked[1].RouteState);
+            Assert.Equal("201", dialplan.Asked[1].PrevDialedDestination.ExtensionID);
+            Assert.Equal(404, dialplan.Asked[1].Error.StatusCode);
+            Assert.Contains(new Destination("201"), dialplan.Asked[1].PreExistingRouteSet);
+            Assert.Equal(new[] { "201", "300" }, extensions.RoutingHistory.GetRoutingHistory("c1").Select(d => d.ExtensionID));
+            // The callee is told what the caller dialed when the dial plan names no dial info.
+            Assert.Equal("201", result.CalleeDialInfo.Dialed);
+        }
+
+        [Fact]
+        public void DialplanRejectAndRouteLimitEndRouting()
+        {
+            var reject = new RejectDestination(603, "Decline");
+            var router = new CallRouter(60, Extensions("200"), new Dialplan(info => reject));
+            RoutingResult result = router.Route(Call("c1", "200"));
+            Assert.Equal(RoutingResultStatus.Reject, result.Status);
+            Assert.Same(reject, result.DialplanResult);
+
+            // A dial plan that keeps naming missing extensions is asked a bounded number of times.
+            int next = 0;
+            var endless = new Dialplan(info => new Destination("9" + next++));
+            var limited = new CallRouter(60, Extensions(), endless);
+            Assert.Equal(RoutingResultStatus.ExtensionNotFound, limited.Route(Call("c2", "900")).Status);
+            Assert.Equal(CallRouter.MaxAttempts, endless.Asked.Count);
+        }
+
+        [Fact]
+        public void RouteWithoutDialplanGoesToTheGivenDestinationOnly()
+        {
+            var extensions = Extensions("200", "300");
+            var dialplan = new Dialplan(info => new Destination("300"));
+            var router = new CallRouter(60, extensions, dialplan);
+
+            RoutingResult result = router.RouteWithoutDialplan(Call("c1", "999"), new Destination("200"));
+            Assert.Equal(RoutingResultStatus.Connect, result.Status);
+            Assert.Equal("200", result.DestinationExtension.ExtensionID);
+            Assert.Empty(dialplan.Asked);
+
+            Assert.Equal(RoutingResultStatus.ExtensionNotFound, router.RouteWithoutDialplan(Call("c2", "999"), new Destination("201")).Status);
+            Assert.Equal(new[] { "201" }, extensions.RoutingHistory.GetRoutingHistory("c2").Select(d => d.ExtensionID));
+        }
+    }
+}
