@@ -271,7 +271,7 @@ namespace Ozeki.VoIP
     /// <summary>
     /// The part of a session that does the signalling and the media of the two legs.
     /// </summary>
-    public interface ISubSession
+    public interface ISubSession : ISessionMediaConnector
     {
         /// <summary>Raised when the state changes.</summary>
         event EventHandler<SessionStateChangeEventArgs> SessionStateChanged;
@@ -326,24 +326,6 @@ namespace Ozeki.VoIP
 
         /// <summary>Hands a party's re-INVITE on to the other leg.</summary>
         void SendReInvite(CallParty side, ISessionCall sender, InviteArgs args);
-
-        /// <summary>Receives the audio of the party.</summary>
-        bool ConnectAudioReceiver(CallParty side, IAudioReceiver receiver);
-
-        /// <summary>Stops receiving the audio of the party.</summary>
-        bool DisconnectAudioReceiver(CallParty side, IAudioReceiver receiver);
-
-        /// <summary>Sends audio to the party.</summary>
-        bool ConnectAudioSender(CallParty side, IAudioSender sender);
-
-        /// <summary>Stops sending audio to the party.</summary>
-        bool DisconnectAudioSender(CallParty side, IAudioSender sender);
-
-        /// <summary>Receives the video of the party.</summary>
-        bool ConnectVideoReceiver(CallParty side, IVideoReceiver receiver);
-
-        /// <summary>Stops receiving the video of the party.</summary>
-        bool DisconnectVideoReceiver(CallParty side, IVideoReceiver receiver);
     }
 
     /// <summary>
