@@ -1,6 +1,5 @@
 using Ozeki.Common;
 using Ozeki.Media;
-using Ozeki.VoIP.SIP2.Headers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

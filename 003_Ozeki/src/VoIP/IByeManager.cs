@@ -1,6 +1,5 @@
 using Ozeki.Media;
 using System;
-using OzNetSIP;
 
 namespace Ozeki.VoIP
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Ozeki.Media;
-using OzNetSIP;
 
 namespace Ozeki.VoIP
 {

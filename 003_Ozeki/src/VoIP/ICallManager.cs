@@ -1,6 +1,5 @@
 using System;
 using Ozeki.VoIP;
-using OzNetSIP;
 using Ozeki.Network;
 using Ozeki.Media;
 using System.Collections.Generic;

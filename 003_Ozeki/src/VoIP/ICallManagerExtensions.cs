@@ -1,4 +1,3 @@
-using OzNetSIP;
 using Ozeki.Network;
 
 namespace Ozeki.VoIP

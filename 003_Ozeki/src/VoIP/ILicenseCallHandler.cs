@@ -1,5 +1,4 @@
 using System;
-using OzNetSIP;
 
 namespace Ozeki.VoIP
 {

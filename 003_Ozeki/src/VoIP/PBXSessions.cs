@@ -101,6 +101,12 @@ namespace Ozeki.VoIP
     {
         /// <summary>Answers the PBX's INVITE with the status code (180 rings, 200 answers, 4xx-6xx refuse).</summary>
         void Respond(ResponseCodes statusCode);
+
+        /// <summary>Speaks into the call: the audio goes to the other party.</summary>
+        void SendMediaData(MediaData mediaData);
+
+        /// <summary>What the other party says.</summary>
+        event EventHandler<VoIPEventArgs<MediaData>> MediaDataReceived;
     }
 
     /// <summary>
@@ -790,5 +796,39 @@ namespace Ozeki.VoIP
         {
             return ExtensionID;
         }
+    }
+
+    /// <summary>
+    /// What an extension status checker found.
+    /// </summary>
+    public class ExtensionStatusResult
+    {
+        /// <summary>Creates the result.</summary>
+        public ExtensionStatusResult(ExtensionStatus status)
+        {
+            Status = status;
+        }
+
+        /// <summary>The extension's status.</summary>
+        public ExtensionStatus Status { get; private set; }
+    }
+
+    /// <summary>
+    /// A line a session writes to its log.
+    /// </summary>
+    public class LogEventArgs : EventArgs
+    {
+        /// <summary>Creates the line.</summary>
+        public LogEventArgs(LogLevel level, string message)
+        {
+            Level = level;
+            Message = message;
+        }
+
+        /// <summary>The level.</summary>
+        public LogLevel Level { get; private set; }
+
+        /// <summary>The text.</summary>
+        public string Message { get; private set; }
     }
 }

@@ -1,0 +1,553 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Ozeki.Common;
+using Ozeki.Media;
+
+namespace Ozeki.VoIP
+{
+    /// <summary>
+    /// The signalling of a PBX session between its two legs: the caller's INVITE is taken, the
+    /// callee is invited with the caller's offer, the callee's ringing and answer go back to the
+    /// caller, a failure, the ring time running out, a cancel or a hang-up ends the session (and the
+    /// other leg), SIP INFO goes on to the other leg, and transfers are asked of the session above.
+    /// The media of legs that carry it goes through the <see cref="RelaySession"/>.
+    /// </summary>
+    public class SwitchSession : ISubSession, IStatefulSession
+    {
+        private readonly CallSession _upper;
+        private readonly SessionMode _mode;
+        private readonly SessionVariables _variables;
+        private readonly SessionDependencies _dependencies;
+        private Timer _ringTimer;
+        private SessionState _state = SessionState.Created;
+        private bool _closed;
+
+        /// <summary>Creates the sub-session of the session.</summary>
+        public SwitchSession(CallSession upper, SessionMode mode, SessionVariables variables, SessionDependencies dependencies)
+        {
+            _upper = upper;
+            _mode = mode;
+            _variables = variables;
+            _dependencies = dependencies;
+            RelaySession = new RelaySession(variables.Caller, variables.Callee);
+        }
+
+        private ISessionCall Caller => _variables.Caller;
+        private ISessionCall Callee => _variables.Callee;
+
+        /// <summary>The relay of the legs' media.</summary>
+        public RelaySession RelaySession { get; private set; }
+
+        /// <inheritdoc />
+        public event EventHandler<SessionStateChangeEventArgs> SessionStateChanged;
+
+        /// <inheritdoc />
+        public CallMediaInfo CallerMediaInfo => CallMediaInfo.FromMediaDescription(Caller.MediaDescription);
+
+        /// <inheritdoc />
+        public CallMediaInfo CalleeMediaInfo => CallMediaInfo.FromMediaDescription(Callee.MediaDescription);
+
+        /// <inheritdoc />
+        public Transfer Transfer { get; private set; }
+
+        /// <inheritdoc />
+        public RedirectionInfo RedirectionInfo { get; private set; }
+
+        /// <summary>Takes the caller's INVITE, invites the callee and starts the ring time.</summary>
+        public void Start()
+        {
+            Caller.CallStateChanged += Caller_CallStateChanged;
+            Callee.CallStateChanged += Callee_CallStateChanged;
+            Caller.Info.InfoReceived += Caller_InfoReceived;
+            Callee.Info.InfoReceived += Callee_InfoReceived;
+            Caller.Start();
+            SetSessionState(SessionState.Setup, 0, null);
+            if (!Callee.Invite.SendInitialInvite(new InviteArgs(Callee.DialInfo, Caller.MediaDescription)))
+            {
+                SetSessionState(SessionState.Error, (int)ResponseCodes.ServerInternalError, null);
+                return;
+            }
+            int ringTime = _variables.RingTime > 0 ? _variables.RingTime : 60;
+            _ringTimer = new Timer(_ => RingTimeElapsed(), null, ringTime * 1000, Timeout.Infinite);
+        }
+
+        private void Schedule(Action action)
+        {
+            if (_dependencies.Scheduler != null)
+                _dependencies.Scheduler.Schedule(action);
+            else
+                action();
+        }
+
+        private void RingTimeElapsed()
+        {
+            Schedule(() =>
+            {
+                if (!_state.IsSetup() && !_state.IsRinging())
+                    return;
+                Callee.HangUp();
+                SetSessionState(SessionState.NotAnswered, (int)ResponseCodes.TemporarilyUnavailable, null);
+            });
+        }
+
+        private void StopRingTimer()
+        {
+            _ringTimer?.Dispose();
+            _ringTimer = null;
+        }
+
+        private void Callee_CallStateChanged(object sender, CallStateChangedArgs e)
+        {
+            Schedule(() => OnCalleeState(e));
+        }
+
+        private void OnCalleeState(CallStateChangedArgs e)
+        {
+            if (_closed)
+                return;
+
+            if (e.State.IsRinging())
+            {
+                Caller.Invite.SendResponse(new InviteResponseArgs(Callee.Owner.ExtensionID, (int)ResponseCodes.Ringing));
+                SetSessionState(SessionState.Ringing, 0, null);
+                return;
+            }
+
+            if (e.State == CallState.InCall && (_state.IsSetup() || _state.IsRinging()))
+            {
+                StopRingTimer();
+                var answer = new InviteResponseArgs(Callee.Owner.ExtensionID, (int)ResponseCodes.OK);
+                answer.Details.MediaDescription = Callee.MediaDescription;
+                Caller.Invite.SendResponse(answer);
+                RelaySession.Start();
+                SetSessionState(SessionState.InCall, 0, null);
+                return;
+            }
+
+            if (e.State == CallState.LocalHeld || e.State == CallState.InactiveHeld)
+            {
+                SetSessionState(SessionState.CalleeHeld, 0, null);
+                return;
+            }
+
+            if (e.State == CallState.InCall && (_state == SessionState.CallerHeld || _state == SessionState.CalleeHeld))
+            {
+                SetSessionState(SessionState.InCall, 0, null);
+                return;
+            }
+
+            if (!e.State.IsCallEnded())
+                return;
+
+            StopRingTimer();
+            if (_state.IsInCall())
+            {
+                Caller.HangUp();
+                SetSessionState(SessionState.CalleeHungUp, 0, null);
+                return;
+            }
+
+            SetSessionState(FailureState(e), e.StatusCode, e.Reason);
+        }
+
+        /// <summary>The state of a callee that ended before the answer, by its state and status code.</summary>
+        private SessionState FailureState(CallStateChangedArgs e)
+        {
+            if (e.State == CallState.Forwarded || (e.StatusCode >= 300 && e.StatusCode < 400))
+            {
+                RedirectionInfo = RedirectionInfo ?? new RedirectionInfo(RedirectionType.MovedTemporarily, e.Reason);
+                return SessionState.Redirected;
+            }
+
+            switch (e.StatusCode)
+            {
+                case 404:
+                case 410:
+                case 484:
+                    return SessionState.NotFound;
+                case 408:
+                case 480:
+                    return SessionState.NotAnswered;
+                case 486:
+                case 600:
+                case 603:
+                    return SessionState.Busy;
+            }
+
+            return e.State == CallState.Busy || e.State == CallState.Rejected ? SessionState.Busy : SessionState.Error;
+        }
+
+        private void Caller_CallStateChanged(object sender, CallStateChangedArgs e)
+        {
+            Schedule(() =>
+            {
+                if (_closed)
+                    return;
+                if (e.State == CallState.LocalHeld || e.State == CallState.InactiveHeld)
+                {
+                    SetSessionState(SessionState.CallerHeld, 0, null);
+                    return;
+                }
+                if (!e.State.IsCallEnded())
+                    return;
+                StopRingTimer();
+                bool inCall = _state.IsInCall();
+                Callee.HangUp();
+                SetSessionState(inCall ? SessionState.CallerHungUp : SessionState.Cancelled, 0, null);
+            });
+        }
+
+        private void Caller_InfoReceived(object sender, InfoRequestArgs e)
+        {
+            Callee.Info.SendInfo(e);
+        }
+
+        private void Callee_InfoReceived(object sender, InfoRequestArgs e)
+        {
+            Caller.Info.SendInfo(e);
+        }
+
+        /// <summary>Sets the state and tells the session above of a change.</summary>
+        public void SetSessionState(SessionState newState, int statusCode, string reason)
+        {
+            if (_state == newState)
+                return;
+            _state = newState;
+            SessionStateChanged?.Invoke(this, new SessionStateChangeEventArgs(newState, statusCode, reason));
+        }
+
+        /// <summary>Stops the ring time and the relay, and lets go of the legs.</summary>
+        public void Close()
+        {
+            if (_closed)
+                return;
+            _closed = true;
+            StopRingTimer();
+            RelaySession.Stop();
+            Caller.CallStateChanged -= Caller_CallStateChanged;
+            Callee.CallStateChanged -= Callee_CallStateChanged;
+            Caller.Info.InfoReceived -= Caller_InfoReceived;
+            Callee.Info.InfoReceived -= Callee_InfoReceived;
+        }
+
+        /// <summary>Hangs up both legs and closes.</summary>
+        public void CloseWithHangUp()
+        {
+            Close();
+            Caller.HangUp();
+            Callee.HangUp();
+        }
+
+        /// <summary>Holds the call: the relay stops passing the media.</summary>
+        public bool Hold()
+        {
+            RelaySession.IsHeld = true;
+            SetSessionState(SessionState.CallerHeld, 0, null);
+            return true;
+        }
+
+        /// <summary>Takes the call off hold.</summary>
+        public bool Unhold()
+        {
+            RelaySession.IsHeld = false;
+            SetSessionState(SessionState.InCall, 0, null);
+            return true;
+        }
+
+        /// <inheritdoc />
+        public void ThirdPartyBlindTransfer(ISessionCall transferor, ISessionCall transferee, BlindTransferArgs target)
+        {
+            Transfer = new Transfer(TransferType.BlindTransfer, transferor, transferee);
+            SetSessionState(SessionState.TransferRequested, 0, null);
+            ((IUpperSession)_upper).OnBlindTransferRequested(transferor, transferee, target);
+        }
+
+        /// <inheritdoc />
+        public void ThirdPartyAttendedTransfer(ISessionCall transferor, ISessionCall transferee, ISessionCall target, CallParty targetParty)
+        {
+            Transfer = new AttendedTransfer(transferor, transferee, target, targetParty);
+            SetSessionState(SessionState.TransferRequested, 0, null);
+            ((IUpperSession)_upper).OnAttendedTransferRequested(transferor, transferee, target, targetParty);
+        }
+
+        /// <summary>Redirects the caller of a session not yet answered, and cancels the callee.</summary>
+        public void ThirdPartyRedirection(RedirectionInfo redirectionInfo)
+        {
+            StopRingTimer();
+            RedirectionInfo = redirectionInfo;
+            var args = new InviteResponseArgs(Callee.Owner.ExtensionID, (int)redirectionInfo.Type);
+            args.Details.RedirectionInfo = redirectionInfo;
+            Caller.Invite.SendResponse(args);
+            Callee.HangUp();
+            ((IUpperSession)_upper).OnRedirected(redirectionInfo);
+            SetSessionState(SessionState.Redirected, (int)redirectionInfo.Type, null);
+        }
+
+        /// <summary>The transfer goes on: the session is transferring.</summary>
+        public void AcceptTransfer()
+        {
+            SetSessionState(SessionState.Transferring, 0, null);
+        }
+
+        /// <summary>The transfer is refused: the call goes on as it was.</summary>
+        public void RejectTransfer()
+        {
+            Transfer = null;
+            _state = SessionState.InCall;
+        }
+
+        /// <summary>A completed transfer ends the session; a failed one leaves the call as it was.</summary>
+        public void NotifyTransferState(TransferState transferState)
+        {
+            if (Transfer == null)
+                return;
+            if (transferState == TransferState.Completed)
+                SetSessionState(SessionState.TransferCompleted, 0, null);
+            else if (transferState != TransferState.Trying && transferState != TransferState.Accepted)
+                Transfer = null;
+        }
+
+        /// <inheritdoc />
+        public void ForceTransfer(Transfer transfer)
+        {
+            Transfer = transfer;
+        }
+
+        /// <summary>Hands the re-INVITE of a party on to the other leg.</summary>
+        public void SendReInvite(CallParty side, ISessionCall sender, InviteArgs args)
+        {
+            (side == CallParty.Caller ? Callee : Caller).Invite.SendReInvite(args);
+        }
+
+        /// <summary>Offers the media of the other leg again to the party.</summary>
+        public void SendPBXReInvite(CallParty side)
+        {
+            var target = side == CallParty.Caller ? Caller : Callee;
+            var other = side == CallParty.Caller ? Callee : Caller;
+            target.Invite.SendReInvite(new InviteArgs(target.DialInfo, other.MediaDescription));
+        }
+
+        /// <summary>Connects the legs' media through the relay again.</summary>
+        public void SwitchSubsession()
+        {
+            RelaySession.Stop();
+            RelaySession.Start();
+        }
+
+        /// <inheritdoc />
+        public bool ConnectAudioReceiver(CallParty side, IAudioReceiver receiver) => RelaySession.ConnectAudioReceiver(side, receiver);
+
+        /// <inheritdoc />
+        public bool DisconnectAudioReceiver(CallParty side, IAudioReceiver receiver) => RelaySession.DisconnectAudioReceiver(side, receiver);
+
+        /// <inheritdoc />
+        public bool ConnectAudioSender(CallParty side, IAudioSender sender) => RelaySession.ConnectAudioSender(side, sender);
+
+        /// <inheritdoc />
+        public bool DisconnectAudioSender(CallParty side, IAudioSender sender) => RelaySession.DisconnectAudioSender(side, sender);
+
+        /// <inheritdoc />
+        public bool ConnectVideoReceiver(CallParty side, IVideoReceiver receiver) => RelaySession.ConnectVideoReceiver(side, receiver);
+
+        /// <inheritdoc />
+        public bool DisconnectVideoReceiver(CallParty side, IVideoReceiver receiver) => RelaySession.DisconnectVideoReceiver(side, receiver);
+    }
+
+    /// <summary>
+    /// Relays the media of the two legs of a session: what one leg receives is sent into the other
+    /// (unless held), and listeners and sources connected to a party hear that party or speak to it.
+    /// Legs that carry media are phone calls (<see cref="IOzPhoneCall"/>) or the PBX's own calls
+    /// (<see cref="IRelayLeg"/>); other legs have none to relay.
+    /// </summary>
+    public class RelaySession
+    {
+        private readonly ISessionCall _caller;
+        private readonly ISessionCall _callee;
+        private readonly Dictionary<CallParty, List<IAudioReceiver>> _audioReceivers = new Dictionary<CallParty, List<IAudioReceiver>>
+        {
+            { CallParty.Caller, new List<IAudioReceiver>() }, { CallParty.Callee, new List<IAudioReceiver>() },
+        };
+        private readonly Dictionary<CallParty, List<IVideoReceiver>> _videoReceivers = new Dictionary<CallParty, List<IVideoReceiver>>
+        {
+            { CallParty.Caller, new List<IVideoReceiver>() }, { CallParty.Callee, new List<IVideoReceiver>() },
+        };
+        private readonly Dictionary<IAudioSender, EventHandler<AudioData>> _audioSenders = new Dictionary<IAudioSender, EventHandler<AudioData>>();
+        private bool _started;
+
+        /// <summary>Creates the relay of the legs.</summary>
+        public RelaySession(ISessionCall caller, ISessionCall callee)
+        {
+            _caller = caller;
+            _callee = callee;
+        }
+
+        /// <summary>True while the media between the legs is held back.</summary>
+        public bool IsHeld { get; set; }
+
+        private IRelayLeg Leg(CallParty party)
+        {
+            var leg = party == CallParty.Caller ? _caller : _callee;
+            if (leg is IRelayLeg relayLeg)
+                return relayLeg;
+            return leg is IOzPhoneCall phoneCall ? new PhoneCallLeg(phoneCall) : null;
+        }
+
+        /// <summary>Starts relaying.</summary>
+        public void Start()
+        {
+            lock (_audioSenders)
+            {
+                if (_started)
+                    return;
+                _started = true;
+            }
+            if (Leg(CallParty.Caller) != null)
+                Leg(CallParty.Caller).PartyMediaReceived += Caller_MediaDataReceived;
+            if (Leg(CallParty.Callee) != null)
+                Leg(CallParty.Callee).PartyMediaReceived += Callee_MediaDataReceived;
+        }
+
+        /// <summary>Stops relaying.</summary>
+        public void Stop()
+        {
+            lock (_audioSenders)
+            {
+                if (!_started)
+                    return;
+                _started = false;
+            }
+            if (Leg(CallParty.Caller) != null)
+                Leg(CallParty.Caller).PartyMediaReceived -= Caller_MediaDataReceived;
+            if (Leg(CallParty.Callee) != null)
+                Leg(CallParty.Callee).PartyMediaReceived -= Callee_MediaDataReceived;
+        }
+
+        private void Caller_MediaDataReceived(object sender, VoIPEventArgs<MediaData> e)
+        {
+            Relay(CallParty.Caller, e.Item);
+        }
+
+        private void Callee_MediaDataReceived(object sender, VoIPEventArgs<MediaData> e)
+        {
+            Relay(CallParty.Callee, e.Item);
+        }
+
+        private void Relay(CallParty from, MediaData data)
+        {
+            if (data is AudioData audio)
+            {
+                foreach (var receiver in Snapshot(_audioReceivers[from]))
+                    receiver.OnDataReceived(this, audio);
+            }
+            else if (data is VideoData video)
+            {
+                foreach (var receiver in Snapshot(_videoReceivers[from]))
+                    receiver.OnDataReceived(this, video);
+            }
+
+            if (!IsHeld)
+                Leg(from == CallParty.Caller ? CallParty.Callee : CallParty.Caller)?.SendToParty(data);
+        }
+
+        private static List<T> Snapshot<T>(List<T> list)
+        {
+            lock (list)
+                return new List<T>(list);
+        }
+
+        private static bool Add<T>(List<T> list, T item)
+        {
+            lock (list)
+            {
+                if (item == null || list.Contains(item))
+                    return false;
+                list.Add(item);
+                return true;
+            }
+        }
+
+        private static bool Remove<T>(List<T> list, T item)
+        {
+            lock (list)
+                return list.Remove(item);
+        }
+
+        /// <summary>The receiver hears the party.</summary>
+        public bool ConnectAudioReceiver(CallParty side, IAudioReceiver receiver) => Add(_audioReceivers[side], receiver);
+
+        /// <summary>The receiver stops hearing the party.</summary>
+        public bool DisconnectAudioReceiver(CallParty side, IAudioReceiver receiver) => Remove(_audioReceivers[side], receiver);
+
+        /// <summary>The receiver sees the party.</summary>
+        public bool ConnectVideoReceiver(CallParty side, IVideoReceiver receiver) => Add(_videoReceivers[side], receiver);
+
+        /// <summary>The receiver stops seeing the party.</summary>
+        public bool DisconnectVideoReceiver(CallParty side, IVideoReceiver receiver) => Remove(_videoReceivers[side], receiver);
+
+        /// <summary>The sender's audio goes to the party (false when the party's leg carries no media).</summary>
+        public bool ConnectAudioSender(CallParty side, IAudioSender sender)
+        {
+            var leg = Leg(side);
+            if (leg == null || sender == null)
+                return false;
+            EventHandler<AudioData> handler = (s, data) => leg.SendToParty(data);
+            lock (_audioSenders)
+            {
+                if (!_audioSenders.TryAdd(sender, handler))
+                    return false;
+            }
+            sender.DataSent += handler;
+            return true;
+        }
+
+        /// <summary>The sender's audio stops going to the party.</summary>
+        public bool DisconnectAudioSender(CallParty side, IAudioSender sender)
+        {
+            EventHandler<AudioData> handler;
+            lock (_audioSenders)
+            {
+                if (sender == null || !_audioSenders.Remove(sender, out handler))
+                    return false;
+            }
+            sender.DataSent -= handler;
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// A leg of a session as the relay sees it: what its party says, and sending to its party.
+    /// </summary>
+    public interface IRelayLeg
+    {
+        /// <summary>Raised with what the leg's party says.</summary>
+        event EventHandler<VoIPEventArgs<MediaData>> PartyMediaReceived;
+
+        /// <summary>Sends media to the leg's party.</summary>
+        void SendToParty(MediaData mediaData);
+    }
+
+    /// <summary>
+    /// A phone call as a relay leg: its received media is what its party says.
+    /// </summary>
+    internal sealed class PhoneCallLeg : IRelayLeg
+    {
+        private readonly IOzPhoneCall _call;
+
+        public PhoneCallLeg(IOzPhoneCall call)
+        {
+            _call = call;
+        }
+
+        public event EventHandler<VoIPEventArgs<MediaData>> PartyMediaReceived
+        {
+            add { _call.MediaDataReceived += value; }
+            remove { _call.MediaDataReceived -= value; }
+        }
+
+        public void SendToParty(MediaData mediaData)
+        {
+            _call.SendMediaData(mediaData);
+        }
+    }
+}
