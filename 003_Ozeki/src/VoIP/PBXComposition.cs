@@ -1,0 +1,308 @@
+using System;
+using Ozeki.Media;
+
+namespace Ozeki.VoIP
+{
+    /// <summary>
+    /// Builds the PBX side: the softphone composition's services and layers, a SIP line the PBX
+    /// listens on, the configurator, the extensions with the routing history, the sessions, and the
+    /// call manager. Each call that comes in on the line is routed by <see cref="CallManager"/>;
+    /// the PBX calls its SIP extensions from the same line and relays the media of the two legs.
+    /// </summary>
+    public class PBXComposition
+    {
+        /// <summary>Builds the PBX listening on the address and SIP port; media and client transports take ports from the range.</summary>
+        public PBXComposition(string address, int sipPort, int minPort, int maxPort)
+        {
+            SoftPhone = new SoftPhoneComposition(minPort, maxPort);
+            var container = SoftPhone.Container;
+            Configurator = new Configurator();
+            container.AddDependency<IConfigurator>(() => Configurator, true);
+            container.AddDependency(() => new ListenPortConfigContainer(), true);
+            container.AddDependency(() => new RoutingHistory(), true);
+            container.AddDependency(() => new ExtensionContainer(container.Resolve<RoutingHistory>()), true);
+            container.AddDependency<IRoutingContainer>(() => container.Resolve<ExtensionContainer>(), true);
+            container.AddDependency<ISessionContainerPbx>(() => new SessionContainer(), true);
+            container.AddDependency(() => new SessionFactory(container.Resolve<ISessionContainerPbx>()), true);
+            container.AddDependency<ICallManagerExtensions>(() => new CallManagerExtensions(), true);
+            container.AddDependency(() => new SessionCallContainer(), true);
+            Line = SoftPhone.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig(address, sipPort));
+            container.AddDependency<IPBXOutgoingCallFactory>(() => new PBXCallFactory(Line), true);
+            Extensions = container.Resolve<ExtensionContainer>();
+            CallManagerExtensions = container.Resolve<ICallManagerExtensions>();
+            CallManager = new CallManager(container);
+            Line.IncomingCall += Line_IncomingCall;
+        }
+
+        /// <summary>The services and layers.</summary>
+        public SoftPhoneComposition SoftPhone { get; private set; }
+
+        /// <summary>The line the PBX takes and makes its calls on.</summary>
+        public AbstractPhoneLine Line { get; private set; }
+
+        /// <summary>The PBX's settings (also the call-limit settings of the licence extension).</summary>
+        public Configurator Configurator { get; private set; }
+
+        /// <summary>The extensions calls are routed to.</summary>
+        public ExtensionContainer Extensions { get; private set; }
+
+        /// <summary>The call filter, status checker and transfer filter.</summary>
+        public ICallManagerExtensions CallManagerExtensions { get; private set; }
+
+        /// <summary>Routes the calls and holds their sessions.</summary>
+        public CallManager CallManager { get; private set; }
+
+        private void Line_IncomingCall(object sender, IncomingCallEventArgs e)
+        {
+            var call = (ICall)e.Item;
+            string user = (call as AbstractLocalCall)?.OtherParty?.UserName;
+            IExtensionBase owner = Extensions.GetExtension(user) ?? (IExtensionBase)Line;
+            CallManager.RouteCall(new PBXCallLeg(call, owner, call.DialInfo));
+        }
+
+        /// <summary>Closes the PBX's transports.</summary>
+        public void Close()
+        {
+            SoftPhone.Close();
+        }
+    }
+
+    /// <summary>
+    /// A SIP phone the PBX calls at its address (a direct-IP client).
+    /// </summary>
+    public class SIPClientExtension : ISIPExtension, IPBXSIPClient
+    {
+        /// <summary>Creates the extension of the client at the contact address.</summary>
+        public SIPClientExtension(string extensionID, SIPAddress contact)
+        {
+            ExtensionID = extensionID;
+            Contact = contact;
+            InstanceInfo = new SIPUAInstanceInfo(contact, null);
+        }
+
+        /// <inheritdoc />
+        public string ExtensionID { get; private set; }
+
+        /// <inheritdoc />
+        public string Type => "SIPClient";
+
+        /// <summary>Where the client is called.</summary>
+        public SIPAddress Contact { get; private set; }
+
+        /// <summary>The client's address as the PBX knows it.</summary>
+        public SIPUAInstanceInfo InstanceInfo { get; private set; }
+
+        /// <summary>Raised before the PBX calls the client.</summary>
+        public event EventHandler<VoIPEventArgs<ISessionCall>> Called;
+
+        /// <inheritdoc />
+        public void OnCalled(ISessionCall callee, ISessionCall caller)
+        {
+            Called?.Invoke(this, new VoIPEventArgs<ISessionCall>(callee));
+        }
+
+        /// <summary>Drops the message.</summary>
+        public void OnMessageReceived(Message message)
+        {
+        }
+
+        /// <inheritdoc />
+        public override string ToString()
+        {
+            return ExtensionID;
+        }
+    }
+
+    /// <summary>
+    /// Makes the PBX's outgoing legs: SIP calls from the PBX's line, and calls to its own extensions.
+    /// </summary>
+    public class PBXCallFactory : IPBXOutgoingCallFactory
+    {
+        private readonly AbstractPhoneLine _line;
+
+        /// <summary>Creates the factory of the line.</summary>
+        public PBXCallFactory(AbstractPhoneLine line)
+        {
+            _line = line;
+        }
+
+        /// <inheritdoc />
+        public IPBXCall CreateOutgoingServerCall(IExtensionBase extension, DialParameters dialParameters)
+        {
+            return new PBXServerCall(extension, dialParameters);
+        }
+
+        /// <summary>A call from the PBX's line to the client's address (null when the client has none).</summary>
+        public ISessionCall CreateOutgoingSIPCall(IPBXSIPClient client, DialParameters dialParameters)
+        {
+            var contact = (client as SIPClientExtension)?.Contact ?? client.InstanceInfo?.Identity;
+            if (contact == null)
+                return null;
+            var call = (ICall)_line.Dial(contact.UserName + "@" + contact.Address);
+            return new PBXCallLeg(call, client, dialParameters.DialInfo);
+        }
+    }
+
+    /// <summary>
+    /// A SIP call of the PBX's line as a leg of a session: the session's answers, BYE and INFO go
+    /// into the call, its states come out, and its media is relayed.
+    /// </summary>
+    public class PBXCallLeg : ISessionCall, IInviteManager, IByeManager, IInfoManager, IRelayLeg
+    {
+        private readonly ICall _call;
+
+        /// <summary>Creates the leg of the call, owned by the extension.</summary>
+        public PBXCallLeg(ICall call, IExtensionBase owner, DialInfo dialInfo)
+        {
+            _call = call;
+            Owner = owner;
+            DialInfo = dialInfo;
+            _call.CallStateChanged += (s, e) => CallStateChanged?.Invoke(this, e);
+            _call.InfoDataReceived += (s, e) => InfoReceived?.Invoke(this, new InfoRequestArgs { Package = e.Item });
+            _call.InfoResponseReceived += (s, e) => ResponseReceived?.Invoke(this, e);
+        }
+
+        /// <summary>The SIP call.</summary>
+        public ICall Call => _call;
+
+        /// <inheritdoc />
+        public string CallID => _call.CallID;
+
+        /// <inheritdoc />
+        public bool IsIncoming => _call.IsIncoming;
+
+        /// <inheritdoc />
+        public CallState CallState => _call.CallState;
+
+        /// <inheritdoc />
+        public IExtensionBase Owner { get; private set; }
+
+        /// <inheritdoc />
+        public DialInfo DialInfo { get; private set; }
+
+        /// <summary>None: the PBX ends the leg's media and relays it.</summary>
+        public MediaDescription MediaDescription => null;
+
+        /// <inheritdoc />
+        public event EventHandler<CallStateChangedArgs> CallStateChanged;
+
+        /// <inheritdoc />
+        public IInviteManager Invite => this;
+
+        /// <inheritdoc />
+        public IByeManager Bye => this;
+
+        /// <inheritdoc />
+        public IInfoManager Info => this;
+
+        /// <summary>An incoming leg was taken already; an outgoing one is invited by the session.</summary>
+        public bool Start()
+        {
+            return true;
+        }
+
+        /// <inheritdoc />
+        public void HangUp()
+        {
+            _call.HangUp();
+        }
+
+        /// <inheritdoc />
+        public event EventHandler<VoIPEventArgs<MediaData>> PartyMediaReceived
+        {
+            add { _call.MediaDataReceived += value; }
+            remove { _call.MediaDataReceived -= value; }
+        }
+
+        /// <inheritdoc />
+        public void SendToParty(MediaData mediaData)
+        {
+            _call.SendMediaData(mediaData);
+        }
+
+        #region INVITE, BYE and INFO of the session
+
+        /// <inheritdoc />
+        public event EventHandler BeginCallIndication;
+        /// <inheritdoc />
+        public event EventHandler<InviteArgs> InitialInviteReceived;
+        /// <inheritdoc />
+        public event EventHandler<InviteResponseArgs> InviteResponseReceived;
+        /// <inheritdoc />
+        public event EventHandler<InviteArgs> ReInviteReceived;
+        /// <inheritdoc />
+        public event EventHandler<AckArgs> AckReceived;
+        /// <inheritdoc />
+        public event EventHandler InviteFinished;
+        /// <inheritdoc />
+        public event EventHandler<ByeRequestArgs> ByeReceived;
+        /// <inheritdoc />
+        public event EventHandler<SIPInfoResponse> ResponseReceived;
+        /// <inheritdoc />
+        public event EventHandler<InfoRequestArgs> InfoReceived;
+
+        /// <summary>The INVITE that came in (not kept).</summary>
+        public InviteArgs IncomingInviteArgs => null;
+
+        void IInviteManager.BeginIncomingCall(UserSIPInfo info)
+        {
+        }
+
+        bool IInviteManager.SendInitialInvite(InviteArgs args)
+        {
+            if (_call.IsIncoming || _call.CallState != CallState.Created)
+                return false;
+            _call.Start();
+            return true;
+        }
+
+        bool IInviteManager.SendReInvite(InviteArgs args)
+        {
+            return false;
+        }
+
+        /// <summary>Answers the leg's INVITE: 180 (sent already when it came in), 2xx answers, from 300 on it refuses.</summary>
+        bool IInviteManager.SendResponse(InviteResponseArgs args)
+        {
+            if (args.StatusCode < 200)
+                return true;
+            return _call.Respond((ResponseCodes)args.StatusCode, args.ReasonPhrase);
+        }
+
+        bool IInviteManager.SendACK(AckArgs args)
+        {
+            return true;
+        }
+
+        /// <summary>Hangs up the leg.</summary>
+        public bool SendBye()
+        {
+            if (_call.CallState.IsCallEnded())
+                return false;
+            _call.HangUp();
+            return true;
+        }
+
+        bool IByeManager.SendBye(ByeRequestArgs args)
+        {
+            return SendBye();
+        }
+
+        bool IInfoManager.SendInfo(InfoRequestArgs args)
+        {
+            return _call.SendInfo(args.Package);
+        }
+
+        void IInfoManager.SendResponse(SIPInfoResponse args)
+        {
+        }
+
+        #endregion
+
+        /// <inheritdoc />
+        public override string ToString()
+        {
+            return Owner?.ExtensionID + " (" + CallID + ")";
+        }
+    }
+}

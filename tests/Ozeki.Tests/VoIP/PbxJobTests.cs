@@ -1,0 +1,111 @@
+using System.Collections.Concurrent;
+using Ozeki.Media;
+using Ozeki.Network;
+using Ozeki.Tests.Network;
+using Ozeki.VoIP;
+using Xunit;
+using static Ozeki.Tests.VoIP.CallJobTests;
+using static Ozeki.Tests.VoIP.PhoneLineJobTests;
+
+namespace Ozeki.Tests.VoIP
+{
+    /// <summary>
+    /// Calls of softphone lines through the PBX on 127.0.0.1: routed, a session, audio through
+    /// the relay, hang-up.
+    /// </summary>
+    public class PbxJobTests
+    {
+        private sealed class Pbx : IDisposable
+        {
+            public Pbx()
+            {
+                int min = Loopback.RangeStart();
+                Port = Loopback.FreePort();
+                Composition = new PBXComposition("127.0.0.1", Port, min, min + 39);
+                Composition.SoftPhone.TransactionLayer.T1 = 100;
+                Phones = Compose();
+            }
+
+            public int Port { get; }
+            public PBXComposition Composition { get; }
+            public SoftPhoneComposition Phones { get; }
+
+            /// <summary>A direct-IP line of the phones, known to the PBX as the extension.</summary>
+            public AbstractPhoneLine Line(string extension)
+            {
+                int port = Loopback.FreePort();
+                var line = Phones.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", port, new SIPAddress(extension, "127.0.0.1:" + port), TransportType.Udp));
+                Composition.Extensions.TryAddExtension(new SIPClientExtension(extension, new SIPAddress(extension, "127.0.0.1:" + port)));
+                return line;
+            }
+
+            public void Dispose()
+            {
+                Phones.Close();
+                Composition.Close();
+            }
+        }
+
+        private static void AssertAudioFlows(IPhoneCall from, IPhoneCall to, double frequency)
+        {
+            var frames = new BlockingCollection<byte[]>();
+            EventHandler<VoIPEventArgs<MediaData>> handler = (s, e) => frames.Add(e.Item.Data);
+            to.MediaDataReceived += handler;
+            byte[] tone = new byte[640];
+            for (int i = 0; i < 320; i++)
+            {
+                BitConverter.TryWriteBytes(tone.AsSpan(i * 2), (short)(8000 * Math.Sin(2 * Math.PI * frequency * i / 8000.0)));
+            }
+            from.SendMediaData(new AudioData(new AudioFormat(), tone));
+            var codec = new CodecG711uLaw();
+            byte[] expected = codec.Decode(codec.Encode(tone));
+            var received = new List<byte>();
+            while (received.Count < expected.Length)
+            {
+                received.AddRange(Next(frames));
+            }
+            to.MediaDataReceived -= handler;
+            Assert.Equal(expected, received.ToArray());
+        }
+
+        [Fact]
+        public void LineCallsLineThroughThePbx_SessionRelaysAudio_HangUpEndsBothLegs()
+        {
+            using var pbx = new Pbx();
+            AbstractPhoneLine alice = pbx.Line("100");
+            AbstractPhoneLine bob = pbx.Line("200");
+            var created = new BlockingCollection<ISession>();
+            var closed = new BlockingCollection<ISession>();
+            pbx.Composition.CallManager.SessionCreated += (s, e) => created.Add(e.Item);
+            pbx.Composition.CallManager.SessionClosed += (s, e) => closed.Add(e.Item);
+            var incoming = new BlockingCollection<IPhoneCall>();
+            bob.IncomingCall += (s, e) => incoming.Add(e.Item);
+
+            IPhoneCall caller = alice.Dial("200@127.0.0.1:" + pbx.Port);
+            var callerStates = States(caller);
+            caller.Start();
+            IPhoneCall callee = Next(incoming);
+            var calleeStates = States(callee);
+            ISession session = Next(created);
+            Assert.Equal("100", session.CallerInfo.Owner.ExtensionID);
+            Assert.Equal("200", session.CalleeInfo.Owner.ExtensionID);
+            WaitFor(callerStates, CallState.Ringing);
+            callee.Answer();
+            WaitFor(callerStates, CallState.InCall);
+            WaitFor(calleeStates, CallState.InCall);
+            Assert.Equal(SessionState.InCall, session.SessionState);
+            Assert.Contains(session, pbx.Composition.CallManager.ActiveSessions);
+            Assert.Equal(new[] { "200" }, pbx.Composition.CallManager.GetRoutingHistory(session.CallerInfo.CallID).Select(d => d.ExtensionID));
+
+            AssertAudioFlows(caller, callee, 440);
+            AssertAudioFlows(callee, caller, 1000);
+
+            callee.HangUp();
+            WaitFor(calleeStates, CallState.Completed);
+            WaitFor(callerStates, CallState.Completed);
+            Assert.Same(session, Next(closed));
+            Assert.Equal(SessionState.CalleeHungUp, session.SessionState);
+            Assert.Empty(pbx.Composition.CallManager.ActiveSessions);
+        }
+    }
+}
