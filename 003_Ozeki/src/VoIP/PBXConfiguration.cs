@@ -83,9 +83,10 @@ namespace Ozeki.VoIP
     }
 
     /// <summary>
-    /// The PBX's settings; every change is told through <see cref="PropertyChanged"/>.
+    /// The PBX's settings, with the call-limit settings; every change is told through
+    /// <see cref="PropertyChanged"/>.
     /// </summary>
-    public class Configurator : IConfigurator
+    public class Configurator : IConfigurator, ICallLimitConfigurator
     {
         private string _userAgentName = "PBX";
         private int _registrationExpireTime = 3600;
@@ -106,6 +107,9 @@ namespace Ozeki.VoIP
         private VideoQuality _videoEncoderQuality = VideoQuality.Normal;
         private SRTPMode _srtpMode = SRTPMode.None;
         private MediaInactivityTimeoutConfig _mediaInactivityTimeoutConfig;
+        private CallLimitMode _maxCallLimitMode = CallLimitMode.OzekiDemoSpeech;
+        private string _customSpeechText = string.Empty;
+        private string _customWavFilePath = string.Empty;
 
         /// <inheritdoc />
         public event PropertyChangedEventHandler PropertyChanged;
@@ -169,6 +173,15 @@ namespace Ozeki.VoIP
 
         /// <inheritdoc />
         public MediaInactivityTimeoutConfig MediaInactivityTimeoutConfig { get => _mediaInactivityTimeoutConfig; set => Set(ref _mediaInactivityTimeoutConfig, value); }
+
+        /// <inheritdoc />
+        public CallLimitMode MaxCallLimitMode { get => _maxCallLimitMode; set => Set(ref _maxCallLimitMode, value); }
+
+        /// <inheritdoc />
+        public string CustomSpeechText { get => _customSpeechText; set => Set(ref _customSpeechText, value); }
+
+        /// <inheritdoc />
+        public string CustomWavFilePath { get => _customWavFilePath; set => Set(ref _customWavFilePath, value); }
 
         /// <summary>Enables the codec and puts it first.</summary>
         public void EnableCodec(int payloadType)

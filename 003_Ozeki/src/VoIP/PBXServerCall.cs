@@ -16,6 +16,7 @@ namespace Ozeki.VoIP
     public class PBXServerCall : IPBXCall, IInviteManager, IByeManager, IInfoManager, IRelayLeg
     {
         private readonly CallStateManager _state;
+        private ResponseCodes? _pendingResponse;
 
         /// <summary>Creates the call of the extension.</summary>
         public PBXServerCall(IExtensionBase owner, DialParameters dialParameters)
@@ -63,10 +64,18 @@ namespace Ozeki.VoIP
             return true;
         }
 
-        /// <summary>The extension answers the PBX's INVITE: 180 rings, 2xx answers, from 300 on it refuses.</summary>
+        /// <summary>
+        /// The extension answers the PBX's INVITE: 180 rings, 2xx answers, from 300 on it refuses.
+        /// An answer given before the INVITE is held until it comes.
+        /// </summary>
         public void Respond(ResponseCodes statusCode)
         {
             int code = (int)statusCode;
+            if (CallState == CallState.Created)
+            {
+                _pendingResponse = statusCode;
+                return;
+            }
             if (!CallState.IsInSetupCall())
                 return;
             if (code == (int)ResponseCodes.Ringing)
@@ -138,6 +147,8 @@ namespace Ozeki.VoIP
                 return false;
             MediaDescription = args.MediaDescription;
             _state.SetState(CallState.Setup, 0, null);
+            if (_pendingResponse != null)
+                Respond(_pendingResponse.Value);
             return true;
         }
 
@@ -229,20 +240,30 @@ namespace Ozeki.VoIP
             }
 
             var notice = Notice();
-            ThreadPool.QueueUserWorkItem(_ =>
+            EventHandler<CallStateChangedArgs> answered = null;
+            answered = (s, e) =>
             {
-                call.Respond(ResponseCodes.OK);
-                var format = new AudioFormat();
-                foreach (byte[] frame in notice)
-                {
-                    if (!call.CallState.IsInCall())
-                        break;
-                    call.SendMediaData(new AudioData(format, frame));
-                    Thread.Sleep(20);
-                }
-                call.HangUp();
-                Completed?.Invoke(this, EventArgs.Empty);
-            });
+                if (e.State != CallState.InCall)
+                    return;
+                call.CallStateChanged -= answered;
+                ThreadPool.QueueUserWorkItem(_ => Play(call, notice));
+            };
+            call.CallStateChanged += answered;
+            call.Respond(ResponseCodes.OK);
+        }
+
+        private void Play(IPBXCall call, List<byte[]> notice)
+        {
+            var format = new AudioFormat();
+            foreach (byte[] frame in notice)
+            {
+                if (!call.CallState.IsInCall())
+                    break;
+                call.SendMediaData(new AudioData(format, frame));
+                Thread.Sleep(20);
+            }
+            call.HangUp();
+            Completed?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>The 20 ms frames (8 kHz, 16-bit mono) of the notice of the mode.</summary>

@@ -148,6 +148,10 @@ namespace Ozeki.VoIP
                 return;
             }
 
+            // A session the call manager does not hold (the licence extension's) is not re-routed:
+            // its caller gets the callee's failure here.
+            if (_dependencies.SessionContainer.Exists(_upper) == null)
+                Caller.Invite.SendResponse(new InviteResponseArgs(Callee.Owner.ExtensionID, e.StatusCode >= 300 ? e.StatusCode : (int)ResponseCodes.BusyHere));
             SetSessionState(FailureState(e), e.StatusCode, e.Reason);
         }
 

@@ -107,5 +107,108 @@ namespace Ozeki.Tests.VoIP
             Assert.Equal(SessionState.CalleeHungUp, session.SessionState);
             Assert.Empty(pbx.Composition.CallManager.ActiveSessions);
         }
+
+        /// <summary>The state the call ended in.</summary>
+        private static CallStateChangedArgs Ended(BlockingCollection<CallStateChangedArgs> states)
+        {
+            CallStateChangedArgs args;
+            do
+            {
+                Assert.True(states.TryTake(out args, TimeSpan.FromSeconds(5)), "The call did not end.");
+            }
+            while (!args.State.IsCallEnded());
+            return args;
+        }
+
+        /// <summary>A dial plan that sends a busy or unanswered callee's caller on to a second extension.</summary>
+        private sealed class OnFailureTo : IDialplanProvider
+        {
+            private readonly string _next;
+            public OnFailureTo(string next) { _next = next; }
+            public string Name => "on failure";
+            public IDialplanResult GetDestination(RouteInfo info) =>
+                info.RouteState == RoutingState.Calling ? info.Dialed :
+                info.RouteState == RoutingState.Busy && !info.PreExistingRouteSet.Contains(new Destination(_next)) ? new Destination(_next) : null;
+            public SessionMode GetSessionMode(IBaseCall caller, IBaseCall callee, SessionMode defaultSessionMode) => defaultSessionMode;
+        }
+
+        [Fact]
+        public void RoutingFailures_NotFound404_Busy486ReroutedThen486_NoAnswer480()
+        {
+            using var pbx = new Pbx();
+            AbstractPhoneLine alice = pbx.Line("100");
+            AbstractPhoneLine bob = pbx.Line("200");
+            AbstractPhoneLine carol = pbx.Line("300");
+            var bobCalls = new BlockingCollection<IPhoneCall>();
+            var carolCalls = new BlockingCollection<IPhoneCall>();
+            bob.IncomingCall += (s, e) => bobCalls.Add(e.Item);
+            carol.IncomingCall += (s, e) => carolCalls.Add(e.Item);
+            var manager = pbx.Composition.CallManager;
+
+            IPhoneCall call = alice.Dial("999@127.0.0.1:" + pbx.Port);
+            var states = States(call);
+            call.Start();
+            Assert.Equal(404, Ended(states).StatusCode);
+            Assert.Equal(new[] { "999" }, manager.GetRoutingHistory(call.CallID).Select(d => d.ExtensionID));
+
+            // Busy: the dial plan re-routes to 300 once; 300 is busy too, so the caller gets 486.
+            manager.DialplanProvider = new OnFailureTo("300");
+            call = alice.Dial("200@127.0.0.1:" + pbx.Port);
+            states = States(call);
+            call.Start();
+            Next(bobCalls).Respond(ResponseCodes.BusyHere);
+            Next(carolCalls).Respond(ResponseCodes.BusyHere);
+            Assert.Equal(486, Ended(states).StatusCode);
+            Assert.Equal(new[] { "200", "300" }, manager.GetRoutingHistory(call.CallID).Select(d => d.ExtensionID));
+
+            // No answer within the ring time: the callee's call is cancelled, the caller gets 480.
+            manager.DialplanProvider = null;
+            manager.DefaultRingTime = 1;
+            call = alice.Dial("200@127.0.0.1:" + pbx.Port);
+            states = States(call);
+            call.Start();
+            var unanswered = States(Next(bobCalls));
+            Assert.Equal(480, Ended(states).StatusCode);
+            Assert.Equal(CallState.Cancelled, Ended(unanswered).State);
+            Assert.Empty(manager.ActiveSessions);
+        }
+
+        private sealed class LicenseFilter : ICallFilter
+        {
+            private readonly IExtension _extension;
+            public LicenseFilter(IExtension extension) { _extension = extension; }
+            public IExtension FilterCall(IBaseCall call) => _extension;
+        }
+
+        [Fact]
+        public void UnlicensedPbxWithACallFilter_DivertsTheCallToTheLicenceExtension()
+        {
+            using var pbx = new Pbx();
+            AbstractPhoneLine alice = pbx.Line("100");
+            AbstractPhoneLine bob = pbx.Line("200");
+            bool bobRang = false;
+            bob.IncomingCall += (s, e) => bobRang = true;
+            pbx.Composition.CallManagerExtensions.CallFilter = new LicenseFilter(new LicenseExtension(pbx.Composition.Configurator));
+
+            IPhoneCall call = alice.Dial("200@127.0.0.1:" + pbx.Port);
+            var states = States(call);
+            var heard = new BlockingCollection<byte[]>();
+            call.MediaDataReceived += (s, e) => heard.Add(e.Item.Data);
+            call.Start();
+            WaitFor(states, CallState.InCall);
+            // The notice is a tone: some of what is heard is not silence.
+            Assert.Contains(Next(heard).Concat(Next(heard)).Concat(Next(heard)), b => b != 0 && b != 0xFF);
+            Assert.Equal(CallState.Completed, Ended(states).State);
+            Assert.False(bobRang);
+            Assert.Empty(pbx.Composition.CallManager.ActiveSessions);
+
+            // In the reject mode the caller is refused.
+            pbx.Composition.Configurator.MaxCallLimitMode = CallLimitMode.RejectCall;
+            call = alice.Dial("200@127.0.0.1:" + pbx.Port);
+            states = States(call);
+            call.Start();
+            Assert.Equal(486, Ended(states).StatusCode);
+            Assert.False(bobRang);
+        }
     }
 }
