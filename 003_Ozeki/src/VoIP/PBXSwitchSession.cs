@@ -62,6 +62,19 @@ namespace Ozeki.VoIP
             Caller.Info.InfoReceived += Caller_InfoReceived;
             Callee.Info.InfoReceived += Callee_InfoReceived;
             Caller.Start();
+            // A caller that ended already (a forwarded one) is not connected; legs both in a call
+            // already (an attended transfer) are joined at once.
+            if (Caller.CallState.IsCallEnded())
+            {
+                SetSessionState(SessionState.Cancelled, 0, null);
+                return;
+            }
+            if (Callee.CallState.IsInCall())
+            {
+                RelaySession.Start();
+                SetSessionState(SessionState.InCall, 0, null);
+                return;
+            }
             SetSessionState(SessionState.Setup, 0, null);
             if (!Callee.Invite.SendInitialInvite(new InviteArgs(Callee.DialInfo, Caller.MediaDescription)))
             {
@@ -117,11 +130,11 @@ namespace Ozeki.VoIP
             if (e.State == CallState.InCall && (_state.IsSetup() || _state.IsRinging()))
             {
                 StopRingTimer();
+                RelaySession.Start();
+                SetSessionState(SessionState.InCall, 0, null);
                 var answer = new InviteResponseArgs(Callee.Owner.ExtensionID, (int)ResponseCodes.OK);
                 answer.Details.MediaDescription = Callee.MediaDescription;
                 Caller.Invite.SendResponse(answer);
-                RelaySession.Start();
-                SetSessionState(SessionState.InCall, 0, null);
                 return;
             }
 
@@ -137,7 +150,7 @@ namespace Ozeki.VoIP
                 return;
             }
 
-            if (!e.State.IsCallEnded())
+            if (!e.State.IsCallEnded() || IsTransferor(Callee))
                 return;
 
             StopRingTimer();
@@ -193,13 +206,20 @@ namespace Ozeki.VoIP
                     SetSessionState(SessionState.CallerHeld, 0, null);
                     return;
                 }
-                if (!e.State.IsCallEnded())
+                if (!e.State.IsCallEnded() || IsTransferor(Caller))
                     return;
                 StopRingTimer();
                 bool inCall = _state.IsInCall();
                 Callee.HangUp();
                 SetSessionState(inCall ? SessionState.CallerHungUp : SessionState.Cancelled, 0, null);
             });
+        }
+
+        /// <summary>True for the leg that leaves by the transfer going on: its end ends nothing else.</summary>
+        private bool IsTransferor(ISessionCall leg)
+        {
+            var transfer = Transfer;
+            return transfer != null && ReferenceEquals(transfer.Transferor, leg);
         }
 
         private void Caller_InfoReceived(object sender, InfoRequestArgs e)
@@ -288,10 +308,22 @@ namespace Ozeki.VoIP
             SetSessionState(SessionState.Redirected, (int)redirectionInfo.Type, null);
         }
 
-        /// <summary>The transfer goes on: the session is transferring.</summary>
+        /// <summary>
+        /// The transfer goes on: the session is transferring, and for an attended transfer so is the
+        /// session of the target, whose other party leaves when the transfer completes.
+        /// </summary>
         public void AcceptTransfer()
         {
             SetSessionState(SessionState.Transferring, 0, null);
+            if (Transfer is AttendedTransfer attended)
+            {
+                var target = _dependencies.SessionContainer.GetInternalSession(attended.Target);
+                if (target != null && !ReferenceEquals(target, _upper))
+                {
+                    var partner = ReferenceEquals(target.Caller, attended.Target) ? target.Callee : target.Caller;
+                    target.ForceTransfer(new Transfer(TransferType.AttendedTransfer, partner, attended.Target));
+                }
+            }
         }
 
         /// <summary>The transfer is refused: the call goes on as it was.</summary>
@@ -312,10 +344,11 @@ namespace Ozeki.VoIP
                 Transfer = null;
         }
 
-        /// <inheritdoc />
+        /// <summary>Makes the session a part of a transfer: it is transferring.</summary>
         public void ForceTransfer(Transfer transfer)
         {
             Transfer = transfer;
+            SetSessionState(SessionState.Transferring, 0, null);
         }
 
         /// <summary>Hands the re-INVITE of a party on to the other leg.</summary>

@@ -210,5 +210,109 @@ namespace Ozeki.Tests.VoIP
             Assert.Equal(486, Ended(states).StatusCode);
             Assert.False(bobRang);
         }
+
+        /// <summary>A call from the line to the extension through the PBX, answered.</summary>
+        private static (IPhoneCall Caller, IPhoneCall Callee, CallSession Session, BlockingCollection<CallStateChangedArgs> CallerStates, BlockingCollection<CallStateChangedArgs> CalleeStates)
+            Connect(Pbx pbx, AbstractPhoneLine from, AbstractPhoneLine to, string extension)
+        {
+            var incoming = new BlockingCollection<IPhoneCall>();
+            var created = new BlockingCollection<ISession>();
+            EventHandler<IncomingCallEventArgs> onCall = (s, e) => incoming.Add(e.Item);
+            EventHandler<VoIPEventArgs<ISession>> onSession = (s, e) => created.Add(e.Item);
+            to.IncomingCall += onCall;
+            pbx.Composition.CallManager.SessionCreated += onSession;
+            IPhoneCall caller = from.Dial(extension + "@127.0.0.1:" + pbx.Port);
+            var callerStates = States(caller);
+            caller.Start();
+            IPhoneCall callee = Next(incoming);
+            var session = (CallSession)Next(created);
+            to.IncomingCall -= onCall;
+            pbx.Composition.CallManager.SessionCreated -= onSession;
+            var calleeStates = States(callee);
+            callee.Answer();
+            WaitFor(callerStates, CallState.InCall);
+            WaitFor(calleeStates, CallState.InCall);
+            return (caller, callee, session, callerStates, calleeStates);
+        }
+
+        private sealed class TransferFilter : ITransferFilter
+        {
+            public bool Allow { get; set; }
+            public bool IsAttendedTransferAllowed(CallSession session, SessionAttendedTransferEventArgs e) => Allow;
+            public bool IsBlindTransferAllowed(CallSession session, SessionBlindTransferEventArgs e) => Allow;
+        }
+
+        [Fact]
+        public void InASession_DtmfAsInfo_Hold_Forward302_BlindAndAttendedTransferByTheFilter()
+        {
+            using var pbx = new Pbx();
+            AbstractPhoneLine alice = pbx.Line("100");
+            AbstractPhoneLine bob = pbx.Line("200");
+            AbstractPhoneLine carol = pbx.Line("300");
+            var filter = new TransferFilter();
+            pbx.Composition.CallManagerExtensions.TransferFilter = filter;
+            var call = Connect(pbx, alice, bob, "200");
+
+            // DTMF from the caller reaches the callee as SIP INFO.
+            var keys = new BlockingCollection<DtmfNamedEvents>();
+            call.Callee.DtmfReceived += (s, e) => keys.Add(e.Item);
+            Assert.True(call.Session.SendDTMF(5, CallParty.Caller));
+            Assert.Equal(DtmfNamedEvents.Dtmf5, Next(keys));
+
+            // On hold the relay passes nothing; after unhold it does again.
+            var heard = new BlockingCollection<byte[]>();
+            call.Callee.MediaDataReceived += (s, e) => heard.Add(e.Item.Data);
+            Assert.True(call.Session.Hold());
+            call.Caller.SendMediaData(new AudioData(new AudioFormat(), new byte[320]));
+            Assert.False(heard.TryTake(out _, 300));
+            Assert.True(call.Session.Unhold());
+            AssertAudioFlows(call.Caller, call.Callee, 440);
+
+            // A blind transfer the filter refuses leaves the call; an allowed one moves the caller
+            // to 300 and hangs up the transferor.
+            var carolCalls = new BlockingCollection<IPhoneCall>();
+            carol.IncomingCall += (s, e) => carolCalls.Add(e.Item);
+            Assert.True(call.Session.BlindTransfer(CallParty.Callee, "300"));
+            Assert.False(carolCalls.TryTake(out _, 300));
+            Assert.Equal(CallState.InCall, call.Callee.CallState);
+            filter.Allow = true;
+            var blind = Connect(pbx, alice, bob, "200");
+            Assert.True(blind.Session.BlindTransfer(CallParty.Callee, "300"));
+            IPhoneCall carolCall = Next(carolCalls);
+            var carolStates = States(carolCall);
+            carolCall.Answer();
+            WaitFor(carolStates, CallState.InCall);
+            WaitFor(blind.CalleeStates, CallState.Completed);
+            Assert.True(SpinWait.SpinUntil(() => blind.Session.SessionState == SessionState.TransferCompleted, 5000));
+            AssertAudioFlows(blind.Caller, carolCall, 1000);
+            blind.Caller.HangUp();
+            WaitFor(carolStates, CallState.Completed);
+            call.Caller.HangUp();
+            WaitFor(call.CalleeStates, CallState.Completed);
+
+            // Attended: alice talks to bob and to carol; bob is joined to carol, alice leaves both.
+            var first = Connect(pbx, alice, bob, "200");
+            var second = Connect(pbx, alice, carol, "300");
+            Assert.True(first.Session.AttendedTransfer(second.Session.SessionID));
+            WaitFor(first.CallerStates, CallState.Completed);
+            WaitFor(second.CallerStates, CallState.Completed);
+            AssertAudioFlows(first.Callee, second.Callee, 440);
+            first.Callee.HangUp();
+            WaitFor(second.CalleeStates, CallState.Completed);
+
+            // Forward while ringing: the caller gets 302.
+            var bobCalls = new BlockingCollection<IPhoneCall>();
+            var created = new BlockingCollection<ISession>();
+            bob.IncomingCall += (s, e) => bobCalls.Add(e.Item);
+            pbx.Composition.CallManager.SessionCreated += (s, e) => created.Add(e.Item);
+            IPhoneCall forwarded = alice.Dial("200@127.0.0.1:" + pbx.Port);
+            var forwardedStates = States(forwarded);
+            forwarded.Start();
+            var ringing = States(Next(bobCalls));
+            WaitFor(forwardedStates, CallState.Ringing);
+            Assert.True(((CallSession)Next(created)).Forward("300"));
+            Assert.Equal(302, Ended(forwardedStates).StatusCode);
+            Assert.Equal(CallState.Cancelled, Ended(ringing).State);
+        }
     }
 }
