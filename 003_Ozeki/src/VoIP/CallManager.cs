@@ -122,8 +122,10 @@ namespace Ozeki.VoIP
             RouteParams routeParams = RouteParams.FromSIPCall(caller);
             routeParams.IsIncomingCall = true;
             routeParams.PreExistingRouteSet.Add(destination);
+            routeParams.SessionIds = new SessionIds(Ozeki.Common.UniqueIdGenerator.GenerateId());
             var callRouter = new CallRouter(DefaultRingTime, routingContainer, DialplanProvider);
-            callRouter.RouteWithoutDialplan(routeParams, destination);
+            var result = callRouter.RouteWithoutDialplan(routeParams, destination);
+            ProcessRoutingResult(caller, result, callRouter.LastRouteParams);
         }
 
         public void RouteSessionCall(ISessionCall caller, string masterSessionId, string parentSessionId, string sessionId)

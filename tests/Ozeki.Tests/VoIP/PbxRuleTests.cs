@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Ozeki.VoIP;
 using Xunit;
 
@@ -131,6 +132,109 @@ namespace Ozeki.Tests.VoIP
 
             Assert.Equal(RoutingResultStatus.ExtensionNotFound, router.RouteWithoutDialplan(Call("c2", "999"), new Destination("201")).Status);
             Assert.Equal(new[] { "201" }, extensions.RoutingHistory.GetRoutingHistory("c2").Select(d => d.ExtensionID));
+        }
+
+        /// <summary>An extension of the PBX itself that answers as it is told.</summary>
+        private sealed class Answering : IExtension
+        {
+            public Answering(string id, ResponseCodes answer) { ExtensionID = id; Answer = answer; }
+            public string ExtensionID { get; }
+            public string Type => "test";
+            public ResponseCodes Answer { get; set; }
+            public BlockingCollection<IPBXCall> Calls { get; } = new BlockingCollection<IPBXCall>();
+            public void OnMessageReceived(Message message) { }
+            public void OnCalled(IPBXCall call, IncomingCallParams callParams) { Calls.Add(call); call.Respond(Answer); }
+        }
+
+        /// <summary>A caller leg of the PBX itself, with an audio offer.</summary>
+        private static PBXServerCall Caller(string from, string dialed)
+        {
+            var call = new PBXServerCall(new Extension(from), new DialParameters(new DialInfo(new SIPAddress(dialed, "127.0.0.1"), from)));
+            ((IInviteManager)call).SendInitialInvite(new InviteArgs(call.DialInfo, new MediaDescription(SDPMessage.Parse("v=0\r\nm=audio 4000 RTP/AVP 0\r\n"))));
+            return call;
+        }
+
+        private static void WaitUntil(Func<bool> condition)
+        {
+            Assert.True(SpinWait.SpinUntil(condition, 5000));
+        }
+
+        [Fact]
+        public void RouteCallWithADestination_ConnectsItWithoutTheDialplan_AndBusyIsReroutedByTheDialplan()
+        {
+            int min = Ozeki.Tests.Network.Loopback.RangeStart();
+            var pbx = new PBXComposition("127.0.0.1", Ozeki.Tests.Network.Loopback.FreePort(), min, min + 39);
+            try
+            {
+                var busy = new Answering("200", ResponseCodes.BusyHere);
+                var free = new Answering("300", ResponseCodes.OK);
+                pbx.Extensions.TryAddExtension(busy);
+                pbx.Extensions.TryAddExtension(free);
+                var manager = pbx.CallManager;
+                var sessions = new BlockingCollection<ISession>();
+                manager.SessionCreated += (s, e) => sessions.Add(e.Item);
+
+                // Straight to 300 although 200 was dialed.
+                var caller = Caller("100", "200");
+                manager.RouteCall(caller, new Destination("300"));
+                Assert.True(free.Calls.TryTake(out _, 5000));
+                var session = (CallSession)PhoneLineJobTests.Next(sessions);
+                WaitUntil(() => session.SessionState == SessionState.InCall);
+                Assert.Empty(busy.Calls);
+
+                // 200 is busy: a dial plan that sends busy callers to 300 connects them there.
+                manager.DialplanProvider = new Dialplan(info => info.RouteState == RoutingState.Busy ? new Destination("300") : info.Dialed);
+                caller = Caller("101", "200");
+                manager.RouteCall(caller);
+                Assert.True(busy.Calls.TryTake(out _, 5000));
+                Assert.True(free.Calls.TryTake(out _, 5000));
+                Assert.Equal(new[] { "200", "300" }, manager.GetRoutingHistory(caller.CallID).Select(d => d.ExtensionID));
+                Assert.Equal(SessionState.Busy, PhoneLineJobTests.Next(sessions).SessionState);
+                var rerouted = (CallSession)PhoneLineJobTests.Next(sessions);
+                Assert.Equal("300", rerouted.Callee.Owner.ExtensionID);
+                WaitUntil(() => rerouted.SessionState == SessionState.InCall);
+            }
+            finally
+            {
+                pbx.Close();
+            }
+        }
+
+        [Fact]
+        public void SessionStateRules_EndedIsFinal_TransferRequestedWaits_ActionsNeedTheirState()
+        {
+            var container = new SessionContainer();
+            var callee = new PBXServerCall(new Extension("200"), new DialParameters(new DialInfo(new SIPAddress("200", "127.0.0.1"), "100")));
+            var session = new SessionFactory(container).CreateSession(Caller("100", "200"), callee, SessionMode.ForceP2P, null, 60);
+            var states = new BlockingCollection<SessionStateChangeEventArgs>();
+            session.SessionStateChanged += (s, e) => states.Add(e);
+            int closed = 0;
+            session.Closed += (s, e) => closed++;
+
+            session.Start();
+            Assert.Equal(SessionState.Setup, PhoneLineJobTests.Next(states).SessionState);
+            Assert.False(session.Hold());
+            callee.Respond(ResponseCodes.Ringing);
+            Assert.Equal(SessionState.Ringing, PhoneLineJobTests.Next(states).SessionState);
+            Assert.False(session.BlindTransfer(CallParty.Caller, "300"));
+            callee.Respond(ResponseCodes.OK);
+            var inCall = PhoneLineJobTests.Next(states);
+            Assert.Equal(SessionState.InCall, inCall.SessionState);
+            Assert.Equal(SessionState.Ringing, inCall.PreviousSessionState);
+            Assert.False(session.Forward("300"));
+            Assert.False(session.BlindTransfer(CallParty.Caller, ""));
+
+            // A move back to InCall while a transfer is asked for is ignored.
+            session.SetSessionState(SessionState.TransferRequested);
+            session.SetSessionState(SessionState.InCall);
+            Assert.Equal(SessionState.TransferRequested, session.SessionState);
+
+            // A hang-up ends the session with the code's reason; an ended session stays ended.
+            session.SetSessionState(SessionState.CalleeHungUp, 200);
+            Assert.Equal("OK", states.Last().ReasonPhrase);
+            session.SetSessionState(SessionState.InCall);
+            Assert.Equal(SessionState.CalleeHungUp, session.SessionState);
+            Assert.Equal(1, closed);
         }
     }
 }
