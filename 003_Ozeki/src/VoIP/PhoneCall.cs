@@ -266,6 +266,7 @@ namespace Ozeki.VoIP
         private long _sdpVersion;
         private bool _authenticated;
         private bool _dtmfActive;
+        private bool _cancelled;
         private readonly Stopwatch _dtmfTime = new Stopwatch();
         private PhoneCall _transferCall;
         private InDialogRequestTask _reInviteTask;
@@ -322,7 +323,7 @@ namespace Ozeki.VoIP
                 {
                     return;
                 }
-                TransportInfo transport = _manager.TransportTo(_target);
+                TransportInfo transport = _manager.TransportToTarget(_target);
                 if (transport == null || !CreateChannel(transport))
                 {
                     CallStateManager.SetCallError(CallError.ConnectionError, 0, "No transport");
@@ -400,7 +401,9 @@ namespace Ozeki.VoIP
             }
             else if (!IsIncoming && state.IsInSetupCall() && _invite != null)
             {
-                // The 487 of the INVITE ends the call as Cancelled.
+                // The 487 of the INVITE ends the call as Cancelled; a 200 that crosses the CANCEL
+                // is ended by BYE.
+                _cancelled = true;
                 _manager.UserAgentLayer.SendRequest(SIPTransaction.CreateCancel(_invite), null);
             }
         }
@@ -623,11 +626,7 @@ namespace Ozeki.VoIP
         internal void OnMessage(Request message)
         {
             _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(message, ResponseCodes.OK));
-            VoIPMediaType type = message.GetHeader<ContentType>()?.MediaType;
-            SIPAddress from = message.From.ToSIPAddress();
-            SIPAddress to = message.To.ToSIPAddress();
-            OnInstantMessageReceived(new InstantMessage(message.CallID.Value, from.UserName + "@" + from.Address, to.UserName + "@" + to.Address,
-                message.Body, type == null ? "text/plain" : type.Type + "/" + type.SubType));
+            OnInstantMessageReceived(InstantMessage.FromRequest(message));
         }
 
         /// <summary>
@@ -785,8 +784,9 @@ namespace Ozeki.VoIP
             {
                 applied = ApplyRemote(SdpOf(response), false);
             }
-            if (!applied)
+            if (!applied || (_cancelled && !reInvite))
             {
+                CallStateManager.SetState(CallState.InCall, code);
                 HangUp();
                 return;
             }
