@@ -147,7 +147,7 @@ namespace Ozeki.VoIP
     /// A SIP call of the PBX's line as a leg of a session: the session's answers, BYE and INFO go
     /// into the call, its states come out, and its media is relayed.
     /// </summary>
-    public class PBXCallLeg : ISessionCall, IInviteManager, IByeManager, IInfoManager, IRelayLeg
+    public class PBXCallLeg : PBXLegManagers, ISessionCall, IRelayLeg
     {
         private readonly ICall _call;
 
@@ -158,8 +158,8 @@ namespace Ozeki.VoIP
             Owner = owner;
             DialInfo = dialInfo;
             _call.CallStateChanged += (s, e) => CallStateChanged?.Invoke(this, e);
-            _call.InfoDataReceived += (s, e) => InfoReceived?.Invoke(this, new InfoRequestArgs { Package = e.Item });
-            _call.InfoResponseReceived += (s, e) => ResponseReceived?.Invoke(this, e);
+            _call.InfoDataReceived += (s, e) => OnInfoReceived(new InfoRequestArgs { Package = e.Item });
+            _call.InfoResponseReceived += (s, e) => OnInfoResponseReceived(e);
         }
 
         /// <summary>The SIP call.</summary>
@@ -185,15 +185,6 @@ namespace Ozeki.VoIP
 
         /// <inheritdoc />
         public event EventHandler<CallStateChangedArgs> CallStateChanged;
-
-        /// <inheritdoc />
-        public IInviteManager Invite => this;
-
-        /// <inheritdoc />
-        public IByeManager Bye => this;
-
-        /// <inheritdoc />
-        public IInfoManager Info => this;
 
         /// <summary>An incoming leg was taken already; an outgoing one is invited by the session.</summary>
         public bool Start()
@@ -222,6 +213,68 @@ namespace Ozeki.VoIP
 
         #region INVITE, BYE and INFO of the session
 
+        /// <summary>Sends the INVITE of an outgoing leg.</summary>
+        public override bool SendInitialInvite(InviteArgs args)
+        {
+            if (_call.IsIncoming || _call.CallState != CallState.Created)
+                return false;
+            _call.Start();
+            return true;
+        }
+
+        /// <summary>Not sent: the PBX ends the leg's media itself.</summary>
+        public override bool SendReInvite(InviteArgs args)
+        {
+            return false;
+        }
+
+        /// <summary>Answers the leg's INVITE: 180 (sent already when it came in), 2xx answers, from 300 on it refuses.</summary>
+        public override bool SendResponse(InviteResponseArgs args)
+        {
+            if (args.StatusCode < 200)
+                return true;
+            return _call.Respond((ResponseCodes)args.StatusCode, args.ReasonPhrase);
+        }
+
+        /// <summary>Hangs up the leg.</summary>
+        public override bool SendBye()
+        {
+            if (_call.CallState.IsCallEnded())
+                return false;
+            _call.HangUp();
+            return true;
+        }
+
+        /// <summary>Sends the INFO's content into the call.</summary>
+        public override bool SendInfo(InfoRequestArgs args)
+        {
+            return _call.SendInfo(args.Package);
+        }
+
+        #endregion
+
+        /// <inheritdoc />
+        public override string ToString()
+        {
+            return Owner?.ExtensionID + " (" + CallID + ")";
+        }
+    }
+
+    /// <summary>
+    /// The INVITE, BYE and INFO side of a PBX leg, which the session drives: the leg is its own
+    /// manager of each.
+    /// </summary>
+    public abstract class PBXLegManagers : IInviteManager, IByeManager, IInfoManager
+    {
+        /// <summary>The INVITE side.</summary>
+        public IInviteManager Invite => this;
+
+        /// <summary>The BYE side.</summary>
+        public IByeManager Bye => this;
+
+        /// <summary>The INFO side.</summary>
+        public IInfoManager Info => this;
+
         /// <inheritdoc />
         public event EventHandler BeginCallIndication;
         /// <inheritdoc />
@@ -244,29 +297,20 @@ namespace Ozeki.VoIP
         /// <summary>The INVITE that came in (not kept).</summary>
         public InviteArgs IncomingInviteArgs => null;
 
+        /// <summary>Raises InfoReceived.</summary>
+        protected void OnInfoReceived(InfoRequestArgs args)
+        {
+            InfoReceived?.Invoke(this, args);
+        }
+
+        /// <summary>Raises ResponseReceived.</summary>
+        protected void OnInfoResponseReceived(SIPInfoResponse response)
+        {
+            ResponseReceived?.Invoke(this, response);
+        }
+
         void IInviteManager.BeginIncomingCall(UserSIPInfo info)
         {
-        }
-
-        bool IInviteManager.SendInitialInvite(InviteArgs args)
-        {
-            if (_call.IsIncoming || _call.CallState != CallState.Created)
-                return false;
-            _call.Start();
-            return true;
-        }
-
-        bool IInviteManager.SendReInvite(InviteArgs args)
-        {
-            return false;
-        }
-
-        /// <summary>Answers the leg's INVITE: 180 (sent already when it came in), 2xx answers, from 300 on it refuses.</summary>
-        bool IInviteManager.SendResponse(InviteResponseArgs args)
-        {
-            if (args.StatusCode < 200)
-                return true;
-            return _call.Respond((ResponseCodes)args.StatusCode, args.ReasonPhrase);
         }
 
         bool IInviteManager.SendACK(AckArgs args)
@@ -274,13 +318,8 @@ namespace Ozeki.VoIP
             return true;
         }
 
-        /// <summary>Hangs up the leg.</summary>
-        public bool SendBye()
+        void IInfoManager.SendResponse(SIPInfoResponse args)
         {
-            if (_call.CallState.IsCallEnded())
-                return false;
-            _call.HangUp();
-            return true;
         }
 
         bool IByeManager.SendBye(ByeRequestArgs args)
@@ -288,21 +327,19 @@ namespace Ozeki.VoIP
             return SendBye();
         }
 
-        bool IInfoManager.SendInfo(InfoRequestArgs args)
-        {
-            return _call.SendInfo(args.Package);
-        }
+        /// <summary>Sends the leg's first INVITE.</summary>
+        public abstract bool SendInitialInvite(InviteArgs args);
 
-        void IInfoManager.SendResponse(SIPInfoResponse args)
-        {
-        }
+        /// <summary>Sends a re-INVITE into the leg.</summary>
+        public abstract bool SendReInvite(InviteArgs args);
 
-        #endregion
+        /// <summary>Answers the leg's INVITE.</summary>
+        public abstract bool SendResponse(InviteResponseArgs args);
 
-        /// <inheritdoc />
-        public override string ToString()
-        {
-            return Owner?.ExtensionID + " (" + CallID + ")";
-        }
+        /// <summary>Ends the leg.</summary>
+        public abstract bool SendBye();
+
+        /// <summary>Sends an INFO into the leg.</summary>
+        public abstract bool SendInfo(InfoRequestArgs args);
     }
 }

@@ -186,27 +186,28 @@ namespace Ozeki.VoIP
         /// <summary>Enables the codec and puts it first.</summary>
         public void EnableCodec(int payloadType)
         {
-            lock (_codecs)
-            {
-                var codec = _codecs.FirstOrDefault(c => c.PayloadType == payloadType);
-                if (codec == null)
-                    return;
-                codec.Enabled = true;
-                _codecs.Remove(codec);
-                _codecs.Insert(0, codec);
-            }
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Codecs)));
+            SetCodec(payloadType, true);
         }
 
         /// <summary>Disables the codec.</summary>
         public void DisableCodec(int payloadType)
+        {
+            SetCodec(payloadType, false);
+        }
+
+        private void SetCodec(int payloadType, bool enabled)
         {
             lock (_codecs)
             {
                 var codec = _codecs.FirstOrDefault(c => c.PayloadType == payloadType);
                 if (codec == null)
                     return;
-                codec.Enabled = false;
+                codec.Enabled = enabled;
+                if (enabled)
+                {
+                    _codecs.Remove(codec);
+                    _codecs.Insert(0, codec);
+                }
             }
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Codecs)));
         }

@@ -13,7 +13,7 @@ namespace Ozeki.VoIP
     /// extension answers it with <see cref="Respond"/>, speaks into it with <see cref="SendMediaData"/>
     /// and hangs it up. Nothing goes on the wire.
     /// </summary>
-    public class PBXServerCall : IPBXCall, IInviteManager, IByeManager, IInfoManager, IRelayLeg
+    public class PBXServerCall : PBXLegManagers, IPBXCall, IRelayLeg
     {
         private readonly CallStateManager _state;
         private ResponseCodes? _pendingResponse;
@@ -48,15 +48,6 @@ namespace Ozeki.VoIP
 
         /// <inheritdoc />
         public event EventHandler<CallStateChangedArgs> CallStateChanged;
-
-        /// <inheritdoc />
-        public IInviteManager Invite => this;
-
-        /// <inheritdoc />
-        public IByeManager Bye => this;
-
-        /// <inheritdoc />
-        public IInfoManager Info => this;
 
         /// <summary>Nothing to take: the PBX's INVITE comes through <see cref="IInviteManager.SendInitialInvite"/>.</summary>
         public bool Start()
@@ -115,33 +106,8 @@ namespace Ozeki.VoIP
 
         #region INVITE, BYE and INFO of the session
 
-        /// <inheritdoc />
-        public event EventHandler BeginCallIndication;
-        /// <inheritdoc />
-        public event EventHandler<InviteArgs> InitialInviteReceived;
-        /// <inheritdoc />
-        public event EventHandler<InviteResponseArgs> InviteResponseReceived;
-        /// <inheritdoc />
-        public event EventHandler<InviteArgs> ReInviteReceived;
-        /// <inheritdoc />
-        public event EventHandler<AckArgs> AckReceived;
-        /// <inheritdoc />
-        public event EventHandler InviteFinished;
-        /// <inheritdoc />
-        public event EventHandler<ByeRequestArgs> ByeReceived;
-        /// <inheritdoc />
-        public event EventHandler<SIPInfoResponse> ResponseReceived;
-        /// <inheritdoc />
-        public event EventHandler<InfoRequestArgs> InfoReceived;
-
-        /// <summary>The PBX's INVITE (none came in).</summary>
-        public InviteArgs IncomingInviteArgs => null;
-
-        void IInviteManager.BeginIncomingCall(UserSIPInfo info)
-        {
-        }
-
-        bool IInviteManager.SendInitialInvite(InviteArgs args)
+        /// <summary>The PBX's INVITE: the offer is kept, the call is set up.</summary>
+        public override bool SendInitialInvite(InviteArgs args)
         {
             if (CallState != CallState.Created)
                 return false;
@@ -152,23 +118,20 @@ namespace Ozeki.VoIP
             return true;
         }
 
-        bool IInviteManager.SendReInvite(InviteArgs args)
+        /// <summary>Taken while in a call.</summary>
+        public override bool SendReInvite(InviteArgs args)
         {
             return CallState.IsInCall();
         }
 
-        bool IInviteManager.SendResponse(InviteResponseArgs args)
+        /// <summary>Nothing to answer: the PBX calls the extension.</summary>
+        public override bool SendResponse(InviteResponseArgs args)
         {
             return false;
         }
 
-        bool IInviteManager.SendACK(AckArgs args)
-        {
-            return true;
-        }
-
         /// <summary>The session hangs up the call.</summary>
-        public bool SendBye()
+        public override bool SendBye()
         {
             if (CallState.IsCallEnded())
                 return false;
@@ -176,18 +139,10 @@ namespace Ozeki.VoIP
             return true;
         }
 
-        bool IByeManager.SendBye(ByeRequestArgs args)
-        {
-            return SendBye();
-        }
-
-        bool IInfoManager.SendInfo(InfoRequestArgs args)
+        /// <summary>Taken while in a call.</summary>
+        public override bool SendInfo(InfoRequestArgs args)
         {
             return CallState.IsInCall();
-        }
-
-        void IInfoManager.SendResponse(SIPInfoResponse args)
-        {
         }
 
         #endregion
