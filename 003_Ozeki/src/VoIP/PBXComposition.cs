@@ -31,6 +31,8 @@ namespace Ozeki.VoIP
             Extensions = container.Resolve<ExtensionContainer>();
             CallManagerExtensions = container.Resolve<ICallManagerExtensions>();
             CallManager = new CallManager(container);
+            // Queries the public addresses again whenever the NAT settings or the listened end points change.
+            PublicAddresses = new PublicAddressContainer(container);
             Line.IncomingCall += Line_IncomingCall;
         }
 
@@ -51,6 +53,9 @@ namespace Ozeki.VoIP
 
         /// <summary>Routes the calls and holds their sessions.</summary>
         public CallManager CallManager { get; private set; }
+
+        /// <summary>Keeps the public addresses of the listened end points up to date.</summary>
+        public PublicAddressContainer PublicAddresses { get; private set; }
 
         private void Line_IncomingCall(object sender, IncomingCallEventArgs e)
         {
