@@ -1,4 +1,3 @@
-using OzNetSIP;
 using Ozeki.Media;
 
 namespace Ozeki.VoIP

@@ -1,4 +1,3 @@
-using OzNetSIP;
 using Ozeki.Media;
 using Ozeki.Network;
 using Ozeki.Common;

@@ -1,5 +1,4 @@
 using Ozeki.VoIP;
-using OzNetSIP;
 using Ozeki.Media;
 using Ozeki.Common;
 

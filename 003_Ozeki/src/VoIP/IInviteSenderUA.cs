@@ -1,4 +1,3 @@
-using OzNetSIP;
 
 namespace Ozeki.VoIP
 {

@@ -91,8 +91,11 @@ namespace Ozeki.VoIP
     /// </summary>
     public class UserSIPInfo
     {
-        /// <summary>The party's address.</summary>
-        public SIPAddress Info { get; set; }
+        /// <summary>The party's SIP call info.</summary>
+        public SIPCallBasicInfo Info { get; set; }
+
+        /// <summary>The NAT settings of the party's media.</summary>
+        public Ozeki.Network.INatConfiguration SDPNatConfig { get; set; }
     }
 
     /// <summary>
@@ -172,6 +175,12 @@ namespace Ozeki.VoIP
         {
             return new DialInfo(targetSIPAddress ?? new SIPAddress(target, string.Empty), null);
         }
+
+        /// <summary>The dial info of an INVITE's arguments.</summary>
+        public static DialInfo ToDialInfo(DialInfo dialInfo)
+        {
+            return dialInfo;
+        }
     }
 
     /// <summary>
@@ -193,6 +202,14 @@ namespace Ozeki.VoIP
 
         /// <summary>The media types of the channels not refused (port 0).</summary>
         public IEnumerable<MediaType> ActiveMediaTypes => Channels.Where(c => c.Port != 0).Select(c => c.MediaType).Distinct().ToList();
+
+        /// <summary>The remote address of the channel (its own connection address, or the session's).</summary>
+        public string GetChannelRemoteAddress(int index)
+        {
+            if (index < 0 || index >= Channels.Count)
+                return null;
+            return Channels[index].ConnectionAddress ?? SDP.ConnectionAddress;
+        }
     }
 
     /// <summary>

@@ -59,10 +59,10 @@ namespace Ozeki.VoIP
 
         private void Line_IncomingCall(object sender, IncomingCallEventArgs e)
         {
-            var call = (ICall)e.Item;
-            string user = (call as AbstractLocalCall)?.OtherParty?.UserName;
+            var call = (PhoneCall)e.Item;
+            string user = call.OtherParty?.UserName;
             IExtensionBase owner = Extensions.GetExtension(user) ?? (IExtensionBase)Line;
-            CallManager.RouteCall(new PBXCallLeg(call, owner, call.DialInfo));
+            CallManager.RouteCall(call.Manager.CreateSIPCall(call, owner, call.DialInfo));
         }
 
         /// <summary>Closes the PBX's transports.</summary>
@@ -119,7 +119,7 @@ namespace Ozeki.VoIP
     }
 
     /// <summary>
-    /// Makes the PBX's outgoing legs: SIP calls from the PBX's line, and calls to its own extensions.
+    /// Makes the PBX's outgoing legs: SIP calls from the PBX's line (<see cref="SIPCall"/>), and calls to its own extensions.
     /// </summary>
     public class PBXCallFactory : IPBXOutgoingCallFactory
     {
@@ -143,125 +143,8 @@ namespace Ozeki.VoIP
             var contact = (client as SIPClientExtension)?.Contact ?? client.InstanceInfo?.Identity;
             if (contact == null)
                 return null;
-            var call = (ICall)_line.Dial(contact.UserName + "@" + contact.Address);
-            return new PBXCallLeg(call, client, dialParameters.DialInfo);
-        }
-    }
-
-    /// <summary>
-    /// A SIP call of the PBX's line as a leg of a session: the session's answers, BYE and INFO go
-    /// into the call, its states come out, and its media is relayed.
-    /// </summary>
-    public class PBXCallLeg : PBXLegManagers, ISessionCall, IRelayLeg
-    {
-        private readonly ICall _call;
-
-        /// <summary>Creates the leg of the call, owned by the extension.</summary>
-        public PBXCallLeg(ICall call, IExtensionBase owner, DialInfo dialInfo)
-        {
-            _call = call;
-            Owner = owner;
-            DialInfo = dialInfo;
-            _call.CallStateChanged += (s, e) => CallStateChanged?.Invoke(this, e);
-            _call.InfoDataReceived += (s, e) => OnInfoReceived(new InfoRequestArgs { Package = e.Item });
-            _call.InfoResponseReceived += (s, e) => OnInfoResponseReceived(e);
-        }
-
-        /// <summary>The SIP call.</summary>
-        public ICall Call => _call;
-
-        /// <inheritdoc />
-        public string CallID => _call.CallID;
-
-        /// <inheritdoc />
-        public bool IsIncoming => _call.IsIncoming;
-
-        /// <inheritdoc />
-        public CallState CallState => _call.CallState;
-
-        /// <inheritdoc />
-        public IExtensionBase Owner { get; private set; }
-
-        /// <inheritdoc />
-        public DialInfo DialInfo { get; private set; }
-
-        /// <summary>None: the PBX ends the leg's media and relays it.</summary>
-        public MediaDescription MediaDescription => null;
-
-        /// <inheritdoc />
-        public event EventHandler<CallStateChangedArgs> CallStateChanged;
-
-        /// <summary>An incoming leg was taken already; an outgoing one is invited by the session.</summary>
-        public bool Start()
-        {
-            return true;
-        }
-
-        /// <inheritdoc />
-        public void HangUp()
-        {
-            _call.HangUp();
-        }
-
-        /// <inheritdoc />
-        public event EventHandler<VoIPEventArgs<MediaData>> PartyMediaReceived
-        {
-            add { _call.MediaDataReceived += value; }
-            remove { _call.MediaDataReceived -= value; }
-        }
-
-        /// <inheritdoc />
-        public void SendToParty(MediaData mediaData)
-        {
-            _call.SendMediaData(mediaData);
-        }
-
-        #region INVITE, BYE and INFO of the session
-
-        /// <summary>Sends the INVITE of an outgoing leg.</summary>
-        public override bool SendInitialInvite(InviteArgs args)
-        {
-            if (_call.IsIncoming || _call.CallState != CallState.Created)
-                return false;
-            _call.Start();
-            return true;
-        }
-
-        /// <summary>Not sent: the PBX ends the leg's media itself.</summary>
-        public override bool SendReInvite(InviteArgs args)
-        {
-            return false;
-        }
-
-        /// <summary>Answers the leg's INVITE: 180 (sent already when it came in), 2xx answers, from 300 on it refuses.</summary>
-        public override bool SendResponse(InviteResponseArgs args)
-        {
-            if (args.StatusCode < 200)
-                return true;
-            return _call.Respond((ResponseCodes)args.StatusCode, args.ReasonPhrase);
-        }
-
-        /// <summary>Hangs up the leg.</summary>
-        public override bool SendBye()
-        {
-            if (_call.CallState.IsCallEnded())
-                return false;
-            _call.HangUp();
-            return true;
-        }
-
-        /// <summary>Sends the INFO's content into the call.</summary>
-        public override bool SendInfo(InfoRequestArgs args)
-        {
-            return _call.SendInfo(args.Package);
-        }
-
-        #endregion
-
-        /// <inheritdoc />
-        public override string ToString()
-        {
-            return Owner?.ExtensionID + " (" + CallID + ")";
+            var call = (PhoneCall)_line.Dial(contact.UserName + "@" + contact.Address);
+            return call.Manager.CreateSIPCall(call, client, dialParameters.DialInfo);
         }
     }
 

@@ -311,6 +311,15 @@ namespace Ozeki.VoIP
         /// <summary>The dialog of the call, once it has one.</summary>
         public ISIPDialog Dialog => _dialog;
 
+        /// <summary>The user agent's manager of the call.</summary>
+        internal PhoneCallManager Manager => _manager;
+
+        /// <summary>The call's INVITE (an outgoing call's once started).</summary>
+        internal Request Invite => _invite;
+
+        /// <summary>The last answer sent to the call's INVITE.</summary>
+        internal Response LastResponse { get; private set; }
+
         /// <inheritdoc/>
         public override MediaDirection MediaDirection => _direction;
 
@@ -359,6 +368,7 @@ namespace Ozeki.VoIP
                 ok = WithBody(_manager.UserAgentLayer.CreateResponse(_invite, ResponseCodes.OK), answer);
                 CallStateManager.SetState(CallState.Answered, 200);
             }
+            LastResponse = ok;
             _manager.UserAgentLayer.SendResponse(ok);
             _dialog = _manager.FindDialog(new DialogID(CallID, SIPMessageTags.ToTag(ok), SIPMessageTags.FromTag(_invite)));
         }
@@ -376,7 +386,8 @@ namespace Ozeki.VoIP
             {
                 return false;
             }
-            _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(_invite, responseCode, reasonPhrase));
+            LastResponse = _manager.UserAgentLayer.CreateResponse(_invite, responseCode, reasonPhrase);
+            _manager.UserAgentLayer.SendResponse(LastResponse);
             if (code >= 300)
             {
                 CloseMedia();

@@ -28,7 +28,8 @@ namespace Ozeki.VoIP
     /// (raising IncomingCall) and hands each request of a call to the call; the calls build their
     /// requests and media channels through it.
     /// </summary>
-    public class PhoneCallManager : SIPUAManagerBase, IIncomingCallManager, IInviteReceiver, IInDialogRequestReceiver
+    public class PhoneCallManager : SIPUAManagerBase, IIncomingCallManager, IInviteReceiver, IInDialogRequestReceiver,
+        IInviteSenderUA, IByeSenderUA, ICancelSenderUA, IInfoSenderUA, IInstantMessageSenderUA
     {
         private static readonly Dictionary<int, ICodec> Codecs = new Dictionary<int, ICodec>
         {
@@ -46,6 +47,11 @@ namespace Ozeki.VoIP
             _container = args.Container;
             args.Client.OwnContainer.AddDependency<IInviteReceiver>(() => this, true);
             args.Client.OwnContainer.AddDependency<IInDialogRequestReceiver>(() => this, true);
+            args.Client.OwnContainer.AddDependency<IInviteSenderUA>(() => this, true);
+            args.Client.OwnContainer.AddDependency<IByeSenderUA>(() => this, true);
+            args.Client.OwnContainer.AddDependency<ICancelSenderUA>(() => this, true);
+            args.Client.OwnContainer.AddDependency<IInfoSenderUA>(() => this, true);
+            args.Client.OwnContainer.AddDependency<IInstantMessageSenderUA>(() => this, true);
         }
 
         /// <summary>The line the calls belong to.</summary>
@@ -235,6 +241,119 @@ namespace Ozeki.VoIP
                     return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// The call as a SIP call leg of the extension: the leg's managers send through this user
+        /// agent into the call, the call's states, INFO, messages and transfer states go to the
+        /// leg's managers, and its audio is the leg's media.
+        /// </summary>
+        public SIPCall CreateSIPCall(PhoneCall call, IExtensionBase owner, DialInfo dialInfo)
+        {
+            var transport = call.IsIncoming ? call.Invite.TransportInfo : TransportToTarget(call.OtherParty);
+            var info = new SIPCallBasicInfo(call.CallID, call.IsIncoming, Client, transport) { Media = new PhoneCallLeg(call) };
+            SIPCall leg = call.IsIncoming
+                ? new SIPCall(owner, new DialogID(call.CallID, null, SIPMessageTags.FromTag(call.Invite)), info, InviteHeaders.FromRequest(call.Invite), _container)
+                : new SIPCall(owner, new PendingDialogID(call.CallID, null, null), info, dialInfo, _container);
+            call.CallStateChanged += (s, e) =>
+            {
+                if (call.Dialog != null && leg.BasicInfo.Dialog != call.Dialog)
+                {
+                    leg.SetDialog(call.Dialog);
+                    leg.DialogID = call.Dialog.DialogID;
+                }
+                if (e.State == CallState.Completed && leg.CallState.IsInCall())
+                    leg.GetManager<IByeReceiver>()?.OnByeReceived(new ByeRequestArgs());
+                if (e.State == CallState.Cancelled && leg.IsIncoming)
+                    leg.GetManager<ICancelReceiver>()?.OnCancelReceived(new CancelRequestArgs());
+                leg.GetManager<ISIPInviteReceiver>()?.OnCallStateChanged(e);
+            };
+            if (call.CallState != CallState.Created)
+                leg.GetManager<ISIPInviteReceiver>()?.OnCallStateChanged(new CallStateChangedArgs(call.CallState, CallState.Created, 0, null));
+            call.InfoDataReceived += (s, e) => leg.GetManager<IInfoReceiver>()?.OnInfoReceived(new InfoRequestArgs { Package = e.Item });
+            call.InfoResponseReceived += (s, e) => leg.GetManager<IInfoReceiver>()?.OnInfoResponseReceived(e);
+            call.InstantMessageResponseReceived += (s, e) => (leg.Message as InDialogInstantMessageManager)?.OnResponseReceived(e);
+            call.TransferStateChanged += (s, e) => leg.GetManager<ISIPReferReceiver>()?.OnTransferStateChanged(new TransferStateChangedEventArgs(e.Item));
+            return leg;
+        }
+
+        private PhoneCall CallOf(string callID)
+        {
+            return callID != null && _calls.TryGetValue(callID, out PhoneCall call) ? call : null;
+        }
+
+        /// <summary>Sends the INVITE of the leg's outgoing call.</summary>
+        public Request SendInvite(IBaseSIPCall call, InviteHeaders args)
+        {
+            PhoneCall phoneCall = CallOf(call.BasicInfo.CallID);
+            if (phoneCall == null || phoneCall.CallState != CallState.Created)
+                return null;
+            phoneCall.Start();
+            return phoneCall.CallState == CallState.Setup ? phoneCall.Invite : null;
+        }
+
+        /// <summary>Not sent: the PBX ends the leg's media itself, so the offer of the other leg is not passed on.</summary>
+        public Request SendReInvite(IBaseSIPCall call, InviteHeaders args)
+        {
+            return null;
+        }
+
+        /// <summary>Sends the request or response.</summary>
+        public void SendSIPMessage(SIPMessage message)
+        {
+            if (message is Request request)
+                UserAgentLayer.SendRequest(request, null);
+            else if (message is Response response)
+                UserAgentLayer.SendResponse(response);
+        }
+
+        /// <summary>Answers the leg's incoming call (1xx, 2xx with the SDP answer, 3xx-6xx).</summary>
+        public Response SendResponse(IBaseSIPCall call, InviteResponseArgs args)
+        {
+            PhoneCall phoneCall = CallOf(call.BasicInfo.CallID);
+            if (phoneCall == null || !phoneCall.Respond((ResponseCodes)args.StatusCode, args.ReasonPhrase))
+                return null;
+            return phoneCall.LastResponse;
+        }
+
+        /// <summary>Sends the BYE of the leg's call.</summary>
+        public bool SendBye(IUserAgentInstance owner, DialogID dialogID, SIPCallBasicInfo callDetails, ByeRequestArgs args)
+        {
+            PhoneCall phoneCall = CallOf(callDetails.CallID);
+            if (phoneCall == null || !phoneCall.CallState.IsInCall())
+                return false;
+            phoneCall.HangUp();
+            return true;
+        }
+
+        /// <summary>Cancels the INVITE of the transaction.</summary>
+        public bool SendCancel(TransactionID transactionID, CancelRequestArgs args)
+        {
+            PhoneCall phoneCall = _calls.Values.FirstOrDefault(c => !c.IsIncoming && c.Invite != null && Equals(TransactionID.GetTransactionID(c.Invite), transactionID));
+            if (phoneCall == null || !phoneCall.CallState.IsInSetupCall())
+                return false;
+            phoneCall.HangUp();
+            return true;
+        }
+
+        /// <summary>Sends the INFO in the dialog's call.</summary>
+        public bool SendINFORequest(IUserAgentInstance owner, DialogID dialogID, InfoData data)
+        {
+            PhoneCall phoneCall = CallOf(dialogID?.CallID);
+            return phoneCall != null && phoneCall.SendInfo(data);
+        }
+
+        /// <summary>Sends the message outside dialogs.</summary>
+        public bool SendInstantMessage(IUserAgentInstance uaInstance, InstantMessage message, TransportInfo transportInfo)
+        {
+            return Client.InstantMessaging.SendMessage(message);
+        }
+
+        /// <summary>Sends the message in the dialog's call (outside dialogs without one).</summary>
+        public bool SendInstantMessage(IUserAgentInstance uaInstance, DialogID dialogId, TransportInfo networkInfo, string content, string contentType)
+        {
+            PhoneCall phoneCall = CallOf(dialogId?.CallID);
+            return phoneCall != null && phoneCall.SendInstantMessage(content, contentType);
         }
 
         /// <summary>Ends every call of the client.</summary>

@@ -272,6 +272,12 @@ namespace Ozeki.VoIP
 
         /// <summary>The mapping.</summary>
         public InboundCallHeaderMapping Mapping { get; private set; }
+
+        /// <summary>The arguments of an incoming INVITE's headers.</summary>
+        public InviteArgs Convert(InviteHeaders headers)
+        {
+            return new InviteArgs(headers.DialInfo, headers.MediaDescription);
+        }
     }
 
     /// <summary>Applies the outbound mapping of a line to its outgoing calls.</summary>
