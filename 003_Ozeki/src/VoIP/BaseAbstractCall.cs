@@ -72,7 +72,7 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>Ends the call: BYE in a call, CANCEL while an outgoing one is set up, a 603 to a ringing incoming one.</summary>
-        public void HangUp()
+        public virtual void HangUp()
         {
             var state = CallState;
             if (state.IsInCall())
@@ -90,7 +90,7 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>What the call's party says (the media of its SIP info).</summary>
-        public event EventHandler<VoIPEventArgs<MediaData>> PartyMediaReceived
+        public virtual event EventHandler<VoIPEventArgs<MediaData>> PartyMediaReceived
         {
             add
             {
@@ -107,7 +107,7 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>Sends media to the call's party.</summary>
-        public void SendToParty(MediaData mediaData)
+        public virtual void SendToParty(MediaData mediaData)
         {
             GetSIPInfo()?.Info?.Media?.SendToParty(mediaData);
         }

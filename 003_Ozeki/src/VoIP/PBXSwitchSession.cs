@@ -394,8 +394,8 @@ namespace Ozeki.VoIP
     /// <summary>
     /// Relays the media of the two legs of a session: what one leg receives is sent into the other
     /// (unless held), and listeners and sources connected to a party hear that party or speak to it.
-    /// Legs that carry media are phone calls (<see cref="IOzPhoneCall"/>) or the PBX's own calls
-    /// (<see cref="IRelayLeg"/>); other legs have none to relay.
+    /// Legs that carry media (<see cref="IRelayLeg"/>) are the SIP calls and the PBX's own calls;
+    /// other legs have none to relay.
     /// </summary>
     public class RelaySession
     {
@@ -425,9 +425,7 @@ namespace Ozeki.VoIP
         private IRelayLeg Leg(CallParty party)
         {
             var leg = party == CallParty.Caller ? _caller : _callee;
-            if (leg is IRelayLeg relayLeg)
-                return relayLeg;
-            return leg is IOzPhoneCall phoneCall ? new PhoneCallLeg(phoneCall) : null;
+            return leg as IRelayLeg;
         }
 
         /// <summary>Starts relaying.</summary>
@@ -562,29 +560,5 @@ namespace Ozeki.VoIP
 
         /// <summary>Sends media to the leg's party.</summary>
         void SendToParty(MediaData mediaData);
-    }
-
-    /// <summary>
-    /// A phone call as a relay leg: its received media is what its party says.
-    /// </summary>
-    internal sealed class PhoneCallLeg : IRelayLeg
-    {
-        private readonly IOzPhoneCall _call;
-
-        public PhoneCallLeg(IOzPhoneCall call)
-        {
-            _call = call;
-        }
-
-        public event EventHandler<VoIPEventArgs<MediaData>> PartyMediaReceived
-        {
-            add { _call.MediaDataReceived += value; }
-            remove { _call.MediaDataReceived -= value; }
-        }
-
-        public void SendToParty(MediaData mediaData)
-        {
-            _call.SendMediaData(mediaData);
-        }
     }
 }

@@ -14,7 +14,7 @@ namespace Ozeki.VoIP
     /// The base of the calls a phone line makes and takes: state, events and the answers to the
     /// call's instant messages.
     /// </summary>
-    public abstract class AbstractLocalCall : IPhoneCall
+    public abstract class AbstractLocalCall : BaseAbstractCall, IPhoneCall
     {
         private readonly ConcurrentDictionary<string, bool> _sentMessages = new ConcurrentDictionary<string, bool>();
 
@@ -22,6 +22,7 @@ namespace Ozeki.VoIP
         protected AbstractLocalCall(AbstractPhoneLine line, string callID, bool isIncoming, SIPAddress otherParty, DialInfo dialInfo)
         {
             Line = line;
+            Owner = line;
             CallID = callID;
             IsIncoming = isIncoming;
             OtherParty = otherParty;
@@ -34,7 +35,7 @@ namespace Ozeki.VoIP
                 {
                     Line?.RemovePhoneCall(this);
                 }
-                CallStateChanged?.Invoke(this, e);
+                OnCallStateChanged(e);
             };
             CustomProperties = new PropertyCollection();
         }
@@ -44,18 +45,6 @@ namespace Ozeki.VoIP
 
         /// <summary>The logger of the call.</summary>
         protected ILog Logger { get; private set; }
-
-        /// <summary>The state of the call.</summary>
-        public CallStateManager CallStateManager { get; private set; }
-
-        /// <inheritdoc/>
-        public string CallID { get; private set; }
-
-        /// <inheritdoc/>
-        public bool IsIncoming { get; private set; }
-
-        /// <inheritdoc/>
-        public CallState CallState => CallStateManager.State;
 
         /// <inheritdoc/>
         public SIPAddress OtherParty { get; protected set; }
@@ -68,15 +57,6 @@ namespace Ozeki.VoIP
 
         /// <inheritdoc/>
         public PropertyCollection CustomProperties { get; private set; }
-
-        /// <inheritdoc/>
-        public IExtensionBase Owner => Line;
-
-        /// <inheritdoc/>
-        public DialInfo DialInfo { get; private set; }
-
-        /// <inheritdoc/>
-        public event EventHandler<CallStateChangedArgs> CallStateChanged;
 
         /// <inheritdoc/>
         public event EventHandler<VoIPEventArgs<MediaData>> MediaDataReceived;
@@ -105,8 +85,10 @@ namespace Ozeki.VoIP
         /// <inheritdoc/>
         public abstract MediaDirection MediaDirection { get; }
 
-        /// <inheritdoc/>
-        public abstract void Start();
+        void IOzPhoneCall.Start()
+        {
+            Start();
+        }
 
         /// <inheritdoc/>
         public abstract void Answer();
@@ -116,9 +98,6 @@ namespace Ozeki.VoIP
         {
             Respond(ResponseCodes.Decline);
         }
-
-        /// <inheritdoc/>
-        public abstract void HangUp();
 
         /// <inheritdoc/>
         public abstract void Hold();
@@ -204,6 +183,19 @@ namespace Ozeki.VoIP
             {
                 InstantMessageResponseReceived?.Invoke(this, result);
             }
+        }
+
+        /// <summary>What the call's party says: the call's received media.</summary>
+        public override event EventHandler<VoIPEventArgs<MediaData>> PartyMediaReceived
+        {
+            add { MediaDataReceived += value; }
+            remove { MediaDataReceived -= value; }
+        }
+
+        /// <summary>Sends the media into the call.</summary>
+        public override void SendToParty(MediaData mediaData)
+        {
+            SendMediaData(mediaData);
         }
 
         /// <summary>Raises MediaDataReceived.</summary>
@@ -315,7 +307,7 @@ namespace Ozeki.VoIP
         internal PhoneCallManager Manager => _manager;
 
         /// <summary>The call's INVITE (an outgoing call's once started).</summary>
-        internal Request Invite => _invite;
+        internal Request InviteRequest => _invite;
 
         /// <summary>The last answer sent to the call's INVITE.</summary>
         internal Response LastResponse { get; private set; }
@@ -323,20 +315,20 @@ namespace Ozeki.VoIP
         /// <inheritdoc/>
         public override MediaDirection MediaDirection => _direction;
 
-        /// <inheritdoc/>
-        public override void Start()
+        /// <summary>Sends the INVITE of an outgoing call; false when it is not sent.</summary>
+        public override bool Start()
         {
             lock (_sync)
             {
                 if (IsIncoming || CallState != CallState.Created)
                 {
-                    return;
+                    return false;
                 }
                 TransportInfo transport = _manager.TransportToTarget(_target);
                 if (transport == null || !CreateChannel(transport))
                 {
                     CallStateManager.SetCallError(CallError.ConnectionError, 0, "No transport");
-                    return;
+                    return false;
                 }
                 string offer = Describe(CallOfferAnswer.AudioPayloads, _wish);
                 _invite = _manager.CreateCallRequest(Method.CreateMethod(MethodType.Invite), _target, transport, CallID, offer);
@@ -347,6 +339,7 @@ namespace Ozeki.VoIP
                 CallStateManager.SetState(CallState.Setup);
             }
             _manager.UserAgentLayer.SendRequest(_invite, this);
+            return true;
         }
 
         /// <inheritdoc/>

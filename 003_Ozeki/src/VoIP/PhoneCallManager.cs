@@ -250,10 +250,10 @@ namespace Ozeki.VoIP
         /// </summary>
         public SIPCall CreateSIPCall(PhoneCall call, IExtensionBase owner, DialInfo dialInfo)
         {
-            var transport = call.IsIncoming ? call.Invite.TransportInfo : TransportToTarget(call.OtherParty);
-            var info = new SIPCallBasicInfo(call.CallID, call.IsIncoming, Client, transport) { Media = new PhoneCallLeg(call) };
+            var transport = call.IsIncoming ? call.InviteRequest.TransportInfo : TransportToTarget(call.OtherParty);
+            var info = new SIPCallBasicInfo(call.CallID, call.IsIncoming, Client, transport) { Media = call };
             SIPCall leg = call.IsIncoming
-                ? new SIPCall(owner, new DialogID(call.CallID, null, SIPMessageTags.FromTag(call.Invite)), info, InviteHeaders.FromRequest(call.Invite), _container)
+                ? new SIPCall(owner, new DialogID(call.CallID, null, SIPMessageTags.FromTag(call.InviteRequest)), info, InviteHeaders.FromRequest(call.InviteRequest), _container)
                 : new SIPCall(owner, new PendingDialogID(call.CallID, null, null), info, dialInfo, _container);
             call.CallStateChanged += (s, e) =>
             {
@@ -288,8 +288,7 @@ namespace Ozeki.VoIP
             PhoneCall phoneCall = CallOf(call.BasicInfo.CallID);
             if (phoneCall == null || phoneCall.CallState != CallState.Created)
                 return null;
-            phoneCall.Start();
-            return phoneCall.CallState == CallState.Setup ? phoneCall.Invite : null;
+            return phoneCall.Start() ? phoneCall.InviteRequest : null;
         }
 
         /// <summary>Not sent: the PBX ends the leg's media itself, so the offer of the other leg is not passed on.</summary>
@@ -329,7 +328,7 @@ namespace Ozeki.VoIP
         /// <summary>Cancels the INVITE of the transaction.</summary>
         public bool SendCancel(TransactionID transactionID, CancelRequestArgs args)
         {
-            PhoneCall phoneCall = _calls.Values.FirstOrDefault(c => !c.IsIncoming && c.Invite != null && Equals(TransactionID.GetTransactionID(c.Invite), transactionID));
+            PhoneCall phoneCall = _calls.Values.FirstOrDefault(c => !c.IsIncoming && c.InviteRequest != null && Equals(TransactionID.GetTransactionID(c.InviteRequest), transactionID));
             if (phoneCall == null || !phoneCall.CallState.IsInSetupCall())
                 return false;
             phoneCall.HangUp();
