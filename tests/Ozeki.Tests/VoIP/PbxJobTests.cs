@@ -211,6 +211,27 @@ namespace Ozeki.Tests.VoIP
             Assert.False(bobRang);
         }
 
+        [Fact]
+        public void SIPCallLeg_ReferTimeoutFailsItsTransfer_InviteTimeoutEndsItAndTheSessionHangsUpTheOtherLeg()
+        {
+            using var pbx = new Pbx();
+            AbstractPhoneLine alice = pbx.Line("100");
+            AbstractPhoneLine bob = pbx.Line("200");
+            var call = Connect(pbx, alice, bob, "200");
+            var leg = Assert.IsType<SIPCall>(call.Session.Callee);
+            var transfer = new BlockingCollection<TransferState>();
+            leg.Transfer.TransferStateChanged += (s, e) => transfer.Add(e.State);
+
+            leg.OnTransactionError(leg.BasicInfo.Dialog.CreateRequest(MethodType.Extension, "REFER"));
+            Assert.Equal(TransferState.Failed, Next(transfer));
+            Assert.Equal(CallState.InCall, leg.CallState);
+
+            leg.OnTransactionError(leg.BasicInfo.Dialog.CreateRequest(MethodType.Invite));
+            Assert.Equal(CallState.Error, leg.CallState);
+            Assert.Equal(CallError.RequestTimedOut, leg.CallStateManager.CallError);
+            WaitFor(call.CallerStates, CallState.Completed);
+        }
+
         /// <summary>A call from the line to the extension through the PBX, answered.</summary>
         private static (IPhoneCall Caller, IPhoneCall Callee, CallSession Session, BlockingCollection<CallStateChangedArgs> CallerStates, BlockingCollection<CallStateChangedArgs> CalleeStates)
             Connect(Pbx pbx, AbstractPhoneLine from, AbstractPhoneLine to, string extension)
