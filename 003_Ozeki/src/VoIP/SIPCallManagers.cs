@@ -102,14 +102,14 @@ namespace Ozeki.VoIP
             return _internalCall.CallState.IsInCall();
         }
 
-        /// <summary>The user agent's call changed its state: the call takes it; an outgoing call tells of the response.</summary>
+        /// <summary>The user agent's call changed its state: the call takes it; an outgoing call being set up tells of the response to its INVITE.</summary>
         public void OnCallStateChanged(CallStateChangedArgs e)
         {
             if (e.State == CallState.Error)
                 _internalCall.CallStateManager.SetCallError(CallError.ConnectionError, e.StatusCode, e.Reason);
             else
                 _internalCall.CallStateManager.SetState(e.State, e.StatusCode, e.Reason);
-            if (!_call.BasicInfo.IsIncoming && e.StatusCode >= 100)
+            if (!_call.BasicInfo.IsIncoming && e.PreviousState.IsInSetupCall() && e.StatusCode >= 100)
             {
                 var response = new InviteResponseArgs(e.StatusCode) { ReasonPhrase = e.Reason };
                 _internalCall.EventQueue.Enqueue(() => InviteResponseReceived?.Invoke(_call, response));
