@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using OzNetSIP;
 using Ozeki.Network;
 using Ozeki.Common;
 

@@ -22,6 +22,7 @@ namespace Ozeki.VoIP
             container.AddDependency(() => new RoutingHistory(), true);
             container.AddDependency(() => new ExtensionContainer(container.Resolve<RoutingHistory>()), true);
             container.AddDependency<IRoutingContainer>(() => container.Resolve<ExtensionContainer>(), true);
+            container.AddDependency<IExtensionFactory>(() => new SIPExtensionFactory(container.Resolve<ExtensionContainer>()), true);
             container.AddDependency<ISessionContainerPbx>(() => new SessionContainer(), true);
             container.AddDependency(() => new SessionFactory(container.Resolve<ISessionContainerPbx>()), true);
             container.AddDependency<ICallManagerExtensions>(() => new CallManagerExtensions(), true);
@@ -29,6 +30,7 @@ namespace Ozeki.VoIP
             Line = SoftPhone.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig(address, sipPort));
             container.AddDependency<IPBXOutgoingCallFactory>(() => new PBXCallFactory(Line), true);
             Extensions = container.Resolve<ExtensionContainer>();
+            ExtensionFactory = container.Resolve<IExtensionFactory>();
             CallManagerExtensions = container.Resolve<ICallManagerExtensions>();
             CallManager = new CallManager(container);
             // Queries the public addresses again whenever the NAT settings or the listened end points change.
@@ -47,6 +49,9 @@ namespace Ozeki.VoIP
 
         /// <summary>The extensions calls are routed to.</summary>
         public ExtensionContainer Extensions { get; private set; }
+
+        /// <summary>Creates the SIP extensions and adds them to <see cref="Extensions"/>.</summary>
+        public IExtensionFactory ExtensionFactory { get; private set; }
 
         /// <summary>The call filter, status checker and transfer filter.</summary>
         public ICallManagerExtensions CallManagerExtensions { get; private set; }
@@ -75,7 +80,7 @@ namespace Ozeki.VoIP
     /// <summary>
     /// A SIP phone the PBX calls at its address (a direct-IP client).
     /// </summary>
-    public class SIPClientExtension : ISIPExtension, IPBXSIPClient
+    public class SIPClientExtension : ISIPClientExtension
     {
         /// <summary>Creates the extension of the client at the contact address.</summary>
         public SIPClientExtension(string extensionID, SIPAddress contact)

@@ -34,8 +34,9 @@ namespace Ozeki.Tests.VoIP
             public AbstractPhoneLine Line(string extension)
             {
                 int port = Loopback.FreePort();
-                var line = Phones.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", port, new SIPAddress(extension, "127.0.0.1:" + port), TransportType.Udp));
-                Composition.Extensions.TryAddExtension(new SIPClientExtension(extension, new SIPAddress(extension, "127.0.0.1:" + port)));
+                var config = new DirectIPPhoneLineConfig("127.0.0.1", port, new SIPAddress(extension, "127.0.0.1:" + port), TransportType.Udp);
+                var line = Phones.PhoneLineFactory.CreateDirectIPPhoneLine(config);
+                Assert.True(Composition.ExtensionFactory.RegisterSIPClientExtension(Composition.ExtensionFactory.CreateSIPClientExtension(extension, config)));
                 return line;
             }
 
