@@ -70,13 +70,12 @@ namespace Ozeki.VoIP
             return _extensions.TryRemoveSIPExtension(extension);
         }
 
-        /// <summary>The phone of the line settings, called at their account's address; null when they name no host.</summary>
+        /// <summary>The phone of the line settings, called at their account's address; null when they hold no account.</summary>
         public ISIPClientExtension CreateSIPClientExtension(string extensionID, PhoneLineConfiguration config)
         {
-            var account = config?.SIPAccount;
-            if (string.IsNullOrEmpty(extensionID) || string.IsNullOrEmpty(account?.DomainServerHost))
+            if (string.IsNullOrEmpty(extensionID) || config?.SIPAccount == null)
                 return null;
-            return new SIPClientExtension(extensionID, account.AsSIPAddress(config.TransportType));
+            return new SIPClientExtension(extensionID, config.SIPAccount.AsSIPAddress(config.TransportType));
         }
 
         /// <summary>Adds the phone; false if its ID is taken.</summary>

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using Ozeki.Network;
 using Ozeki.VoIP;
 using Xunit;
 
@@ -116,6 +117,27 @@ namespace Ozeki.Tests.VoIP
             var limited = new CallRouter(60, Extensions(), endless);
             Assert.Equal(RoutingResultStatus.ExtensionNotFound, limited.Route(Call("c2", "900")).Status);
             Assert.Equal(CallRouter.MaxAttempts, endless.Asked.Count);
+        }
+
+        [Fact]
+        public void ExtensionFactory_ClientAtItsLinesAddress_IDTakenOnce_UnregisteredIsNotFound()
+        {
+            var extensions = Extensions();
+            IExtensionFactory factory = new SIPExtensionFactory(extensions);
+            var router = new CallRouter(25, extensions, new DefaultDialplanProvider());
+            var bob = new SIPAddress("bob", "127.0.0.1:5070");
+            Assert.Null(factory.CreateSIPClientExtension("200", new PhoneLineConfiguration((SIPAccount)null)));
+
+            ISIPClientExtension client = factory.CreateSIPClientExtension("200", new DirectIPPhoneLineConfig("127.0.0.1", 5070, bob, TransportType.Udp));
+            Assert.True(factory.RegisterSIPClientExtension(client));
+            Assert.False(factory.RegisterSIPClientExtension(factory.CreateSIPClientExtension("200", new DirectIPPhoneLineConfig("127.0.0.1", 5071))));
+            Assert.Equal(new[] { client }, factory.GetRegistrations(bob));
+            Assert.Equal(0, factory.GetRegistrationCount(new SIPAddress("bob", "127.0.0.1:5071")));
+            Assert.Same(client, router.Route(Call("c1", "200")).DestinationExtension);
+
+            Assert.True(factory.UnregisterSIPClientExtension(client));
+            Assert.Equal(0, factory.GetRegistrationCount(bob));
+            Assert.Equal(RoutingResultStatus.ExtensionNotFound, router.Route(Call("c2", "200")).Status);
         }
 
         [Fact]
