@@ -82,7 +82,7 @@ namespace Ozeki.Tests.VoIP
         }
 
         /// <summary>Sends 40 ms of a tone into one call; the other call gives it out decoded.</summary>
-        private static void AssertAudioFlows(IPhoneCall from, IPhoneCall to, double frequency)
+        internal static void AssertAudioFlows(IPhoneCall from, IPhoneCall to, double frequency)
         {
             var frames = new BlockingCollection<byte[]>();
             EventHandler<VoIPEventArgs<MediaData>> handler = (s, e) => frames.Add(e.Item.Data);

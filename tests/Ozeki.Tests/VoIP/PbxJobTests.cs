@@ -47,28 +47,6 @@ namespace Ozeki.Tests.VoIP
             }
         }
 
-        private static void AssertAudioFlows(IPhoneCall from, IPhoneCall to, double frequency)
-        {
-            var frames = new BlockingCollection<byte[]>();
-            EventHandler<VoIPEventArgs<MediaData>> handler = (s, e) => frames.Add(e.Item.Data);
-            to.MediaDataReceived += handler;
-            byte[] tone = new byte[640];
-            for (int i = 0; i < 320; i++)
-            {
-                BitConverter.TryWriteBytes(tone.AsSpan(i * 2), (short)(8000 * Math.Sin(2 * Math.PI * frequency * i / 8000.0)));
-            }
-            from.SendMediaData(new AudioData(new AudioFormat(), tone));
-            var codec = new CodecG711uLaw();
-            byte[] expected = codec.Decode(codec.Encode(tone));
-            var received = new List<byte>();
-            while (received.Count < expected.Length)
-            {
-                received.AddRange(Next(frames));
-            }
-            to.MediaDataReceived -= handler;
-            Assert.Equal(expected, received.ToArray());
-        }
-
         [Fact]
         public void LineCallsLineThroughThePbx_SessionRelaysAudio_HangUpEndsBothLegs()
         {
@@ -98,8 +76,8 @@ namespace Ozeki.Tests.VoIP
             Assert.Contains(session, pbx.Composition.CallManager.ActiveSessions);
             Assert.Equal(new[] { "200" }, pbx.Composition.CallManager.GetRoutingHistory(session.CallerInfo.CallID).Select(d => d.ExtensionID));
 
-            AssertAudioFlows(caller, callee, 440);
-            AssertAudioFlows(callee, caller, 1000);
+            CallJobTests.AssertAudioFlows(caller, callee, 440);
+            CallJobTests.AssertAudioFlows(callee, caller, 1000);
 
             callee.HangUp();
             WaitFor(calleeStates, CallState.Completed);
@@ -288,7 +266,7 @@ namespace Ozeki.Tests.VoIP
             call.Caller.SendMediaData(new AudioData(new AudioFormat(), new byte[320]));
             Assert.False(heard.TryTake(out _, 300));
             Assert.True(call.Session.Unhold());
-            AssertAudioFlows(call.Caller, call.Callee, 440);
+            CallJobTests.AssertAudioFlows(call.Caller, call.Callee, 440);
 
             // A blind transfer the filter refuses leaves the call; an allowed one moves the caller
             // to 300 and hangs up the transferor.
@@ -306,7 +284,7 @@ namespace Ozeki.Tests.VoIP
             WaitFor(carolStates, CallState.InCall);
             WaitFor(blind.CalleeStates, CallState.Completed);
             Assert.True(SpinWait.SpinUntil(() => blind.Session.SessionState == SessionState.TransferCompleted, 5000));
-            AssertAudioFlows(blind.Caller, carolCall, 1000);
+            CallJobTests.AssertAudioFlows(blind.Caller, carolCall, 1000);
             blind.Caller.HangUp();
             WaitFor(carolStates, CallState.Completed);
             call.Caller.HangUp();
@@ -318,7 +296,7 @@ namespace Ozeki.Tests.VoIP
             Assert.True(first.Session.AttendedTransfer(second.Session.SessionID));
             WaitFor(first.CallerStates, CallState.Completed);
             WaitFor(second.CallerStates, CallState.Completed);
-            AssertAudioFlows(first.Callee, second.Callee, 440);
+            CallJobTests.AssertAudioFlows(first.Callee, second.Callee, 440);
             first.Callee.HangUp();
             WaitFor(second.CalleeStates, CallState.Completed);
 
