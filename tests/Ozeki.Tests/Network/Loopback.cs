@@ -21,17 +21,39 @@ namespace Ozeki.Tests.Network
             IPEndPointResolver.DNSServerForSrvRequest = IPAddress.Loopback;
         }
 
+        private static readonly HashSet<int> _handedOut = new HashSet<int>();
+
         /// <summary>
-        /// A port nothing listens on at the moment (TCP and UDP).
+        /// A port nothing listens on at the moment (TCP and UDP), between 10000 and 19999: below the
+        /// system's ephemeral ports (sockets bound to port 0 elsewhere can't take it before the test
+        /// binds it) and the factories' ranges, and never the same port twice in a run.
         /// </summary>
         internal static int FreePort()
         {
-            using var tcp = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            tcp.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-            int port = ((IPEndPoint)tcp.LocalEndPoint).Port;
-            using var udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            udp.Bind(new IPEndPoint(IPAddress.Loopback, port));
-            return port;
+            while (true)
+            {
+                int port = 10000 + Random.Shared.Next(10000);
+                lock (_handedOut)
+                {
+                    if (_handedOut.Contains(port))
+                    {
+                        continue;
+                    }
+                    try
+                    {
+                        using var tcp = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                        tcp.Bind(new IPEndPoint(IPAddress.Loopback, port));
+                        using var udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                        udp.Bind(new IPEndPoint(IPAddress.Loopback, port));
+                    }
+                    catch (SocketException)
+                    {
+                        continue;
+                    }
+                    _handedOut.Add(port);
+                    return port;
+                }
+            }
         }
 
         /// <summary>
