@@ -56,12 +56,16 @@ namespace Ozeki.Tests.Network
             }
         }
 
+        private static int _ranges = Random.Shared.Next(192);
+
         /// <summary>
-        /// The first port of a range of 40 ports for a factory (even, between 20000 and 30000).
+        /// The first port of a range of 40 ports for a factory (even, between 25000 and 32679: above
+        /// the camera server's default RTP ports, below the system's ephemeral ports); the ranges of
+        /// one run don't overlap until 192 have been handed out.
         /// </summary>
         internal static int RangeStart()
         {
-            return 20000 + 2 * Random.Shared.Next(5000 - 20);
+            return 25000 + 40 * (Interlocked.Increment(ref _ranges) % 192);
         }
 
         /// <summary>
