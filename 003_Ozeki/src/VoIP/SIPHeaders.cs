@@ -605,24 +605,12 @@ namespace Ozeki.VoIP
     /// <summary>
     /// The Call-ID header.
     /// </summary>
-    public class CallID : Header
+    public class CallID : ValueHeader
     {
-        /// <summary>The call identifier.</summary>
-        public string Value { get; private set; }
-
-        /// <summary>Creates the header.</summary>
+        /// <summary>Creates the header (the call identifier).</summary>
         public CallID(string value)
+            : base(HeaderType.CallID, value)
         {
-            Value = value;
-        }
-
-        /// <summary>CallID.</summary>
-        public override HeaderType HeaderType => HeaderType.CallID;
-
-        /// <summary>"Call-ID: value".</summary>
-        public override string SIPStringPart()
-        {
-            return "Call-ID: " + Value;
         }
 
         /// <summary>A copy.</summary>
@@ -635,24 +623,12 @@ namespace Ozeki.VoIP
     /// <summary>
     /// The User-Agent header.
     /// </summary>
-    public class UserAgentHeader : Header
+    public class UserAgentHeader : ValueHeader
     {
-        /// <summary>The product text.</summary>
-        public string Value { get; private set; }
-
-        /// <summary>Creates the header.</summary>
+        /// <summary>Creates the header (the product text).</summary>
         public UserAgentHeader(string value)
+            : base(HeaderType.UserAgent, value)
         {
-            Value = value;
-        }
-
-        /// <summary>UserAgent.</summary>
-        public override HeaderType HeaderType => HeaderType.UserAgent;
-
-        /// <summary>"User-Agent: value".</summary>
-        public override string SIPStringPart()
-        {
-            return "User-Agent: " + Value;
         }
 
         /// <summary>A copy.</summary>
