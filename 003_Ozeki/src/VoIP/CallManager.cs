@@ -123,7 +123,7 @@ namespace Ozeki.VoIP
             routeParams.IsIncomingCall = true;
             routeParams.PreExistingRouteSet.Add(destination);
             routeParams.SessionIds = new SessionIds(Ozeki.Common.UniqueIdGenerator.GenerateId());
-            var callRouter = new CallRouter(DefaultRingTime, routingContainer, DialplanProvider);
+            var callRouter = new CallRouter(DefaultRingTime, routingContainer, DialplanProvider) { ExtensionStatusChecker = callManagerExtensions.ExtensionStatusChecker };
             var result = callRouter.RouteWithoutDialplan(routeParams, destination);
             ProcessRoutingResult(caller, result, callRouter.LastRouteParams);
         }
@@ -207,7 +207,7 @@ namespace Ozeki.VoIP
                 routeParams.SessionIds = new SessionIds(masterSessionId);
             }
 
-            var callRouter = new CallRouter(this.DefaultRingTime, routingContainer, this.DialplanProvider);
+            var callRouter = new CallRouter(this.DefaultRingTime, routingContainer, this.DialplanProvider) { ExtensionStatusChecker = callManagerExtensions.ExtensionStatusChecker };
             var result = callRouter.Route(routeParams);
             OzLogger.Log(LogSource, LogLevel.Info, "[Call router] Routing result for call ID:" + caller.CallID +"; " + result.ToString());
             // The router's last parameters are used rather than the ones passed in, because

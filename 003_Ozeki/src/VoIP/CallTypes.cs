@@ -382,11 +382,12 @@ namespace Ozeki.VoIP
         /// <summary>The G.711 codecs this side takes, by static payload type, in order of preference.</summary>
         public static readonly int[] AudioPayloads = { 0, 8 };
 
-        /// <summary>The first offered codec this side takes, or null when none is.</summary>
-        public static CodecDescription ChooseCodec(IEnumerable<CodecDescription> offered)
+        /// <summary>The first offered codec this side takes (of the accepted payload types; null: G.711), or null when none is.</summary>
+        public static CodecDescription ChooseCodec(IEnumerable<CodecDescription> offered, IEnumerable<int> accepted = null)
         {
-            return offered.FirstOrDefault(c => c.PayloadType == 0 && c.EncodingName.Equals("PCMU", StringComparison.OrdinalIgnoreCase)
-                || c.PayloadType == 8 && c.EncodingName.Equals("PCMA", StringComparison.OrdinalIgnoreCase));
+            accepted = accepted ?? AudioPayloads;
+            return offered.FirstOrDefault(c => accepted.Contains(c.PayloadType) && (c.PayloadType == 0 && c.EncodingName.Equals("PCMU", StringComparison.OrdinalIgnoreCase)
+                || c.PayloadType == 8 && c.EncodingName.Equals("PCMA", StringComparison.OrdinalIgnoreCase)));
         }
 
         /// <summary>The payload type of the offered telephone events, or -1.</summary>

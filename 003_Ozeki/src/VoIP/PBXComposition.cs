@@ -35,6 +35,8 @@ namespace Ozeki.VoIP
             CallManager = new CallManager(container);
             // Queries the public addresses again whenever the NAT settings or the listened end points change.
             PublicAddresses = new PublicAddressContainer(container);
+            // Publishes the listened end points (the line's among them) and keeps them in step with address changes.
+            NetworkChangeHandler = new PBXNetworkChangeHandler(container);
             Line.IncomingCall += Line_IncomingCall;
         }
 
@@ -61,6 +63,9 @@ namespace Ozeki.VoIP
 
         /// <summary>Keeps the public addresses of the listened end points up to date.</summary>
         public PublicAddressContainer PublicAddresses { get; private set; }
+
+        /// <summary>Listens on new addresses, lets removed ones go, and publishes <see cref="IConfigurator.ListenedEndpoints"/>.</summary>
+        public PBXNetworkChangeHandler NetworkChangeHandler { get; private set; }
 
         private void Line_IncomingCall(object sender, IncomingCallEventArgs e)
         {
@@ -142,13 +147,14 @@ namespace Ozeki.VoIP
             return new PBXServerCall(extension, dialParameters);
         }
 
-        /// <summary>A call from the PBX's line to the client's address (null when the client has none).</summary>
+        /// <summary>A call from the PBX's line to the client's address, naming the dialed info's caller (null when the client has none).</summary>
         public ISessionCall CreateOutgoingSIPCall(IPBXSIPClient client, DialParameters dialParameters)
         {
             var contact = (client as SIPClientExtension)?.Contact ?? client.InstanceInfo?.Identity;
             if (contact == null)
                 return null;
             var call = (PhoneCall)_line.Dial(contact.UserName + "@" + contact.Address);
+            call.CallerID = dialParameters.DialInfo?.CallerID;
             return call.Manager.CreateSIPCall(call, client, dialParameters.DialInfo);
         }
     }

@@ -37,6 +37,8 @@ namespace Ozeki.VoIP
             // The subscription is never removed, so this object stays alive as long as the network
             // change handler does.
             _networkChangeHandler.NetworkAddressChanged += NetworkChangeHandler_NetworkAddressChanged;
+            // The ports listened on already are published at once.
+            UpdateListenPortConfig();
         }
 
         #endregion

@@ -274,12 +274,12 @@ namespace Ozeki.VoIP
     /// </summary>
     public class RouteInfo
     {
-        /// <summary>Creates the view of the parameters.</summary>
-        public RouteInfo(RouteParams routeParams)
+        /// <summary>Creates the view of the parameters (with another destination to be called, when one is given).</summary>
+        public RouteInfo(RouteParams routeParams, Destination dialed = null)
         {
             CallID = routeParams.CallID;
             CallerExtension = routeParams.SourceExtension;
-            Dialed = routeParams.Dialed;
+            Dialed = dialed ?? routeParams.Dialed;
             DialInfo = routeParams.DialInfo;
             RouteState = routeParams.RouteState;
             Error = routeParams.Error;
@@ -347,9 +347,10 @@ namespace Ozeki.VoIP
     }
 
     /// <summary>
-    /// Finds the extension a call goes to: asks the dial plan, looks the destination up, and while
-    /// a destination is not found asks the dial plan again with the failure, until it connects,
-    /// redirects, refuses or has nothing more.
+    /// Finds the extension a call goes to: asks the dial plan, looks the destination up and asks
+    /// the extension status checker (when set) whether it can take the call, and while a
+    /// destination is not found or busy asks the dial plan again with the failure, until it
+    /// connects, redirects, refuses or has nothing more.
     /// </summary>
     public class CallRouter
     {
@@ -367,6 +368,9 @@ namespace Ozeki.VoIP
             _routingContainer = routingContainer;
             _dialplanProvider = dialplanProvider;
         }
+
+        /// <summary>Asked before a found extension is called (null: every extension is available).</summary>
+        public IExtensionStatusChecker ExtensionStatusChecker { get; set; }
 
         /// <summary>The parameters of the last attempt (with its state and error).</summary>
         public RouteParams LastRouteParams { get; private set; }
@@ -394,8 +398,6 @@ namespace Ozeki.VoIP
                 if (result != null)
                     return result;
 
-                routeParams.RouteState = RoutingState.NotFound;
-                routeParams.Error = new RoutingErrorResponse(ResponseCodes.NotFound);
                 routeParams.PrevDialedDestination = destination;
                 routeParams.PreExistingRouteSet.Add(destination);
             }
@@ -408,15 +410,25 @@ namespace Ozeki.VoIP
         {
             LastRouteParams = routeParams;
             routeParams.Dialed = destination;
-            return Connect(routeParams, destination) ?? new RoutingResult(RoutingResultStatus.ExtensionNotFound, destination);
+            return Connect(routeParams, destination) ?? new RoutingResult(routeParams.RouteState == RoutingState.Busy
+                ? RoutingResultStatus.ExtensionNotAvailable : RoutingResultStatus.ExtensionNotFound, destination);
         }
 
+        /// <summary>The result of calling the destination, or null with the failure (not found, busy) in the parameters.</summary>
         private RoutingResult Connect(RouteParams routeParams, Destination destination)
         {
             _routingContainer.RoutingHistory.Add(routeParams.CallID, destination);
             var extension = destination.ExtensionID == null ? null : _routingContainer.GetExtension(destination.ExtensionID);
-            if (extension == null)
+            var status = extension == null ? ExtensionStatus.NotFound
+                : ExtensionStatusChecker?.CheckStatus(new RouteInfo(routeParams, destination))?.Status ?? ExtensionStatus.Available;
+            if (status != ExtensionStatus.Available)
+            {
+                // A busy extension fails as one that answered Busy Here does.
+                bool busy = status == ExtensionStatus.Busy;
+                routeParams.RouteState = busy ? RoutingState.Busy : RoutingState.NotFound;
+                routeParams.Error = new RoutingErrorResponse(busy ? ResponseCodes.BusyHere : ResponseCodes.NotFound);
                 return null;
+            }
 
             if (destination.RingTime <= 0)
                 destination.RingTime = _ringTime;

@@ -297,6 +297,16 @@ namespace Ozeki.VoIP
         /// <summary>Headers the outgoing INVITE carries besides the usual ones (Replaces of an attended transfer).</summary>
         internal List<Header> ExtraInviteHeaders { get; } = new List<Header>();
 
+        /// <summary>The PBX's settings of a PBX leg: it offers and answers with their enabled codecs (null: G.711, PCMU first).</summary>
+        internal IConfigurator Configurator { get; set; }
+
+        /// <summary>Who an outgoing call names as its caller in From (user part and display name; null: the line's identity).</summary>
+        internal string CallerID { get; set; }
+
+        /// <summary>The payload types the call offers and takes, the most preferred first.</summary>
+        private IEnumerable<int> AudioPayloads => Configurator == null ? CallOfferAnswer.AudioPayloads
+            : Configurator.Codecs.Where(c => c.Enabled && CallOfferAnswer.AudioPayloads.Contains(c.PayloadType)).Select(c => c.PayloadType).ToList();
+
         /// <summary>The audio channel of the call, while it has one.</summary>
         internal MediaChannel Channel => _channel;
 
@@ -330,8 +340,8 @@ namespace Ozeki.VoIP
                     CallStateManager.SetCallError(CallError.ConnectionError, 0, "No transport");
                     return false;
                 }
-                string offer = Describe(CallOfferAnswer.AudioPayloads, _wish);
-                _invite = _manager.CreateCallRequest(Method.CreateMethod(MethodType.Invite), _target, transport, CallID, offer);
+                string offer = Describe(AudioPayloads, _wish);
+                _invite = _manager.CreateCallRequest(Method.CreateMethod(MethodType.Invite), _target, transport, CallID, offer, CallerID);
                 foreach (Header header in ExtraInviteHeaders)
                 {
                     _invite.AddHeader(header);
@@ -888,7 +898,7 @@ namespace Ozeki.VoIP
         {
             MediaChannelDescription media = sdp?.MediaChannels.FirstOrDefault(m => m.MediaType == MediaType.Audio && m.Port > 0);
             List<CodecDescription> codecs = media?.SupportedCodecs.ToList();
-            CodecDescription codec = codecs == null ? null : CallOfferAnswer.ChooseCodec(codecs);
+            CodecDescription codec = codecs == null ? null : CallOfferAnswer.ChooseCodec(codecs, AudioPayloads);
             if (codec == null || _channel == null || media.ConnectionAddress == null)
             {
                 return false;

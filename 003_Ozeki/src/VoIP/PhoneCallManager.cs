@@ -97,10 +97,17 @@ namespace Ozeki.VoIP
             return TransportTo(target);
         }
 
-        /// <summary>A request of the client's identity with the body (an INVITE's offer).</summary>
-        internal Request CreateCallRequest(Method method, SIPAddress target, TransportInfo transport, string callID, string sdp)
+        /// <summary>A request of the client's identity (or of the caller ID as its user and display name at the identity's host) with the body (an INVITE's offer).</summary>
+        internal Request CreateCallRequest(Method method, SIPAddress target, TransportInfo transport, string callID, string sdp, string callerID = null)
         {
-            return CreateRequest(method, target, transport, callID, body: sdp, contentType: "application/sdp");
+            SIPAddress from = null;
+            if (!string.IsNullOrEmpty(callerID))
+            {
+                from = Client.InstanceInfo.Identity.Clone();
+                from.UserName = callerID;
+                from.DisplayName = callerID;
+            }
+            return CreateRequest(method, target, transport, callID, body: sdp, contentType: "application/sdp", from: from);
         }
 
         /// <summary>The request again with the credentials the challenge asks for.</summary>
@@ -246,11 +253,13 @@ namespace Ozeki.VoIP
         /// <summary>
         /// The call as a SIP call leg of the extension: the leg's managers send through this user
         /// agent into the call, the call's states, INFO, messages and transfer states go to the
-        /// leg's managers, and its audio is the leg's media.
+        /// leg's managers, and its audio is the leg's media; the call offers and answers with the
+        /// PBX's enabled codecs.
         /// </summary>
         public SIPCall CreateSIPCall(PhoneCall call, IExtensionBase owner, DialInfo dialInfo)
         {
             var transport = call.IsIncoming ? call.InviteRequest.TransportInfo : TransportToTarget(call.OtherParty);
+            call.Configurator = _container.Resolve<IConfigurator>();
             var info = new SIPCallBasicInfo(call.CallID, call.IsIncoming, Client, transport) { Media = call };
             SIPCall leg = call.IsIncoming
                 ? new SIPCall(owner, new DialogID(call.CallID, null, SIPMessageTags.FromTag(call.InviteRequest)), info, InviteHeaders.FromRequest(call.InviteRequest), _container)
@@ -271,6 +280,11 @@ namespace Ozeki.VoIP
             if (call.CallState != CallState.Created)
                 leg.GetManager<ISIPInviteReceiver>()?.OnCallStateChanged(new CallStateChangedArgs(call.CallState, CallState.Created, 0, null));
             call.InfoDataReceived += (s, e) => leg.GetManager<IInfoReceiver>()?.OnInfoReceived(new InfoRequestArgs { Package = e.Item });
+            // A key the party pressed (INFO dtmf-relay or an RFC 2833 event) is the leg's INFO, which the session passes on.
+            call.DtmfReceived += (s, e) => leg.GetManager<IInfoReceiver>()?.OnInfoReceived(new InfoRequestArgs
+            {
+                Package = new InfoData("application", "dtmf-relay", ApplicationDtmfRelayParser.Serialize(new DtmfSignal((int)e.Item, 240))),
+            });
             call.InfoResponseReceived += (s, e) => leg.GetManager<IInfoReceiver>()?.OnInfoResponseReceived(e);
             call.InstantMessageResponseReceived += (s, e) => (leg.Message as InDialogInstantMessageManager)?.OnResponseReceived(e);
             call.TransferStateChanged += (s, e) => leg.GetManager<ISIPReferReceiver>()?.OnTransferStateChanged(new TransferStateChangedEventArgs(e.Item));

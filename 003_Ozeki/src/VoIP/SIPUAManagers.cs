@@ -133,11 +133,11 @@ namespace Ozeki.VoIP
         protected SIPAccount Account => Client.Config.SIPAccount;
 
         /// <summary>
-        /// A request of the client's identity on the transport: Via of its local end point, a new
-        /// Call-ID and From tag unless given, the client's next CSeq, the Contact of the client;
+        /// A request of the client's identity (or the given From address) on the transport: Via of
+        /// its local end point, a new Call-ID and From tag unless given, the client's next CSeq, the Contact of the client;
         /// the Request-URI is the target's unless another is given.
         /// </summary>
-        protected Request CreateRequest(Method method, SIPAddress target, TransportInfo transport, string callID = null, string fromTag = null, string body = null, string contentType = null, SIPAddress requestUri = null)
+        protected Request CreateRequest(Method method, SIPAddress target, TransportInfo transport, string callID = null, string fromTag = null, string body = null, string contentType = null, SIPAddress requestUri = null, SIPAddress from = null)
         {
             IPEndPoint local = transport.LocalEndPoint;
             var via = new ViaParm(new SendProtocol("SIP", "2.0", Transport.CreateTransport(transport.Protocol)),
@@ -147,7 +147,7 @@ namespace Ozeki.VoIP
             {
                 new Via(via),
                 new ValueHeader(HeaderType.MaxForwards, "70"),
-                new From(Client.InstanceInfo.Identity.ToNameAddress(), new List<GenericParam> { new GenericParam("tag", fromTag ?? IDs.CreateFromTag()) }),
+                new From((from ?? Client.InstanceInfo.Identity).ToNameAddress(), new List<GenericParam> { new GenericParam("tag", fromTag ?? IDs.CreateFromTag()) }),
                 new To(target.ToNameAddress(), null),
                 new CallID(callID ?? IDs.CreateCallID()),
                 new CSeq(Client.GetNextCSeq(), method),

@@ -15,7 +15,7 @@ namespace Ozeki.Tests.VoIP
     /// </summary>
     public class PbxJobTests
     {
-        private sealed class Pbx : IDisposable
+        internal sealed class Pbx : IDisposable
         {
             public Pbx()
             {
@@ -212,7 +212,7 @@ namespace Ozeki.Tests.VoIP
         }
 
         /// <summary>A call from the line to the extension through the PBX, answered.</summary>
-        private static (IPhoneCall Caller, IPhoneCall Callee, CallSession Session, BlockingCollection<CallStateChangedArgs> CallerStates, BlockingCollection<CallStateChangedArgs> CalleeStates)
+        internal static (IPhoneCall Caller, IPhoneCall Callee, CallSession Session, BlockingCollection<CallStateChangedArgs> CallerStates, BlockingCollection<CallStateChangedArgs> CalleeStates)
             Connect(Pbx pbx, AbstractPhoneLine from, AbstractPhoneLine to, string extension)
         {
             var incoming = new BlockingCollection<IPhoneCall>();
