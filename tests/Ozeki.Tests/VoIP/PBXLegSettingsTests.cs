@@ -61,22 +61,26 @@ namespace Ozeki.Tests.VoIP
         }
 
         [Fact]
-        public void ExtensionStatusChecker_AskedBeforeRinging_BusyExtensionIsRefused486()
+        public void ExtensionStatusChecker_AskedBeforeRinging_BusyExtensionIsReroutedAsBusy()
         {
             using var pbx = new Pbx();
             AbstractPhoneLine alice = pbx.Line("100");
             AbstractPhoneLine bob = pbx.Line("200");
+            AbstractPhoneLine carol = pbx.Line("300");
             bool bobRang = false;
             bob.IncomingCall += (s, e) => bobRang = true;
+            var carolCalls = new BlockingCollection<IPhoneCall>();
+            carol.IncomingCall += (s, e) => carolCalls.Add(e.Item);
             var checker = new BusyChecker();
             pbx.Composition.CallManagerExtensions.ExtensionStatusChecker = checker;
+            pbx.Composition.CallManager.DialplanProvider = new OnFailureTo("300");
 
             IPhoneCall call = alice.Dial("200@127.0.0.1:" + pbx.Port);
-            var states = States(call);
             call.Start();
-            Assert.Equal(486, WaitFor(states, CallState.Busy).StatusCode);
-            Assert.Equal(1, checker.Asked);
+            Next(carolCalls);
+            Assert.Equal(2, checker.Asked);
             Assert.False(bobRang);
+            Assert.Equal(new[] { "200", "300" }, pbx.Composition.CallManager.GetRoutingHistory(call.CallID).Select(d => d.ExtensionID));
         }
 
         [Fact]

@@ -100,7 +100,7 @@ namespace Ozeki.Tests.VoIP
         }
 
         /// <summary>A dial plan that sends a busy or unanswered callee's caller on to a second extension.</summary>
-        private sealed class OnFailureTo : IDialplanProvider
+        internal sealed class OnFailureTo : IDialplanProvider
         {
             private readonly string _next;
             public OnFailureTo(string next) { _next = next; }
