@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.Serialization;
 
 namespace Ozeki
@@ -13,14 +15,22 @@ namespace Ozeki
     public class OzCalendarDayEditable : OzCalendarDay
     {
         /// <summary>
-        /// The date, as "yyyy.MM.dd".
+        /// A new day defaults to today, as its date picker shows.
         /// </summary>
-        [OzA_Validator(typeof(OzValidator_NotEmpty))]
-        [OzA_Form("Date", Label = "Date", TabPage = "General", GroupBox = "Day", Description = "The date as yyyy.MM.dd, e.g. 2030.12.24")]
-        public string Date
+        public OzCalendarDayEditable()
         {
-            get { return Day; }
-            set { Day = value; }
+            Date = DateTime.Today;
+        }
+
+        /// <summary>
+        /// The date, picked as a date; the day stores it as "yyyy.MM.dd", the form the scheduler
+        /// compares with.
+        /// </summary>
+        [OzA_Form("Date", Label = "Date", Type = typeof(OzGPC_DateTimePicker), TabPage = "General", GroupBox = "Day", Description = "The date of the day")]
+        public DateTime Date
+        {
+            get { return DateTime.TryParseExact(Day, "yyyy.MM.dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date) ? date : default(DateTime); }
+            set { Day = value.ToString("yyyy.MM.dd", CultureInfo.InvariantCulture); }
         }
 
         /// <summary>

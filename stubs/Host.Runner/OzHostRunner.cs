@@ -81,7 +81,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Delivers a typed line "&lt;connection&gt; &lt;text&gt;" as a message to that connection and
+        /// Delivers a typed line "&lt;connection&gt; &lt;text&gt;" as a message to the connection whose
+        /// name (or ID) is the longest the line starts with, and
         /// returns what its In method returned (null when no such connection exists). GUI lines
         /// (see <see cref="OzHostGui.HandleLine"/>) and device lines (see
         /// <see cref="OzDeviceHost.HandleLine"/>) are taken first and return null.
@@ -93,18 +94,16 @@ namespace Ozeki
             {
                 return null;
             }
-            int space = line.IndexOf(' ');
-            string connection = space < 0 ? line : line.Substring(0, space);
-            string text = space < 0 ? "" : line.Substring(space + 1);
-            if (connection.Length == 0)
+            if (line.Length == 0)
             {
                 return null;
             }
 
-            OzC target = OzMessageRouter.Instance.Find(connection);
+            // The longest connection name the line starts with (a name may hold spaces).
+            OzC target = OzMessageRouter.Instance.FindAtStart(line, out string text);
             if (target == null)
             {
-                _output.WriteLine("No connection named '" + connection + "'");
+                _output.WriteLine("No connection named '" + line.Split(' ')[0] + "'");
                 return null;
             }
 

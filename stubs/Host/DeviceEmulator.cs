@@ -34,6 +34,7 @@ namespace Ozeki
         private readonly BlockingCollection<string> _toHost = new BlockingCollection<string>();
         private Action<string> _hostReader;
         private int _toHostPending;
+        private int _pending;
 
         /// <summary>
         /// The name of the port, e.g. "VCOM1".
@@ -49,6 +50,12 @@ namespace Ozeki
         /// The number of lines the board side sent that the host has not read yet.
         /// </summary>
         public int ToHostPending => Volatile.Read(ref _toHostPending);
+
+        /// <summary>
+        /// The number of lines sent either way that their reader has not handled yet (a line the
+        /// handling of another sends is counted before that one is done: 0 means the line is quiet).
+        /// </summary>
+        public int Pending => Volatile.Read(ref _pending);
 
         /// <summary>
         /// Raised for each line the host sends (before the emulators get it).
@@ -71,6 +78,7 @@ namespace Ozeki
                 foreach (var action in _toDevice.GetConsumingEnumerable())
                 {
                     action();
+                    Interlocked.Decrement(ref _pending);
                 }
             });
             StartReader(() =>
@@ -79,6 +87,7 @@ namespace Ozeki
                 {
                     _hostReader?.Invoke(line);
                     Interlocked.Decrement(ref _toHostPending);
+                    Interlocked.Decrement(ref _pending);
                 }
             });
         }
@@ -115,7 +124,7 @@ namespace Ozeki
             IsOpen = true;
             foreach (var e in Emulators)
             {
-                _toDevice.Add(() => e.HostConnected(this));
+                ToDevice(() => e.HostConnected(this));
             }
         }
 
@@ -136,7 +145,7 @@ namespace Ozeki
             }
             if (IsOpen)
             {
-                _toDevice.Add(() => emulator.HostConnected(this));
+                ToDevice(() => emulator.HostConnected(this));
             }
         }
 
@@ -146,7 +155,7 @@ namespace Ozeki
         public void WriteLine(string line)
         {
             OnLineToDevice?.Invoke(this, line);
-            _toDevice.Add(() =>
+            ToDevice(() =>
             {
                 var pdu = new OzPDULineProtocol();
                 if (!pdu.Decode(line))
@@ -170,7 +179,14 @@ namespace Ozeki
         {
             OnLineToHost?.Invoke(this, line);
             Interlocked.Increment(ref _toHostPending);
+            Interlocked.Increment(ref _pending);
             _toHost.Add(line);
+        }
+
+        private void ToDevice(Action action)
+        {
+            Interlocked.Increment(ref _pending);
+            _toDevice.Add(action);
         }
 
         /// <summary>

@@ -132,8 +132,9 @@ namespace Ozeki
             {
                 int before = Managers.FirstOrDefault(x => string.Equals(x.PortName, words.Length > 3 ? words[3] : null, StringComparison.OrdinalIgnoreCase))?.Devices.Count ?? 0;
                 var m = AttachEmulator(words[1], words.Length > 2 ? words[2] : null, words.Length > 3 ? words[3] : null, output);
-                // Waits (briefly) for the welcome's driver, so a line typed right after can reach it.
-                SpinWait.SpinUntil(() => m == null || m.Devices.Count > before, 2000);
+                // Waits (briefly) for the welcome's driver and until the board's pending lines are
+                // handled, so a line typed right after finds the device as they left it.
+                SpinWait.SpinUntil(() => m == null || (m.Devices.Count > before && m.Port.Pending == 0), 2000);
                 output.WriteLine(m == null ? "No emulator class named '" + words[1] + "'" : words[1] + " attached on " + m.PortName);
                 return true;
             }
@@ -152,9 +153,10 @@ namespace Ozeki
                 SpinWait.SpinUntil(() => manager.Port.ToHostPending == 0, 2000);
                 return true;
             }
-            if (rest.StartsWith(".") && OzMessageRouter.Instance.Find(words[0]) is OzC_DeviceSerial device)
+            // The longest connection name the line starts with (a name may hold spaces).
+            if (OzMessageRouter.Instance.FindAtStart(line.Trim(), out string call) is OzC_DeviceSerial device && call.StartsWith("."))
             {
-                output.WriteLine(Call(device, words.Skip(1).ToArray(), output));
+                output.WriteLine(Call(device, call.Split(' ', StringSplitOptions.RemoveEmptyEntries), output));
                 return true;
             }
             return false;

@@ -649,8 +649,9 @@ namespace Ozeki
 
         /// <summary>
         /// Hands a line from a device to its driver. The line that answers the command waiting for
-        /// its answer (its name plus "_resp", carrying the command's device ID) frees the port after
-        /// the driver handled it, unless the driver reported the device ready already.
+        /// its answer (its name plus "_resp", carrying the command's device ID and, when it carries
+        /// "t", the command's transaction number) frees the port after the driver handled it, unless
+        /// the driver reported the device ready already.
         /// </summary>
         public void HandleLine(OzC_DeviceSerial device, OzPDULineProtocol pdu, Action handle)
         {
@@ -659,7 +660,8 @@ namespace Ozeki
             {
                 answered = _outstanding != null && _outstanding.Device == device
                     && pdu.Parameters.TryGetValue("id", out string id) && id == device.ID
-                    && pdu.Command == _outstanding.Pdu.Command + "_resp" ? _outstanding : null;
+                    && pdu.Command == _outstanding.Pdu.Command + "_resp"
+                    && (!pdu.Parameters.TryGetValue("t", out string t) || t == _outstanding.Pdu.Parameters["t"]) ? _outstanding : null;
             }
             handle();
             lock (_lock)

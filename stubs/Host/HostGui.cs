@@ -73,7 +73,7 @@ namespace Ozeki
                 case "new":
                     return NewItem(FindType(first), after);
                 case "form":
-                    ShowForm((object)OzMessageRouter.Instance.Find(first) ?? Activator.CreateInstance(Creatable(FindType(first))), output);
+                    ShowForm((object)OzMessageRouter.Instance.Find(rest) ?? Activator.CreateInstance(Creatable(FindType(first))), output);
                     return "";
                 case "show":
                     Render(output);
@@ -87,12 +87,16 @@ namespace Ozeki
                     OzC installed = Install(FindType(first), after.Length == 0 ? new string[0] : after.Split(' ', StringSplitOptions.RemoveEmptyEntries));
                     return "Installed " + installed.Name + " (" + installed.ID + ")";
                 case "rename":
-                    OzC renamed = Connection(first);
+                    OzC renamed = OzMessageRouter.Instance.FindAtStart(rest, out after) ?? throw new ArgumentException("no connection " + first);
+                    if (Taken(renamed, after))
+                    {
+                        return "Refused: the name '" + after + "' is empty or taken";
+                    }
                     renamed.Name = after;
                     OzConnectionManager.Instance.UpdateItem(renamed);
                     return "Renamed " + renamed.ID + " to " + after;
                 case "remove":
-                    OzC removed = Connection(first);
+                    OzC removed = Connection(rest);
                     if (OzConnectionManager.Instance.IsProtected(removed))
                     {
                         return removed.Name + " is protected and can't be removed";
@@ -114,7 +118,7 @@ namespace Ozeki
                     OzFeatureLicensing.Instance.Notify(rest);
                     return "Licence notice sent";
                 case "queue":
-                    Show(new OzGPC_MessageQueue(Connection(first).Queue), output);
+                    Show(new OzGPC_MessageQueue(Connection(rest).Queue), output);
                     return "";
                 default:
                     return "No GUI line ." + verb;
@@ -146,6 +150,8 @@ namespace Ozeki
                 _form = OzSettingsForm.Read(item);
                 if (item is OzC_DeviceSerial device)
                 {
+                    // The device's settings on their own lines, once (not also under a field holding them).
+                    _form.RemoveAll(f => f.Value != null && f.Value == device.Config);
                     _form.AddRange(OzSettingsForm.Read(device.Config));
                 }
                 _parts.Clear();
@@ -216,6 +222,15 @@ namespace Ozeki
                 ?? throw new ArgumentException("no type " + name);
         }
 
+        /// <summary>
+        /// True when the ID or name is empty or another connection has it as its ID or name.
+        /// </summary>
+        private static bool Taken(OzC connection, string idOrName)
+        {
+            return string.IsNullOrWhiteSpace(idOrName) || OzConnectionManager.Instance.Select().Query().Append(OzMessageRouter.Instance.Find(idOrName))
+                .Any(c => c != null && c != connection && (c.ID == idOrName || string.Equals(c.Name, idOrName, StringComparison.OrdinalIgnoreCase)));
+        }
+
         private static object Manager(Type type)
         {
             for (Type t = type; t != null; t = t.BaseType)
@@ -248,10 +263,14 @@ namespace Ozeki
         /// <summary>
         /// Creates an item as its form does: each key names a form field (its property, label or
         /// description) and sets it; a field left empty that must not be empty refuses the item;
-        /// then the item goes to its type's manager.
+        /// then the item goes to its type's manager. A connection is not created here but installed.
         /// </summary>
         private static string NewItem(Type type, string pairs)
         {
+            if (typeof(OzC).IsAssignableFrom(Creatable(type)))
+            {
+                return type.Name + " is a connection type: .install installs it";
+            }
             object item = Activator.CreateInstance(Creatable(type));
             List<OzFormField> fields = OzSettingsForm.Read(item);
             foreach (OzFormField f in fields.Where(f => f.Value == null && f.Property.CanWrite && typeof(IList).IsAssignableFrom(f.Property.PropertyType)))
@@ -316,7 +335,8 @@ namespace Ozeki
         /// <summary>
         /// Installs a connection of that type as the host's install page does: every installed
         /// gateway app must allow the type first; the words are the arguments of its constructor
-        /// (or its name, for a type created without arguments).
+        /// (or its name, for a type created without arguments). An ID or name that is empty or
+        /// another connection's is refused.
         /// </summary>
         private static OzC Install(Type type, string[] words)
         {
@@ -344,6 +364,10 @@ namespace Ozeki
                 {
                     connection.Name = string.Join(" ", words);
                 }
+            }
+            if (Taken(connection, connection.ID) || Taken(connection, connection.Name))
+            {
+                throw new InvalidOperationException("the ID or name of " + (connection.Name ?? connection.ID) + " is empty or taken");
             }
             if (!OzConnectionManager.Instance.Add(connection))
             {
@@ -382,35 +406,69 @@ namespace Ozeki
                     tb.Value = value ?? "";
                     break;
                 case OzGPC_ComboBox combo:
-                    OzGPC_Option option = combo.Options.FirstOrDefault(o => string.Equals(o.Text, value, StringComparison.OrdinalIgnoreCase));
-                    combo.Value = option?.Value ?? value;
+                    // The browser offers only the options.
+                    OzGPC_Option option = combo.Options.FirstOrDefault(o => string.Equals(o.Text, value, StringComparison.OrdinalIgnoreCase) || o.Value == value);
+                    if (option == null)
+                    {
+                        return Refused(number, value, "not one of the options");
+                    }
+                    combo.Value = option.Value;
                     break;
                 case OzGPC_NumberPickerInt ni:
-                    ni.Value = int.Parse(value, CultureInfo.InvariantCulture);
+                    int whole = int.Parse(value, CultureInfo.InvariantCulture);
+                    if (whole < ni.Minimum || whole > ni.Maximum)
+                    {
+                        return Refused(number, value, "outside " + ni.Minimum + ".." + ni.Maximum);
+                    }
+                    ni.Value = whole;
                     break;
                 case OzGPC_NumberPickerDouble nd:
-                    nd.HostInput(value.ToDoubleInvariant());
+                    double picked = value.ToDoubleInvariant();
+                    if (!(picked >= nd.Minimum && picked <= nd.Maximum))
+                    {
+                        return Refused(number, value, "outside " + nd.Minimum.FromDoubleInvariant() + ".." + nd.Maximum.FromDoubleInvariant());
+                    }
+                    nd.HostInput(picked);
                     break;
                 case OzGPC_ColorPicker cp:
-                    cp.HostInput(value.Contains(',') ? OzGPC_ColorPicker.FromToString(value) : FieldColor(value));
+                    OzColor color = value.Contains(',') ? OzGPC_ColorPicker.FromToString(value) : FieldColor(value);
+                    if (color == OzColor.Transparent)
+                    {
+                        return Refused(number, value, "not a colour (r,g,b 0-255, a name or #RRGGBB)");
+                    }
+                    cp.HostInput(color);
                     break;
                 case OzGPC_Thermostat th:
                     th.HostChange(value.ToDoubleInvariant());
                     break;
                 case OzGPC_TimelineNavigator tn:
-                    tn.HostClick(value.ToDoubleInvariant());
+                    double position = value.ToDoubleInvariant();
+                    if (!(position >= tn.Min && position <= tn.Max))
+                    {
+                        return Refused(number, value, "outside " + tn.Min.FromDoubleInvariant() + ".." + tn.Max.FromDoubleInvariant());
+                    }
+                    tn.HostClick(position);
                     break;
                 default:
                     PropertyInfo enumValue = c.GetType().GetProperty("Value");
                     if (enumValue != null && enumValue.PropertyType.IsEnum && value != null)
                     {
-                        enumValue.SetValue(c, Enum.Parse(enumValue.PropertyType, value, true));
+                        if (!Enum.TryParse(enumValue.PropertyType, value, true, out object member) || !Enum.IsDefined(enumValue.PropertyType, member))
+                        {
+                            return Refused(number, value, "not one of the options");
+                        }
+                        enumValue.SetValue(c, member);
                         break;
                     }
                     c.JS.HostClick(c, new OzAjaxUpdateArgs { Value = value });
                     break;
             }
             return (value == null ? "Clicked [" : "Set [") + number + "]";
+        }
+
+        private static string Refused(int number, string value, string why)
+        {
+            return "[" + number + "] refused " + value + ": " + why;
         }
 
         /// <summary>A colour by its name or as hex digits ("#00FF00").</summary>

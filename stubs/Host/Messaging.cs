@@ -253,6 +253,36 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// The registered connection whose ID or name (a name case-insensitive) is the longest start
+        /// of the line followed by a space or the end (names may hold spaces: "SMS Gateway hello");
+        /// rest is the text after it. Null (rest: the line) when none is.
+        /// </summary>
+        public OzC FindAtStart(string line, out string rest)
+        {
+            line = line ?? "";
+            OzC found = null;
+            int length = 0;
+            lock (_lock)
+            {
+                foreach (bool byName in new[] { false, true })
+                {
+                    foreach (OzC c in _connections)
+                    {
+                        string key = byName ? c.Name : c.ID;
+                        if (!string.IsNullOrEmpty(key) && key.Length > length && line.StartsWith(key, byName ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal)
+                            && (line.Length == key.Length || line[key.Length] == ' '))
+                        {
+                            found = c;
+                            length = key.Length;
+                        }
+                    }
+                }
+            }
+            rest = line.Substring(length).Trim();
+            return found;
+        }
+
+        /// <summary>
         /// Reports a message a connection sent and delivers it to the connection it names, if that
         /// connection is registered.
         /// </summary>

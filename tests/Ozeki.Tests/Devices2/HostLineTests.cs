@@ -74,9 +74,9 @@ namespace Ozeki.Tests.Devices2
 
             Stopwatch watch = Stopwatch.StartNew();
             _console.Type("LnIr .SendKeyCode samsung 0x1");
-            _console.WaitFor(" > c=send&type=samsung&value=0x1&id=LnIr01&");
+            string sent = _console.WaitFor(" > c=send&type=samsung&value=0x1&id=LnIr01&");
             _console.Type("LnIr .SendKeyCode samsung 0x2");
-            _console.Type(port + " c=send_resp&type=samsung&value=0x1&id=LnIr01&t=5");
+            _console.Type(port + " c=send_resp&type=samsung&value=0x1&id=LnIr01&" + sent.Substring(sent.LastIndexOf("t=")));
             _console.WaitFor(" > c=send&type=samsung&value=0x2&id=LnIr01&");
 
             Assert.True(watch.ElapsedMilliseconds < 1500, "the port waited for the timeout: " + watch.ElapsedMilliseconds + " ms");

@@ -66,8 +66,7 @@ namespace Ozeki.Tests.SMSGw
         [Fact]
         public void InboundRoute_IsNotMadeTwice_ForOneNameOrBesideALegacyRule()
         {
-            Install("TestSMSApp twin");
-            Install("TestSMSApp twin");
+            FenreRaSMSGw.Instance.AddDefaultRoute(OzConnectionManager.Instance[Install("TestSMSApp twin")]);
             OzRoutingRuleManager.Instance.Add(new OzRoutingRule("defin_legacy", FenreRaSMSGw.C_AnySMSServiceProvider, null, OzRoutingAction.Inbound));
             Install("TestSMSApp legacy");
             FenreRaSMSGw.Instance.AddDefaultRoute(OzConnectionManager.Instance["admin@localhost"]);
