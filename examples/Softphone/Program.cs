@@ -49,8 +49,11 @@ namespace Softphone
             };
 
             line.Register();
-            if (!WaitFor(states, state => state == RegState.RegistrationSucceeded || state == RegState.Error, out RegState registered) || registered != RegState.RegistrationSucceeded)
+            bool answered = WaitFor(states, state => state == RegState.RegistrationSucceeded || state == RegState.Error, out RegState registered);
+            if (!answered || registered != RegState.RegistrationSucceeded)
             {
+                Console.WriteLine(answered ? "The registration failed: giving up."
+                    : $"The registrar at {args[2]} did not answer within 10 s: giving up.");
                 composition.Close();
                 return 1;
             }

@@ -167,4 +167,20 @@ namespace Ozeki.Media
                 .Select(a => a.Value.Substring(prefix.Length).Trim()).FirstOrDefault();
         }
     }
+
+    /// <summary>
+    /// Writes session descriptions: a camera's for a DESCRIBE, and the SDP of a call's media
+    /// description (and back).
+    /// </summary>
+    public interface ISDPFactory
+    {
+        /// <summary>The description of the media types, each a track whose control URL is its index.</summary>
+        SDPMessage CreateSDP(string localAddress, IList<MediaType> media);
+
+        /// <summary>The SDP message of the media description.</summary>
+        SDPMessage CreateSDPMessage(MediaDescription mediaDescription);
+
+        /// <summary>The media description of the SDP message.</summary>
+        MediaDescription CreateMediaDescription(SDPMessage sdp);
+    }
 }

@@ -60,6 +60,17 @@ namespace Ozeki.Media
     }
 
     /// <summary>
+    /// The media a channel of a call carries, as its codecs are set.
+    /// </summary>
+    public enum CodecMediaType
+    {
+        /// <summary>Audio.</summary>
+        Audio,
+        /// <summary>Video.</summary>
+        Video,
+    }
+
+    /// <summary>
     /// RTP payload types (RFC 3551 static numbers; the dynamic ones are negotiated). Each spelling the
     /// parts use is a member; the alternates alias one value.
     /// </summary>

@@ -82,9 +82,7 @@ namespace Ozeki.Network
             RemotePort = port;
             
             // The receive loop takes datagrams from any source, so a running one goes on for the
-            // new remote end point. (A second loop started here, from a handler of the first,
-            // handed on the waiting datagrams before the one being handled, and the retired loop
-            // dropped the next datagram it took.)
+            // new remote end point; only the first connect starts one.
             if (receiveSocketAsyncEventArgs == null)
             {
                 receiveSocketAsyncEventArgs = socketEventArgsPool.CreateReceiveSocketEventArgs(remoteEndPoint);

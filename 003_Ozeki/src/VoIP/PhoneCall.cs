@@ -476,6 +476,16 @@ namespace Ozeki.VoIP
             {
                 return false;
             }
+            if (mode == DtmfSignalingMode.InBand)
+            {
+                MediaChannel channel = _channel;
+                if (channel == null || !CallOfferAnswer.CanSend(_direction))
+                {
+                    return false;
+                }
+                channel.SendMediaData(new AudioData(new AudioFormat(), DtmfTone(signal, 160)));
+                return true;
+            }
             if (mode == DtmfSignalingMode.SIPINFO || (mode != DtmfSignalingMode.RFC2833 && _remoteEventPayload < 0))
             {
                 return SendInfo(new InfoData("application", "dtmf-relay", ApplicationDtmfRelayParser.Serialize(new DtmfSignal((int)signal, 160))));
@@ -487,6 +497,23 @@ namespace Ozeki.VoIP
             _dtmfTime.Restart();
             _channel.SendRTPEvent(CallOfferAnswer.TelephoneEvent, new AudioData(new AudioFormat(), new byte[] { (byte)signal, 0x0A, 0x00, 0xA0 }, 200));
             return true;
+        }
+
+        /// <summary>The key's two-frequency tone (a low and a high one, RFC 4733 table) as 8 kHz 16-bit PCM of the length.</summary>
+        private static byte[] DtmfTone(DtmfNamedEvents signal, int milliseconds)
+        {
+            int key = (int)signal;
+            int[] low = { 941, 697, 697, 697, 770, 770, 770, 852, 852, 852, 941, 941, 697, 770, 852, 941 };
+            int[] high = { 1336, 1209, 1336, 1477, 1209, 1336, 1477, 1209, 1336, 1477, 1209, 1477, 1633, 1633, 1633, 1633 };
+            byte[] pcm = new byte[milliseconds * 16];
+            for (int i = 0; i < pcm.Length / 2; i++)
+            {
+                double t = i / 8000.0;
+                short sample = (short)(8000 * (Math.Sin(2 * Math.PI * low[key] * t) + Math.Sin(2 * Math.PI * high[key] * t)));
+                pcm[2 * i] = (byte)sample;
+                pcm[2 * i + 1] = (byte)(sample >> 8);
+            }
+            return pcm;
         }
 
         /// <inheritdoc/>
@@ -788,10 +815,18 @@ namespace Ozeki.VoIP
             {
                 applied = ApplyRemote(SdpOf(response), false);
             }
-            if (!applied || (_cancelled && !reInvite))
+            if (_cancelled && !reInvite)
             {
                 CallStateManager.SetState(CallState.InCall, code);
                 HangUp();
+                return;
+            }
+            if (!applied)
+            {
+                // No codec of the answer can be used: the call is ended by BYE, as not acceptable.
+                _manager.SendInDialog(dialog.CreateRequest(MethodType.Bye), null, null);
+                CloseMedia();
+                CallStateManager.SetCallError(CallError.NotAcceptableHere, (int)ResponseCodes.NotAcceptableHere, "Not Acceptable Here");
                 return;
             }
             CallStateManager.SetState(CallStateManager.StateOfDirection(_direction), code, response.StatusLine.ReasonPhrase);

@@ -274,6 +274,7 @@ namespace Ozeki.VoIP
             call.InfoResponseReceived += (s, e) => leg.GetManager<IInfoReceiver>()?.OnInfoResponseReceived(e);
             call.InstantMessageResponseReceived += (s, e) => (leg.Message as InDialogInstantMessageManager)?.OnResponseReceived(e);
             call.TransferStateChanged += (s, e) => leg.GetManager<ISIPReferReceiver>()?.OnTransferStateChanged(new TransferStateChangedEventArgs(e.Item));
+            _container.Resolve<SIPCallContainer>().Add(leg);
             return leg;
         }
 

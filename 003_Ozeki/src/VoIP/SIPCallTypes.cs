@@ -226,6 +226,16 @@ namespace Ozeki.VoIP
     {
     }
 
+    /// <summary>The credentials of a request, which an <see cref="IAuthenticator"/> checks.</summary>
+    public class RequestAuthenticationInfo
+    {
+    }
+
+    /// <summary>A call's negotiated media description changed.</summary>
+    public class MediaDescriptionChangeEventArgs : EventArgs
+    {
+    }
+
     /// <summary>Receives the state of a SIP call's INVITE exchange from its user agent.</summary>
     public interface ISIPInviteReceiver
     {

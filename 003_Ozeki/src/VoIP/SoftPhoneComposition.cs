@@ -27,6 +27,8 @@ namespace Ozeki.VoIP
             dialogLayer.ItsUpperLayer = userAgentLayer;
             userAgentLayer.ItsLowerLayer = dialogLayer;
             PhoneLineFactory = new SoftPhoneLineFactory(Container);
+            // Ends the SIP calls on a local address that goes away.
+            NetworkChanges = new VoIPNetworkChangeHandler(Container);
         }
 
         /// <summary>The services.</summary>
@@ -40,6 +42,9 @@ namespace Ozeki.VoIP
 
         /// <summary>Makes the phone lines.</summary>
         public IPhoneLineFactory PhoneLineFactory { get; private set; }
+
+        /// <summary>Ends the SIP calls (<see cref="SIPCallContainer"/>) whose local address went away.</summary>
+        public VoIPNetworkChangeHandler NetworkChanges { get; private set; }
 
         /// <summary>Closes every SIP transport.</summary>
         public void Close()
@@ -71,6 +76,7 @@ namespace Ozeki.VoIP
             container.AddDependency<IDialogLayer>(() => new SIPDialogLayer(), true);
             container.AddDependency(() => ((SIPDialogLayer)container.Resolve<IDialogLayer>()).Dialogs, true);
             container.AddDependency(() => new UAInstanceContainer(), true);
+            container.AddDependency(() => new SIPCallContainer(), true);
             container.AddDependency<IUserAgentLayer>(() => new SIPUserAgentLayer(container), true);
             // Phone lines
             container.AddDependency(() => new PhoneLineContainer(), true);

@@ -225,6 +225,12 @@ namespace Ozeki.VoIP
             }
             return null;
         }
+
+        /// <summary>A request inside a dialog: its To header has a tag.</summary>
+        public static bool IsMidDialogRequest(Request request)
+        {
+            return SIPMessageTags.ToTag(request) != null;
+        }
     }
 
     /// <summary>

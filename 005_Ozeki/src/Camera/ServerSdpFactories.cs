@@ -94,15 +94,6 @@ namespace Ozeki.Camera
     }
 
     /// <summary>
-    /// Writes the session description a DESCRIBE is answered with.
-    /// </summary>
-    internal interface ISDPFactory
-    {
-        /// <summary>The description of the media types, each a track whose control URL is its index.</summary>
-        SDPMessage CreateSDP(string localAddress, IList<MediaType> media);
-    }
-
-    /// <summary>
     /// The session description of the camera: origin and connection on the local address, the
     /// aggregate control URL "*", then a media section a track ("trackID=0", "trackID=1", ...).
     /// </summary>
@@ -131,6 +122,16 @@ namespace Ozeki.Camera
                 sdp.Media.Add(mediaFactory.CreateMediaDescription(media[track], "trackID=" + track).Media);
             }
             return sdp;
+        }
+
+        public SDPMessage CreateSDPMessage(MediaDescription mediaDescription)
+        {
+            return mediaDescription?.SDP;
+        }
+
+        public MediaDescription CreateMediaDescription(SDPMessage sdp)
+        {
+            return new MediaDescription(sdp);
         }
     }
 
