@@ -34,7 +34,7 @@ namespace Ozeki.Tests.VoIP
             return args;
         }
 
-        private static AbstractPhoneLine DirectLine(SoftPhoneComposition composition, out int port)
+        internal static AbstractPhoneLine DirectLine(SoftPhoneComposition composition, out int port)
         {
             port = Loopback.FreePort();
             return composition.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", port));
@@ -51,7 +51,7 @@ namespace Ozeki.Tests.VoIP
         }
 
         /// <summary>A call from one line to the other, answered; both sides in call.</summary>
-        private static (IPhoneCall Caller, IPhoneCall Callee, BlockingCollection<CallStateChangedArgs> CallerStates, BlockingCollection<CallStateChangedArgs> CalleeStates)
+        internal static (IPhoneCall Caller, IPhoneCall Callee, BlockingCollection<CallStateChangedArgs> CallerStates, BlockingCollection<CallStateChangedArgs> CalleeStates)
             Connect(AbstractPhoneLine from, AbstractPhoneLine to, string target)
         {
             var incoming = new BlockingCollection<IPhoneCall>();

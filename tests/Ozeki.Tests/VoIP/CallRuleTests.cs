@@ -137,7 +137,7 @@ namespace Ozeki.Tests.VoIP
         }
 
         /// <summary>An answer to the request text: its Via, From, Call-ID and CSeq, the To with a tag.</summary>
-        private static string Answer(string request, string status, string headers, string body = "")
+        internal static string Answer(string request, string status, string headers, string body = "")
         {
             string[] lines = request.Split("\r\n");
             string Line(string name) => lines.First(l => l.StartsWith(name + ":", StringComparison.OrdinalIgnoreCase));
@@ -156,14 +156,14 @@ namespace Ozeki.Tests.VoIP
                 + headers + "Content-Length: " + Encoding.UTF8.GetByteCount(body) + "\r\n\r\n" + body;
         }
 
-        private static void Send(UdpClient peer, int port, string text)
+        internal static void Send(UdpClient peer, int port, string text)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(text);
             peer.Send(bytes, bytes.Length, new IPEndPoint(IPAddress.Loopback, port));
         }
 
         /// <summary>The first message starting with the text (status code or method); the others are passed over.</summary>
-        private static string Receive(UdpClient peer, string start)
+        internal static string Receive(UdpClient peer, string start)
         {
             peer.Client.ReceiveTimeout = 5000;
             IPEndPoint from = null;

@@ -15,7 +15,7 @@ namespace Ozeki.Tests.VoIP
     /// </summary>
     public class PbxJobTests
     {
-        private sealed class Pbx : IDisposable
+        internal sealed class Pbx : IDisposable
         {
             public Pbx()
             {
