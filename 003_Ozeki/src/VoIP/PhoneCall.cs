@@ -635,6 +635,13 @@ namespace Ozeki.VoIP
             CallStateManager.SetState(CallState.Cancelled, (int)ResponseCodes.RequestTerminated);
         }
 
+        /// <summary>The call's dialog ended for a lost connection: the call ends with a connection error.</summary>
+        internal void OnConnectionLost()
+        {
+            CloseMedia();
+            CallStateManager.SetCallError(CallError.ConnectionError, 0, "Connection lost");
+        }
+
         /// <summary>An INFO: answered 200; a DTMF relay body is a key, any other body INFO data.</summary>
         internal void OnInfo(Request info)
         {

@@ -52,6 +52,17 @@ namespace Ozeki.VoIP
             args.Client.OwnContainer.AddDependency<ICancelSenderUA>(() => this, true);
             args.Client.OwnContainer.AddDependency<IInfoSenderUA>(() => this, true);
             args.Client.OwnContainer.AddDependency<IInstantMessageSenderUA>(() => this, true);
+            _container.Resolve<IDialogContainer>().DialogTerminated += Dialogs_DialogTerminated;
+        }
+
+        /// <summary>The dialog of a call ended for a lost connection: the call ends with a connection error.</summary>
+        private void Dialogs_DialogTerminated(object sender, DialogTerminatedArgs e)
+        {
+            PhoneCall call = CallOf(e.Dialog.DialogID.CallID);
+            if (e.Reason == DialogTerminationReason.ConnectionError && call != null && call.Dialog == e.Dialog)
+            {
+                call.OnConnectionLost();
+            }
         }
 
         /// <summary>The line the calls belong to.</summary>
@@ -359,6 +370,7 @@ namespace Ozeki.VoIP
         /// <summary>Ends every call of the client.</summary>
         public void Close()
         {
+            _container.Resolve<IDialogContainer>().DialogTerminated -= Dialogs_DialogTerminated;
             foreach (PhoneCall call in _calls.Values.ToList())
             {
                 call.HangUp();

@@ -44,6 +44,7 @@ namespace Ozeki.Tests.VoIP
             Assert.All(legs, leg => Assert.Equal(CallState.Error, leg.CallState));
             Assert.All(legs, leg => Assert.Equal(CallError.ConnectionError, leg.CallStateManager.CallError));
             Assert.Empty(calls.ActiveCalls);
+            Assert.Empty(pbx.Composition.Line.PhoneCalls);
         }
 
         [Fact]
