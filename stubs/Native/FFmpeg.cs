@@ -46,6 +46,7 @@ namespace Ozeki.Media
         [DllImport(Codec)] public static extern int avcodec_receive_packet(IntPtr ctx, IntPtr packet);
         [DllImport(Codec)] public static extern int avcodec_send_packet(IntPtr ctx, IntPtr packet);
         [DllImport(Codec)] public static extern int avcodec_receive_frame(IntPtr ctx, IntPtr frame);
+        [DllImport(Codec)] public static extern void avcodec_flush_buffers(IntPtr ctx);
         [DllImport(Codec)] public static extern IntPtr av_packet_alloc();
         [DllImport(Codec)] public static extern void av_packet_free(ref IntPtr packet);
         [DllImport(Codec)] public static extern int av_new_packet(IntPtr packet, int size);

@@ -285,11 +285,23 @@ namespace Ozeki.Media
             Free(handle);
         }
 
-        /// <summary>Opens the MPEG-4 decoder (the stream's first bytes carry its headers).</summary>
+        /// <summary>
+        /// Opens the MPEG-4 decoder. The stream's first bytes carry its headers: decoded once (then
+        /// flushed), they give the decoder's context the picture size the stream info reports.
+        /// </summary>
         public static StatusCode MPEG4DecoderInit(IntPtr handle, byte[] data, out VideoStreamInfo info, VideoCodecInfo codecInfo)
         {
             info = new VideoStreamInfo();
-            return Target<AvVideoCoder>(handle).Open() ? StatusCode.OK : StatusCode.CODEC_INITIALIZE_FAILED;
+            AvVideoCoder coder = Target<AvVideoCoder>(handle);
+            if (!coder.Open())
+            {
+                return StatusCode.CODEC_INITIALIZE_FAILED;
+            }
+            coder.Decode(data, data.Length);
+            info.Width = Marshal.ReadInt32(coder.Context, Av.CtxWidth);
+            info.Height = Marshal.ReadInt32(coder.Context, Av.CtxHeight);
+            Av.avcodec_flush_buffers(coder.Context);
+            return StatusCode.OK;
         }
 
         /// <summary>Decodes MPEG-4 to a BGR24 picture.</summary>
@@ -306,7 +318,9 @@ namespace Ozeki.Media
             output.DataSize = picture.Length;
             output.Width = coder.Width;
             output.Height = coder.Height;
-            output.FrameRate = 25;
+            // The frame rate the stream's headers gave the decoder's context; 25 where they give none.
+            int num = Marshal.ReadInt32(coder.Context, Av.CtxFramerate), den = Marshal.ReadInt32(coder.Context, Av.CtxFramerate + 4);
+            output.FrameRate = num > 0 && den > 0 ? (double)num / den : 25;
             return StatusCode.OK;
         }
 

@@ -168,8 +168,9 @@ namespace Ozeki.Camera
                 foreach (var source in sources)
                 {
                     // The event fires once per batch, and only when VideoConcat reports that at
-                    // least one source was actually added. Duplicates do not trigger it.
-                    if (_videoConcat.AddSource(source))
+                    // least one source was actually added. Duplicates do not trigger it. Each
+                    // source takes the cell of its pair's position in the settings.
+                    if (_videoConcat.AddSource(source, _cameraList.FindIndex(pair => pair.Value == source)))
                         sourcesChanged = true;
                 }
                 if (sourcesChanged)

@@ -67,10 +67,14 @@ namespace Ozeki.Media
         private IntPtr _decoder;
 
         /// <summary>
-        /// Creates the codec.
+        /// Creates the codec; the licence must allow G.729, as for the codec manager's offer.
         /// </summary>
         public CodecG729()
         {
+            if (!LicenseManagement.Instance.Legitimacy.G729Enabled)
+            {
+                throw new VoIPException(VoIPError.INIT_CODEC_ERROR, "G729 codec initialization has failed: the licence does not allow G729.");
+            }
             _encoder = initBcg729EncoderChannel(0);
             _decoder = initBcg729DecoderChannel();
             if (_encoder == IntPtr.Zero || _decoder == IntPtr.Zero)

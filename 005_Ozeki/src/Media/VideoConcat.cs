@@ -27,14 +27,15 @@ namespace Ozeki.Media
 
     /// <summary>
     /// Puts the BGR24 pictures of several video senders into one grid picture: each source gets
-    /// a cell in the order it was added (row by row), scaled to the cell, or, with CropPicture,
-    /// cut to the cell's aspect first. While running, every picture of a source sends the whole
+    /// the cell it was added with, or else a cell in the order it was added (row by row), scaled to
+    /// the cell, or, with CropPicture, cut to the cell's aspect first. While running, every picture of a source sends the whole
     /// grid on; cells with no picture yet stay black.
     /// </summary>
     public class VideoConcat : IVideoSender, IDisposable
     {
         private readonly object _sync = new object();
         private readonly List<IVideoSender> _senders = new List<IVideoSender>();
+        private readonly Dictionary<IVideoSender, int> _cells = new Dictionary<IVideoSender, int>();
         private byte[] _grid;
 
         /// <summary>
@@ -68,7 +69,7 @@ namespace Ozeki.Media
             {
                 lock (_sync)
                 {
-                    return _senders.ToList();
+                    return _senders.OrderBy(CellOf).ToList();
                 }
             }
         }
@@ -88,6 +89,15 @@ namespace Ozeki.Media
         /// </summary>
         public bool AddSource(IVideoSender source)
         {
+            return AddSource(source, -1);
+        }
+
+        /// <summary>
+        /// Adds a source in the given cell (row by row; below 0: the next free cell); false when it
+        /// is already a source.
+        /// </summary>
+        public bool AddSource(IVideoSender source, int cell)
+        {
             lock (_sync)
             {
                 if (source == null || _senders.Contains(source))
@@ -95,6 +105,10 @@ namespace Ozeki.Media
                     return false;
                 }
                 _senders.Add(source);
+                if (cell >= 0)
+                {
+                    _cells[source] = cell;
+                }
                 source.DataSent += Source_DataSent;
                 return true;
             }
@@ -112,6 +126,7 @@ namespace Ozeki.Media
                     return false;
                 }
                 source.DataSent -= Source_DataSent;
+                _cells.Remove(source);
                 _grid = null;
                 return true;
             }
@@ -148,7 +163,7 @@ namespace Ozeki.Media
             VideoData grid;
             lock (_sync)
             {
-                int cellIndex = _senders.IndexOf(sender as IVideoSender);
+                int cellIndex = _senders.Contains(sender as IVideoSender) ? CellOf(sender as IVideoSender) : -1;
                 OzResolution size = Resolution;
                 if (!IsRunning || cellIndex < 0 || cellIndex >= ViewMatrix.Columns * ViewMatrix.Rows || size.Width <= 0 || size.Height <= 0
                     || picture?.Format.CodecType != VideoType.RAW || picture.Data.Length < picture.Format.Width * picture.Format.Height * 3)
@@ -163,6 +178,11 @@ namespace Ozeki.Media
                 grid = new VideoData(new VideoFormat(VideoType.RAW, picture.Format.MaxFramerate, size, OzPixelFormat.BGR24), (byte[])_grid.Clone(), picture.Timestamp);
             }
             DataSent?.Invoke(this, grid);
+        }
+
+        private int CellOf(IVideoSender source)
+        {
+            return _cells.TryGetValue(source, out int cell) ? cell : _senders.IndexOf(source);
         }
 
         // Nearest-neighbour scaling of the picture (or of its centre, cropped) into one cell.

@@ -23,7 +23,6 @@ namespace Ozeki.Tests.Camera
             new object[] { AudioType.G722, 16000, 20, 16000 },
             new object[] { AudioType.iLBC, 8000, 20, 8000 },
             new object[] { AudioType.G728, 8000, 20, 8000 },
-            new object[] { AudioType.G729, 8000, 20, 8000 },
             new object[] { AudioType.NARROWBAND_SPEEX, 8000, 20, 8000 },
             new object[] { AudioType.WIDEBAND_SPEEX, 16000, 20, 16000 },
             new object[] { AudioType.G723, 8000, 30, 8000 },
