@@ -1,74 +1,64 @@
-// A PLAIN STAND-IN for the OCR that read a plate's characters in the outside vision library. No
-// served package gives OCR, so this reads no letters: it splits the plate into character-sized
-// dark marks and yields one '?' for each. Scheme regexes can thus test the count
-// and layout of the characters only (for example "^\?{7}$").
+// Stands in for the OCR that read a plate's characters in the outside vision library. It hands the
+// plate region on to Debian's Tesseract (libtesseract5 with its English data, tesseract-ocr-eng)
+// through Tesseract's C API (libtesseract.so.5), read as one line of capital letters and digits.
 using System;
-using System.Collections.Generic;
 using System.Drawing;
+using System.Runtime.InteropServices;
 
 namespace Ozeki.Vision
 {
     /// <summary>
-    /// Stand-in reader of a plate's characters.
+    /// Reads a plate's characters with Tesseract.
     /// </summary>
     public static class PlateCharacterReader
     {
+        private const string Tesseract = "libtesseract.so.5";
+        private const int SingleLine = 7;
+
+        [DllImport(Tesseract)] private static extern IntPtr TessBaseAPICreate();
+        [DllImport(Tesseract)] private static extern void TessBaseAPIDelete(IntPtr handle);
+        [DllImport(Tesseract)] private static extern int TessBaseAPIInit3(IntPtr handle, string dataPath, string language);
+        [DllImport(Tesseract)] private static extern int TessBaseAPISetVariable(IntPtr handle, string name, string value);
+        [DllImport(Tesseract)] private static extern void TessBaseAPISetPageSegMode(IntPtr handle, int mode);
+        [DllImport(Tesseract)] private static extern void TessBaseAPISetImage(IntPtr handle, byte[] imageData, int width, int height, int bytesPerPixel, int bytesPerLine);
+        [DllImport(Tesseract)] private static extern void TessBaseAPISetSourceResolution(IntPtr handle, int ppi);
+        [DllImport(Tesseract)] private static extern IntPtr TessBaseAPIGetUTF8Text(IntPtr handle);
+        [DllImport(Tesseract)] private static extern void TessDeleteText(IntPtr text);
+
         /// <summary>
-        /// One '?' per dark mark in the region whose height is between a third and nine tenths of
-        /// the region's height; dark is below the mean of the region's darkest and lightest grey.
+        /// The characters Tesseract reads in the region of the grey picture (capital letters and
+        /// digits, blanks left out).
         /// </summary>
         public static string Read(float[] gray, int width, Rectangle region)
         {
-            float min = 255, max = 0;
-            for (int y = region.Top; y < region.Bottom; y++)
+            var pixels = new byte[region.Width * region.Height];
+            for (int y = 0; y < region.Height; y++)
             {
-                for (int x = region.Left; x < region.Right; x++)
+                for (int x = 0; x < region.Width; x++)
                 {
-                    min = Math.Min(min, gray[y * width + x]);
-                    max = Math.Max(max, gray[y * width + x]);
+                    pixels[y * region.Width + x] = (byte)Math.Min(255, Math.Max(0, gray[(region.Top + y) * width + region.Left + x]));
                 }
             }
-            float threshold = (min + max) / 2;
-            int rw = region.Width, rh = region.Height;
-            var seen = new bool[rw * rh];
-            int marks = 0;
-            var stack = new Stack<int>();
-            for (int start = 0; start < seen.Length; start++)
+            IntPtr api = TessBaseAPICreate();
+            try
             {
-                if (seen[start] || !Dark(gray, width, region, start, threshold))
+                if (TessBaseAPIInit3(api, null, "eng") != 0)
                 {
-                    continue;
+                    throw new InvalidOperationException("Tesseract has no English data (tesseract-ocr-eng).");
                 }
-                int top = rh, bottom = 0;
-                seen[start] = true;
-                stack.Push(start);
-                while (stack.Count > 0)
-                {
-                    int i = stack.Pop(), x = i % rw, y = i / rw;
-                    top = Math.Min(top, y);
-                    bottom = Math.Max(bottom, y);
-                    foreach (int n in new[] { x > 0 ? i - 1 : -1, x < rw - 1 ? i + 1 : -1, y > 0 ? i - rw : -1, y < rh - 1 ? i + rw : -1 })
-                    {
-                        if (n >= 0 && !seen[n] && Dark(gray, width, region, n, threshold))
-                        {
-                            seen[n] = true;
-                            stack.Push(n);
-                        }
-                    }
-                }
-                int height = bottom - top + 1;
-                if (height * 3 >= rh && height * 10 <= rh * 9)
-                {
-                    marks++;
-                }
+                TessBaseAPISetVariable(api, "tessedit_char_whitelist", "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789");
+                TessBaseAPISetPageSegMode(api, SingleLine);
+                TessBaseAPISetImage(api, pixels, region.Width, region.Height, 1, region.Width);
+                TessBaseAPISetSourceResolution(api, 300);
+                IntPtr text = TessBaseAPIGetUTF8Text(api);
+                string read = Marshal.PtrToStringAnsi(text) ?? "";
+                TessDeleteText(text);
+                return string.Concat(read.Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
             }
-            return new string('?', marks);
-        }
-
-        private static bool Dark(float[] gray, int width, Rectangle region, int i, float threshold)
-        {
-            int rw = region.Width;
-            return gray[(region.Top + i / rw) * width + region.Left + i % rw] < threshold;
+            finally
+            {
+                TessBaseAPIDelete(api);
+            }
         }
     }
 }

@@ -31,14 +31,14 @@ namespace ComputerVisionDemo.Tests
             return bitmap;
         }
 
-        /// <summary>A white plate with a black frame and <paramref name="marks"/> character bars.</summary>
-        public static void Plate(Graphics g, int x, int y, int marks)
+        /// <summary>A white plate with a black frame and <paramref name="text"/> on it.</summary>
+        public static void Plate(Graphics g, int x, int y, string text)
         {
             g.FillRectangle(Brushes.Black, x, y, 200, 50);
             g.FillRectangle(Brushes.White, x + 4, y + 4, 192, 42);
-            for (int i = 0; i < marks; i++)
+            using (var font = new Font(FontFamily.GenericSansSerif, 28, FontStyle.Bold, GraphicsUnit.Pixel))
             {
-                g.FillRectangle(Brushes.Black, x + 20 + 30 * i, y + 10, 14, 30);
+                g.DrawString(text, font, Brushes.Black, new RectangleF(x + 4, y + 4, 192, 42), new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
             }
         }
 
@@ -63,7 +63,7 @@ namespace ComputerVisionDemo.Tests
                 {
                     g.DrawImage(qr, 300, 10, 160, 160);
                 }
-                Plate(g, 60, 200, 5);
+                Plate(g, 60, 200, "ABC123");
             });
         }
 
@@ -170,7 +170,7 @@ namespace ComputerVisionDemo.Tests
                 // The QR code alone has more corners than the 50 kept.
                 Assert.Equal("Corners: 50", Scene.Run(main, 3));
                 Assert.Equal("Barcode (QR_CODE): hello", Scene.Run(main, 4));
-                Assert.Equal("Plates: 1 [?????]", Scene.Run(main, 5));
+                Assert.Equal("Plates: 1 [ABC123]", Scene.Run(main, 5));
             }
         }
 
@@ -273,12 +273,12 @@ namespace ComputerVisionDemo.Tests
                 Assert.Equal("Plates: 0", Scene.Run(main, 5));
                 Scene.Type(dialog, "lic_minAreaBox", "1000");
                 Scene.Click(dialog, "btn_LicenseSet");
-                Scene.Type(dialog, "lic_regexBox", @"^\?{7}$");
+                Scene.Type(dialog, "lic_regexBox", @"^[0-9]{3}[A-Z]{3}$");
                 Scene.Click(dialog, "btn_addRegex");
                 Assert.Equal("Plates: 0", Scene.Run(main, 5));
-                Scene.Type(dialog, "lic_regexBox", @"^\?{5}$");
+                Scene.Type(dialog, "lic_regexBox", @"^[A-Z]{3}[0-9]{3}$");
                 Scene.Click(dialog, "btn_addRegex");
-                Assert.Equal("Plates: 1 [?????]", Scene.Run(main, 5));
+                Assert.Equal("Plates: 1 [ABC123]", Scene.Run(main, 5));
             }
         }
     }

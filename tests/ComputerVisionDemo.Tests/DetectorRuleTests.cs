@@ -135,13 +135,13 @@ namespace ComputerVisionDemo.Tests
         [Fact]
         public void Plate_IsItsOutlinePadded_WithinTheRatios_AndApertureMustBe3To7()
         {
-            var picture = Scene.Draw(320, 120, g => Scene.Plate(g, 60, 30, 6));
+            var picture = Scene.Draw(320, 120, g => Scene.Plate(g, 60, 30, "XY9876"));
             var recogniser = new LicensePlateRecogniser { PlateLeftPadding = Size.Empty, PlateRightPadding = Size.Empty };
             recogniser.Process(picture);
             // The frame's inner border lies inside the outer one and is not a second plate.
             var outline = Assert.Single(recogniser.Plates).Region;
             Assert.True(Math.Abs(outline.X - 60) <= 1 && Math.Abs(outline.Width - 200) <= 2, outline.ToString());
-            Assert.Equal("??????", recogniser.Plates[0].Text);
+            Assert.Equal("XY9876", recogniser.Plates[0].Text);
 
             recogniser.PlateLeftPadding = new Size(5, 1);
             recogniser.PlateRightPadding = new Size(3, 4);
