@@ -28,8 +28,8 @@ namespace Ozeki.Media
     /// <summary>
     /// Puts the BGR24 pictures of several video senders into one grid picture: each source gets
     /// the cell it was added with, or else a cell in the order it was added (row by row), scaled to
-    /// the cell, or, with CropPicture, cut to the cell's aspect first. While running, every picture of a source sends the whole
-    /// grid on; cells with no picture yet stay black.
+    /// the cell, or, with CropPicture, cut to the cell's aspect first. While running, every picture
+    /// of a source sends the whole grid on; cells with no picture yet stay black.
     /// </summary>
     public class VideoConcat : IVideoSender, IDisposable
     {
