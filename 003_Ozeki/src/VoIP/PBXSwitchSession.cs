@@ -10,8 +10,11 @@ namespace Ozeki.VoIP
     /// The signalling of a PBX session between its two legs: the caller's INVITE is taken, the
     /// callee is invited with the caller's offer, the callee's ringing and answer go back to the
     /// caller, a failure, the ring time running out, a cancel or a hang-up ends the session (and the
-    /// other leg), SIP INFO goes on to the other leg, and transfers are asked of the session above.
-    /// The media of legs that carry it goes through the <see cref="RelaySession"/>.
+    /// other leg), SIP INFO and a party's re-INVITE (hold) go on to the other leg, and transfers,
+    /// also those a party asks by REFER, are asked of the session above. In
+    /// <see cref="SessionMode.ForceP2P"/> each SIP leg is offered the other's media description, so
+    /// the parties' media goes between them; otherwise, or where a leg is the PBX's own, the media
+    /// goes through the <see cref="RelaySession"/>.
     /// </summary>
     public class SwitchSession : ISubSession, IStatefulSession
     {
@@ -22,6 +25,7 @@ namespace Ozeki.VoIP
         private Timer _ringTimer;
         private SessionState _state = SessionState.Created;
         private bool _closed;
+        private bool _relay;
 
         /// <summary>Creates the sub-session of the session.</summary>
         public SwitchSession(CallSession upper, SessionMode mode, SessionVariables variables, SessionDependencies dependencies)
@@ -61,9 +65,15 @@ namespace Ozeki.VoIP
             Callee.CallStateChanged += Callee_CallStateChanged;
             Caller.Info.InfoReceived += Caller_InfoReceived;
             Callee.Info.InfoReceived += Callee_InfoReceived;
+            Caller.Invite.ReInviteReceived += Caller_ReInviteReceived;
+            Callee.Invite.ReInviteReceived += Callee_ReInviteReceived;
+            SetTransferRequestHandler(Caller, CallerTransferRequested, null);
+            SetTransferRequestHandler(Callee, CalleeTransferRequested, null);
+            _relay = _mode != SessionMode.ForceP2P || !(Caller is SIPCall) || !(Callee is SIPCall) || Caller.MediaDescription == null;
             Caller.Start();
             // A caller that ended already (a forwarded one) is not connected; legs both in a call
-            // already (an attended transfer) are joined at once.
+            // already (an attended transfer) are joined at once, each re-INVITEd with the media it
+            // is to send to.
             if (Caller.CallState.IsCallEnded())
             {
                 SetSessionState(SessionState.Cancelled, 0, null);
@@ -71,18 +81,39 @@ namespace Ozeki.VoIP
             }
             if (Callee.CallState.IsInCall())
             {
-                RelaySession.Start();
+                if (_relay)
+                    RelaySession.Start();
+                Caller.Invite.SendReInvite(new InviteArgs(Caller.DialInfo, MediaFor(Caller, Callee)));
+                Callee.Invite.SendReInvite(new InviteArgs(Callee.DialInfo, MediaFor(Callee, Caller)));
                 SetSessionState(SessionState.InCall, 0, null);
                 return;
             }
             SetSessionState(SessionState.Setup, 0, null);
-            if (!Callee.Invite.SendInitialInvite(new InviteArgs(Callee.DialInfo, Caller.MediaDescription)))
+            if (!Callee.Invite.SendInitialInvite(new InviteArgs(Callee.DialInfo, MediaFor(Callee, Caller))))
             {
                 SetSessionState(SessionState.Error, (int)ResponseCodes.ServerInternalError, null);
                 return;
             }
             int ringTime = _variables.RingTime > 0 ? _variables.RingTime : 60;
             _ringTimer = new Timer(_ => RingTimeElapsed(), null, ringTime * 1000, Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// The media the leg is offered: the other's description, or for a SIP leg of a relayed
+        /// session none (the leg's own media at the PBX).
+        /// </summary>
+        private MediaDescription MediaFor(ISessionCall leg, ISessionCall other)
+        {
+            return _relay && leg is SIPCall ? null : other.MediaDescription;
+        }
+
+        /// <summary>The description with its direction set (null for none).</summary>
+        private static MediaDescription Directed(MediaDescription description, MediaDirection direction)
+        {
+            if (description == null)
+                return null;
+            string text = System.Text.RegularExpressions.Regex.Replace(description.SDP.ToString(), "a=(sendrecv|sendonly|recvonly|inactive)\r\n", string.Empty);
+            return new MediaDescription(SDPMessage.Parse(text + "a=" + direction.ToString().ToLowerInvariant() + "\r\n"));
         }
 
         private void Schedule(Action action)
@@ -130,15 +161,22 @@ namespace Ozeki.VoIP
             if (e.State == CallState.InCall && (_state.IsSetup() || _state.IsRinging()))
             {
                 StopRingTimer();
-                RelaySession.Start();
+                if (_relay)
+                    RelaySession.Start();
                 SetSessionState(SessionState.InCall, 0, null);
+                // A caller in a call already (a transferred one) is offered the callee's media by re-INVITE.
+                if (Caller.CallState.IsInCall())
+                {
+                    Caller.Invite.SendReInvite(new InviteArgs(Caller.DialInfo, MediaFor(Caller, Callee)));
+                    return;
+                }
                 var answer = new InviteResponseArgs(Callee.Owner.ExtensionID, (int)ResponseCodes.OK);
-                answer.Details.MediaDescription = Callee.MediaDescription;
+                answer.Details.MediaDescription = MediaFor(Caller, Callee);
                 Caller.Invite.SendResponse(answer);
                 return;
             }
 
-            if (e.State == CallState.LocalHeld || e.State == CallState.InactiveHeld)
+            if (e.State == CallState.RemoteHeld || e.State == CallState.InactiveHeld)
             {
                 SetSessionState(SessionState.CalleeHeld, 0, null);
                 return;
@@ -201,9 +239,14 @@ namespace Ozeki.VoIP
             {
                 if (_closed)
                     return;
-                if (e.State == CallState.LocalHeld || e.State == CallState.InactiveHeld)
+                if (e.State == CallState.RemoteHeld || e.State == CallState.InactiveHeld)
                 {
                     SetSessionState(SessionState.CallerHeld, 0, null);
+                    return;
+                }
+                if (e.State == CallState.InCall && (_state == SessionState.CallerHeld || _state == SessionState.CalleeHeld))
+                {
+                    SetSessionState(SessionState.InCall, 0, null);
                     return;
                 }
                 if (!e.State.IsCallEnded() || IsTransferor(Caller))
@@ -220,6 +263,59 @@ namespace Ozeki.VoIP
         {
             var transfer = Transfer;
             return transfer != null && ReferenceEquals(transfer.Transferor, leg);
+        }
+
+        private void Caller_ReInviteReceived(object sender, InviteArgs e)
+        {
+            Schedule(() =>
+            {
+                if (!_closed)
+                    ((IUpperSession)_upper).OnReInviteRequested(CallParty.Caller, Caller, e, false);
+            });
+        }
+
+        private void Callee_ReInviteReceived(object sender, InviteArgs e)
+        {
+            Schedule(() =>
+            {
+                if (!_closed)
+                    ((IUpperSession)_upper).OnReInviteRequested(CallParty.Callee, Callee, e, false);
+            });
+        }
+
+        private bool CallerTransferRequested(string target, string replaces) => TransferRequested(CallParty.Caller, target, replaces);
+
+        private bool CalleeTransferRequested(string target, string replaces) => TransferRequested(CallParty.Callee, target, replaces);
+
+        /// <summary>
+        /// A party asked by REFER to transfer the other: to the extension of the target's user
+        /// part (blind), or with Replaces to the other party of the session whose leg the Replaces
+        /// names (attended). True when the call manager lets the transfer go on.
+        /// </summary>
+        private bool TransferRequested(CallParty transferor, string target, string replaces)
+        {
+            if (_closed)
+                return false;
+            if (replaces == null)
+            {
+                string user = target.StartsWith("sip:", StringComparison.OrdinalIgnoreCase) ? target.Substring(4) : target;
+                return _upper.BlindTransfer(transferor, user.Split('@')[0]) && Transfer != null;
+            }
+            string callID = replaces.Split(';')[0].Trim();
+            foreach (var session in _dependencies.SessionContainer.GetInternalSessions(callID))
+            {
+                if (!ReferenceEquals(session, _upper))
+                    return _upper.AttendedTransfer(session.SessionID) && Transfer != null;
+            }
+            return false;
+        }
+
+        /// <summary>Sets the handler of the REFERs of a SIP leg's party, in place of the one expected.</summary>
+        private static void SetTransferRequestHandler(ISessionCall leg, Func<string, string, bool> handler, Func<string, string, bool> expected)
+        {
+            var transfer = (leg as BaseAbstractCall)?.Transfer;
+            if (transfer != null && (expected == null || transfer.TransferRequestHandler == expected))
+                transfer.TransferRequestHandler = handler;
         }
 
         private void Caller_InfoReceived(object sender, InfoRequestArgs e)
@@ -253,6 +349,10 @@ namespace Ozeki.VoIP
             Callee.CallStateChanged -= Callee_CallStateChanged;
             Caller.Info.InfoReceived -= Caller_InfoReceived;
             Callee.Info.InfoReceived -= Callee_InfoReceived;
+            Caller.Invite.ReInviteReceived -= Caller_ReInviteReceived;
+            Callee.Invite.ReInviteReceived -= Callee_ReInviteReceived;
+            SetTransferRequestHandler(Caller, null, CallerTransferRequested);
+            SetTransferRequestHandler(Callee, null, CalleeTransferRequested);
         }
 
         /// <summary>Hangs up both legs and closes.</summary>
@@ -263,20 +363,28 @@ namespace Ozeki.VoIP
             Callee.HangUp();
         }
 
-        /// <summary>Holds the call: the relay stops passing the media.</summary>
+        /// <summary>Holds the call: the relay stops passing the media, and each party is re-INVITEd sendonly.</summary>
         public bool Hold()
         {
             RelaySession.IsHeld = true;
+            ReInviteBoth(MediaDirection.SendOnly);
             SetSessionState(SessionState.CallerHeld, 0, null);
             return true;
         }
 
-        /// <summary>Takes the call off hold.</summary>
+        /// <summary>Takes the call off hold: the relay passes the media again, and each party is re-INVITEd sendrecv.</summary>
         public bool Unhold()
         {
             RelaySession.IsHeld = false;
+            ReInviteBoth(MediaDirection.SendRecv);
             SetSessionState(SessionState.InCall, 0, null);
             return true;
+        }
+
+        private void ReInviteBoth(MediaDirection direction)
+        {
+            Caller.Invite.SendReInvite(new InviteArgs(Caller.DialInfo, Directed(Callee.MediaDescription, direction)));
+            Callee.Invite.SendReInvite(new InviteArgs(Callee.DialInfo, Directed(Caller.MediaDescription, direction)));
         }
 
         /// <inheritdoc />
@@ -341,7 +449,10 @@ namespace Ozeki.VoIP
             if (transferState == TransferState.Completed)
                 SetSessionState(SessionState.TransferCompleted, 0, null);
             else if (transferState != TransferState.Trying && transferState != TransferState.Accepted)
+            {
                 Transfer = null;
+                SetSessionState(SessionState.InCall, 0, null);
+            }
         }
 
         /// <summary>Makes the session a part of a transfer: it is transferring.</summary>
@@ -357,19 +468,23 @@ namespace Ozeki.VoIP
             (side == CallParty.Caller ? Callee : Caller).Invite.SendReInvite(args);
         }
 
-        /// <summary>Offers the media of the other leg again to the party.</summary>
+        /// <summary>Moves the party's media onto the PBX by re-INVITE; the relay carries it.</summary>
         public void SendPBXReInvite(CallParty side)
         {
             var target = side == CallParty.Caller ? Caller : Callee;
-            var other = side == CallParty.Caller ? Callee : Caller;
-            target.Invite.SendReInvite(new InviteArgs(target.DialInfo, other.MediaDescription));
+            _relay = true;
+            RelaySession.Start();
+            target.Invite.SendReInvite(new InviteArgs(target.DialInfo, null));
         }
 
-        /// <summary>Connects the legs' media through the relay again.</summary>
+        /// <summary>Moves both parties' media onto the PBX by re-INVITE and connects it through the relay again.</summary>
         public void SwitchSubsession()
         {
+            _relay = true;
             RelaySession.Stop();
             RelaySession.Start();
+            Caller.Invite.SendReInvite(new InviteArgs(Caller.DialInfo, null));
+            Callee.Invite.SendReInvite(new InviteArgs(Callee.DialInfo, null));
         }
 
         /// <inheritdoc />

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using Ozeki.Common;
 using Ozeki.Media;
 using Ozeki.Network;
@@ -312,6 +313,21 @@ namespace Ozeki.VoIP
         /// <summary>The last answer sent to the call's INVITE.</summary>
         internal Response LastResponse { get; private set; }
 
+        /// <summary>
+        /// The description of another party (a PBX joining its two legs peer to peer) the call
+        /// offers and answers in place of its own channel's, in the call's direction; null: its own.
+        /// </summary>
+        internal string PartyDescription { get; set; }
+
+        /// <summary>The last description the other side sent.</summary>
+        internal SDPMessage RemoteDescription { get; private set; }
+
+        /// <summary>Takes a transfer asked by REFER in place of the call (the Refer-To URI and its Replaces); false refuses it.</summary>
+        internal Func<string, string, bool> TransferRequested { get; set; }
+
+        /// <summary>Raised with each re-INVITE the call answered 200.</summary>
+        internal event Action<Request> ReInviteReceived;
+
         /// <inheritdoc/>
         public override MediaDirection MediaDirection => _direction;
 
@@ -428,7 +444,7 @@ namespace Ozeki.VoIP
         /// Queues a re-INVITE offering the direction; it is made and sent when the one before it
         /// got its final answer.
         /// </summary>
-        private void ReInvite(MediaDirection wish)
+        internal void ReInvite(MediaDirection wish)
         {
             if (!CallState.IsInCall() || _dialog == null)
             {
@@ -581,6 +597,7 @@ namespace Ozeki.VoIP
             if (response.StatusLine.StatusCode == 200)
             {
                 CallStateManager.SetState(CallStateManager.StateOfDirection(_direction));
+                ReInviteReceived?.Invoke(reInvite);
             }
         }
 
@@ -635,7 +652,9 @@ namespace Ozeki.VoIP
 
         /// <summary>
         /// A REFER: answered 202; the line calls the Refer-To target (with its Replaces header,
-        /// for an attended transfer) and tells the transferor how that call goes by NOTIFY.
+        /// for an attended transfer) and tells the transferor how that call goes by NOTIFY. A call
+        /// that is a PBX leg hands the transfer to its session (<see cref="TransferRequested"/>):
+        /// 202 when it goes on, 603 when refused.
         /// </summary>
         internal void OnRefer(Request refer)
         {
@@ -645,7 +664,6 @@ namespace Ozeki.VoIP
                 _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(refer, ResponseCodes.BadRequest));
                 return;
             }
-            _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(refer, ResponseCodes.Accepted));
             string uri = referTo.Trim().TrimStart('<').TrimEnd('>');
             string replaces = null;
             int question = uri.IndexOf('?');
@@ -660,6 +678,12 @@ namespace Ozeki.VoIP
                 }
                 uri = uri.Substring(0, question);
             }
+            if (TransferRequested != null)
+            {
+                _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(refer, TransferRequested(uri, replaces) ? ResponseCodes.Accepted : ResponseCodes.Decline));
+                return;
+            }
+            _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(refer, ResponseCodes.Accepted));
             OnTransferStateChanged(TransferState.Trying);
             PhoneCall call = _manager.CreateCall(Line, uri.StartsWith("sip:", StringComparison.OrdinalIgnoreCase) ? uri.Substring(4) : uri);
             if (replaces != null)
@@ -867,6 +891,10 @@ namespace Ozeki.VoIP
 
         private string Describe(IEnumerable<int> payloads, MediaDirection direction)
         {
+            if (PartyDescription != null)
+            {
+                return Regex.Replace(PartyDescription, "a=(sendrecv|sendonly|recvonly|inactive)\r\n", string.Empty) + "a=" + direction.ToString().ToLowerInvariant() + "\r\n";
+            }
             return CallOfferAnswer.CreateDescription(_channel.LocalAddress, _channel.LocalPort, ++_sdpVersion, payloads, CallOfferAnswer.TelephoneEvent, direction);
         }
 
@@ -898,6 +926,7 @@ namespace Ozeki.VoIP
             _direction = isOffer ? CallOfferAnswer.AnswerDirection(remote, _wish) : CallOfferAnswer.Reverse(remote);
             _manager.SetCodec(_channel, codec.PayloadType);
             _channel.ConnectToRemoteHost(media.ConnectionAddress, media.Port, null);
+            RemoteDescription = sdp;
             return true;
         }
 

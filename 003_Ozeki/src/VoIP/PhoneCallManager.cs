@@ -262,6 +262,8 @@ namespace Ozeki.VoIP
                     leg.SetDialog(call.Dialog);
                     leg.DialogID = call.Dialog.DialogID;
                 }
+                if (call.RemoteDescription != null)
+                    leg.UpdateMediaDescription(new MediaDescription(call.RemoteDescription));
                 if (e.State == CallState.Completed && leg.CallState.IsInCall())
                     leg.GetManager<IByeReceiver>()?.OnByeReceived(new ByeRequestArgs());
                 if (e.State == CallState.Cancelled && leg.IsIncoming)
@@ -274,6 +276,8 @@ namespace Ozeki.VoIP
             call.InfoResponseReceived += (s, e) => leg.GetManager<IInfoReceiver>()?.OnInfoResponseReceived(e);
             call.InstantMessageResponseReceived += (s, e) => (leg.Message as InDialogInstantMessageManager)?.OnResponseReceived(e);
             call.TransferStateChanged += (s, e) => leg.GetManager<ISIPReferReceiver>()?.OnTransferStateChanged(new TransferStateChangedEventArgs(e.Item));
+            call.ReInviteReceived += request => leg.GetManager<IInviteReceiver>()?.OnInviteReceived(request);
+            call.TransferRequested = (target, replaces) => leg.Transfer.OnTransferRequested(target, replaces);
             return leg;
         }
 
@@ -288,13 +292,26 @@ namespace Ozeki.VoIP
             PhoneCall phoneCall = CallOf(call.BasicInfo.CallID);
             if (phoneCall == null || phoneCall.CallState != CallState.Created)
                 return null;
+            phoneCall.PartyDescription = args.MediaDescription?.SDP.ToString();
             return phoneCall.Start() ? phoneCall.InviteRequest : null;
         }
 
-        /// <summary>Not sent: the PBX ends the leg's media itself, so the offer of the other leg is not passed on.</summary>
+        /// <summary>
+        /// Re-INVITEs the leg's call in the direction of the description: a call joined peer to
+        /// peer offers the description itself, any other its own media; without a description the
+        /// call offers its own media (sendrecv), and its party's media comes to the PBX.
+        /// </summary>
         public Request SendReInvite(IBaseSIPCall call, InviteHeaders args)
         {
-            return null;
+            PhoneCall phoneCall = CallOf(call.BasicInfo.CallID);
+            if (phoneCall == null || !phoneCall.CallState.IsInCall())
+                return null;
+            SDPMessage sdp = args.MediaDescription?.SDP;
+            MediaChannelDescription media = sdp?.MediaChannels.FirstOrDefault(m => m.MediaType == MediaType.Audio);
+            if (sdp == null || phoneCall.PartyDescription != null)
+                phoneCall.PartyDescription = sdp?.ToString();
+            phoneCall.ReInvite(media == null ? MediaDirection.SendRecv : CallOfferAnswer.DirectionOf(media.Attributes));
+            return phoneCall.InviteRequest;
         }
 
         /// <summary>Sends the request or response.</summary>
@@ -310,6 +327,8 @@ namespace Ozeki.VoIP
         public Response SendResponse(IBaseSIPCall call, InviteResponseArgs args)
         {
             PhoneCall phoneCall = CallOf(call.BasicInfo.CallID);
+            if (phoneCall != null && args.Details.MediaDescription != null)
+                phoneCall.PartyDescription = args.Details.MediaDescription.SDP.ToString();
             if (phoneCall == null || !phoneCall.Respond((ResponseCodes)args.StatusCode, args.ReasonPhrase))
                 return null;
             return phoneCall.LastResponse;

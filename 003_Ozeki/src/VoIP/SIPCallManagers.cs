@@ -241,6 +241,19 @@ namespace Ozeki.VoIP
         /// <summary>Raised when the state of the call's transfer changes.</summary>
         public event EventHandler<TransferStateChangedEventArgs> TransferStateChanged;
 
+        /// <summary>
+        /// Takes the transfers the call's party asks for by REFER (the Refer-To URI, and the
+        /// Replaces of an attended one); false refuses one. The session the call is in sets it.
+        /// </summary>
+        public Func<string, string, bool> TransferRequestHandler { get; set; }
+
+        /// <summary>The call's party asked for a transfer: true when it goes on.</summary>
+        public bool OnTransferRequested(string target, string replaces)
+        {
+            var handler = TransferRequestHandler;
+            return handler != null && handler(target, replaces);
+        }
+
         /// <inheritdoc />
         public void OnTransferStateChanged(TransferStateChangedEventArgs e)
         {

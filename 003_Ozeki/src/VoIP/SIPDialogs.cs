@@ -332,8 +332,11 @@ namespace Ozeki.VoIP
         /// <summary>The ACK last sent for a 2xx (re-sent to its retransmissions).</summary>
         internal Request LastAck { get; set; }
 
-        /// <summary>The CSeq number of the INVITE whose 2xx confirmed (or refreshed) the dialog.</summary>
+        /// <summary>The CSeq number of the other side's INVITE this side answered 2xx (its ACK stops the retransmission).</summary>
         internal int AcceptedInviteCSeq { get; set; } = -1;
+
+        /// <summary>The CSeq number of this side's INVITE whose 2xx came (a later copy of it is a retransmission).</summary>
+        internal int AnsweredInviteCSeq { get; set; } = -1;
 
         /// <summary>The CSeq number of the INVITE whose 2xx got its ACK.</summary>
         internal int AckedInviteCSeq { get; set; } = -1;
@@ -920,7 +923,7 @@ namespace Ozeki.VoIP
             }
             if (isInvite && code >= 200 && code < 300)
             {
-                if (dialog.AcceptedInviteCSeq == response.CSeq.Value)
+                if (dialog.AnsweredInviteCSeq == response.CSeq.Value)
                 {
                     // A retransmitted 2xx: it gets the ACK again and stays here.
                     if (dialog.LastAck != null && dialog.LastAck.CSeq.Value == response.CSeq.Value)
@@ -929,7 +932,7 @@ namespace Ozeki.VoIP
                     }
                     return false;
                 }
-                dialog.AcceptedInviteCSeq = response.CSeq.Value;
+                dialog.AnsweredInviteCSeq = response.CSeq.Value;
                 if (dialog.State == DialogState.Early)
                 {
                     dialog.SetState(DialogState.Confirmed);
@@ -980,7 +983,7 @@ namespace Ozeki.VoIP
             var dialog = new SIPDialog(request, response, isUAC, _logger);
             if (isUAC && dialog.State == DialogState.Confirmed)
             {
-                dialog.AcceptedInviteCSeq = response.CSeq.Value;
+                dialog.AnsweredInviteCSeq = response.CSeq.Value;
             }
             LogManager.LogWithCode(_logger, isUAC ? 31003 : 31004, response.StatusLine.StatusCode, dialog.State);
             return Dialogs.TryAdd(dialog) ? dialog : Dialogs.TryGetDialog(dialog.DialogID) as SIPDialog;

@@ -15,14 +15,16 @@ namespace Ozeki.Tests.VoIP
     /// </summary>
     public class PbxJobTests
     {
-        private sealed class Pbx : IDisposable
+        internal sealed class Pbx : IDisposable
         {
-            public Pbx()
+            /// <summary>A PBX whose sessions are in the mode (here the relay's, unless told).</summary>
+            public Pbx(SessionMode mode = SessionMode.ForceRelay)
             {
                 int min = Loopback.RangeStart();
                 Port = Loopback.FreePort();
                 Composition = new PBXComposition("127.0.0.1", Port, min, min + 39);
                 Composition.SoftPhone.TransactionLayer.T1 = 100;
+                Composition.CallManager.SessionMode = mode;
                 Phones = Compose();
             }
 
@@ -212,7 +214,7 @@ namespace Ozeki.Tests.VoIP
         }
 
         /// <summary>A call from the line to the extension through the PBX, answered.</summary>
-        private static (IPhoneCall Caller, IPhoneCall Callee, CallSession Session, BlockingCollection<CallStateChangedArgs> CallerStates, BlockingCollection<CallStateChangedArgs> CalleeStates)
+        internal static (IPhoneCall Caller, IPhoneCall Callee, CallSession Session, BlockingCollection<CallStateChangedArgs> CallerStates, BlockingCollection<CallStateChangedArgs> CalleeStates)
             Connect(Pbx pbx, AbstractPhoneLine from, AbstractPhoneLine to, string extension)
         {
             var incoming = new BlockingCollection<IPhoneCall>();
@@ -235,7 +237,7 @@ namespace Ozeki.Tests.VoIP
             return (caller, callee, session, callerStates, calleeStates);
         }
 
-        private sealed class TransferFilter : ITransferFilter
+        internal sealed class TransferFilter : ITransferFilter
         {
             public bool Allow { get; set; }
             public bool IsAttendedTransferAllowed(CallSession session, SessionAttendedTransferEventArgs e) => Allow;
@@ -263,9 +265,11 @@ namespace Ozeki.Tests.VoIP
             var heard = new BlockingCollection<byte[]>();
             call.Callee.MediaDataReceived += (s, e) => heard.Add(e.Item.Data);
             Assert.True(call.Session.Hold());
+            WaitFor(call.CallerStates, CallState.RemoteHeld);
             call.Caller.SendMediaData(new AudioData(new AudioFormat(), new byte[320]));
             Assert.False(heard.TryTake(out _, 300));
             Assert.True(call.Session.Unhold());
+            WaitFor(call.CallerStates, CallState.InCall);
             CallJobTests.AssertAudioFlows(call.Caller, call.Callee, 440);
 
             // A blind transfer the filter refuses leaves the call; an allowed one moves the caller
