@@ -269,7 +269,7 @@ namespace Ozeki.Tests.VoIP
             call.Caller.SendMediaData(new AudioData(new AudioFormat(), new byte[320]));
             Assert.False(heard.TryTake(out _, 300));
             Assert.True(call.Session.Unhold());
-            WaitFor(call.CallerStates, CallState.InCall);
+            Assert.True(SpinWait.SpinUntil(() => call.Session.Caller.CallState == CallState.InCall && call.Session.Callee.CallState == CallState.InCall, 5000));
             CallJobTests.AssertAudioFlows(call.Caller, call.Callee, 440);
 
             // A blind transfer the filter refuses leaves the call; an allowed one moves the caller
