@@ -945,9 +945,37 @@ namespace Ozeki.VoIP
         {
             if (PartyDescription != null)
             {
-                return Regex.Replace(PartyDescription, "a=(sendrecv|sendonly|recvonly|inactive)\r\n", string.Empty) + "a=" + direction.ToString().ToLowerInvariant() + "\r\n";
+                // The other party's description as this call's own: its origin and a new version, the
+                // configured codecs only, the direction.
+                string party = Regex.Replace(PartyDescription, "a=(sendrecv|sendonly|recvonly|inactive)\r\n", string.Empty);
+                party = Regex.Replace(party, @"^o=\S+ \S+ \S+", "o=- " + (CallID.GetHashCode() & int.MaxValue) + " " + ++_sdpVersion, RegexOptions.Multiline);
+                if (Configurator != null)
+                {
+                    party = OnlyConfiguredCodecs(party);
+                }
+                return party + "a=" + direction.ToString().ToLowerInvariant() + "\r\n";
             }
             return CallOfferAnswer.CreateDescription(_channel.LocalAddress, _channel.LocalPort, ++_sdpVersion, payloads, CallOfferAnswer.TelephoneEvent, direction);
+        }
+
+        /// <summary>The description with the audio formats the configurator leaves (and the dynamic ones, such as telephone events).</summary>
+        private string OnlyConfiguredCodecs(string description)
+        {
+            var removed = new HashSet<string>();
+            string audio = Regex.Replace(description, @"^m=audio (\S+ \S+)((?: \d+)*)", m =>
+            {
+                var kept = new List<string>();
+                foreach (string format in m.Groups[2].Value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    int payload = int.Parse(format);
+                    if (payload >= 96 || AudioPayloads.Contains(payload))
+                        kept.Add(format);
+                    else
+                        removed.Add(format);
+                }
+                return "m=audio " + m.Groups[1].Value + (kept.Count > 0 ? " " + string.Join(" ", kept) : string.Empty);
+            }, RegexOptions.Multiline);
+            return Regex.Replace(audio, @"^a=(rtpmap|fmtp):(\d+) [^\r\n]*\r\n", m => removed.Contains(m.Groups[2].Value) ? string.Empty : m.Value, RegexOptions.Multiline);
         }
 
         /// <summary>The answer to the offer of the request (null when no codec is common); the channel turns to the offerer.</summary>

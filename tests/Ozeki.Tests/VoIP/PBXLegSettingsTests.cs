@@ -28,10 +28,12 @@ namespace Ozeki.Tests.VoIP
             Assert.Equal(DtmfNamedEvents.Dtmf7, Next(keys));
         }
 
-        [Fact]
-        public void ConfiguredCodecs_PcmuDisabled_TheCallThroughThePbxIsALaw()
+        [Theory]
+        [InlineData(SessionMode.ForceRelay)]
+        [InlineData(SessionMode.ForceP2P)]
+        public void ConfiguredCodecs_PcmuDisabled_TheCallThroughThePbxIsALaw(SessionMode mode)
         {
-            using var pbx = new Pbx();
+            using var pbx = new Pbx(mode);
             pbx.Composition.Configurator.DisableCodec(0);
             pbx.Composition.Configurator.EnableCodec(8);
             var call = Connect(pbx, pbx.Line("100"), pbx.Line("200"), "200");
