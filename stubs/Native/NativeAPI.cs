@@ -304,6 +304,9 @@ namespace Ozeki.Media
             return StatusCode.OK;
         }
 
+        /// <summary>The highest frame rate taken from a stream's headers as one.</summary>
+        private const double MaxFrameRate = 240;
+
         /// <summary>Decodes MPEG-4 to a BGR24 picture.</summary>
         public static StatusCode MPEG4Decode(IntPtr handle, byte[] data, int length, out VideoPacket output)
         {
@@ -319,8 +322,11 @@ namespace Ozeki.Media
             output.Width = coder.Width;
             output.Height = coder.Height;
             // The frame rate the stream's headers gave the decoder's context; 25 where they give none.
+            // A stream with no fixed VOP rate leaves its time resolution there (30000 for 29.97 fps),
+            // which is no frame rate.
             int num = Marshal.ReadInt32(coder.Context, Av.CtxFramerate), den = Marshal.ReadInt32(coder.Context, Av.CtxFramerate + 4);
-            output.FrameRate = num > 0 && den > 0 ? (double)num / den : 25;
+            double rate = num > 0 && den > 0 ? (double)num / den : 0;
+            output.FrameRate = rate > 0 && rate <= MaxFrameRate ? rate : 25;
             return StatusCode.OK;
         }
 
