@@ -981,9 +981,17 @@ namespace Ozeki
         /// <summary>The temperature shown.</summary>
         public double Temperature { get; set; }
 
+        /// <summary>The lowest temperature the dial turns to.</summary>
+        public int Minimum { get; }
+
+        /// <summary>The highest temperature the dial turns to.</summary>
+        public int Maximum { get; }
+
         /// <summary>Creates it.</summary>
         public OzGPC_Thermostat(int minimum, int maximum, int value)
         {
+            Minimum = minimum;
+            Maximum = maximum;
             Temperature = value;
         }
 

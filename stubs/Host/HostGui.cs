@@ -439,7 +439,12 @@ namespace Ozeki
                     cp.HostInput(color);
                     break;
                 case OzGPC_Thermostat th:
-                    th.HostChange(value.ToDoubleInvariant());
+                    double temperature = value.ToDoubleInvariant();
+                    if (!(temperature >= th.Minimum && temperature <= th.Maximum))
+                    {
+                        return Refused(number, value, "outside " + th.Minimum + ".." + th.Maximum);
+                    }
+                    th.HostChange(temperature);
                     break;
                 case OzGPC_TimelineNavigator tn:
                     double position = value.ToDoubleInvariant();
