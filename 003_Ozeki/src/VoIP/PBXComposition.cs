@@ -196,18 +196,6 @@ namespace Ozeki.VoIP
         /// <summary>The INVITE that came in (not kept).</summary>
         public InviteArgs IncomingInviteArgs => null;
 
-        /// <summary>Raises InfoReceived.</summary>
-        protected void OnInfoReceived(InfoRequestArgs args)
-        {
-            InfoReceived?.Invoke(this, args);
-        }
-
-        /// <summary>Raises ResponseReceived.</summary>
-        protected void OnInfoResponseReceived(SIPInfoResponse response)
-        {
-            ResponseReceived?.Invoke(this, response);
-        }
-
         void IInviteManager.BeginIncomingCall(UserSIPInfo info)
         {
         }
