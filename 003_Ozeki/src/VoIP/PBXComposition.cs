@@ -91,7 +91,6 @@ namespace Ozeki.VoIP
         public SIPClientExtension(string extensionID, SIPAddress contact)
         {
             ExtensionID = extensionID;
-            Contact = contact;
             InstanceInfo = new SIPUAInstanceInfo(contact, null);
         }
 
@@ -101,19 +100,12 @@ namespace Ozeki.VoIP
         /// <inheritdoc />
         public string Type => "SIPClient";
 
-        /// <summary>Where the client is called.</summary>
-        public SIPAddress Contact { get; private set; }
-
-        /// <summary>The client's address as the PBX knows it.</summary>
+        /// <summary>The client's address as the PBX knows it: where it is called.</summary>
         public SIPUAInstanceInfo InstanceInfo { get; private set; }
 
-        /// <summary>Raised before the PBX calls the client.</summary>
-        public event EventHandler<VoIPEventArgs<ISessionCall>> Called;
-
-        /// <inheritdoc />
+        /// <summary>Nothing to prepare: the PBX calls the client by SIP.</summary>
         public void OnCalled(ISessionCall callee, ISessionCall caller)
         {
-            Called?.Invoke(this, new VoIPEventArgs<ISessionCall>(callee));
         }
 
         /// <summary>Drops the message.</summary>
@@ -150,7 +142,7 @@ namespace Ozeki.VoIP
         /// <summary>A call from the PBX's line to the client's address, naming the dialed info's caller (null when the client has none).</summary>
         public ISessionCall CreateOutgoingSIPCall(IPBXSIPClient client, DialParameters dialParameters)
         {
-            var contact = (client as SIPClientExtension)?.Contact ?? client.InstanceInfo?.Identity;
+            var contact = client.InstanceInfo?.Identity;
             if (contact == null)
                 return null;
             var call = (PhoneCall)_line.Dial(contact.UserName + "@" + contact.Address);
