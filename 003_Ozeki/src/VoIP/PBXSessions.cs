@@ -701,18 +701,14 @@ namespace Ozeki.VoIP
     public class AttendedTransfer : Transfer
     {
         /// <summary>Creates the transfer.</summary>
-        public AttendedTransfer(ISessionCall transferor, ISessionCall transferee, ISessionCall target, CallParty targetParty)
+        public AttendedTransfer(ISessionCall transferor, ISessionCall transferee, ISessionCall target)
             : base(TransferType.AttendedTransfer, transferor, transferee)
         {
             Target = target;
-            TargetParty = targetParty;
         }
 
         /// <summary>The leg the transferee is joined to.</summary>
         public ISessionCall Target { get; private set; }
-
-        /// <summary>Which party of the target's session the target is.</summary>
-        public CallParty TargetParty { get; private set; }
     }
 
     /// <summary>

@@ -398,7 +398,7 @@ namespace Ozeki.VoIP
         /// <inheritdoc />
         public void ThirdPartyAttendedTransfer(ISessionCall transferor, ISessionCall transferee, ISessionCall target, CallParty targetParty)
         {
-            Transfer = new AttendedTransfer(transferor, transferee, target, targetParty);
+            Transfer = new AttendedTransfer(transferor, transferee, target);
             SetSessionState(SessionState.TransferRequested, 0, null);
             ((IUpperSession)_upper).OnAttendedTransferRequested(transferor, transferee, target, targetParty);
         }
