@@ -176,17 +176,8 @@ namespace Ozeki.VoIP
                 return;
             }
 
-            if (e.State == CallState.RemoteHeld || e.State == CallState.InactiveHeld)
-            {
-                SetSessionState(SessionState.CalleeHeld, 0, null);
+            if (OnHoldChanged(e, SessionState.CalleeHeld))
                 return;
-            }
-
-            if (e.State == CallState.InCall && (_state == SessionState.CallerHeld || _state == SessionState.CalleeHeld))
-            {
-                SetSessionState(SessionState.InCall, 0, null);
-                return;
-            }
 
             if (!e.State.IsCallEnded() || IsTransferor(Callee))
                 return;
@@ -239,16 +230,8 @@ namespace Ozeki.VoIP
             {
                 if (_closed)
                     return;
-                if (e.State == CallState.RemoteHeld || e.State == CallState.InactiveHeld)
-                {
-                    SetSessionState(SessionState.CallerHeld, 0, null);
+                if (OnHoldChanged(e, SessionState.CallerHeld))
                     return;
-                }
-                if (e.State == CallState.InCall && (_state == SessionState.CallerHeld || _state == SessionState.CalleeHeld))
-                {
-                    SetSessionState(SessionState.InCall, 0, null);
-                    return;
-                }
                 if (!e.State.IsCallEnded() || IsTransferor(Caller))
                     return;
                 StopRingTimer();
@@ -256,6 +239,18 @@ namespace Ozeki.VoIP
                 Callee.HangUp();
                 SetSessionState(inCall ? SessionState.CallerHungUp : SessionState.Cancelled, 0, null);
             });
+        }
+
+        /// <summary>A leg held (the session goes to the held state given) or taken off hold (in a call again); false for other states.</summary>
+        private bool OnHoldChanged(CallStateChangedArgs e, SessionState held)
+        {
+            if (e.State == CallState.RemoteHeld || e.State == CallState.InactiveHeld)
+                SetSessionState(held, 0, null);
+            else if (e.State == CallState.InCall && (_state == SessionState.CallerHeld || _state == SessionState.CalleeHeld))
+                SetSessionState(SessionState.InCall, 0, null);
+            else
+                return false;
+            return true;
         }
 
         /// <summary>True for the leg that leaves by the transfer going on: its end ends nothing else.</summary>
