@@ -51,17 +51,20 @@ namespace Ozeki.Media
             }
         }
 
-        private static IntPtr Handle(object target)
+        /// <summary>A handle of a managed coder (freed by Free).</summary>
+        internal static IntPtr Handle(object target)
         {
             return GCHandle.ToIntPtr(GCHandle.Alloc(target));
         }
 
-        private static T Target<T>(IntPtr handle) where T : class
+        /// <summary>The coder of a handle (null for zero).</summary>
+        internal static T Target<T>(IntPtr handle) where T : class
         {
             return handle == IntPtr.Zero ? null : GCHandle.FromIntPtr(handle).Target as T;
         }
 
-        private static void Free(IntPtr handle)
+        /// <summary>Disposes the coder of a handle and frees the handle.</summary>
+        internal static void Free(IntPtr handle)
         {
             if (handle == IntPtr.Zero)
             {

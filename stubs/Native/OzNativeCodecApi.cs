@@ -7,6 +7,7 @@ using System;
 using System.Runtime.InteropServices;
 using Ozeki.Common;
 using Ozeki.Common.CommonNativeDelegates;
+using static Ozeki.Media.NativeAPI;
 
 namespace Ozeki.Common.CommonNativeDelegates
 {
@@ -113,26 +114,6 @@ namespace Ozeki.Media
     {
         /// <summary>The wrapper.</summary>
         public static OzNativeCodecApi Instance { get; } = new OzNativeCodecApi();
-
-        private static IntPtr Handle(object target)
-        {
-            return GCHandle.ToIntPtr(GCHandle.Alloc(target));
-        }
-
-        private static T Target<T>(IntPtr handle) where T : class
-        {
-            return handle == IntPtr.Zero ? null : GCHandle.FromIntPtr(handle).Target as T;
-        }
-
-        private static void Free(IntPtr handle)
-        {
-            if (handle != IntPtr.Zero)
-            {
-                GCHandle gc = GCHandle.FromIntPtr(handle);
-                (gc.Target as IDisposable)?.Dispose();
-                gc.Free();
-            }
-        }
 
         private static StatusCode Status(bool ok)
         {
