@@ -24,9 +24,6 @@ namespace Ozeki.Media
         /// <summary>Raised with each piece of audio sent.</summary>
         public event EventHandler<AudioData> DataSent;
 
-        /// <summary>The formats the handler takes.</summary>
-        public AudioFormat[] ReceiveFormats => _receiveFormats;
-
         /// <summary>
         /// Sets the formats the handler takes.
         /// </summary>
