@@ -25,12 +25,12 @@ namespace Ozeki.Media
 
         // AVFrame
         public const int FrameData = 0, FrameLinesize = 64, FrameWidth = 104, FrameHeight = 108, FrameNbSamples = 112,
-            FrameFormat = 116, FrameKeyFrame = 120, FramePts = 136, FrameSampleRate = 208, FrameChLayout = 448;
+            FrameFormat = 116, FramePts = 136, FrameSampleRate = 208, FrameChLayout = 448;
         // AVPacket
         public const int PacketPts = 8, PacketDts = 16, PacketData = 24, PacketSize = 32, PacketStreamIndex = 36, PacketFlags = 40;
         // AVCodecContext
-        public const int CtxBitRate = 56, CtxFlags = 76, CtxExtradata = 88, CtxExtradataSize = 96, CtxTimeBase = 100, CtxWidth = 116,
-            CtxHeight = 120, CtxGopSize = 132, CtxPixFmt = 136, CtxSampleRate = 352, CtxSampleFmt = 360, CtxFrameSize = 364,
+        public const int CtxBitRate = 56, CtxExtradata = 88, CtxExtradataSize = 96, CtxTimeBase = 100, CtxWidth = 116,
+            CtxHeight = 120, CtxPixFmt = 136, CtxSampleRate = 352, CtxSampleFmt = 360, CtxFrameSize = 364,
             CtxBitsPerCodedSample = 624, CtxFramerate = 712, CtxChLayout = 920;
         // AVFormatContext, AVStream, AVCodecParameters
         public const int FmtPb = 32, FmtFlags = 96, StreamTimeBase = 16, StreamCodecpar = 208;
