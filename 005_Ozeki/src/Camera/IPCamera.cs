@@ -131,17 +131,17 @@ namespace Ozeki.Camera
                 this.CameraErrorOccurred(this, e);            
         }
 
+        void camera_SetupCompleted(object sender, GenericEventArgs<RtspClientInfo> e)
+        {
+            SetupCompleted?.Invoke(this, e);
+        }
+
         /// <summary>
         /// This event is fired by a camera enumeration main object (i.e.: PhysicalCamera, DesktopCamera)
         /// when the state of the camera has changed like from connected to disconnected.
         /// </summary>
         /// <param name="sender">Contains a reference to the object that raised the event.</param>
         /// <param name="e">Object with new state that raised the event.</param>
-        void camera_SetupCompleted(object sender, GenericEventArgs<RtspClientInfo> e)
-        {
-            SetupCompleted?.Invoke(this, e);
-        }
-
         void camera_CameraStateChanged(object sender, CameraStateEventArgs e)
         {
             // Two events are raised in a fixed order: first the detailed CameraStateChanged, then
