@@ -17,13 +17,6 @@ namespace Ozeki.Media
     /// </summary>
     internal static class NativeAPI
     {
-        private const string SpeexDsp = "libspeexdsp.so.1";
-
-        [DllImport(SpeexDsp)] private static extern IntPtr speex_preprocess_state_init(int frameSize, int samplingRate);
-        [DllImport(SpeexDsp)] private static extern void speex_preprocess_state_destroy(IntPtr state);
-        [DllImport(SpeexDsp)] private static extern int speex_preprocess_ctl(IntPtr state, int request, ref int value);
-        [DllImport(SpeexDsp)] private static extern int speex_preprocess_run(IntPtr state, short[] samples);
-
         /// <summary>A speech codec: an encoder and a decoder with their own input gathering.</summary>
         private class SpeechCodec : IDisposable
         {
@@ -333,30 +326,15 @@ namespace Ozeki.Media
             return StatusCode.OK;
         }
 
-        /// <summary>A voice detector: Speex DSP's preprocessor with voice detection on.</summary>
-        private class VadState : IDisposable
-        {
-            public IntPtr State;
-
-            public void Dispose()
-            {
-                if (State != IntPtr.Zero)
-                {
-                    speex_preprocess_state_destroy(State);
-                    State = IntPtr.Zero;
-                }
-            }
-        }
-
-        /// <summary>Creates a voice detector of 80-sample (10 ms) 8 kHz frames.</summary>
+        /// <summary>
+        /// Creates a voice detector of 80-sample (10 ms) 8 kHz frames: Speex DSP's preprocessor with
+        /// voice detection on.
+        /// </summary>
         public static int CreateVADDetector(out IntPtr handle)
         {
             try
             {
-                IntPtr state = speex_preprocess_state_init(80, 8000);
-                int on = 1;
-                speex_preprocess_ctl(state, 4, ref on);
-                handle = Handle(new VadState { State = state });
+                handle = Handle(new SpeexPreprocessor(80, new WaveFormat(8000, 16, 1)) { VAD = true });
                 return 0;
             }
             catch (DllNotFoundException)
@@ -376,12 +354,12 @@ namespace Ozeki.Media
         public static int DetectVoice(IntPtr handle, byte[] pcm, out VADStatus status)
         {
             status = VADStatus.VoiceEnded;
-            VadState vad = Target<VadState>(handle);
+            SpeexPreprocessor vad = Target<SpeexPreprocessor>(handle);
             if (vad == null || pcm.Length != 160)
             {
                 return 1;
             }
-            status = speex_preprocess_run(vad.State, Converters.ToShortArray(pcm)) != 0 ? VADStatus.VoiceStarted : VADStatus.VoiceEnded;
+            status = vad.Run(Converters.ToShortArray(pcm)) ? VADStatus.VoiceStarted : VADStatus.VoiceEnded;
             return 0;
         }
     }

@@ -73,7 +73,7 @@ namespace Ozeki.Media
     public class SpeexPreprocessor : IDisposable
     {
         private const string Lib = "libspeexdsp.so.1";
-        private const int SetDenoise = 0, SetAgc = 2, GetAgc = 3, SetNoiseSuppress = 18,
+        private const int SetDenoise = 0, SetAgc = 2, GetAgc = 3, SetVad = 4, SetNoiseSuppress = 18,
             SetAgcIncrement = 26, GetAgcIncrement = 27, SetAgcMaxGain = 30, GetAgcMaxGain = 31;
 
         [DllImport(Lib)] private static extern IntPtr speex_preprocess_state_init(int frameSize, int samplingRate);
@@ -138,6 +138,23 @@ namespace Ozeki.Media
         {
             get => Get(GetAgcIncrement);
             set => Set(SetAgcIncrement, value);
+        }
+
+        /// <summary>Voice detection on or off (set).</summary>
+        internal bool VAD
+        {
+            set => Set(SetVad, value ? 1 : 0);
+        }
+
+        /// <summary>
+        /// Processes one frame of samples in place; true when voice detection is on and hears voice.
+        /// </summary>
+        internal bool Run(short[] samples)
+        {
+            lock (_sync)
+            {
+                return _state != IntPtr.Zero && speex_preprocess_run(_state, samples) != 0;
+            }
         }
 
         /// <summary>
