@@ -819,7 +819,7 @@ namespace Ozeki.VoIP
             }
             if ((code == 401 || code == 407) && !_authenticated)
             {
-                Request authorized = _manager.AuthorizeRequest(request, response);
+                Request authorized = _manager.Authorize(request, response);
                 if (authorized != null)
                 {
                     _authenticated = true;

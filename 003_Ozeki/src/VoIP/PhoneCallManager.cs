@@ -121,12 +121,6 @@ namespace Ozeki.VoIP
             return CreateRequest(method, target, transport, callID, body: sdp, contentType: "application/sdp", from: from);
         }
 
-        /// <summary>The request again with the credentials the challenge asks for.</summary>
-        internal Request AuthorizeRequest(Request request, Response challenge)
-        {
-            return Authorize(request, challenge);
-        }
-
         /// <summary>Sends a request of a call's dialog (one authenticated retry).</summary>
         internal void SendInDialog(Request request, Action<Request, Response> onFinalResponse, Action<Request, TransactionErrorInfo> onError)
         {
