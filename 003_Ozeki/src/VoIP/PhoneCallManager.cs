@@ -37,7 +37,6 @@ namespace Ozeki.VoIP
         };
 
         private readonly ConcurrentDictionary<string, PhoneCall> _calls = new ConcurrentDictionary<string, PhoneCall>();
-        private readonly ConcurrentDictionary<MediaChannel, int> _codecs = new ConcurrentDictionary<MediaChannel, int>();
         private readonly DependencyContainer _container;
 
         /// <summary>Creates the manager; it receives the client's INVITEs and the requests of its calls.</summary>
@@ -152,14 +151,13 @@ namespace Ozeki.VoIP
         /// <summary>The channel sends the codec of the payload type (and telephone events).</summary>
         internal void SetCodec(MediaChannel channel, int payloadType)
         {
-            _codecs[channel] = payloadType;
             channel.SetDefaultPayloadTypes(new List<CodecPayloadType> { (CodecPayloadType)payloadType, CodecPayloadType.telephone_event });
         }
 
         /// <summary>The payload type the channel sends.</summary>
         internal int CodecOf(MediaChannel channel)
         {
-            return channel != null && _codecs.TryGetValue(channel, out int payload) ? payload : 0;
+            return channel?.CodecConfig.SelectedCodec?.PayloadType ?? 0;
         }
 
         /// <summary>
