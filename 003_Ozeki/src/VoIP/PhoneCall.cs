@@ -650,7 +650,7 @@ namespace Ozeki.VoIP
         /// <summary>A BYE: answered 200, the call is completed.</summary>
         internal void OnBye(Request bye)
         {
-            _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(bye, ResponseCodes.OK));
+            _manager.Reply(bye, ResponseCodes.OK);
             CloseMedia();
             CallStateManager.SetState(CallState.Completed);
         }
@@ -672,7 +672,7 @@ namespace Ozeki.VoIP
         /// <summary>An INFO: answered 200; a DTMF relay body is a key, any other body INFO data.</summary>
         internal void OnInfo(Request info)
         {
-            _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(info, ResponseCodes.OK));
+            _manager.Reply(info, ResponseCodes.OK);
             VoIPMediaType type = info.GetHeader<ContentType>()?.MediaType;
             string subtype = type?.SubType ?? string.Empty;
             if (subtype.Equals("dtmf-relay", StringComparison.OrdinalIgnoreCase))
@@ -690,7 +690,7 @@ namespace Ozeki.VoIP
         /// <summary>A MESSAGE in the dialog: answered 200 and raised.</summary>
         internal void OnMessage(Request message)
         {
-            _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(message, ResponseCodes.OK));
+            _manager.Reply(message, ResponseCodes.OK);
             OnInstantMessageReceived(InstantMessage.FromRequest(message));
         }
 
@@ -705,7 +705,7 @@ namespace Ozeki.VoIP
             string referTo = Header(refer, "Refer-To");
             if (referTo == null || Line == null)
             {
-                _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(refer, ResponseCodes.BadRequest));
+                _manager.Reply(refer, ResponseCodes.BadRequest);
                 return;
             }
             string uri = referTo.Trim().TrimStart('<').TrimEnd('>');
@@ -724,10 +724,10 @@ namespace Ozeki.VoIP
             }
             if (TransferRequested != null)
             {
-                _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(refer, TransferRequested(uri, replaces) ? ResponseCodes.Accepted : ResponseCodes.Decline));
+                _manager.Reply(refer, TransferRequested(uri, replaces) ? ResponseCodes.Accepted : ResponseCodes.Decline);
                 return;
             }
-            _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(refer, ResponseCodes.Accepted));
+            _manager.Reply(refer, ResponseCodes.Accepted);
             OnTransferStateChanged(TransferState.Trying);
             PhoneCall call = _manager.CreateCall(Line, uri.StartsWith("sip:", StringComparison.OrdinalIgnoreCase) ? uri.Substring(4) : uri);
             if (replaces != null)
@@ -776,7 +776,7 @@ namespace Ozeki.VoIP
         /// </summary>
         internal void OnNotify(Request notify)
         {
-            _manager.UserAgentLayer.SendResponse(_manager.UserAgentLayer.CreateResponse(notify, ResponseCodes.OK));
+            _manager.Reply(notify, ResponseCodes.OK);
             string[] status = (notify.Body ?? string.Empty).Trim().Split(' ');
             if (status.Length < 2 || !int.TryParse(status[1], out int code))
             {

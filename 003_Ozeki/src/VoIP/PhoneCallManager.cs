@@ -126,6 +126,12 @@ namespace Ozeki.VoIP
             Send(request, onFinalResponse, onError);
         }
 
+        /// <summary>Answers the request with the code.</summary>
+        internal void Reply(Request request, ResponseCodes code)
+        {
+            UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, code));
+        }
+
         /// <summary>The dialog of the ID, or null.</summary>
         internal ISIPDialog FindDialog(DialogID id)
         {
@@ -175,7 +181,7 @@ namespace Ozeki.VoIP
                 }
                 else
                 {
-                    UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, ResponseCodes.CallTransactionDoesNotExist));
+                    Reply(request, ResponseCodes.CallTransactionDoesNotExist);
                 }
                 return;
             }
@@ -185,12 +191,12 @@ namespace Ozeki.VoIP
             }
             if (Line != null && Line.DoNotDisturb)
             {
-                UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, ResponseCodes.BusyHere));
+                Reply(request, ResponseCodes.BusyHere);
                 return;
             }
             var call = new PhoneCall(this, Line, request);
             Add(call);
-            UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, ResponseCodes.Ringing));
+            Reply(request, ResponseCodes.Ringing);
             call.CallStateManager.SetState(CallState.Ringing, (int)ResponseCodes.Ringing);
             PhoneCall replaced = FindReplaced(PhoneCall.Header(request, "Replaces"));
             if (replaced != null)
