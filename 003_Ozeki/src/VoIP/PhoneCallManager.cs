@@ -37,7 +37,6 @@ namespace Ozeki.VoIP
         };
 
         private readonly ConcurrentDictionary<string, PhoneCall> _calls = new ConcurrentDictionary<string, PhoneCall>();
-        private readonly ConcurrentDictionary<MediaChannel, int> _codecs = new ConcurrentDictionary<MediaChannel, int>();
         private readonly DependencyContainer _container;
 
         /// <summary>Creates the manager; it receives the client's INVITEs and the requests of its calls.</summary>
@@ -121,16 +120,16 @@ namespace Ozeki.VoIP
             return CreateRequest(method, target, transport, callID, body: sdp, contentType: "application/sdp", from: from);
         }
 
-        /// <summary>The request again with the credentials the challenge asks for.</summary>
-        internal Request AuthorizeRequest(Request request, Response challenge)
-        {
-            return Authorize(request, challenge);
-        }
-
         /// <summary>Sends a request of a call's dialog (one authenticated retry).</summary>
         internal void SendInDialog(Request request, Action<Request, Response> onFinalResponse, Action<Request, TransactionErrorInfo> onError)
         {
             Send(request, onFinalResponse, onError);
+        }
+
+        /// <summary>Answers the request with the code.</summary>
+        internal void Reply(Request request, ResponseCodes code)
+        {
+            UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, code));
         }
 
         /// <summary>The dialog of the ID, or null.</summary>
@@ -158,14 +157,13 @@ namespace Ozeki.VoIP
         /// <summary>The channel sends the codec of the payload type (and telephone events).</summary>
         internal void SetCodec(MediaChannel channel, int payloadType)
         {
-            _codecs[channel] = payloadType;
             channel.SetDefaultPayloadTypes(new List<CodecPayloadType> { (CodecPayloadType)payloadType, CodecPayloadType.telephone_event });
         }
 
         /// <summary>The payload type the channel sends.</summary>
         internal int CodecOf(MediaChannel channel)
         {
-            return channel != null && _codecs.TryGetValue(channel, out int payload) ? payload : 0;
+            return channel?.CodecConfig.SelectedCodec?.PayloadType ?? 0;
         }
 
         /// <summary>
@@ -183,7 +181,7 @@ namespace Ozeki.VoIP
                 }
                 else
                 {
-                    UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, ResponseCodes.CallTransactionDoesNotExist));
+                    Reply(request, ResponseCodes.CallTransactionDoesNotExist);
                 }
                 return;
             }
@@ -193,12 +191,12 @@ namespace Ozeki.VoIP
             }
             if (Line != null && Line.DoNotDisturb)
             {
-                UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, ResponseCodes.BusyHere));
+                Reply(request, ResponseCodes.BusyHere);
                 return;
             }
             var call = new PhoneCall(this, Line, request);
             Add(call);
-            UserAgentLayer.SendResponse(UserAgentLayer.CreateResponse(request, ResponseCodes.Ringing));
+            Reply(request, ResponseCodes.Ringing);
             call.CallStateManager.SetState(CallState.Ringing, (int)ResponseCodes.Ringing);
             PhoneCall replaced = FindReplaced(PhoneCall.Header(request, "Replaces"));
             if (replaced != null)
