@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 using Ozeki.Media;
-using Ozeki.Tests.Network;
+using Ozeki.Tests.Camera;
 using Ozeki.VoIP;
 using Xunit;
 using static Ozeki.Tests.VoIP.PhoneLineJobTests;
@@ -34,22 +34,6 @@ namespace Ozeki.Tests.VoIP
             return args;
         }
 
-        internal static AbstractPhoneLine DirectLine(SoftPhoneComposition composition, out int port)
-        {
-            port = Loopback.FreePort();
-            return composition.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", port));
-        }
-
-        /// <summary>A line of the user (password: the name and "pw") registered with the registrar.</summary>
-        private static AbstractPhoneLine Registered(SoftPhoneComposition composition, string user, int registrarPort)
-        {
-            AbstractPhoneLine line = composition.PhoneLineFactory.CreatePhoneLine(Config(user, user + "pw", registrarPort));
-            var states = PhoneLineJobTests.States(line);
-            line.Register();
-            Assert.Equal(RegState.RegistrationSucceeded, NextState(states).State);
-            return line;
-        }
-
         /// <summary>A call from one line to the other, answered; both sides in call.</summary>
         internal static (IPhoneCall Caller, IPhoneCall Callee, BlockingCollection<CallStateChangedArgs> CallerStates, BlockingCollection<CallStateChangedArgs> CalleeStates)
             Connect(AbstractPhoneLine from, AbstractPhoneLine to, string target)
@@ -71,23 +55,13 @@ namespace Ozeki.Tests.VoIP
             return (caller, callee, callerStates, calleeStates);
         }
 
-        private static byte[] Tone(int samples, double frequency)
-        {
-            byte[] pcm = new byte[samples * 2];
-            for (int i = 0; i < samples; i++)
-            {
-                BitConverter.TryWriteBytes(pcm.AsSpan(i * 2), (short)(8000 * Math.Sin(2 * Math.PI * frequency * i / 8000.0)));
-            }
-            return pcm;
-        }
-
         /// <summary>Sends 40 ms of a tone into one call; the other call gives it out decoded.</summary>
         internal static void AssertAudioFlows(IPhoneCall from, IPhoneCall to, double frequency)
         {
             var frames = new BlockingCollection<byte[]>();
             EventHandler<VoIPEventArgs<MediaData>> handler = (s, e) => frames.Add(e.Item.Data);
             to.MediaDataReceived += handler;
-            byte[] tone = Tone(320, frequency);
+            byte[] tone = Samples.Tone(8000, frequency, 0.04);
             from.SendMediaData(new AudioData(new AudioFormat(), tone));
             var codec = new CodecG711uLaw();
             byte[] expected = codec.Decode(codec.Encode(tone));

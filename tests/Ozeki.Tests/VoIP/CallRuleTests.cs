@@ -81,8 +81,7 @@ namespace Ozeki.Tests.VoIP
             using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             try
             {
-                int port = Loopback.FreePort();
-                AbstractPhoneLine bob = composition.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", port));
+                AbstractPhoneLine bob = DirectLine(composition, out int port);
                 var incoming = new BlockingCollection<IPhoneCall>();
                 bob.IncomingCall += (s, e) => incoming.Add(e.Item);
                 int peerPort = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
@@ -110,22 +109,20 @@ namespace Ozeki.Tests.VoIP
             using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             try
             {
-                AbstractPhoneLine alice = composition.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", Loopback.FreePort()));
+                AbstractPhoneLine alice = DirectLine(composition, out int alicePort);
                 int peerPort = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
                 IPhoneCall call = alice.Dial("peer@127.0.0.1:" + peerPort);
                 var states = States(call);
                 call.Start();
-                IPEndPoint from = null;
-                peer.Client.ReceiveTimeout = 5000;
-                string invite = Encoding.UTF8.GetString(peer.Receive(ref from));
+                string invite = Receive(peer, "INVITE");
                 Assert.StartsWith("INVITE ", invite);
-                peer.Send(Encoding.UTF8.GetBytes(Answer(invite, "180 Ringing", string.Empty)), from);
+                Send(peer, alicePort, Answer(invite, "180 Ringing", string.Empty));
                 WaitFor(states, CallState.Ringing);
 
                 call.HangUp();
-                Assert.StartsWith("CANCEL ", Encoding.UTF8.GetString(peer.Receive(ref from)));
+                Assert.StartsWith("CANCEL ", Receive(peer, "CANCEL"));
                 string sdp = CallOfferAnswer.CreateDescription("127.0.0.1", Loopback.FreePort(), 1, new[] { 0 }, -1, MediaDirection.SendRecv);
-                peer.Send(Encoding.UTF8.GetBytes(Answer(invite, "200 OK", "Contact: <sip:peer@127.0.0.1:" + peerPort + ">\r\nContent-Type: application/sdp\r\n", sdp)), from);
+                Send(peer, alicePort, Answer(invite, "200 OK", "Contact: <sip:peer@127.0.0.1:" + peerPort + ">\r\nContent-Type: application/sdp\r\n", sdp));
                 Assert.StartsWith("ACK ", Receive(peer, "ACK"));
                 Assert.StartsWith("BYE ", Receive(peer, "BYE"));
                 WaitFor(states, CallState.Completed);

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using Ozeki.Media;
 using Ozeki.Network;
+using Ozeki.Tests.Camera;
 using Ozeki.Tests.Network;
 using Ozeki.VoIP;
 using Xunit;
@@ -36,17 +37,6 @@ namespace Ozeki.Tests.VoIP
             return channel;
         }
 
-        private static byte[] Tone(int samples)
-        {
-            byte[] pcm = new byte[samples * 2];
-            for (int i = 0; i < samples; i++)
-            {
-                short value = (short)(8000 * Math.Sin(2 * Math.PI * 440 * i / 8000.0));
-                BitConverter.TryWriteBytes(pcm.AsSpan(i * 2), value);
-            }
-            return pcm;
-        }
-
         [Fact]
         public void AudioChannels_ExchangePcmuAudio_TelephoneEvents_AndRtcpReports_UntilClosed()
         {
@@ -64,7 +54,7 @@ namespace Ozeki.Tests.VoIP
             bob.ConnectToRemoteHost("127.0.0.1", alice.LocalPort, null);
 
             // 100 ms of a tone goes in at once and comes out as five 20 ms PCMU frames, decoded.
-            byte[] tone = Tone(800);
+            byte[] tone = Samples.Tone(8000, 440, 0.1);
             alice.SendMediaData(new AudioData(new AudioFormat(), tone));
             var pcmu = new CodecG711uLaw();
             byte[] expected = pcmu.Decode(pcmu.Encode(tone));
@@ -136,7 +126,7 @@ namespace Ozeki.Tests.VoIP
             var target = new IPEndPoint(IPAddress.Loopback, channel.LocalPort);
             var pcmu = new CodecG711uLaw();
             byte[] silence = pcmu.Encode(new byte[320]);
-            byte[] loud = pcmu.Encode(Tone(160));
+            byte[] loud = pcmu.Encode(Samples.Tone(8000, 440, 0.02));
             var sent = new List<byte>();
             for (int i = 0; i < 12; i++)
             {

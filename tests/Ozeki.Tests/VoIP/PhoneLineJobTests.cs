@@ -28,6 +28,23 @@ namespace Ozeki.Tests.VoIP
             return new PhoneLineConfiguration(new SIPAccount(register, user, user, user, password, "127.0.0.1", port));
         }
 
+        /// <summary>A direct-IP line on a free port of 127.0.0.1.</summary>
+        internal static AbstractPhoneLine DirectLine(SoftPhoneComposition composition, out int port)
+        {
+            port = Loopback.FreePort();
+            return composition.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", port));
+        }
+
+        /// <summary>A line of the user (password: the name and "pw") registered with the registrar.</summary>
+        internal static AbstractPhoneLine Registered(SoftPhoneComposition composition, string user, int registrarPort)
+        {
+            AbstractPhoneLine line = composition.PhoneLineFactory.CreatePhoneLine(Config(user, user + "pw", registrarPort));
+            var states = States(line);
+            line.Register();
+            Assert.Equal(RegState.RegistrationSucceeded, NextState(states).State);
+            return line;
+        }
+
         /// <summary>The registration states the line goes through, in order.</summary>
         internal static BlockingCollection<RegistrationStateChangedArgs> States(AbstractPhoneLine line)
         {
@@ -119,8 +136,7 @@ namespace Ozeki.Tests.VoIP
             using var peer = new SipStack();
             try
             {
-                int port = Loopback.FreePort();
-                AbstractPhoneLine line = composition.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", port));
+                AbstractPhoneLine line = DirectLine(composition, out int port);
                 Assert.True(line.IsDirectIPLine);
                 Assert.Equal(new IPEndPoint(IPAddress.Loopback, port), line.TransportInfo.LocalEndPoint);
                 Assert.Equal(RegState.NotRegistered, line.RegState);
@@ -151,14 +167,8 @@ namespace Ozeki.Tests.VoIP
             var composition = Compose();
             try
             {
-                AbstractPhoneLine alice = composition.PhoneLineFactory.CreatePhoneLine(Config("alice", "alicepw", kamailio.Port));
-                AbstractPhoneLine bob = composition.PhoneLineFactory.CreatePhoneLine(Config("bob", "bobpw", kamailio.Port));
-                var aliceStates = States(alice);
-                var bobStates = States(bob);
-                alice.Register();
-                bob.Register();
-                Assert.Equal(RegState.RegistrationSucceeded, NextState(aliceStates).State);
-                Assert.Equal(RegState.RegistrationSucceeded, NextState(bobStates).State);
+                AbstractPhoneLine alice = Registered(composition, "alice", kamailio.Port);
+                AbstractPhoneLine bob = Registered(composition, "bob", kamailio.Port);
 
                 var received = new BlockingCollection<InstantMessage>();
                 var answers = new BlockingCollection<SIPInstantMessageResult>();
@@ -172,10 +182,8 @@ namespace Ozeki.Tests.VoIP
                 Assert.StartsWith("alice@", message.Sender);
                 Assert.Equal(200, Next(answers).StatusCode);
 
-                int portA = Loopback.FreePort();
-                int portB = Loopback.FreePort();
-                AbstractPhoneLine directA = composition.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", portA));
-                AbstractPhoneLine directB = composition.PhoneLineFactory.CreateDirectIPPhoneLine(new DirectIPPhoneLineConfig("127.0.0.1", portB));
+                AbstractPhoneLine directA = DirectLine(composition, out _);
+                AbstractPhoneLine directB = DirectLine(composition, out int portB);
                 var directReceived = new BlockingCollection<InstantMessage>();
                 var directAnswers = new BlockingCollection<SIPInstantMessageResult>();
                 directB.InstantMessaging.MessageReceived += (s, e) => directReceived.Add(e);

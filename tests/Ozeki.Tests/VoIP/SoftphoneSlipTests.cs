@@ -23,16 +23,7 @@ namespace Ozeki.Tests.VoIP
         public void ARemovedLocalAddress_EndsThePbxLegsOnIt_WithAConnectionError()
         {
             using var pbx = new PbxJobTests.Pbx();
-            AbstractPhoneLine alice = pbx.Line("100");
-            AbstractPhoneLine bob = pbx.Line("200");
-            var incoming = new BlockingCollection<IPhoneCall>();
-            bob.IncomingCall += (s, e) => incoming.Add(e.Item);
-            IPhoneCall caller = alice.Dial("200@127.0.0.1:" + pbx.Port);
-            var callerStates = States(caller);
-            caller.Start();
-            IPhoneCall callee = Next(incoming);
-            callee.Answer();
-            WaitFor(callerStates, CallState.InCall);
+            PbxJobTests.Connect(pbx, pbx.Line("100"), pbx.Line("200"), "200");
 
             var calls = pbx.Composition.SoftPhone.Container.Resolve<SIPCallContainer>();
             SIPCall[] legs = calls.ActiveCalls.Values.Cast<SIPCall>().ToArray();
@@ -107,8 +98,7 @@ namespace Ozeki.Tests.VoIP
                 {
                     pcm.AddRange(Next(frames));
                 }
-                byte[] bytes = pcm.ToArray();
-                short[] samples = Enumerable.Range(0, bytes.Length / 2).Select(i => BitConverter.ToInt16(bytes, i * 2)).ToArray();
+                short[] samples = Converters.ToShortArray(pcm.ToArray());
                 double quiet = new[] { 697, 852, 941, 1209, 1477, 1633 }.Max(f => Power(samples, f));
                 Assert.True(Power(samples, 770) > 100 * quiet, "No 770 Hz tone.");
                 Assert.True(Power(samples, 1336) > 100 * quiet, "No 1336 Hz tone.");
