@@ -197,8 +197,5 @@ namespace Ozeki.Tests.Camera
             }
             while (Pixel(grid, Width / 4) == 0 || Pixel(grid, Width + Width / 4) == 0);
         }
-
-        // The red byte of a pixel in the middle row of a grid picture.
-        private static byte Pixel(VideoData grid, int x) => grid.Data[(Height / 2 * grid.Format.Width + x) * 3 + 2];
     }
 }

@@ -183,7 +183,7 @@ namespace Ozeki.Tests.Camera
             byte[] Cell(bool crop)
             {
                 using var grid = new VideoConcat { GlobalCellResolution = new OzResolution(2, 2), CropPicture = crop };
-                var source = new Source();
+                var source = new CameraServerJobTests.TestVideoSender();
                 VideoData result = null;
                 grid.DataSent += (s, e) => result = e;
                 grid.AddSource(source);
@@ -194,13 +194,6 @@ namespace Ozeki.Tests.Camera
 
             Assert.Equal(new byte[] { 10, 30, 10, 30 }, Cell(false));
             Assert.Equal(new byte[] { 20, 30, 20, 30 }, Cell(true));
-        }
-
-        private sealed class Source : IVideoSender
-        {
-            public event EventHandler<VideoData> DataSent;
-
-            public void Send(VideoData data) => DataSent?.Invoke(this, data);
         }
     }
 }

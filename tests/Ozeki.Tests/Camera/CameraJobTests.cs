@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Drawing;
 using Ozeki.Camera;
 using Ozeki.Common;
@@ -61,14 +60,7 @@ namespace Ozeki.Tests.Camera
         [Fact]
         public void CodecFactory_DecodesAnAacToneMadeByFfmpeg()
         {
-            var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -f lavfi -i sine=frequency=440:duration=1:sample_rate=16000 -c:a aac -b:a 48k -f adts -")
-            {
-                RedirectStandardOutput = true,
-            });
-            var adts = new MemoryStream();
-            ffmpeg.StandardOutput.BaseStream.CopyTo(adts);
-            ffmpeg.WaitForExit();
-            byte[] stream = adts.ToArray();
+            byte[] stream = CameraServerJobTests.Run("ffmpeg", "-v error -f lavfi -i sine=frequency=440:duration=1:sample_rate=16000 -c:a aac -b:a 48k -f adts -").Output;
 
             // AAC-LC, 16 kHz, mono: AudioSpecificConfig 0x1408.
             var format = new AudioFormat(16000, 1, 16) { AudioCodecType = AudioType.MPEG4_AAC, mpeg4_aac_conf = "1408" };
@@ -221,9 +213,7 @@ namespace Ozeki.Tests.Camera
                     opus.Dispose();
                 }
 
-                var probe = Process.Start(new ProcessStartInfo("ffprobe", $"-v error -show_entries stream=codec_name -of csv=p=0 \"{path}\"") { RedirectStandardOutput = true });
-                string streams = probe.StandardOutput.ReadToEnd();
-                probe.WaitForExit();
+                string streams = System.Text.Encoding.ASCII.GetString(CameraServerJobTests.Run("ffprobe", $"-v error -show_entries stream=codec_name -of csv=p=0 \"{path}\"").Output);
                 Assert.Equal(new[] { "vp8", "opus" }, streams.Split('\n', StringSplitOptions.RemoveEmptyEntries));
                 Assert.NotEmpty(chunks);
                 Assert.Equal(new byte[] { 0x1A, 0x45, 0xDF, 0xA3 }, chunks[0][..4]);

@@ -16,6 +16,9 @@ namespace Ozeki.Tests.Camera
     {
         internal const int Width = 176, Height = 144;
 
+        /// <summary>The red byte of a pixel in the middle row of a grid picture.</summary>
+        internal static byte Pixel(VideoData grid, int x) => grid.Data[(Height / 2 * grid.Format.Width + x) * 3 + 2];
+
         /// <summary>
         /// A camera server with a video sender fed H.264 frames (25 a second, a key frame each
         /// twelfth) and an audio sender fed a 440 Hz tone; every client is joined to both streams
@@ -86,7 +89,7 @@ namespace Ozeki.Tests.Camera
             }
         }
 
-        private sealed class TestVideoSender : IVideoSender
+        internal sealed class TestVideoSender : IVideoSender
         {
             public event EventHandler<VideoData> DataSent;
 
