@@ -19,17 +19,6 @@ namespace Ozeki.Tests.Devices2
             _console = host.Console;
         }
 
-        private string BareBoard(params string[] welcomes)
-        {
-            string printed = _console.Type("board").Single();
-            string port = printed.Substring("Bare board on ".Length).Split(':')[0];
-            foreach (string welcome in welcomes)
-            {
-                _console.Type(port + " " + welcome);
-            }
-            return port;
-        }
-
         private int Count(string text)
         {
             return _console.Text.Split('\n').Count(l => l.Contains(text));
@@ -67,7 +56,7 @@ namespace Ozeki.Tests.Devices2
         [Fact]
         public void CommandQueue_IsFreedByTheCommandsAnswer_AndAnAcknowledgementHoldsNothing()
         {
-            string port = BareBoard("c=welcome&id=LnIr01&type=OzIRTransceiver&pos=1&name=LnIr&t=0",
+            string port = _console.BareBoard("c=welcome&id=LnIr01&type=OzIRTransceiver&pos=1&name=LnIr&t=0",
                 "c=welcome&id=LnRot1&type=OzRotaryController&pos=2&name=LnRot&t=0");
             _console.Type(port + " c=rotarychange&button=1&left=0&right=0&id=LnRot1&t=3");
             _console.WaitFor(" > c=rotarychange_resp&button=1&left=0&right=0&id=LnRot1&");
@@ -98,7 +87,7 @@ namespace Ozeki.Tests.Devices2
             Assert.Contains("  board ArduinoMega: sketches ArduinoMega2560.OzBuzzerControllerTest.ino; wiring Buzzer_Mega.png; libraries OzIDManager.h, OzBuzzerController.h; parts Arduino Mega 2560, Buzzer, Resistor 100Ω", help);
             Assert.Contains("  command Set Buzz command: c=setbuzz&freq=300&length=1000&id=A47vvH&t=0", help);
 
-            string port = BareBoard("c=welcome&id=LnRgb1&type=OzRgbSensor&pos=1&name=LnRgb&t=0");
+            string port = _console.BareBoard("c=welcome&id=LnRgb1&type=OzRgbSensor&pos=1&name=LnRgb&t=0");
             List<string> form = _console.Type(".form LnRgb");
             Assert.Contains(form, l => l.Trim() == "dialog RGB Sensor Calibration (hidden)");
             Assert.Equal(9, form.Count(l => l.Contains(" limit/") && l.EndsWith(") = 0")));

@@ -57,6 +57,17 @@ namespace Ozeki.Tests.Host
             }
         }
 
+        /// <summary>Attaches a bare board, types the welcome lines as the board and returns its port.</summary>
+        public string BareBoard(params string[] welcomes)
+        {
+            string port = Type("board").Single().Substring("Bare board on ".Length).Split(':')[0];
+            foreach (string welcome in welcomes)
+            {
+                Type(port + " " + welcome);
+            }
+            return port;
+        }
+
         /// <summary>Waits until a printed line contains the text and returns that line.</summary>
         public string WaitFor(string text)
         {

@@ -56,8 +56,7 @@ namespace Ozeki.Tests.Host
         [Fact]
         public void SerialQueue_AnswerCarryingAnotherTransactionNumber_DoesNotFreeTheCommand()
         {
-            string port = _console.Type("board").Single().Substring("Bare board on ".Length).Split(':')[0];
-            _console.Type(port + " c=welcome&id=StIr01&type=OzIRTransceiver&pos=1&name=StIr&t=0");
+            string port = _console.BareBoard("c=welcome&id=StIr01&type=OzIRTransceiver&pos=1&name=StIr&t=0");
             _console.Type("StIr .SendKeyCode sony 0x1");
             string sent = _console.WaitFor(" > c=send&type=sony&value=0x1&id=StIr01&t=");
             int t = int.Parse(sent.Substring(sent.LastIndexOf("&t=") + 3));
