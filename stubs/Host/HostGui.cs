@@ -705,7 +705,8 @@ namespace Ozeki
             if (managed != null && managed.GetValue(g) is IOzItemManager manager)
             {
                 Grid(manager, depth, lines);
-                object exportImport = type.GetProperty("Model")?.GetValue(g)?.GetType().GetProperty("ExportImport").GetValue(type.GetProperty("Model").GetValue(g));
+                object model = type.GetProperty("Model")?.GetValue(g);
+                object exportImport = model?.GetType().GetProperty("ExportImport").GetValue(model);
                 if (exportImport != null)
                 {
                     lines.Add(pad + "  export/import as " + exportImport.GetType().GetProperty("Extension").GetValue(exportImport));
