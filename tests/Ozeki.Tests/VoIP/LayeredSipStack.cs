@@ -105,19 +105,11 @@ namespace Ozeki.Tests.VoIP
             return response;
         }
 
-        /// <summary>A UDP transport from this stack to the end point.</summary>
-        public TransportInfo ConnectTo(IPEndPoint remote)
-        {
-            return Bottom.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, remote, "127.0.0.1");
-        }
-
         /// <summary>An OPTIONS to the end point on a new transport of this stack, branch as SIPIDFactory makes it.</summary>
         public Request Options(IPEndPoint remote)
         {
-            TransportInfo transport = ConnectTo(remote);
-            Request request = SipStack.Options(remote, TransportType.Udp, "127.0.0.1:" + transport.LocalEndPoint.Port);
+            Request request = Bottom.OptionsTo(remote);
             request.GetFirstVia().AddFirstViaParam(new ViaParams("branch", new SIPIDFactory().CreateBranch()));
-            request.TransportInfo = transport;
             return request;
         }
 

@@ -143,10 +143,7 @@ namespace Ozeki.Tests.VoIP
 
                 var target = new IPEndPoint(IPAddress.Loopback, port);
                 peer.Listen(TransportType.Udp);
-                TransportInfo transport = peer.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, target, "127.0.0.1");
-                Request options = SipStack.Options(target, TransportType.Udp, "127.0.0.1:" + transport.LocalEndPoint.Port);
-                options.TransportInfo = transport;
-                peer.Layer.TransmitMessage(options);
+                peer.Layer.TransmitMessage(peer.OptionsTo(target));
 
                 Response answer = peer.Next<Response>();
                 Assert.Equal(200, answer.StatusLine.StatusCode);

@@ -77,6 +77,15 @@ namespace Ozeki.Tests.VoIP
             return new IPEndPoint(IPAddress.Loopback, port);
         }
 
+        /// <summary>An OPTIONS to the end point on a new UDP transport of this stack, its Via naming that transport's port.</summary>
+        public Request OptionsTo(IPEndPoint remote)
+        {
+            TransportInfo transport = Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, remote, "127.0.0.1");
+            Request request = Options(remote, TransportType.Udp, "127.0.0.1:" + transport.LocalEndPoint.Port);
+            request.TransportInfo = transport;
+            return request;
+        }
+
         public void Dispose()
         {
             Layer.CloseTransports();

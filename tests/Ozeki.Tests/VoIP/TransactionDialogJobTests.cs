@@ -145,9 +145,7 @@ namespace Ozeki.Tests.VoIP
         {
             using var far = new SipStack();
             using var callee = new LayeredSipStack();
-            TransportInfo transport = far.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, callee.EndPoint, "127.0.0.1");
-            Request options = SipStack.Options(callee.EndPoint, TransportType.Udp, "127.0.0.1:" + transport.LocalEndPoint.Port);
-            options.TransportInfo = transport;
+            Request options = far.OptionsTo(callee.EndPoint);
 
             far.Layer.TransmitMessage(options);
             far.Layer.TransmitMessage(options);

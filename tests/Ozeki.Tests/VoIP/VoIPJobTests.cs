@@ -75,13 +75,11 @@ namespace Ozeki.Tests.VoIP
             sdp.AddIncomingModifier(new Rewrite("s", null, "s=rewritten"));
             callee.Layer.SetSDPMessageManipulator(sdp);
             IPEndPoint listened = callee.Listen(TransportType.Udp);
-            TransportInfo transport = caller.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, listened, "127.0.0.1");
 
-            Request request = SipStack.Options(listened, TransportType.Udp, "127.0.0.1:" + transport.LocalEndPoint.Port);
+            Request request = caller.OptionsTo(listened);
             request.AddHeader(new ValueHeader(HeaderType.Subject, "original"));
             request.AddHeader(new ContentType(new VoIPMediaType("application", "sdp"), null));
             request.SetBody("v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=call\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio 4000 RTP/AVP 0\r\n");
-            request.TransportInfo = transport;
             caller.Layer.TransmitMessage(request);
 
             Request received = callee.Next<Request>();
