@@ -276,7 +276,6 @@ namespace Ozeki
         protected virtual void CallOnInputValueChange(OzAjaxUpdateArgs e)
         {
         }
-
     }
 
     /// <summary>
