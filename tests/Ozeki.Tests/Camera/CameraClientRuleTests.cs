@@ -1,11 +1,10 @@
 using System.Collections.Concurrent;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using Ozeki.Camera;
 using Ozeki.Media;
 using Ozeki.Network;
 using Xunit;
+using static Ozeki.Tests.VoIP.SIPParserRuleTests;
 
 namespace Ozeki.Tests.Camera
 {
@@ -137,7 +136,6 @@ namespace Ozeki.Tests.Camera
             Assert.Equal(RtspMethod.OPTIONS, again.RequestLine.Method);
             Assert.True(again.Cseq > options.Cseq);
             string authorization = Header(again, "Authorization");
-            string Md5(string text) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
             string expected = Md5(Md5("admin:cam:secret") + ":n1:" + Md5("OPTIONS:rtsp://127.0.0.1:5554/live"));
             Assert.StartsWith("Digest ", authorization);
             Assert.Contains($"response=\"{expected}\"", authorization);

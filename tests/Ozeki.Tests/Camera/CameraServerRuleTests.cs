@@ -1,9 +1,9 @@
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
 using Ozeki.Camera;
 using Xunit;
+using static Ozeki.Tests.VoIP.SIPParserRuleTests;
 
 namespace Ozeki.Tests.Camera
 {
@@ -158,7 +158,6 @@ namespace Ozeki.Tests.Camera
             string nonce = header.Split("nonce=\"")[1].TrimEnd('"');
 
             // RFC 2617 without qop: MD5(MD5(user:realm:password):nonce:MD5(method:uri)).
-            static string Md5(string text) => Convert.ToHexString(MD5.HashData(Encoding.ASCII.GetBytes(text))).ToLowerInvariant();
             string response = Md5(Md5("admin:OzekiStreamingServer:pw") + ":" + nonce + ":" + Md5("DESCRIBE:" + Url(camera)));
             RtspMessage answer = rtsp.Request("DESCRIBE", Url(camera),
                 $"Authorization: Digest username=\"admin\", realm=\"OzekiStreamingServer\", nonce=\"{nonce}\", uri=\"{Url(camera)}\", response=\"{response}\"");

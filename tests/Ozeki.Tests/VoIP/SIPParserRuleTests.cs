@@ -165,7 +165,8 @@ namespace Ozeki.Tests.VoIP
             Assert.Equal(Md5(Md5("u:r:p") + ":n:" + Md5("REGISTER:sip:127.0.0.1")), noQop.GetResponseItem(DigElementType.DResponse).Value);
         }
 
-        private static string Md5(string text)
+        /// <summary>The lower-case hex MD5 of the text (the digest schemes' hash).</summary>
+        internal static string Md5(string text)
         {
             return Convert.ToHexString(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
         }
