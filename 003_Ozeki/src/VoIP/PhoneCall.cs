@@ -643,6 +643,8 @@ namespace Ozeki.VoIP
         {
             if (CallState == CallState.Answered)
             {
+                // The ACK can come before Answer, which sent the 200, has taken the dialog it made.
+                _dialog = _dialog ?? _manager.FindDialog(new DialogID(CallID, SIPMessageTags.ToTag(ack), SIPMessageTags.FromTag(ack)));
                 CallStateManager.SetState(CallStateManager.StateOfDirection(_direction));
             }
         }
