@@ -173,13 +173,7 @@ namespace Ozeki.VoIP
             {
                 throw new FormatException("Invalid header line: " + line);
             }
-            string name = line.Substring(0, colon).Trim();
-            string value = line.Substring(colon + 1).Trim();
-            if (_compactForms.TryGetValue(name, out string fullName))
-            {
-                name = fullName;
-            }
-            return ParseHeader(name, value);
+            return ParseHeader(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
         }
 
         /// <summary>
