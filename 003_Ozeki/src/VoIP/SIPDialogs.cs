@@ -89,7 +89,7 @@ namespace Ozeki.VoIP
         /// <summary>The pending ID of a request or of an answer to it.</summary>
         public static PendingDialogID CalculateFromSIPMessage(SIPMessage msg)
         {
-            TransactionID id = msg is Request request ? TransactionID.GetTransactionID(request) : TransactionID.GetTransactionID(msg as Response);
+            TransactionID id = TransactionID.GetTransactionID(msg);
             return new PendingDialogID(msg.CallID?.Value, SIPMessageTags.FromTag(msg), id);
         }
 

@@ -33,19 +33,8 @@ namespace Ozeki.VoIP
             _key = key;
         }
 
-        /// <summary>The ID of the transaction of a request; null when it has no Via or CSeq.</summary>
-        public static TransactionID GetTransactionID(Request request)
-        {
-            return Create(request);
-        }
-
-        /// <summary>The ID of the transaction a response belongs to; null when it has no Via or CSeq.</summary>
-        public static TransactionID GetTransactionID(Response response)
-        {
-            return Create(response);
-        }
-
-        private static TransactionID Create(SIPMessage msg)
+        /// <summary>The ID of the transaction of a request, or of the one a response belongs to; null when it has no Via or CSeq.</summary>
+        public static TransactionID GetTransactionID(SIPMessage msg)
         {
             Via via = msg?.GetFirstVia();
             CSeq cseq = msg?.CSeq;
@@ -816,7 +805,7 @@ namespace Ozeki.VoIP
         /// </summary>
         public void HandleMessage(SIPMessage msg)
         {
-            TransactionID id = msg is Request request ? TransactionID.GetTransactionID(request) : TransactionID.GetTransactionID(msg as Response);
+            TransactionID id = TransactionID.GetTransactionID(msg);
             if (id == null)
             {
                 LogManager.LogWithCode(Logger, 30516, msg.CallID?.Value);
@@ -945,7 +934,7 @@ namespace Ozeki.VoIP
                 return;
             }
             LogManager.LogWithCode(Logger, 30518, e.RemoteAddress, e.RemotePort, e.Protocol, msg.StartLine);
-            TransactionID id = msg is Request request ? TransactionID.GetTransactionID(request) : TransactionID.GetTransactionID(msg as Response);
+            TransactionID id = TransactionID.GetTransactionID(msg);
             var transactions = msg is Request ? _clientTransactions : _serverTransactions;
             if (id != null && transactions.TryGetValue(id, out SIPTransaction transaction))
             {
