@@ -904,11 +904,7 @@ namespace Ozeki.VoIP
             {
                 if (DoesCreateDialog(response))
                 {
-                    Request request = Transactions?.GetTransaction(TransactionID.GetTransactionID(response))?.RequestMessage;
-                    if (request != null && DoesCreateDialog(request))
-                    {
-                        AddDialog(request, response, true);
-                    }
+                    AddDialog(response, true);
                 }
                 else if (SIPMessageTags.ToTag(response) != null && IsMidDialog(response))
                 {
@@ -960,8 +956,13 @@ namespace Ozeki.VoIP
 
         private bool IsMidDialog(Response response)
         {
-            Request request = Transactions?.GetTransaction(TransactionID.GetTransactionID(response))?.RequestMessage;
+            Request request = GetRequest(response);
             return request != null && SIPMessageTags.ToTag(request) != null;
+        }
+
+        private Request GetRequest(Response response)
+        {
+            return Transactions?.GetTransaction(TransactionID.GetTransactionID(response))?.RequestMessage;
         }
 
         private void TerminateEarlyDialogs(PendingDialogID pendingDialogID)
@@ -973,8 +974,14 @@ namespace Ozeki.VoIP
             }
         }
 
-        private SIPDialog AddDialog(Request request, Response response, bool isUAC)
+        /// <summary>The dialog the answer sets up when its request creates one (null when none).</summary>
+        private SIPDialog AddDialog(Response response, bool isUAC)
         {
+            Request request = GetRequest(response);
+            if (request == null || !DoesCreateDialog(request))
+            {
+                return null;
+            }
             if (SIPDialog.GetContact(isUAC ? response : request) == null)
             {
                 LogManager.LogWithCode(_logger, isUAC ? 31001 : 31000, TransactionID.GetTransactionID(request));
@@ -1040,11 +1047,7 @@ namespace Ozeki.VoIP
             var dialog = Dialogs.TryGetDialog(DialogIDs.CreateFromSIPMessage(response).UASDialogID) as SIPDialog;
             if (dialog == null && DoesCreateDialog(response))
             {
-                Request request = Transactions?.GetTransaction(TransactionID.GetTransactionID(response))?.RequestMessage;
-                if (request != null && DoesCreateDialog(request))
-                {
-                    dialog = AddDialog(request, response, false);
-                }
+                dialog = AddDialog(response, false);
             }
             if (dialog == null || !isInvite)
             {
