@@ -125,9 +125,6 @@ namespace Ozeki.VoIP
 
         /// <summary>The reason phrase of the answer.</summary>
         public string ReasonPhrase { get; private set; }
-
-        /// <summary>True for a 2xx answer.</summary>
-        public bool IsSuccess => StatusCode >= 200 && StatusCode < 300;
     }
 
     /// <summary>
