@@ -106,7 +106,8 @@ namespace Ozeki.VoIP
     /// </summary>
     public abstract class SIPUAManagerBase
     {
-        private static readonly IIDFactory IDs = new SIPIDFactory();
+        /// <summary>Makes the Call-IDs and tags of the requests.</summary>
+        protected static readonly IIDFactory IDs = new SIPIDFactory();
 
         /// <summary>Takes the shared arguments.</summary>
         protected SIPUAManagerBase(SIPUAManagerBaseArgs args)
@@ -505,7 +506,6 @@ namespace Ozeki.VoIP
     /// </summary>
     public class RegisterManager : SIPUAManagerBase, IRegisterManager
     {
-        private static readonly IIDFactory IDs = new SIPIDFactory();
         private readonly PhoneLineConfiguration _config;
         private readonly ITransportManager _transport;
         private readonly string _callID = IDs.CreateCallID();
