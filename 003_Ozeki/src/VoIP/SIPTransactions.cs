@@ -20,16 +20,8 @@ namespace Ozeki.VoIP
 
         private readonly string _key;
 
-        /// <summary>The branch of the top Via.</summary>
-        public string Branch { get; private set; }
-
-        /// <summary>The method of the transaction (INVITE for an ACK).</summary>
-        public string Method { get; private set; }
-
-        private TransactionID(string branch, string method, string key)
+        private TransactionID(string key)
         {
-            Branch = branch;
-            Method = method;
             _key = key;
         }
 
@@ -50,7 +42,7 @@ namespace Ozeki.VoIP
             {
                 key += "|" + msg.CallID?.Value + "|" + SIPMessageTags.FromTag(msg) + "|" + cseq.Value;
             }
-            return new TransactionID(branch, method, key);
+            return new TransactionID(key);
         }
 
         /// <summary>Same branch, sent-by and method.</summary>
