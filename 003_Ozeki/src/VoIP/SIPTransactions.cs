@@ -196,9 +196,6 @@ namespace Ozeki.VoIP
         /// <summary>The last response sent or received.</summary>
         public Response LastResponse { get; protected set; }
 
-        /// <summary>Why the transaction failed (NO_ERROR while it has not).</summary>
-        public TransactionErrorInfo ErrorInfo { get; private set; }
-
         /// <summary>True for INVITE transactions.</summary>
         public bool IsInvite => RequestMessage.CSeq.Method.Type == MethodType.Invite;
 
@@ -285,7 +282,6 @@ namespace Ozeki.VoIP
             {
                 return;
             }
-            ErrorInfo = error;
             LogManager.LogWithCode(Layer.Logger, 30504, error);
             Later(() => Layer.NotifyError(RequestMessage, error));
             SetState(TransactionStates.TERMINATED, error == TransactionErrorInfo.TIMEOUT ? TransactionTermination.TimedOut : TransactionTermination.Terminated);
