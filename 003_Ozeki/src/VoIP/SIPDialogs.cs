@@ -187,9 +187,6 @@ namespace Ozeki.VoIP
         /// <summary>Early, confirmed or terminated.</summary>
         DialogState State { get; }
 
-        /// <summary>True on the side that sent the dialog-creating request.</summary>
-        bool IsUAC { get; }
-
         /// <summary>The dialog-creating request.</summary>
         Request RequestMessage { get; }
 
@@ -204,9 +201,6 @@ namespace Ozeki.VoIP
 
         /// <summary>Where requests of the dialog go (the Contact of the other side).</summary>
         AddrSpec RemoteTarget { get; }
-
-        /// <summary>The route set the requests carry.</summary>
-        IReadOnlyList<RouteParam> RouteSet { get; }
 
         /// <summary>The transport of the dialog.</summary>
         TransportInfo TransportInfo { get; }
@@ -267,7 +261,6 @@ namespace Ozeki.VoIP
         public SIPDialog(Request request, Response response, bool isUAC, ILog logger)
         {
             _logger = logger;
-            IsUAC = isUAC;
             RequestMessage = request;
             TransportInfo = isUAC ? response.TransportInfo ?? request.TransportInfo : request.TransportInfo;
             string fromTag = SIPMessageTags.FromTag(request);
@@ -306,9 +299,6 @@ namespace Ozeki.VoIP
         public DialogState State { get; private set; }
 
         /// <inheritdoc/>
-        public bool IsUAC { get; private set; }
-
-        /// <inheritdoc/>
         public Request RequestMessage { get; private set; }
 
         /// <inheritdoc/>
@@ -322,9 +312,6 @@ namespace Ozeki.VoIP
 
         /// <inheritdoc/>
         public AddrSpec RemoteTarget { get; private set; }
-
-        /// <inheritdoc/>
-        public IReadOnlyList<RouteParam> RouteSet => _routeSet;
 
         /// <inheritdoc/>
         public TransportInfo TransportInfo { get; private set; }
