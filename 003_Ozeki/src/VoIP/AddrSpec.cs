@@ -125,21 +125,11 @@ namespace Ozeki.VoIP
 
         /// <summary>
         /// The host (without IPv6 brackets) and port; the port is the protocol's default when the
-        /// URI names none.
+        /// URI names none (or one that is no number).
         /// </summary>
         public OzTuple<string, int> GetAddressPort(TransportType transportType)
         {
-            string host = Address;
-            int port = transportType.GetDefaultPort();
-            int colon = Address.LastIndexOf(':');
-            int bracket = Address.LastIndexOf(']');
-            bool hasPort = colon > 0 && (Address.StartsWith("[") ? colon > bracket : Address.IndexOf(':') == colon);
-            if (hasPort && int.TryParse(Address.Substring(colon + 1), out int parsed))
-            {
-                host = Address.Substring(0, colon);
-                port = parsed;
-            }
-            return new OzTuple<string, int>(host.Trim('[', ']'), port);
+            return IPHelper.SplitAddress(Address, transportType.GetDefaultPort());
         }
 
         /// <summary>
