@@ -89,7 +89,7 @@ namespace Ozeki.VoIP
         /// <summary>The pending ID of a request or of an answer to it.</summary>
         public static PendingDialogID CalculateFromSIPMessage(SIPMessage msg)
         {
-            TransactionID id = msg is Request request ? TransactionID.GetTransactionID(request) : TransactionID.GetTransactionID(msg as Response);
+            TransactionID id = TransactionID.GetTransactionID(msg);
             return new PendingDialogID(msg.CallID?.Value, SIPMessageTags.FromTag(msg), id);
         }
 
@@ -187,9 +187,6 @@ namespace Ozeki.VoIP
         /// <summary>Early, confirmed or terminated.</summary>
         DialogState State { get; }
 
-        /// <summary>True on the side that sent the dialog-creating request.</summary>
-        bool IsUAC { get; }
-
         /// <summary>The dialog-creating request.</summary>
         Request RequestMessage { get; }
 
@@ -204,9 +201,6 @@ namespace Ozeki.VoIP
 
         /// <summary>Where requests of the dialog go (the Contact of the other side).</summary>
         AddrSpec RemoteTarget { get; }
-
-        /// <summary>The route set the requests carry.</summary>
-        IReadOnlyList<RouteParam> RouteSet { get; }
 
         /// <summary>The transport of the dialog.</summary>
         TransportInfo TransportInfo { get; }
@@ -267,7 +261,6 @@ namespace Ozeki.VoIP
         public SIPDialog(Request request, Response response, bool isUAC, ILog logger)
         {
             _logger = logger;
-            IsUAC = isUAC;
             RequestMessage = request;
             TransportInfo = isUAC ? response.TransportInfo ?? request.TransportInfo : request.TransportInfo;
             string fromTag = SIPMessageTags.FromTag(request);
@@ -306,9 +299,6 @@ namespace Ozeki.VoIP
         public DialogState State { get; private set; }
 
         /// <inheritdoc/>
-        public bool IsUAC { get; private set; }
-
-        /// <inheritdoc/>
         public Request RequestMessage { get; private set; }
 
         /// <inheritdoc/>
@@ -322,9 +312,6 @@ namespace Ozeki.VoIP
 
         /// <inheritdoc/>
         public AddrSpec RemoteTarget { get; private set; }
-
-        /// <inheritdoc/>
-        public IReadOnlyList<RouteParam> RouteSet => _routeSet;
 
         /// <inheritdoc/>
         public TransportInfo TransportInfo { get; private set; }
@@ -904,11 +891,7 @@ namespace Ozeki.VoIP
             {
                 if (DoesCreateDialog(response))
                 {
-                    Request request = Transactions?.GetTransaction(TransactionID.GetTransactionID(response))?.RequestMessage;
-                    if (request != null && DoesCreateDialog(request))
-                    {
-                        AddDialog(request, response, true);
-                    }
+                    AddDialog(response, true);
                 }
                 else if (SIPMessageTags.ToTag(response) != null && IsMidDialog(response))
                 {
@@ -960,8 +943,13 @@ namespace Ozeki.VoIP
 
         private bool IsMidDialog(Response response)
         {
-            Request request = Transactions?.GetTransaction(TransactionID.GetTransactionID(response))?.RequestMessage;
+            Request request = GetRequest(response);
             return request != null && SIPMessageTags.ToTag(request) != null;
+        }
+
+        private Request GetRequest(Response response)
+        {
+            return Transactions?.GetTransaction(TransactionID.GetTransactionID(response))?.RequestMessage;
         }
 
         private void TerminateEarlyDialogs(PendingDialogID pendingDialogID)
@@ -973,8 +961,14 @@ namespace Ozeki.VoIP
             }
         }
 
-        private SIPDialog AddDialog(Request request, Response response, bool isUAC)
+        /// <summary>The dialog the answer sets up when its request creates one (null when none).</summary>
+        private SIPDialog AddDialog(Response response, bool isUAC)
         {
+            Request request = GetRequest(response);
+            if (request == null || !DoesCreateDialog(request))
+            {
+                return null;
+            }
             if (SIPDialog.GetContact(isUAC ? response : request) == null)
             {
                 LogManager.LogWithCode(_logger, isUAC ? 31001 : 31000, TransactionID.GetTransactionID(request));
@@ -1040,11 +1034,7 @@ namespace Ozeki.VoIP
             var dialog = Dialogs.TryGetDialog(DialogIDs.CreateFromSIPMessage(response).UASDialogID) as SIPDialog;
             if (dialog == null && DoesCreateDialog(response))
             {
-                Request request = Transactions?.GetTransaction(TransactionID.GetTransactionID(response))?.RequestMessage;
-                if (request != null && DoesCreateDialog(request))
-                {
-                    dialog = AddDialog(request, response, false);
-                }
+                dialog = AddDialog(response, false);
             }
             if (dialog == null || !isInvite)
             {

@@ -20,32 +20,13 @@ namespace Ozeki.VoIP
 
         private readonly string _key;
 
-        /// <summary>The branch of the top Via.</summary>
-        public string Branch { get; private set; }
-
-        /// <summary>The method of the transaction (INVITE for an ACK).</summary>
-        public string Method { get; private set; }
-
-        private TransactionID(string branch, string method, string key)
+        private TransactionID(string key)
         {
-            Branch = branch;
-            Method = method;
             _key = key;
         }
 
-        /// <summary>The ID of the transaction of a request; null when it has no Via or CSeq.</summary>
-        public static TransactionID GetTransactionID(Request request)
-        {
-            return Create(request);
-        }
-
-        /// <summary>The ID of the transaction a response belongs to; null when it has no Via or CSeq.</summary>
-        public static TransactionID GetTransactionID(Response response)
-        {
-            return Create(response);
-        }
-
-        private static TransactionID Create(SIPMessage msg)
+        /// <summary>The ID of the transaction of a request, or of the one a response belongs to; null when it has no Via or CSeq.</summary>
+        public static TransactionID GetTransactionID(SIPMessage msg)
         {
             Via via = msg?.GetFirstVia();
             CSeq cseq = msg?.CSeq;
@@ -61,7 +42,7 @@ namespace Ozeki.VoIP
             {
                 key += "|" + msg.CallID?.Value + "|" + SIPMessageTags.FromTag(msg) + "|" + cseq.Value;
             }
-            return new TransactionID(branch, method, key);
+            return new TransactionID(key);
         }
 
         /// <summary>Same branch, sent-by and method.</summary>
@@ -215,9 +196,6 @@ namespace Ozeki.VoIP
         /// <summary>The last response sent or received.</summary>
         public Response LastResponse { get; protected set; }
 
-        /// <summary>Why the transaction failed (NO_ERROR while it has not).</summary>
-        public TransactionErrorInfo ErrorInfo { get; private set; }
-
         /// <summary>True for INVITE transactions.</summary>
         public bool IsInvite => RequestMessage.CSeq.Method.Type == MethodType.Invite;
 
@@ -304,7 +282,6 @@ namespace Ozeki.VoIP
             {
                 return;
             }
-            ErrorInfo = error;
             LogManager.LogWithCode(Layer.Logger, 30504, error);
             Later(() => Layer.NotifyError(RequestMessage, error));
             SetState(TransactionStates.TERMINATED, error == TransactionErrorInfo.TIMEOUT ? TransactionTermination.TimedOut : TransactionTermination.Terminated);
@@ -816,7 +793,7 @@ namespace Ozeki.VoIP
         /// </summary>
         public void HandleMessage(SIPMessage msg)
         {
-            TransactionID id = msg is Request request ? TransactionID.GetTransactionID(request) : TransactionID.GetTransactionID(msg as Response);
+            TransactionID id = TransactionID.GetTransactionID(msg);
             if (id == null)
             {
                 LogManager.LogWithCode(Logger, 30516, msg.CallID?.Value);
@@ -945,7 +922,7 @@ namespace Ozeki.VoIP
                 return;
             }
             LogManager.LogWithCode(Logger, 30518, e.RemoteAddress, e.RemotePort, e.Protocol, msg.StartLine);
-            TransactionID id = msg is Request request ? TransactionID.GetTransactionID(request) : TransactionID.GetTransactionID(msg as Response);
+            TransactionID id = TransactionID.GetTransactionID(msg);
             var transactions = msg is Request ? _clientTransactions : _serverTransactions;
             if (id != null && transactions.TryGetValue(id, out SIPTransaction transaction))
             {
