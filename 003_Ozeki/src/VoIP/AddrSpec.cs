@@ -125,11 +125,21 @@ namespace Ozeki.VoIP
 
         /// <summary>
         /// The host (without IPv6 brackets) and port; the port is the protocol's default when the
-        /// URI names none (or one that is no number).
+        /// URI names none.
         /// </summary>
         public OzTuple<string, int> GetAddressPort(TransportType transportType)
         {
-            return IPHelper.SplitAddress(Address, transportType.GetDefaultPort());
+            string host = Address;
+            int port = transportType.GetDefaultPort();
+            int colon = Address.LastIndexOf(':');
+            int bracket = Address.LastIndexOf(']');
+            bool hasPort = colon > 0 && (Address.StartsWith("[") ? colon > bracket : Address.IndexOf(':') == colon);
+            if (hasPort && int.TryParse(Address.Substring(colon + 1), out int parsed))
+            {
+                host = Address.Substring(0, colon);
+                port = parsed;
+            }
+            return new OzTuple<string, int>(host.Trim('[', ']'), port);
         }
 
         /// <summary>
