@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Ozeki.Common;
 using Ozeki.Media;
 
@@ -432,6 +433,12 @@ namespace Ozeki.VoIP
         public static MediaDirection Reverse(MediaDirection direction)
         {
             return direction == MediaDirection.SendOnly ? MediaDirection.RecvOnly : direction == MediaDirection.RecvOnly ? MediaDirection.SendOnly : direction;
+        }
+
+        /// <summary>The description with its direction attribute replaced by the one given.</summary>
+        public static string WithDirection(string description, MediaDirection direction)
+        {
+            return Regex.Replace(description, "a=(sendrecv|sendonly|recvonly|inactive)\r\n", string.Empty) + "a=" + direction.ToString().ToLowerInvariant() + "\r\n";
         }
 
         /// <summary>True for sendrecv and sendonly.</summary>

@@ -112,8 +112,7 @@ namespace Ozeki.VoIP
         {
             if (description == null)
                 return null;
-            string text = System.Text.RegularExpressions.Regex.Replace(description.SDP.ToString(), "a=(sendrecv|sendonly|recvonly|inactive)\r\n", string.Empty);
-            return new MediaDescription(SDPMessage.Parse(text + "a=" + direction.ToString().ToLowerInvariant() + "\r\n"));
+            return new MediaDescription(SDPMessage.Parse(CallOfferAnswer.WithDirection(description.SDP.ToString(), direction)));
         }
 
         private void Schedule(Action action)

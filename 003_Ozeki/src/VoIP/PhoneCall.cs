@@ -949,13 +949,12 @@ namespace Ozeki.VoIP
             {
                 // The other party's description as this call's own: its origin and a new version, the
                 // configured codecs only, the direction.
-                string party = Regex.Replace(PartyDescription, "a=(sendrecv|sendonly|recvonly|inactive)\r\n", string.Empty);
-                party = Regex.Replace(party, @"^o=\S+ \S+ \S+", "o=- " + (CallID.GetHashCode() & int.MaxValue) + " " + ++_sdpVersion, RegexOptions.Multiline);
+                string party = Regex.Replace(PartyDescription, @"^o=\S+ \S+ \S+", "o=- " + (CallID.GetHashCode() & int.MaxValue) + " " + ++_sdpVersion, RegexOptions.Multiline);
                 if (Configurator != null)
                 {
                     party = OnlyConfiguredCodecs(party);
                 }
-                return party + "a=" + direction.ToString().ToLowerInvariant() + "\r\n";
+                return CallOfferAnswer.WithDirection(party, direction);
             }
             return CallOfferAnswer.CreateDescription(_channel.LocalAddress, _channel.LocalPort, ++_sdpVersion, payloads, CallOfferAnswer.TelephoneEvent, direction);
         }
