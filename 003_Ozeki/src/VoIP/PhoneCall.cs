@@ -521,7 +521,7 @@ namespace Ozeki.VoIP
                 return false;
             }
             _dtmfTime.Restart();
-            _channel.SendRTPEvent(CallOfferAnswer.TelephoneEvent, new AudioData(new AudioFormat(), new byte[] { (byte)signal, 0x0A, 0x00, 0xA0 }, 200));
+            _channel.SendRTPEvent(_remoteEventPayload, new AudioData(new AudioFormat(), new byte[] { (byte)signal, 0x0A, 0x00, 0xA0 }, 200));
             return true;
         }
 
@@ -552,7 +552,7 @@ namespace Ozeki.VoIP
             _dtmfTime.Stop();
             int duration = (int)Math.Max(_dtmfTime.ElapsedMilliseconds, 20);
             int samples = Math.Min(duration * 8, ushort.MaxValue);
-            _channel.SendRTPEvent(CallOfferAnswer.TelephoneEvent, new AudioData(new AudioFormat(), new byte[] { (byte)signal, 0x8A, (byte)(samples >> 8), (byte)samples }, 200));
+            _channel.SendRTPEvent(_remoteEventPayload, new AudioData(new AudioFormat(), new byte[] { (byte)signal, 0x8A, (byte)(samples >> 8), (byte)samples }, 200));
             return duration;
         }
 
@@ -1005,7 +1005,7 @@ namespace Ozeki.VoIP
             _remoteEventPayload = CallOfferAnswer.TelephoneEventPayload(codecs);
             MediaDirection remote = CallOfferAnswer.DirectionOf(media.Attributes);
             _direction = isOffer ? CallOfferAnswer.AnswerDirection(remote, _wish) : CallOfferAnswer.Reverse(remote);
-            _manager.SetCodec(_channel, codec.PayloadType);
+            _manager.SetCodec(_channel, codec.PayloadType, _remoteEventPayload);
             _channel.ConnectToRemoteHost(media.ConnectionAddress, media.Port, null);
             RemoteDescription = sdp;
             return true;

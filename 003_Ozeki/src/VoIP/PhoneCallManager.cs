@@ -154,9 +154,17 @@ namespace Ozeki.VoIP
             return channel;
         }
 
-        /// <summary>The channel sends the codec of the payload type (and telephone events).</summary>
-        internal void SetCodec(MediaChannel channel, int payloadType)
+        /// <summary>
+        /// The channel sends the codec of the payload type (and telephone events, under the payload
+        /// type the other side gave them where it isn't this side's).
+        /// </summary>
+        internal void SetCodec(MediaChannel channel, int payloadType, int eventPayloadType = CallOfferAnswer.TelephoneEvent)
         {
+            if (eventPayloadType >= 0 && !Codecs.ContainsKey(eventPayloadType))
+            {
+                var remote = new Dictionary<int, ICodec>(Codecs) { [eventPayloadType] = Codecs[CallOfferAnswer.TelephoneEvent] };
+                channel.SetMediaStrategy(new ChannelMediaStrategy(channel.ChannelID, MediaType.Audio, Codecs, remote, new Dictionary<int, object>()));
+            }
             channel.SetDefaultPayloadTypes(new List<CodecPayloadType> { (CodecPayloadType)payloadType, CodecPayloadType.telephone_event });
         }
 

@@ -24,6 +24,8 @@ namespace Ozeki.Tests.VoIP
         {
             using var pbx = new PbxJobTests.Pbx();
             PbxJobTests.Connect(pbx, pbx.Line("100"), pbx.Line("200"), "200");
+            // The PBX's call from 100 is in the call once 100's ACK has come.
+            Assert.True(SpinWait.SpinUntil(() => pbx.Composition.Line.PhoneCalls.All(c => c.CallState == CallState.InCall), 5000));
 
             var calls = pbx.Composition.SoftPhone.Container.Resolve<SIPCallContainer>();
             SIPCall[] legs = calls.ActiveCalls.Values.Cast<SIPCall>().ToArray();
@@ -60,6 +62,42 @@ namespace Ozeki.Tests.VoIP
                 Assert.StartsWith("BYE ", Receive(peer, "BYE"));
                 Assert.Equal(488, WaitFor(states, CallState.Error).StatusCode);
                 Assert.DoesNotContain(CallState.InCall, seen);
+            }
+            finally
+            {
+                composition.Close();
+            }
+        }
+
+        [Fact]
+        public void Rfc2833Events_GoOutWithThePayloadTypeTheOtherSideOffered()
+        {
+            var composition = Compose();
+            using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, Loopback.FreePort()));
+            using var rtp = new UdpClient(new IPEndPoint(IPAddress.Loopback, Loopback.FreePort()));
+            try
+            {
+                AbstractPhoneLine alice = DirectLine(composition, out int alicePort);
+                int peerPort = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
+                IPhoneCall call = alice.Dial("peer@127.0.0.1:" + peerPort);
+                var states = States(call);
+                call.Start();
+                string invite = Receive(peer, "INVITE");
+                string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio " + ((IPEndPoint)rtp.Client.LocalEndPoint).Port
+                    + " RTP/AVP 0 96\r\na=rtpmap:0 PCMU/8000\r\na=rtpmap:96 telephone-event/8000\r\n";
+                Send(peer, alicePort, Answer(invite, "200 OK", "Contact: <sip:peer@127.0.0.1:" + peerPort + ">\r\nContent-Type: application/sdp\r\n", sdp));
+                WaitFor(states, CallState.InCall);
+
+                Assert.True(((PhoneCall)call).StartDTMFSignal(DtmfNamedEvents.Dtmf5, DtmfSignalingMode.RFC2833));
+                rtp.Client.ReceiveTimeout = 5000;
+                IPEndPoint from = null;
+                byte[] packet;
+                do
+                {
+                    packet = rtp.Receive(ref from);
+                }
+                while (packet[1] >= 200 && packet[1] <= 204); // the multiplexed RTCP
+                Assert.Equal(96, packet[1] & 0x7F);
             }
             finally
             {
