@@ -587,6 +587,7 @@ namespace Ozeki
         private readonly Action<string> _write;
         private readonly Timer _timer;
         private Item _outstanding;
+        private OzC_DeviceSerial _lateAnswerOf;
         private byte _t;
 
         /// <summary>How long a command may wait for its answer (2 s by default).</summary>
@@ -639,7 +640,7 @@ namespace Ozeki
         {
             lock (_lock)
             {
-                if (_outstanding != null && _outstanding.Device == device)
+                if (_outstanding != null && _outstanding.Device == device && _lateAnswerOf != device)
                 {
                     Release();
                     Pump();
@@ -651,21 +652,25 @@ namespace Ozeki
         /// Hands a line from a device to its driver. The line that answers the command waiting for
         /// its answer (its name plus "_resp", carrying the command's device ID and, when it carries
         /// "t", the command's transaction number) frees the port after the driver handled it, unless
-        /// the driver reported the device ready already.
+        /// the driver reported the device ready already. While an answer carrying another command's
+        /// "t" is handled, the device's ready report frees nothing.
         /// </summary>
         public void HandleLine(OzC_DeviceSerial device, OzPDULineProtocol pdu, Action handle)
         {
             Item answered;
             lock (_lock)
             {
-                answered = _outstanding != null && _outstanding.Device == device
+                bool waiting = _outstanding != null && _outstanding.Device == device;
+                bool otherT = waiting && pdu.Parameters.TryGetValue("t", out string t) && t != _outstanding.Pdu.Parameters["t"];
+                answered = waiting && !otherT
                     && pdu.Parameters.TryGetValue("id", out string id) && id == device.ID
-                    && pdu.Command == _outstanding.Pdu.Command + "_resp"
-                    && (!pdu.Parameters.TryGetValue("t", out string t) || t == _outstanding.Pdu.Parameters["t"]) ? _outstanding : null;
+                    && pdu.Command == _outstanding.Pdu.Command + "_resp" ? _outstanding : null;
+                _lateAnswerOf = otherT && pdu.Command.EndsWith("_resp", StringComparison.Ordinal) ? device : null;
             }
             handle();
             lock (_lock)
             {
+                _lateAnswerOf = null;
                 if (answered != null && _outstanding == answered)
                 {
                     Release();

@@ -228,7 +228,7 @@ namespace Ozeki
         private static bool Taken(OzC connection, string idOrName)
         {
             return string.IsNullOrWhiteSpace(idOrName) || OzConnectionManager.Instance.Select().Query().Append(OzMessageRouter.Instance.Find(idOrName))
-                .Any(c => c != null && c != connection && (c.ID == idOrName || string.Equals(c.Name, idOrName, StringComparison.OrdinalIgnoreCase)));
+                .Any(c => c != null && c != connection && (string.Equals(c.ID, idOrName, StringComparison.OrdinalIgnoreCase) || string.Equals(c.Name, idOrName, StringComparison.OrdinalIgnoreCase)));
         }
 
         private static object Manager(Type type)

@@ -4,7 +4,7 @@ using Xunit;
 namespace Ozeki.Tests.Camera
 {
     /// <summary>
-    /// Issue 18, job 3: RtspParser turns RTSP text into requests and responses with typed headers,
+    /// RtspParser turns RTSP text into requests and responses with typed headers,
     /// and ToRtspString writes them back.
     /// </summary>
     public class RtspTextJobTests

@@ -114,12 +114,12 @@ namespace Ozeki.Tests.Devices2
 
             controller.SetBeta(20);
             board.SentTo(controller, 1);
-            board.BoardSays("c=setbeta_resp&value=20&id=IqlZci&t=6");
+            board.BoardSays("c=setbeta_resp&value=20&id=IqlZci");
             controller.SetTemperature(200, false);
             board.SentTo(controller, 2);
-            board.BoardSays("c=setheaterinfo_resp&state=1&interval=2000&id=IqlZci&t=0");
+            board.BoardSays("c=setheaterinfo_resp&state=1&interval=2000&id=IqlZci");
             Assert.Equal(new[] { "c=setbeta&value=20", "c=setheaterinfo&interval=2000&state=1", "c=settemp&temp=200" }, board.SentTo(controller, 3));
-            board.BoardSays("c=settemp_resp&temp=200.00&id=IqlZci&t=3");
+            board.BoardSays("c=settemp_resp&temp=200.00&id=IqlZci");
             foreach (var temp in new[] { "20", "100", "195", "198", "150" })
             {
                 board.BoardSays("c=heaterinfo&temp=" + temp + "&desiredtemp=200.00&state=1&id=IqlZci&t=1");

@@ -4,7 +4,7 @@ using Xunit;
 namespace Ozeki.Tests.Media
 {
     /// <summary>
-    /// Job 7: the audio device model, the converters, the raw PCM reader and codec intersection.
+    /// The audio device model, the converters, the raw PCM reader and codec intersection.
     /// </summary>
     public class MediaJobTests
     {

@@ -7,8 +7,8 @@ using Xunit;
 namespace Ozeki.Tests.Network
 {
     /// <summary>
-    /// Jobs 4 and 5: local address and subnet helpers, and the HTTP client against the embedded
-    /// HTTP listener on 127.0.0.1.
+    /// Local address and subnet helpers, and the HTTP client against the embedded HTTP listener on
+    /// 127.0.0.1.
     /// </summary>
     public class AddressAndHttpJobTests
     {

@@ -7,9 +7,8 @@ using Xunit;
 namespace Ozeki.Tests.Network
 {
     /// <summary>
-    /// Job 3 and the rules it rests on: host names resolve through the project's DNS client (SRV,
-    /// then A/AAAA) against a stand-in DNS server on 127.0.0.1. One class, so the DNS port setting
-    /// is never changed by two tests at once.
+    /// Host names resolve through the project's DNS client (SRV, then A/AAAA) against a stand-in DNS
+    /// server on 127.0.0.1. One class, so the DNS port setting is never changed by two tests at once.
     /// </summary>
     public class ResolutionTests
     {

@@ -8,8 +8,8 @@ using Xunit;
 namespace Ozeki.Tests.Network
 {
     /// <summary>
-    /// Jobs 1, 2 and 6: UDP and TCP transports from their factories, and the factory and port
-    /// registries, all on 127.0.0.1.
+    /// UDP and TCP transports from their factories, and the factory and port registries, all on
+    /// 127.0.0.1.
     /// </summary>
     public class TransportJobTests
     {

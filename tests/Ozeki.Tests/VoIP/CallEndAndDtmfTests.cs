@@ -15,9 +15,10 @@ namespace Ozeki.Tests.VoIP
 {
     /// <summary>
     /// A removed local address ends the SIP calls on it; an answer with no usable codec ends the
-    /// call as not acceptable; in-band DTMF is the key's tone in the audio.
+    /// call as not acceptable; RFC 2833 keys go out under the other side's payload type; in-band
+    /// DTMF is the key's tone in the audio.
     /// </summary>
-    public class SoftphoneSlipTests
+    public class CallEndAndDtmfTests
     {
         [Fact]
         public void ARemovedLocalAddress_EndsThePbxLegsOnIt_WithAConnectionError()
