@@ -47,8 +47,8 @@ namespace Ozeki.VoIP
 
     /// <summary>
     /// An RTP channel of video: coded frames sent in go out with the packetizer of the selected
-    /// codec (H.264, H.263, H.263+); received frames are joined and handed to the codec of their
-    /// payload type.
+    /// codec (H.264, H.263, H.263+); received frames are joined and handed on coded, labelled with
+    /// the codec of their payload type.
     /// </summary>
     public class VideoMediaChannel : MediaChannel
     {
@@ -72,17 +72,13 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>
-        /// Hands a received frame to the codec (unless it is decoded already).
+        /// Hands a received frame on as it came, labelled with its codec's video type (the
+        /// receiver decodes it).
         /// </summary>
         protected override MediaData CreateMediaData(ICodec codec, byte[] data, bool decoded, uint timestamp, int dynamicPayload = -1)
         {
-            byte[] frame = decoded ? data : codec.Decode(data);
-            if (frame == null)
-            {
-                return null;
-            }
             VideoFormat format = new VideoFormat(GetVideoType(codec.EncodingName), new OzResolution(), OzPixelFormat.BGR24);
-            return new VideoData(format, frame, timestamp);
+            return new VideoData(format, data, timestamp);
         }
 
         private static VideoType GetVideoType(string encodingName)

@@ -4,13 +4,16 @@ using Ozeki.Media;
 namespace Ozeki.Camera
 {
     /// <summary>
-    /// Hands on the video of an IP camera: coded H.264 frames are decoded (the SDP's fmtp sets
-    /// the decoder up) and sent as BGR24 pictures; pictures pass through as they are.
+    /// Hands on the video of an IP camera: coded frames (H.264, MPEG-4) are decoded by the codec
+    /// factory's decoder of their type (the SDP's fmtp sets an H.264 one up) and sent as BGR24
+    /// pictures of the stream's size and frame rate; pictures, and frames of a type with no
+    /// decoder, pass through as they are.
     /// </summary>
     internal class IPCameraVideoSender : IVideoSender, IVideoReceiver, IDisposable
     {
         private readonly object _sync = new object();
-        private H264Decoder _decoder;
+        private IVideoDecoder _decoder;
+        private VideoType _decoderType;
         private string _fmtp;
 
         public event EventHandler<VideoData> DataSent;
@@ -41,12 +44,17 @@ namespace Ozeki.Camera
             {
                 return;
             }
-            if (frame.Format.CodecType == VideoType.H264)
+            if (frame.Format.CodecType != VideoType.RAW)
             {
                 lock (_sync)
                 {
-                    _decoder ??= new H264Decoder(_fmtp);
-                    frame = _decoder.Decode(frame);
+                    if (_decoder == null || _decoderType != frame.Format.CodecType)
+                    {
+                        _decoder?.Dispose();
+                        _decoderType = frame.Format.CodecType;
+                        _decoder = new CodecFactory().CreateVideoDecoder(_decoderType, _fmtp);
+                    }
+                    frame = _decoder == null ? frame : _decoder.Decode(frame);
                 }
                 if (frame == null)
                 {

@@ -1,6 +1,11 @@
 using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using Ozeki.Camera;
 using Ozeki.Media;
+using Ozeki.Tests.Network;
 using Xunit;
 using static Ozeki.Tests.Camera.CameraServerJobTests;
 
@@ -8,7 +13,8 @@ namespace Ozeki.Tests.Camera
 {
     /// <summary>
     /// The camera client jobs against the 005 camera server on 127.0.0.1: an IP camera over TCP
-    /// and UDP, a stored RTSP client, a camera from a connection string and the split camera.
+    /// and UDP, a camera streaming MPEG-4, a stored RTSP client, a camera from a connection string
+    /// and the split camera.
     /// </summary>
     public class CameraClientJobTests
     {
@@ -83,6 +89,82 @@ namespace Ozeki.Tests.Camera
             camera.Disconnect();
             camera.Dispose();
             server.WaitForNoClient();
+        }
+
+        [Fact]
+        public void IPCamera_Mpeg4Stream_GivesRawPicturesOfItsSizeAndRateWithTheTrialMark()
+        {
+            // An MPEG-4 (MP4V-ES) camera: an RTSP responder whose PLAY starts Debian's ffmpeg
+            // sending a 320x240, 10 fps test pattern from its server port to the client's.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port, serverPort = Loopback.FreePort();
+            Process ffmpeg = null;
+            Task responder = Task.Run(() =>
+            {
+                using TcpClient client = listener.AcceptTcpClient();
+                var reader = new StreamReader(client.GetStream());
+                var writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+                for (string method = null, clientPort = null; method != "TEARDOWN";)
+                {
+                    var request = new List<string>();
+                    for (string line = reader.ReadLine(); !string.IsNullOrEmpty(line); line = reader.ReadLine())
+                    {
+                        request.Add(line);
+                    }
+                    string Header(string name) => request.First(h => h.StartsWith(name + ":")).Substring(name.Length + 1).Trim();
+                    method = request[0].Split(' ')[0];
+                    string extra = string.Empty, body = string.Empty;
+                    switch (method)
+                    {
+                        case "OPTIONS":
+                            extra = "Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN\r\n";
+                            break;
+                        case "DESCRIBE":
+                            body = "v=0\r\no=- 0 0 IN IP4 127.0.0.1\r\ns=MPEG-4\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\n" +
+                                "m=video 0 RTP/AVP 96\r\na=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1\r\na=control:trackID=0\r\n";
+                            extra = $"Content-Type: application/sdp\r\nContent-Length: {body.Length}\r\n";
+                            break;
+                        case "SETUP":
+                            clientPort = Regex.Match(Header("Transport"), @"client_port=(\d+)").Groups[1].Value;
+                            extra = $"Session: 12345678\r\nTransport: {Header("Transport")};server_port={serverPort}-{serverPort + 1}\r\n";
+                            break;
+                        case "PLAY":
+                            ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -re -f lavfi -i testsrc=size=320x240:rate=10 -t 30 -c:v mpeg4 " +
+                                $"-f rtp rtp://127.0.0.1:{clientPort}?localrtpport={serverPort}") { RedirectStandardOutput = true });
+                            break;
+                    }
+                    writer.Write($"RTSP/1.0 200 OK\r\nCSeq: {Header("CSeq")}\r\n{extra}\r\n{body}");
+                }
+            });
+            try
+            {
+                using var camera = new IPCamera($"rtsp://127.0.0.1:{port}/mpeg4", "user", "any", CameraTransportType.UDP);
+                var watch = new Watch(camera);
+                camera.Connect();
+                watch.Until(CameraState.Connected);
+                camera.Start();
+                watch.Until(CameraState.Capturing);
+
+                VideoData picture = watch.NextPicture();
+                Assert.Equal((VideoType.RAW, 320, 240, 10.0), (picture.Format.CodecType, picture.Format.Width, picture.Format.Height, picture.Format.MaxFramerate));
+                Assert.Equal(320 * 240 * 3, picture.Data.Length);
+                // The trial's mark: black and white blocks along the bottom rows.
+                Assert.Equal(new byte[] { 0, 0, 0, 255, 255, 255 }, picture.Data.Skip((239 * 320 + 7) * 3).Take(6));
+
+                camera.Stop();
+                watch.Until(CameraState.Disconnected);
+                Assert.True(responder.Wait(5000), "no TEARDOWN");
+            }
+            finally
+            {
+                listener.Stop();
+                if (ffmpeg != null)
+                {
+                    Process.GetProcessById(ffmpeg.Id).Kill();
+                    ffmpeg.WaitForExit();
+                }
+            }
         }
 
         [Fact]
