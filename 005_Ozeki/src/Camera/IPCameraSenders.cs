@@ -13,7 +13,7 @@ namespace Ozeki.Camera
     {
         private readonly object _sync = new object();
         private IVideoDecoder _decoder;
-        private VideoType _decoderType;
+        private VideoType _decoderType; // the type _decoder was made for (RAW: none made yet)
         private string _fmtp;
 
         public event EventHandler<VideoData> DataSent;
@@ -30,6 +30,7 @@ namespace Ozeki.Camera
                         _fmtp = value;
                         _decoder?.Dispose();
                         _decoder = null;
+                        _decoderType = VideoType.RAW;
                     }
                 }
             }
@@ -48,7 +49,7 @@ namespace Ozeki.Camera
             {
                 lock (_sync)
                 {
-                    if (_decoder == null || _decoderType != frame.Format.CodecType)
+                    if (_decoderType != frame.Format.CodecType)
                     {
                         _decoder?.Dispose();
                         _decoderType = frame.Format.CodecType;
@@ -75,6 +76,7 @@ namespace Ozeki.Camera
             {
                 _decoder?.Dispose();
                 _decoder = null;
+                _decoderType = VideoType.RAW;
             }
         }
     }
