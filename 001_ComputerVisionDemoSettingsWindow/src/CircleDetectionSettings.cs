@@ -29,9 +29,8 @@ namespace ComputerVisionDemo.SettingsWindows
             int.TryParse(tb_CircleRed.Text, out var r);
             int.TryParse(tb_CircleGreen.Text, out var g);
             int.TryParse(tb_CircleBlue.Text, out var b);
-            // Throws if a component is outside 0 to 255, for example Red "300". The thresholds are
-            // already applied by then, but thickness is not.
-            _parent.CircleDetector.DrawColor = Color.FromArgb(r, g, b);
+            // A component outside 0 to 255 is clamped to that range, for example Red "300" gives 255.
+            _parent.CircleDetector.DrawColor = Color.FromArgb(Math.Min(255, Math.Max(0, r)), Math.Min(255, Math.Max(0, g)), Math.Min(255, Math.Max(0, b)));
 
             int.TryParse(tb_CircleThickness.Text, out var thickness);
             _parent.CircleDetector.DrawThickness = thickness;
