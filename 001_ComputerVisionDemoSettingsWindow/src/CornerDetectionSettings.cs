@@ -80,6 +80,8 @@ namespace ComputerVisionDemo.SettingsWindows
             // 300. The colour is set first, so nothing after it is applied in that case.
             this._parent.CornerDetector.DrawColor = System.Drawing.Color.FromArgb(r, g, b);
 
+            this._parent.CornerDetector.ShowImage = this.chk_CornerShowImage.Checked;
+
             int thickness;
             int.TryParse(this.tb_CornerThickness.Text, out thickness);
             this._parent.CornerDetector.DrawThickness = thickness;
@@ -95,6 +97,10 @@ namespace ComputerVisionDemo.SettingsWindows
             double minDistance;
             double.TryParse(this.tb_CornerMinDistance.Text, out minDistance);
             this._parent.CornerDetector.MinDistance = minDistance;
+
+            int blockSize;
+            int.TryParse(this.tb_CornerBlockSize.Text, out blockSize);
+            this._parent.CornerDetector.BlockSize = blockSize;
 
             int windowX;
             int.TryParse(this.tb_CornerWinX.Text, out windowX);
