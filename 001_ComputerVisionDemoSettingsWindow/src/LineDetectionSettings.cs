@@ -58,12 +58,11 @@ public class LineDetectionSettings : Form
 		double.TryParse(tb_LineThresh2.Text, out var result2);
 		_parent.LineDetector.CannyThreshold = result;
 		_parent.LineDetector.CannyThresholdLinking = result2;
-		// Colour parts outside 0–255 make Color.FromArgb throw; by then both thresholds are
-		// already applied, but colour and thickness are not.
+		// Colour parts outside 0–255 are clamped into that range before Color.FromArgb.
 		int.TryParse(tb_LineRed.Text, out var result3);
 		int.TryParse(tb_LineGreen.Text, out var result4);
 		int.TryParse(tb_LineBlue.Text, out var result5);
-		((ICVProcesser)_parent.LineDetector).DrawColor = Color.FromArgb(result3, result4, result5);
+		((ICVProcesser)_parent.LineDetector).DrawColor = Color.FromArgb(Math.Min(255, Math.Max(0, result3)), Math.Min(255, Math.Max(0, result4)), Math.Min(255, Math.Max(0, result5)));
 		int.TryParse(tb_LineThickness.Text, out var result6);
 		((ICVProcesser)_parent.LineDetector).DrawThickness = result6;
 	}
