@@ -92,6 +92,8 @@ namespace Ozeki
 
         private static readonly object _sync = new object();
 
+        private bool _executed;
+
         public void Execute()
         {
             DateTime time = this.TimeStamp;
@@ -104,6 +106,10 @@ namespace Ozeki
             // twice by overlapping callers.
             lock (_sync)
             {
+                if (_executed)
+                    return;
+                _executed = true;
+
                 FenreRaScheduler.Instance.Out(this);
 
                 OzOneTimeTaskManager.Instance.Remove(this);
