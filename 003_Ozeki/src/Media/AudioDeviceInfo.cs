@@ -211,5 +211,24 @@ namespace Ozeki.Media
 
       return true;
     }
+
+    /// <summary>
+    /// Returns a hash code built from the fields compared by Equals.
+    /// </summary>
+    /// <returns>Hash code of the device info.</returns>
+    public override int GetHashCode()
+    {
+      unchecked
+      {
+        int hash = 17;
+        hash = hash * 31 + (DeviceID == null ? 0 : DeviceID.GetHashCode());
+        hash = hash * 31 + (Manufacturer == null ? 0 : Manufacturer.GetHashCode());
+        hash = hash * 31 + ProductID.GetHashCode();
+        hash = hash * 31 + DriverVersion.GetHashCode();
+        hash = hash * 31 + (ProductName == null ? 0 : ProductName.GetHashCode());
+        hash = hash * 31 + Type.GetHashCode();
+        return hash;
+      }
+    }
   }
 }
