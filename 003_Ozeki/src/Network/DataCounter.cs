@@ -17,7 +17,7 @@ namespace Ozeki.Network
 		private object _sync;
 		private int _resetCount;
 		private int _bytesCount;
-		private int _totalBytesCount;
+		private long _totalBytesCount;
 
 		public event EventHandler<ByteCounterEventArgs>? Elapsed;
 
@@ -77,11 +77,11 @@ namespace Ozeki.Network
 			return ConvertToKBitPerSec(_totalBytesCount) / _resetCount;
 		}
 
-		private double ConvertToKBitPerSec(int byteCount)
+		private double ConvertToKBitPerSec(long byteCount)
 		{
-			// Both counts are int, so they overflow after about 2 GB; byteCount * 8 overflows
-			// earlier, at about 268 MB. For example, 2000 bytes gives 16 kbit.
-			return ((byteCount * 8) / 1000.0d);
+			// The total is a long, so a long session does not overflow it, and byteCount * 8 is
+			// computed in double. For example, 2000 bytes gives 16 kbit.
+			return ((byteCount * 8.0d) / 1000.0d);
 		}
 	}
 }
