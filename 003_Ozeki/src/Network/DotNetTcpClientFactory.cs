@@ -84,7 +84,10 @@ namespace Ozeki.Network
 					{
 						// Only even port numbers are accepted
 						if (portCounter % 2 == 1 && portCounter + 1 > MaxPort)
+						{
+							restarted = true;
 							portCounter = MinPort;
+						}
 
 						// Increase the port number - it currently is an odd number
 						if (portCounter % 2 != 0)
