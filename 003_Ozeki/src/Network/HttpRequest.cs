@@ -128,7 +128,8 @@ public class HttpRequest {
                 _webRequest.BeginGetRequestStream(GetRequestStreamCallback, null);
             }
             else {
-                _webRequest.BeginGetResponse(GetResponseCallback, null);
+                IAsyncResult result = _webRequest.BeginGetResponse(GetResponseCallback, null);
+                ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, TimeoutCallback, _webRequest, TimeoutInterval, true);
             }
         }
         catch (Exception ex) {
