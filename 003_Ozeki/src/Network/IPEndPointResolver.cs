@@ -85,7 +85,7 @@ public static class IPEndPointResolver {
         }
         // The key separates transport and address family preference, so one host can hold one
         // entry per combination.
-        var cacheKey = GetCacheKey(host, transportType, preferIPv6);
+        var cacheKey = GetCacheKey($"{host}:{port}", transportType, preferIPv6);
         if (_resolvedCache.ContainsKey(cacheKey)) {
             return _resolvedCache[cacheKey];
         }
@@ -98,7 +98,7 @@ public static class IPEndPointResolver {
                 var protocol = GetSrvProtocolForTransportType(transportType);
                 ep = SipDomainNameResolver.GetSipServerAddress(host, service, protocol, DNSServerForSrvRequest, preferIPv6);
                 if (ep != null) {
-                    Cache(host, transportType, preferIPv6, ep);
+                    Cache($"{host}:{port}", transportType, preferIPv6, ep);
                     return ep;
                 }
             }
@@ -114,7 +114,7 @@ public static class IPEndPointResolver {
                 return null;
             }
             ep = new IPEndPoint(result, port);
-            Cache(host, transportType, preferIPv6, ep);
+            Cache($"{host}:{port}", transportType, preferIPv6, ep);
             return ep;
         }
         catch (Exception) {
