@@ -57,8 +57,10 @@ public class ListenPortContainer
     /// </summary>
     public List<int> TryGetListenPorts(string localAddress, TransportType transportType) {
         var key = new TransportAddressKey(localAddress, transportType, _transportMode);
-        if (Collection.TryGetValue(key, out var list)) {
-            return list;
+        lock (_lockObj) {
+            if (Collection.TryGetValue(key, out var list)) {
+                return list;
+            }
         }
         return new List<int>();
     }
