@@ -204,7 +204,7 @@ namespace Ozeki.Network
           }
 
           // The socket is closed only if no transport uses it and no callback is set; otherwise
-          // only the callback is cleared below.
+          // the callback is cleared below and closing is tried again.
           if (RemoveSocket(socket))
           {
             LogManager.LogWithCode(_logger, 10103, port);
@@ -222,6 +222,7 @@ namespace Ozeki.Network
                 return UnsubscribePortResult.NotSuccess;
               }
               token.Callback = null;
+              RemoveSocket(socket);
               LogManager.LogWithCode(_logger, 10103, port);
               return UnsubscribePortResult.Success;
             }
