@@ -64,10 +64,10 @@ namespace Ozeki.VoIP
         public static CallInfo CreateAsCaller(ISessionCall call)
         {
             // The object initializer replaces the DialInfo copied in the constructor, using the
-            // SIP dialed address with the literal caller ID "callerID".
+            // SIP dialed address with the call's caller ID.
             return new CallInfo(call)
             {
-                DialInfo = new DialInfo(call.DialInfo.SIPDialed, "callerID")
+                DialInfo = new DialInfo(call.DialInfo.SIPDialed, call.DialInfo.CallerID)
             };
         }
         /// <summary>
@@ -77,9 +77,11 @@ namespace Ozeki.VoIP
         /// <returns>Returns an object which holds the Caller's call informations</returns>
         public static CallInfo CreateAsCaller(ISessionCall call, SIPAddress dialed)
         {
-            // The dialed parameter is not used; this overload gives the same result as the
-            // single-argument one.
-            return CreateAsCaller(call);
+            // The given dialed address is used with the call's caller ID.
+            return new CallInfo(call)
+            {
+                DialInfo = new DialInfo(dialed, call.DialInfo.CallerID)
+            };
         }
         #endregion
 
