@@ -393,6 +393,11 @@ namespace Ozeki.VoIP
             }
             else if (routeParams.IsIncomingCall)
             {
+                if (routeParams.Error == null)
+                {
+                    routeParams.Error = new RoutingErrorResponse(ResponseCodes.NotFound);
+                }
+
                 var errorSession = CreateErrorSession(caller, routeParams);
                 if(errorSession != null)
                 {
