@@ -370,10 +370,10 @@ namespace Ozeki.VoIP
                 LogManager.LogWithCode(_logger, 85032, _ringDurationSum);
             }
 
-            // Talk time is banked on every move out of InCall, so hold or transfer states between
-            // talk periods add up. For example, 30 s of talk, then hold, then 20 s more gives 50
-            // s.
-            if (SessionState == SessionState.InCall && newState != SessionState.InCall)
+            // Talk time is banked on every state change from InCall, a repeated InCall included,
+            // so talk periods around hold or transfer states add up. For example, 30 s of talk,
+            // then hold, then 20 s more gives 50 s.
+            if (SessionState == SessionState.InCall)
                 _talkDurationSum += DateTime.Now.Subtract(_lastStateTime);
 
 
@@ -975,10 +975,8 @@ namespace Ozeki.VoIP
         public void Close()
         {
             LogManager.LogWithCode(_logger, 85014);
-            // Closed is raised before the lock and again by SetSessionState if the state was not
-            // already ended, so handlers may run twice.
-            OnClosed();
-
+            // Closed is raised by SetSessionState when the state becomes Aborted; a session that
+            // had already ended raised it then.
             lock (_sessionVariables.Sync)
             {
                 CloseSubSession();
