@@ -62,6 +62,7 @@ namespace Ozeki.VoIP
             DirectIPPhoneLineConfig config = new DirectIPPhoneLineConfig(LocalAddress);
             config.SIPAccount = SIPAccount;
             config.LocalPort = LocalPort;
+            config.LocalOutgoingTcpPort = LocalOutgoingTcpPort;
             config.TransportType = TransportType;
             config.SRTPMode = SRTPMode;
             config.ExpirationTime = ExpirationTime;
