@@ -245,19 +245,25 @@ namespace Ozeki.VoIP
                 parameters += p.Name + "=" + p.Value;
             }
 
+            // An absolute URI is written whole, as its scheme and text ("tel:+123").
+            if (address.AddrSpecType == AddrSpecType.AbsoluteUri)
+                return address.UriScheme + ":" + address.Address;
+
+            string scheme = address.AddrSpecType == AddrSpecType.Sips ? "sips:" : "sip:";
+
             if (string.IsNullOrEmpty(address.UserName))
             {
-                // The scheme is always "sip", whatever AddrSpecType holds.
+                // The scheme is "sips" for Sips addresses and "sip" otherwise.
                 if (!string.IsNullOrEmpty(parameters))
-                    return "sip:" + address.Address + ";" + parameters;
+                    return scheme + address.Address + ";" + parameters;
                 else
-                    return "sip:" + address.Address;
+                    return scheme + address.Address;
             }
 
             if (!string.IsNullOrEmpty(parameters))
-                return "sip:" + address.UserName + "@" + address.Address +  ";" + parameters;
+                return scheme + address.UserName + "@" + address.Address +  ";" + parameters;
             else
-                return "sip:" + address.UserName + "@" + address.Address;
+                return scheme + address.UserName + "@" + address.Address;
         }
 
         /// <summary>
