@@ -38,7 +38,7 @@ namespace Ozeki.VoIP.Legacy
 			LENGTH = 7 + 6 * RC;
 			// NTP1 and NTP2 are ORed in, not assigned, so encoding an instance a second time, or
 			// one that came from Parse, mixes in the old bits.
-			NTP1 |= (Convert.ToUInt32((now - startOfCentury).TotalSeconds));
+			NTP1 |= ((uint)Math.Floor((now - startOfCentury).TotalSeconds));
 			// Milliseconds scaled to a 32-bit binary fraction of a second. For example, 500 ms
 			// gives 500 * 2^32 / 1000 = 0x80000000.
 			ulong ms = ((ulong)(now - startOfCentury).TotalMilliseconds) % 1000 * 0x100000000UL / 1000;
