@@ -47,6 +47,7 @@ namespace Ozeki.VoIP
                         return null;
 
                     frameBuffer.Write(header, 0, header.Length);
+                    lastInTs = rtpPacket.Timestamp;
                 }
 
                 // A timestamp change closes the buffered frame, stamped with the previous
