@@ -76,9 +76,9 @@ namespace Ozeki.VoIP
             
             Common.LogManager.RegisterLogMessage(LogLevel.Trace, 83028, "Valid password sent in response field. AuthID:{0}");
             Common.LogManager.RegisterLogMessage(LogLevel.Error, 83026, "Cannot get MD5 response string. AuthID:{0}");
-            // Both the received and the computed digest are written at warn level, which puts them
-            // into ordinary logs.
-            Common.LogManager.RegisterLogMessage(LogLevel.Warn, 83027, "Bad password given in response field or the client computed the response incorrectly. AuthID:{0}, Response:{1}, Computed:{2}");
+            // Only the auth ID is written at warn level; the received and computed digests are
+            // kept out of ordinary logs.
+            Common.LogManager.RegisterLogMessage(LogLevel.Warn, 83027, "Bad password given in response field or the client computed the response incorrectly. AuthID:{0}");
 
             // Registrar: 84000-84099
             Common.LogManager.RegisterLogMessage(LogLevel.Debug, 84000, "REGISTER request received. Expires:{0}, Contact:{1}");
