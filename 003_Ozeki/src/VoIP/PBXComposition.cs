@@ -75,9 +75,10 @@ namespace Ozeki.VoIP
             CallManager.RouteCall(call.Manager.CreateSIPCall(call, owner, call.DialInfo));
         }
 
-        /// <summary>Closes the PBX's transports.</summary>
+        /// <summary>Stops the public address queries and closes the PBX's transports.</summary>
         public void Close()
         {
+            PublicAddresses.Dispose();
             SoftPhone.Close();
         }
     }

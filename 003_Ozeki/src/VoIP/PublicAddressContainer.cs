@@ -13,7 +13,7 @@ namespace Ozeki.VoIP
     /// Keeps public address resolution current by querying when NAT settings or listened endpoints
     /// change and on a repeating timer while NAT is on.
     /// </summary>
-    public class PublicAddressContainer
+    public class PublicAddressContainer : IDisposable
     {
         #region Private fields
 
@@ -35,9 +35,29 @@ namespace Ozeki.VoIP
             _timer.Elapsed += Timer_Elapsed;
 
             // The interval setting is in seconds and Timer uses milliseconds; a value of 30 gives
-            // 30000. A zero or negative value makes Timer throw. The timer is not started here,
-            // only when NAT configuration changes with NAT enabled.
+            // 30000. A zero or negative value makes Timer throw. The timer is started here if NAT
+            // is already enabled, and otherwise when NAT configuration changes with NAT enabled.
             _timer.Interval = (_config.NatQueryInterval) * 1000;
+
+            if (_config.NatConfiguration != null && _config.NatConfiguration.UseNat)
+            {
+                StartQueryNewThread();
+                _timer.Start();
+            }
+        }
+
+        #endregion
+
+        #region Public methods
+
+        /// <summary>
+        /// Stops the periodic query; later configuration changes start no query.
+        /// </summary>
+        public void Dispose()
+        {
+            _config.PropertyChanged -= Config_PropertyChanged;
+            _timer.Stop();
+            _timer.Dispose();
         }
 
         #endregion
