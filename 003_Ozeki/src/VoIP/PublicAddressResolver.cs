@@ -51,7 +51,8 @@ namespace Ozeki.VoIP
             {
                 if (_queryInProgress) return;
                 _queryInProgress = true;
-
+                try
+                {
                 foreach (string localAddress in localAddresses)
                 {
                     // Each lookup may block for a long time, and the lock is held throughout.
@@ -63,9 +64,13 @@ namespace Ozeki.VoIP
                         _publicIPs.AddOrUpdate(localAddress, result, (key, oldValue) => result);
                     }
                 }
-                // Not reset in a finally block, so an exception from the NAT manager leaves the
-                // flag set.
-                _queryInProgress = false;
+                }
+                finally
+                {
+                    // Reset in a finally block, so an exception from the NAT manager does not leave
+                    // the flag set.
+                    _queryInProgress = false;
+                }
             }
         }
 
