@@ -47,6 +47,7 @@ namespace Ozeki.VoIP
         private uint _packetsReceived;
         private uint _bytesReceived;
         private uint _lastReceivedRtpSeqNum;
+        private uint _jumpRtpSeqNum;
         private uint _extendedLastSeqNoCycles;
         private uint _extendedLastSeqNoReceived;
 
@@ -354,6 +355,17 @@ namespace Ozeki.VoIP
         private void UpdateExtendedLastSeqNoReceived(ushort seqNum)
         {
             // Pattern value (as per RFC)
+            if (_packetsReceived > 1 && seqNum > _lastReceivedRtpSeqNum && (seqNum - _lastReceivedRtpSeqNum) > 30000)
+            {
+                // Late packet from before the wrap-around, or a jump of the stream; as in RFC 3550,
+                // a jump is taken once the next packet follows it, and up to 100 behind is late.
+                bool jumpConfirmed = seqNum == _jumpRtpSeqNum + 1 && seqNum - _lastReceivedRtpSeqNum < 65436;
+                _jumpRtpSeqNum = seqNum;
+                if (!jumpConfirmed)
+                {
+                    return;
+                }
+            }
             if (seqNum < _lastReceivedRtpSeqNum)
             {
                 // Handle wrap-around
