@@ -82,6 +82,7 @@ namespace Ozeki.VoIP
         /// </summary>
         public SIPAddress()
         { 
+            Parameters = new List<SIPParam>();
         }
 
         /// <summary>
