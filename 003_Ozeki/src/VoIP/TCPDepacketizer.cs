@@ -197,7 +197,7 @@ namespace Ozeki.VoIP
         {
             int len;
 
-            int index = token.IndexOf("content-length:");
+            int index = token.IndexOf("content-length");
 
             int.TryParse(Regex.Match(token.Substring(index, token.Length - index).Split(Convert.ToChar("\r"), StringSplitOptions.None)[0], @"\d+").Value, out len);
 
