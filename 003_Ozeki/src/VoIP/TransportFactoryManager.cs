@@ -217,6 +217,7 @@ namespace Ozeki.VoIP
                     transportFactory = new TLSTransportFactory(localAddress, _minPort, _maxPort)
                     {
                         Certificate = GetCertificate(localAddress),
+                        EnableServerNameValidation = _serverNameValidation,
                         ClientCertificateSelector = new TLSTransportSSLStream.ClientCertificateSelector(GetClientCertificatesForHost)
                     };
                     break;
