@@ -85,7 +85,7 @@ namespace Ozeki.Camera {
         public List<OzLogMessage> Get() {
             lock (_sncy) {
                 if (Enabled) {
-                    return _logs;
+                    return _logs.ToList();
                 } else {
                     return new List<OzLogMessage>();
                 }
