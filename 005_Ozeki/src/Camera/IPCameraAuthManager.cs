@@ -2,6 +2,7 @@ using Ozeki.Common;
 using Ozeki.Network;
 using Ozeki.VoIP;
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -14,6 +15,14 @@ namespace Ozeki.Camera
 
         readonly CameraServerConfigurer _serverConfigurer;
 
+        // The nonces of the last challenges, the least recently used first: one presented again
+        // moves to the end, so a live session's nonce stays while unused ones are dropped first.
+        const int MaxIssuedNonces = 1000;
+
+        readonly Dictionary<string, LinkedListNode<string>> _issuedNonces = new Dictionary<string, LinkedListNode<string>>();
+
+        readonly LinkedList<string> _nonceOrder = new LinkedList<string>();
+
         public IPCameraAuthManager(DependencyContainer container)
         {
             _scheme = new DigestMD5WithoutQopScheme();
@@ -25,6 +34,19 @@ namespace Ozeki.Camera
             if (info == null)
             {
                 return false;
+            }
+            if (info.Realm != _serverConfigurer.SessionName)
+            {
+                return false;
+            }
+            lock (_issuedNonces)
+            {
+                if (info.Nonce == null || !_issuedNonces.TryGetValue(info.Nonce, out LinkedListNode<string> issued))
+                {
+                    return false;
+                }
+                _nonceOrder.Remove(issued);
+                _nonceOrder.AddLast(issued);
             }
             DigestElement realm = new DigestElement(DigElementType.realm, info.Realm);
             DigestElement nonce = new DigestElement(DigElementType.nonce, info.Nonce);
@@ -62,7 +84,17 @@ namespace Ozeki.Camera
                 StatusCode = RtspStatusCode.Unauthorized,
                 CSeq = request.CSeq
             };
-            res.SetHeader("WWW-Authenticate", String.Format("{0} realm=\"{1}\", nonce=\"{2}\"", AuthenticationSchemes.Digest, _serverConfigurer.SessionName, _serverConfigurer.GenerateNonce()));
+            string nonce = _serverConfigurer.GenerateNonce();
+            lock (_issuedNonces)
+            {
+                _issuedNonces[nonce] = _nonceOrder.AddLast(nonce);
+                if (_nonceOrder.Count > MaxIssuedNonces)
+                {
+                    _issuedNonces.Remove(_nonceOrder.First.Value);
+                    _nonceOrder.RemoveFirst();
+                }
+            }
+            res.SetHeader("WWW-Authenticate", String.Format("{0} realm=\"{1}\", nonce=\"{2}\"", AuthenticationSchemes.Digest, _serverConfigurer.SessionName, nonce));
             return res;
         }
 
