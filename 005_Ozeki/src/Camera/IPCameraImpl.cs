@@ -227,6 +227,7 @@ namespace Ozeki.Camera
                     return;
 
                 _connecting = true;
+                _stopConnecting = false;
 
                 // Listeners get OnConnecting only when starting from Unavailable, not when the
                 // camera is already known to be reachable.
@@ -265,6 +266,7 @@ namespace Ozeki.Camera
         {
             lock ( _sync )
             {
+                bool connectingHere = false;
                 // When the camera is Unavailable, Start doubles as a connect request. A second
                 // call made while that connect is still pending returns without scheduling
                 // anything.
@@ -275,6 +277,7 @@ namespace Ozeki.Camera
                     else
                     {
                         _connecting = true;
+                        connectingHere = true;
                         // This clears a stop request left over from an earlier attempt, so this
                         // new attempt can proceed.
                         _stopConnecting = false;
@@ -292,6 +295,8 @@ namespace Ozeki.Camera
                 var task = Task.Factory.StartNew( ( ) =>
                 {
                     Capturing = StartSync( stream, listenedMedia );
+                    if ( connectingHere )
+                        _connecting = false;
                 } );
             }
         }
@@ -337,8 +342,8 @@ namespace Ozeki.Camera
                     return;
 
                 _connecting = false;
-                // This flag blocks Start from scheduling listening until a later Start from the
-                // Unavailable state clears it again.
+                // This flag blocks Start from scheduling listening until a later Connect, or a
+                // Start from the Unavailable state, clears it again.
                 _stopConnecting = true;
                 Capturing = false;
 
