@@ -309,6 +309,16 @@ namespace Ozeki.Camera
             if (Disconnect())
             {
                 OnLogged(LogLevel.Debug, $"RTSP client disconnected is successful.");
+                // The reply and the timer are unwired below, so a pending teardown is finished
+                // now: the media channels close and the teardown handler closes the transport.
+                // The lock is taken first, as the reply handler does, before the state handler's.
+                lock (_sync)
+                {
+                    if (_tearDownRequested)
+                    {
+                        _tearDownTimer_Elapsed(_tearDownTimer, null);
+                    }
+                }
             }
             else
             {
@@ -316,6 +326,8 @@ namespace Ozeki.Camera
             }
             WireDownEvents();
             _tearDownTimer.Elapsed -= _tearDownTimer_Elapsed;
+            _tearDownTimer.Stop();
+            _tearDownTimer.Dispose();
             Disposed?.Invoke(this, EventArgs.Empty);
         }
 
@@ -330,6 +342,7 @@ namespace Ozeki.Camera
 
                 // Events are wired before connecting so no reply arriving straight after the
                 // connect is missed; the teardown handler unwires them again.
+                WireDownEvents();
                 WireUpEvents();
 
                 // A failed connect reports a Connection error and leaves IsRunning false, so
