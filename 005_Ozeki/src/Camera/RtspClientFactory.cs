@@ -95,9 +95,9 @@ namespace Ozeki.Camera
             // later factories then keep.
             if (_container == null)
                 _container = IPCameraFactory.Manager.DependencyContainer;
-            // Registered clients never subscribe to Disposed, so closing one leaves it in the list
-            // until RemoveClient is called with its config.
+            // Registered clients are removed from the list when they are disposed.
             var client = new RtspCameraClient(_container, cfg, clientInfo);
+            client.Disposed += (s, e) => _clients.Remove(client);
             _clients.Add(client);
             return true;
         }
