@@ -25,8 +25,11 @@ namespace Ozeki.Camera
         /// </summary>
         public List<OzLogMessage> GetHeads()
         {
-            // This returns the live internal list, not a copy. Reads through it do not take _sync.
-            return _messages;
+            // This returns a copy of the internal list, taken under _sync.
+            lock (_sync)
+            {
+                return new List<OzLogMessage>(_messages);
+            }
         }
 
 
