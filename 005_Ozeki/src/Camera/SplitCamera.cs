@@ -227,7 +227,7 @@ namespace Ozeki.Camera
             _videoConcat.ViewMatrix = new ViewMatrix(_settings.Columns, _settings.Rows);
             _videoConcat.GlobalCellResolution = _settings.CellResolution;
             _videoConcat.CropPicture = _settings.Crop;
-            _cameraList = _settings.Senders;
+            _cameraList = _settings.Senders?.ToList();
             // With no cameras, Connect returns after setting the layout, without subscribing,
             // starting or raising a state change.
             if (_cameraList == null || _cameraList.Count == 0) return;
@@ -259,8 +259,8 @@ namespace Ozeki.Camera
             UnsubscribeEvents();
             if (_cameraList != null)
             {
-                // Clear empties the list that was passed in through settings.Senders, so the
-                // caller's list is emptied as well.
+                // Clear empties only this instance's copy of settings.Senders, so the caller's
+                // list is kept for the next Connect.
                 _cameraList.Clear();
                 _cameraList = null;
             }
@@ -364,7 +364,15 @@ namespace Ozeki.Camera
                     // even if it had several.
                     var sender1 = GetFirstSender(cam);
                     if (sender1 != null)
+                    {
                         AddSources(new List<IVideoSender>() { sender1 });
+                        if (!Initialized)
+                        {
+                            Initialized = true;
+                            Start();
+                            CallOnStateChanged(CameraState.Connected);
+                        }
+                    }
                     break;
             }
         }
