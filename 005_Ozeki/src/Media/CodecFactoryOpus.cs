@@ -69,7 +69,7 @@ namespace Ozeki.Media
             return new CodecDescription(
                 (int)PayloadType,
                 EncodingName,
-                _sampleRate,
+                48000,
                 2,
                 GetMediaType()
             );
