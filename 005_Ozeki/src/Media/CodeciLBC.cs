@@ -110,13 +110,16 @@ public class CodeciLBC: ICodec
             // The decoder follows the sender's mode from the payload length. 50 bytes is 25 words
             // of 2 bytes (a 30 ms frame), and 38 bytes is 19 words (a 20 ms frame). A switch also
             // changes PacketizationTime, Bitrate and GetFmtp.
-            if (_mode == 20 && data.Length == 50)
+            lock (_encSync)
             {
-                ReInit(30);
-            }
-            else if (_mode == 30 && data.Length == 38)
-            {
-                ReInit(20);
+                if (_mode == 20 && data.Length == 50)
+                {
+                    ReInit(30);
+                }
+                else if (_mode == 30 && data.Length == 38)
+                {
+                    ReInit(20);
+                }
             }
 
             nint outDataPtr = 0;
