@@ -117,14 +117,15 @@ namespace Ozeki.Media
             {
                 bool filtered = false;
 
-                // Every complete pair of frames goes through the filter, but only the output of
-                // the last pair is returned.
+                // Every complete pair of frames goes through the filter, and their outputs are
+                // returned together, in order.
                 while (_remoteBuffer.Count >= _dataSize && _localBuffer.Count >= _dataSize)
                 {
                     _localBuffer.ReadExactly(_localFrame, 0, _dataSize);
                     _remoteBuffer.ReadExactly(_remoteFrame, 0, _dataSize);
 
-                    _outputFrame = _filter.Filter(_localFrame, _remoteFrame);
+                    byte[] output = _filter.Filter(_localFrame, _remoteFrame);
+                    _outputFrame = filtered && _outputFrame != null ? [.. _outputFrame, .. output ?? []] : output;
 
                     filtered = true;
                 }

@@ -179,18 +179,25 @@ namespace Ozeki.Media
         }
 
         /// <summary>
-        /// Processes one frame; null when it is not one frame long.
+        /// Processes whole frames, one after another (the echo filter may hand on several); null
+        /// when the data is not a whole number of frames.
         /// </summary>
         public byte[] Filter(byte[] data)
         {
             lock (_sync)
             {
-                if (_state == IntPtr.Zero || data == null || data.Length != _frameSize * 2)
+                if (_state == IntPtr.Zero || data == null || data.Length == 0 || data.Length % (_frameSize * 2) != 0)
                 {
                     return null;
                 }
                 short[] samples = Converters.ToShortArray(data);
-                speex_preprocess_run(_state, samples);
+                short[] frame = new short[_frameSize];
+                for (int i = 0; i < samples.Length; i += _frameSize)
+                {
+                    Array.Copy(samples, i, frame, 0, _frameSize);
+                    speex_preprocess_run(_state, frame);
+                    Array.Copy(frame, 0, samples, i, _frameSize);
+                }
                 return Converters.ToByteArray(samples);
             }
         }
