@@ -63,10 +63,14 @@ namespace Ozeki.Media
             //Decode the incoming data
             nint outData = 0;
             var outDataSize = 0;
-            _codecHandle.WithHandle(h =>
+            var status = _codecHandle.WithHandle(h =>
             {
                 return NativeAPI.AACAudioDecode(h, data, data.Length, out outData, out outDataSize);
             });
+            if (status != StatusCode.OK || outData == 0)
+            {
+                return null;
+            }
 
             //Construct a new byte array from the unmanaged pointer
             var tmpOutData = new byte[outDataSize];
