@@ -266,10 +266,9 @@ namespace Ozeki.Media
             // lock.
             lock (this.decodeLock)
             {
-                // Room for exactly one 20 ms frame per channel, interleaved: 960 * 2 shorts at 48
-                // kHz stereo. A packet carrying more than 20 ms does not fit, so opus_decode
-                // returns a negative error and this method returns null.
-                int frameSize = this._sampleRate / 1000 * PacketizationTime;
+                // Room for the longest packet Opus allows, 120 ms per channel, interleaved: 5760 * 2
+                // shorts at 48 kHz stereo. Packets of any allowed duration fit.
+                int frameSize = this._sampleRate / 1000 * 120;
                 short[] decoded = new short[frameSize * this._channels];
 
                 // The final 0 requests normal decoding rather than recovery from forward error
@@ -325,11 +324,12 @@ namespace Ozeki.Media
                 // Samples per channel in one 20 ms frame. The division comes first, so 48000 Hz
                 // gives 48 * 20 = 960, and a rate that is not a multiple of 1000 is truncated:
                 // 44100 gives 44 * 20 = 880. opus_encode reads frameSize samples per channel from
-                // pcm, so data must carry a full frame: 1920 bytes at 48 kHz mono, 3840 at stereo.
+                // pcm, so a full frame is 1920 bytes at 48 kHz mono, 3840 at stereo. Shorter input is
+                // padded with silence and a trailing odd byte is ignored.
                 int frameSize = this._sampleRate / 1000 * PacketizationTime;
 
-                short[] pcm = new short[data.Length / 2];
-                Buffer.BlockCopy(data, 0, pcm, 0, data.Length);
+                short[] pcm = new short[Math.Max(frameSize * this._channels, data.Length / 2)];
+                Buffer.BlockCopy(data, 0, pcm, 0, data.Length & ~1);
 
                 // This is a fixed ceiling for one packet. opus_encode is given this length and
                 // returns a negative error rather than writing past it.
