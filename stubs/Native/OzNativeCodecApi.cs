@@ -51,6 +51,7 @@ namespace Ozeki.Media
         public int thread_type = -1;
         public int thread_count = -1;
         public int qmin = -1;
+        public int qmax = -1;
         public int rc_buffer_size = -1;
         public int rc_initial_buffer_occupancy = -1;
         /// <summary>Codec-private options, "name=value;name=value".</summary>
@@ -163,6 +164,7 @@ namespace Ozeki.Media
             SetIfGiven(coder, "thread_type", parameters.thread_type);
             SetIfGiven(coder, "threads", parameters.thread_count);
             SetIfGiven(coder, "qmin", parameters.qmin);
+            SetIfGiven(coder, "qmax", parameters.qmax);
             SetIfGiven(coder, "bufsize", parameters.rc_buffer_size);
             SetIfGiven(coder, "rc_init_occupancy", parameters.rc_initial_buffer_occupancy);
             // Options a codec does not know are left out, as FFmpeg's own tools do with a warning.

@@ -171,8 +171,8 @@ namespace Ozeki.Media
         RAW,
         /// <summary>H.264.</summary>
         H264,
-        /// <summary>H.264 (the label the VP8 encoder puts on its output).</summary>
-        AVC,
+        /// <summary>VP8.</summary>
+        VP8,
         /// <summary>H.263.</summary>
         H263,
         /// <summary>H.263-1998 (H.263+).</summary>

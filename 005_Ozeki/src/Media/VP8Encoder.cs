@@ -57,8 +57,8 @@ namespace Ozeki.Media
             _params.slices = 8;
             _params.thread_type = 0x02;
             _params.qmin = 4;
-            // This assignment replaces the qmin value set on the line above.
-            _params.qmin = 56;
+            // The maximum quantizer complements the qmin value set on the line above.
+            _params.qmax = 56;
             _params.priv_data = "quality=realtime;cpu-used=0;deadline=30;preset=ultrafast;speed=4;passes=1;end-usage=cbr";
             _params.thread_count = 4;
         }
@@ -134,7 +134,7 @@ namespace Ozeki.Media
 
                 // The format is set even when init fails, but Encode still returns null until init
                 // succeeds.
-                this._format = new VideoFormat(VideoType.AVC, resolution, OzPixelFormat.BGR24);
+                this._format = new VideoFormat(VideoType.VP8, resolution, OzPixelFormat.BGR24);
             
             if (status == StatusCode.OK)
             {
