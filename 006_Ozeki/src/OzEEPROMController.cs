@@ -311,7 +311,9 @@ namespace Ozeki
             var hasSize = parameters.ContainsKey("block_size");
             var hasDev = parameters.ContainsKey("block_is_dev");
             var hasDevNum = parameters.ContainsKey("block_devnum");
-            var hasIndex = parameters.ContainsKey("blockindex");
+            // The index comes as "block_index" (the documented key) or as "blockindex".
+            var indexKey = parameters.ContainsKey("block_index") ? "block_index" : "blockindex";
+            var hasIndex = parameters.ContainsKey(indexKey);
 
 
             if (!(hasStart && hasSize && hasDev && hasDevNum && hasIndex))
@@ -323,7 +325,7 @@ namespace Ozeki
             // Only the exact text "1" means a device block. "true" or " 1" give false.
             var isDev = parameters["block_is_dev"].Equals("1");
             var devNum = uint.Parse(parameters["block_devnum"]);
-            var index = uint.Parse(parameters["blockindex"]);
+            var index = uint.Parse(parameters[indexKey]);
             CallOnList(start, size, isDev, devNum);
 
             
@@ -535,14 +537,13 @@ namespace Ozeki
         [OzA_DeviceParameter_ID]
         public void AllocateRespReceived(Dictionary<string, string> parameters)
         {
-            // Raises OnAlloc only when devnum, amount and is_device are all present.
-            if (!(parameters.ContainsKey("devnum") && parameters.ContainsKey("amount") &&
-                  parameters.ContainsKey("is_device")))
+            // Raises OnAlloc only when devnum and amount are present. A missing is_device counts as false.
+            if (!(parameters.ContainsKey("devnum") && parameters.ContainsKey("amount")))
                 return;
                 var devnum = uint.Parse(parameters["devnum"]);
                 var amount = uint.Parse(parameters["amount"]);
                 // Only the exact text "1" counts as allocated for a device.
-                var isDevice = parameters["is_device"].Equals("1");
+                var isDevice = parameters.ContainsKey("is_device") && parameters["is_device"].Equals("1");
                 CallOnAlloc(devnum, amount, isDevice);
         }
 
@@ -584,10 +585,12 @@ namespace Ozeki
         [OzA_DeviceParameter_ID]
         public void DeallocateRespReceived(Dictionary<string, string> parameters)
         {
-            // Without an "index" key, no event is raised.
-            if (parameters.ContainsKey("index"))
+            // The index comes as "blockindex" (the documented key) or as "index". Without either
+            // key, no event is raised.
+            var indexKey = parameters.ContainsKey("blockindex") ? "blockindex" : "index";
+            if (parameters.ContainsKey(indexKey))
             {
-                var devnum = uint.Parse(parameters["index"]);
+                var devnum = uint.Parse(parameters[indexKey]);
                 CallOnDealloc(devnum);
             }
         }
@@ -615,7 +618,7 @@ namespace Ozeki
 
         /// <summary>
         /// Reuses EEPROMAllocEventArgs. Only the first field carries data, namely the value parsed
-        /// from "index". amount is always 0 and is_device is always false.
+        /// from "blockindex" or "index". amount is always 0 and is_device is always false.
         /// </summary>
         void CallOnDealloc(uint devnum)
         {
