@@ -386,7 +386,7 @@ namespace Ozeki
         {
             // When the counts match, the rows are kept and filling restarts at row 1, just below
             // the header.
-            if (_table.Records.Count == e.Count)
+            if (_table.Records.Count - 1 == e.Count)
             {
                 _rowCount = 1;
                 return;
@@ -410,6 +410,7 @@ namespace Ozeki
             }
             
             _table.AddRows(rows);
+            _rowCount = 1;
         }
 
         /// <summary>
