@@ -106,11 +106,14 @@ namespace Ozeki
 
 
         /// <summary>
-        /// Relies on GetTestGPC having created the labels and compasses before the first gyrodata
-        /// event. Each reading is treated as degrees for its compass.
+        /// Gyrodata events that arrive before GetTestGPC has created the labels and compasses are
+        /// ignored. Each reading is treated as degrees for its compass.
         /// </summary>
         private void _gyroscopeController_OnGyroscopeInfo(object sender, OzGyroscopeEventArgs e)
         {
+            if (legyezes_yaw_z == null)
+                return;
+
             bolintas_roll_x.Text = e.Bolintas_roll_x.ToString();
             controllerX.Angle = OzRotation.Degrees(e.Bolintas_roll_x);
             ((OzGPC)bolintas_roll_x).Refresh();
