@@ -163,7 +163,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Accepts "darker", "lighter" (any case), a colour name, or hex digits without '#'. Any
+        /// Accepts "darker", "lighter" (any case), a colour name, or hex digits with or without '#'. Any
         /// exception returns Reject.
         /// </summary>
         private OzProcResult setColor(string stringRep)
@@ -186,7 +186,7 @@ namespace Ozeki
                         {
                             // Not a known name, so the text is read as hex with '#' prefixed. If
                             // this throws, the catch below returns Reject.
-                            col = OzColor.FromArgbHexa("#" + stringRep);
+                            col = OzColor.FromArgbHexa("#" + stringRep.TrimStart('#'));
                         }
 
                         SetRgb(col.R, col.G, col.B);
@@ -226,7 +226,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Raises the brightness scale by 12%, rounded and capped at 255, then scales each stored
+        /// Raises the brightness scale by 12% (at least one step), rounded and capped at 255, then scales each stored
         /// channel by it. For example, 100 becomes 112, and 240 would be 268.8, so it is capped at
         /// 255.
         /// </summary>
@@ -234,7 +234,13 @@ namespace Ozeki
         {
             OzColor col;
             col = new OzColor();
-            lastColor.A = (byte)Math.Min(255, Math.Round(lastColor.A * 1.12));// the lastColor previously set alpha is calculated before the next lines because we dont want to recalculate alpha wth a new value every time we use these lines. if we start to use it as brightness next time we would recalculate it.
+            // alpha 0 means the stored colour has not been scaled, so it is already at full brightness
+            if (lastColor.A == 0)
+            {
+                lastColor.A = 255;
+            }
+
+            lastColor.A = (byte)Math.Min(255, Math.Max(lastColor.A + 1, Math.Round(lastColor.A * 1.12)));// the lastColor previously set alpha is calculated before the next lines because we dont want to recalculate alpha wth a new value every time we use these lines. if we start to use it as brightness next time we would recalculate it.
             col.A = lastColor.A;
             col.R = (byte)(lastColor.R * lastColor.A / 255);
 
