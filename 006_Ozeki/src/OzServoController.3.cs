@@ -213,21 +213,20 @@ namespace Ozeki
         {
             // With a merged set waiting, the flag stays true because the waiting set becomes the
             // new move in flight. With nothing waiting, this response ends the go sequence.
-            if (_commandWaiting != null)
+            lock (this)
             {
-                lock (this) {
-
+                if (_commandWaiting != null)
+                {
                     // Send before clearing the waiting set so the merged values are taken from it
                     // intact.
                     SendCommand(_commandWaiting);
                     _commandWaiting = null;
                     _goOutstanding = true;
                 }
-
-            }
-            else
-            {
-                _goOutstanding = false;
+                else
+                {
+                    _goOutstanding = false;
+                }
             }
         }
 
