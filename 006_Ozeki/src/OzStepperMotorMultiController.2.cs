@@ -617,7 +617,7 @@ namespace Ozeki
         {
             // The axis is sent as its lower-case enum name, so Axs.Name.Y goes out as "y".
             string axisParam = axis.ToString().ToLower();
-            string typeParam = type.ToString().ToLower();
+            string typeParam = type.ToString().StartsWith("Min", StringComparison.Ordinal) ? "min" : "max";
             // The state is sent as the enum's integer value, so the OzEndStopWatchMode members
             // must keep the numbers 0, 1 and 2 that the device expects.
             string editModeParam = ((int)mode).ToString();
