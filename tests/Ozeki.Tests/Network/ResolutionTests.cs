@@ -34,6 +34,10 @@ namespace Ozeki.Tests.Network
             Assert.Equal(2, dns.Queries);
             Assert.Equal(new IPEndPoint(IPAddress.IPv6Loopback, 5080), IPEndPointResolver.CreateIPEndPoint("voip.example.test", 5060, true));
 
+            // Without SRV records the address comes from the system resolver, with the asked port.
+            Assert.Equal(5062, IPEndPointResolver.CreateIPEndPoint("localhost", 5062).Port);
+            Assert.Equal(5064, IPEndPointResolver.CreateIPEndPoint("localhost", 5064).Port);
+
             // A name without SRV records, or a DNS server that does not answer, gives null.
             Assert.Null(SipDomainNameResolver.GetSipServerAddress("none.example.test", SRVService.Sip, SRVProtocol.UDP, IPAddress.Loopback));
             FixedAddresses.DnsPort = Loopback.FreePort();
