@@ -57,6 +57,12 @@ namespace Ozeki.Tests.Network
             Assert.True(Loopback.UdpPortFree(listenPort));
             Assert.Equal(UnsubscribePortResult.NotContains, proxyFactory.UnsubscribeListenPort(listenPort, callback));
 
+            // A listened port that never got a transport frees when its callback unsubscribes.
+            int idlePort = Loopback.FreePort();
+            Assert.True(proxyFactory.ListenPort(idlePort, callback));
+            Assert.Equal(UnsubscribePortResult.Success, proxyFactory.UnsubscribeListenPort(idlePort, callback));
+            Assert.True(Loopback.UdpPortFree(idlePort));
+
             realFactory.Remove(caller);
             Assert.True(Loopback.UdpPortFree(caller.LocalPort));
             proxyFactory.Close();
