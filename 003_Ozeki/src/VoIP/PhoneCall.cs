@@ -602,7 +602,9 @@ namespace Ozeki.VoIP
 
         private static string ToUri(SIPAddress address)
         {
-            return "sip:" + (string.IsNullOrEmpty(address.UserName) ? string.Empty : address.UserName + "@") + address.Address;
+            if (address.AddrSpecType == AddrSpecType.AbsoluteUri)
+                return address.UriScheme + ":" + address.Address;
+            return (address.AddrSpecType == AddrSpecType.Sips ? "sips:" : "sip:") + (string.IsNullOrEmpty(address.UserName) ? string.Empty : address.UserName + "@") + address.Address;
         }
 
         private void SendRefer(string referTo)
