@@ -64,11 +64,12 @@ namespace Ozeki.VoIP
         public virtual PhoneLineConfiguration Clone()
         {
             // NatConfig and OutboundCallMapping are shared with the clone, and only
-            // InboundCallMapping is copied. LocalOutgoingTcpPort is not carried over.
+            // InboundCallMapping is copied.
             var clone = new PhoneLineConfiguration(SIPAccount)
             {
                 LocalAddress = LocalAddress,
                 LocalPort = LocalPort,
+                LocalOutgoingTcpPort = LocalOutgoingTcpPort,
                 TransportType = TransportType,
                 SRTPMode = SRTPMode,
                 ExpirationTime = ExpirationTime,
