@@ -222,6 +222,37 @@ namespace Ozeki.Tests.VoIP
             }
         }
 
+        /// <summary>A SIP client extension of the PBX that is not registered.</summary>
+        private sealed class Unregistered : IPBXSIPClient
+        {
+            public Unregistered(string id) { ExtensionID = id; }
+            public string ExtensionID { get; }
+            public string Type => "test";
+            public SIPUAInstanceInfo InstanceInfo => null;
+            public void OnMessageReceived(Message message) { }
+            public void OnCalled(ISessionCall callee, ISessionCall caller) { }
+        }
+
+        [Fact]
+        public void CallToAnUnregisteredSIPClient_IsRefusedWithNotFound()
+        {
+            int min = Ozeki.Tests.Network.Loopback.RangeStart();
+            var pbx = new PBXComposition("127.0.0.1", Ozeki.Tests.Network.Loopback.FreePort(), min, min + 39);
+            try
+            {
+                pbx.Extensions.TryAddExtension(new Unregistered("200"));
+                var sessions = new BlockingCollection<ISession>();
+                pbx.CallManager.SessionCreated += (s, e) => sessions.Add(e.Item);
+
+                pbx.CallManager.RouteCall(Caller("100", "200"));
+                Assert.Equal(SessionState.NotFound, PhoneLineJobTests.Next(sessions).SessionState);
+            }
+            finally
+            {
+                pbx.Close();
+            }
+        }
+
         [Fact]
         public void SessionStateRules_EndedIsFinal_TransferRequestedWaits_ActionsNeedTheirState()
         {
@@ -258,5 +289,6 @@ namespace Ozeki.Tests.VoIP
             Assert.Equal(SessionState.CalleeHungUp, session.SessionState);
             Assert.Equal(1, closed);
         }
+
     }
 }
