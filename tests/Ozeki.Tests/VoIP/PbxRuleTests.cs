@@ -290,5 +290,18 @@ namespace Ozeki.Tests.VoIP
             Assert.Equal(1, closed);
         }
 
+        [Fact]
+        public void InCallReportedAgain_KeepsTheTalkTimeSoFar()
+        {
+            var callee = new PBXServerCall(new Extension("200"), new DialParameters(new DialInfo(new SIPAddress("200", "127.0.0.1"), "100")));
+            var session = new SessionFactory(new SessionContainer()).CreateSession(Caller("100", "200"), callee, SessionMode.ForceP2P, null, 60);
+            session.Start();
+            callee.Respond(ResponseCodes.OK);
+            WaitUntil(() => session.SessionState == SessionState.InCall);
+
+            Thread.Sleep(300);
+            session.SetSessionState(SessionState.InCall);
+            Assert.True(session.TalkDuration >= TimeSpan.FromMilliseconds(300));
+        }
     }
 }
