@@ -114,6 +114,31 @@ namespace Ozeki.Tests.VoIP
         }
 
         [Fact]
+        public void RtcpReport_CountsTheSequenceWrapOnce_WhenAPacketFromBeforeItComesLate()
+        {
+            var rtcp = new RTCPManager(1, 2);
+            RTCPReceptionReport report = null;
+            rtcp.ReportReadyToSend += r => report = ((RTCPPacketRR)((RTCPPacketCompound)r).Packets[0]).ReportBlocks[0];
+            void Receive(params ushort[] seqs)
+            {
+                foreach (ushort seq in seqs)
+                    rtcp.HandleRtpPacketReceived(new RTPPacketRaw(new byte[] { 0x80, 0, (byte)(seq >> 8), (byte)seq, 0, 0, 0, 0, 0, 0, 0, 2, 42 }));
+            }
+
+            // 65534 comes after the wrap: the highest is 2 in the second cycle, nothing lost.
+            Receive(65533, 65535, 0, 1, 65534, 2);
+            rtcp.Start();
+            Assert.Equal((65536u + 2, 0u), (report.ExtendedHighestSeq, report.CumulativeLost));
+
+            // A jump of the stream is taken once the next packet follows it.
+            Receive(40000, 40001);
+            rtcp.Stop();
+            rtcp.Start();
+            Assert.Equal(65536u + 40001, report.ExtendedHighestSeq);
+            rtcp.Stop();
+        }
+
+        [Fact]
         public void Channel_TurnsToAPeerSendingFromAnotherPort_KeepingItsPacketsInOrder()
         {
             using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
