@@ -77,6 +77,17 @@ namespace Ozeki.Tests.Camera
         }
 
         [Fact]
+        public void OpusCodec_DecodesAPacketOfSixtyMilliseconds()
+        {
+            // Three 20 ms CBR frames of one configuration make one 60 ms packet (RFC 6716, code 3).
+            using var opus = new OpusCodec(64000, 1, 48000, cbr: true);
+            byte[][] frames = Samples.Frames(Samples.Tone(48000, 440, 0.2), 1920).Select(opus.Encode).Skip(5).Take(3).ToArray();
+            Assert.All(frames, f => Assert.Equal(frames[0][0], f[0]));
+            byte[] packet = [(byte)(frames[0][0] | 3), 3, .. frames[0][1..], .. frames[1][1..], .. frames[2][1..]];
+            Assert.Equal(2880 * 2, opus.Decode(packet)?.Length);
+        }
+
+        [Fact]
         public void VideoCodecs_EncodeFramesTheDecodersTurnBackIntoPicturesOfTheSameSize()
         {
             var factory = new CodecFactory();
@@ -178,6 +189,17 @@ namespace Ozeki.Tests.Camera
             }
             Assert.Equal(mic.Length, output.Count);
             Assert.True(Samples.Rms(output.ToArray()[^lastSecond..]) < before * 0.3);
+        }
+
+        [Fact]
+        public void EchoFilter_ReturnsEveryFramePairBufferedSinceTheLastCall()
+        {
+            var format = new WaveFormat(8000, 16, 1);
+            byte[] twoFrames = Samples.Tone(8000, 300, 0.04);
+            using var filter = new EchoFilter(format, 160, 256, 0, format);
+            filter.AddRemoteSamples(twoFrames, 0, 640);
+            filter.AddLocalSamples(twoFrames, 0, 640);
+            Assert.Equal(640, filter.Filter().Length);
         }
 
         [Fact]
