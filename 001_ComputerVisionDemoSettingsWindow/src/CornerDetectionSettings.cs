@@ -58,7 +58,7 @@ namespace ComputerVisionDemo.SettingsWindows
         /// <summary>
         /// Each box is parsed with the current culture. Text that does not parse becomes 0 and is
         /// still applied. Values are written to the detector at once, in this order, with no range
-        /// check here.
+        /// check here beyond clamping the colour.
         /// </summary>
         private void btn_CornerSet_Click(object sender, EventArgs e)
         {
@@ -76,9 +76,8 @@ namespace ComputerVisionDemo.SettingsWindows
 
             int b;
             int.TryParse(this.tb_CornerBlue.Text, out b);
-            // FromArgb throws ArgumentException if a component is outside 0 to 255, for example
-            // 300. The colour is set first, so nothing after it is applied in that case.
-            this._parent.CornerDetector.DrawColor = System.Drawing.Color.FromArgb(r, g, b);
+            // A component outside 0 to 255 is clamped to that range, for example 300 gives 255.
+            this._parent.CornerDetector.DrawColor = System.Drawing.Color.FromArgb(Math.Min(255, Math.Max(0, r)), Math.Min(255, Math.Max(0, g)), Math.Min(255, Math.Max(0, b)));
 
             this._parent.CornerDetector.ShowImage = this.chk_CornerShowImage.Checked;
 

@@ -69,10 +69,9 @@ namespace ComputerVisionDemo.SettingsWindows
 	    int blue;
 	    Int32.TryParse(lic_blueBox.Text, out blue);
 
-	    // FromArgb throws if any component is outside 0-255. Nothing below this line runs then, so
-	    // all later settings keep their old values. Alpha is always 255, so a translucent colour
-	    // becomes opaque after Set.
-	    _parent.LicensePlateRecogniser.DrawColor = Color.FromArgb(red, green, blue);
+	    // A component outside 0-255 is clamped to that range. Alpha is always 255, so a
+	    // translucent colour becomes opaque after Set.
+	    _parent.LicensePlateRecogniser.DrawColor = Color.FromArgb(Math.Min(255, Math.Max(0, red)), Math.Min(255, Math.Max(0, green)), Math.Min(255, Math.Max(0, blue)));
 
             int thickness;
             Int32.TryParse(lic_thicknessBox.Text, out thickness);
