@@ -63,8 +63,8 @@ namespace Ozeki
             this.SocketLinkEnabled = true;
             _gyroscopeController = gyroscopeControllerInstance;
 
-            // Both handlers write to controls created in GetTestGPC, so these events are expected
-            // only after the page has been built.
+            // Both handlers write to controls created in GetTestGPC, so events that arrive before
+            // the page has been built are ignored.
             _gyroscopeController.OnAutoConf += _gyroscopeController_OnAutoConf;
             _gyroscopeController.OnInfoReceived += _gyroscopeController_OnInfoReceived;
         }
@@ -341,6 +341,9 @@ namespace Ozeki
         /// </summary>
         private void _gyroscopeController_OnAutoConf(object sender, GyroAutoConfEventArgs e)
         {
+            if (_btSet == null)
+                return;
+
             _loadDiv.Content = null;
             _btAutoConf.Enabled = true;
             _btSet.Enabled = true;
@@ -354,6 +357,9 @@ namespace Ozeki
         /// </summary>
         private void _gyroscopeController_OnInfoReceived(object sender, GyroInfoEventArgs e)
         {
+            if (_labelRotationZ == null)
+                return;
+
             // Acc
             _labelAccelX.Text = e.AccX.ToString();
             _labelAccelY.Text = e.AccY.ToString();
