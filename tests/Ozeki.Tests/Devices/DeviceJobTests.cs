@@ -205,6 +205,23 @@ namespace Ozeki.Tests.Devices
         }
 
         [Fact]
+        public void Eeprom_DocumentedBlockAndDeallocateLinesRaiseTheirEvents()
+        {
+            var board = DeviceBoard.AttachBare();
+            board.BoardSays("c=welcome&id=EEPROM&type=OzEEPROMController&pos=0&t=1");
+            var eeprom = board.Device<OzEEPROMController>();
+            var events = new ConcurrentQueue<string>();
+            eeprom.OnListBlock += (s, e) => events.Enqueue($"block {e.Start} {e.Size}");
+            eeprom.OnDealloc += (s, e) => events.Enqueue($"dealloc {e.Devnum}");
+
+            board.BoardSays("c=list&block_start=4089&block_size=7&block_is_dev=1&block_devnum=1&block_index=0&id=EEPROM&t=2");
+            board.BoardSays("c=deallocate_resp&blockindex=3&id=EEPROM&t=6");
+            board.Wait(() => events.Count == 2, "the block and the deallocation");
+
+            Assert.Equal(new[] { "block 4089 7", "dealloc 3" }, events);
+        }
+
+        [Fact]
         public void Transceiver433_SendsIdsAndRejectsOtherText()
         {
             var board = DeviceBoard.Attach(new Oz433MhzTransceiverEmulator());
