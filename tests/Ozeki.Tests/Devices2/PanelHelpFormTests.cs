@@ -74,6 +74,23 @@ namespace Ozeki.Tests.Devices2
         }
 
         [Fact]
+        public void EepromPanel_FirstListingFillsOneRowPerBlockBelowTheHeader()
+        {
+            var eeprom = Boards.Emulated<OzEEPROMController>(new OzEEPROMControllerEmulator(), out var board);
+            var panel = eeprom.HostInitGUI();
+            panel.GetTestGPC();
+            var table = Boards.Control<OzGPC_Table>(panel, "_table");
+            var blocks = 0;
+            eeprom.OnListBlock += (s, e) => Interlocked.Increment(ref blocks);
+
+            eeprom.ListBlocks();
+            board.Wait(() => Volatile.Read(ref blocks) == 4, "four blocks");
+
+            Assert.Equal(new[] { "Start address", "0", "240", "880", "1240" },
+                table.Records.Select(r => (r.Data[0].Element as OzGPC_Label)?.Text));
+        }
+
+        [Fact]
         public void EveryBoardHelpBuildsOnItsOwn()
         {
             foreach (var t in Part.GetTypes().Where(t => !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null
