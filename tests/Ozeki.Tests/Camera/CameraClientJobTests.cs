@@ -279,5 +279,24 @@ namespace Ozeki.Tests.Camera
             }
             while (Pixel(grid, Width / 4) == 0 || Pixel(grid, Width + Width / 4) == 0);
         }
+
+        [Fact]
+        public void SplitCamera_ACameraConnectingAfterConnect_StartsTheGrid_DisconnectKeepsTheSettingsCameras()
+        {
+            using var server = new CameraServerJobTests.Camera(new CameraServer());
+            using var camera = new IPCamera($"rtsp://127.0.0.1:{server.Port}/live", "user", "any", CameraTransportType.TCP);
+            var cameras = new List<KeyValuePair<ICamera, IVideoSender>> { new KeyValuePair<ICamera, IVideoSender>(camera, camera.VideoChannel) };
+            using var split = new SplitCamera(new SplitCameraSettings(cameras, Width, Height));
+            var grids = new BlockingCollection<VideoData>();
+            split.VideoChannel.DataSent += (s, e) => grids.Add(e);
+
+            // The grid is not started by hand: the camera reporting Connected starts it.
+            split.Connect();
+            camera.Start();
+            Assert.True(grids.TryTake(out _, 5000), "no grid picture");
+
+            split.Disconnect();
+            Assert.Single(cameras);
+        }
     }
 }
