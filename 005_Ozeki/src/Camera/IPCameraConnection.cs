@@ -693,8 +693,11 @@ namespace Ozeki.Camera
             RtspConfig newConfig = new RtspConfig(CurrentRtspUri, credentials, transportType.AsTransportType());
             _client = clientFactory.GetClient(newConfig);
 
-            // These three handlers are added here but never removed by WireDownEvents, so each new
-            // client gets its own set.
+            // These three handlers are not removed by WireDownEvents. The factory hands back the
+            // same client for the same config, so they are removed first to be added only once.
+            _client.SetupCompleted -= _client_SetupCompleted;
+            _client.RtspHeadRecevied -= _client_RtspHeadReceived;
+            _client.Logged -= _client_Logged;
             _client.SetupCompleted += _client_SetupCompleted;
             _client.RtspHeadRecevied += _client_RtspHeadReceived;
             _client.Logged += _client_Logged;            
