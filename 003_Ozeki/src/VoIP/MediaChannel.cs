@@ -311,12 +311,12 @@ namespace Ozeki.VoIP
                 {
                     foreach (RTPPacket rtpPacket in rtpPackets)
                     {
-                        var rTPPacketRaw = new RTPPacketRaw(rtpPacket.Bytes);
-                        _rtpCrypto.Encrypt(rTPPacketRaw);
-                        rtpRaws.Add(rTPPacketRaw);
+                        var rawPacket = new RTPPacketRaw(rtpPacket.Bytes);
+                        _rtpCrypto.Encrypt(rawPacket);
+                        rtpRaws.Add(rawPacket);
                         if (this._rtcpEnabled && this._rtcpManager != null)
                         {
-                            this._rtcpManager.HandleRtpPacketSent(rTPPacketRaw);
+                            this._rtcpManager.HandleRtpPacketSent(rawPacket);
                         }
                     }
                     var lastRtpPacket = rtpPackets.ElementAt(rtpPackets.Count - 1);
