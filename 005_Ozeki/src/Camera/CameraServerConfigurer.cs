@@ -18,8 +18,7 @@ namespace Ozeki.Camera
 
         internal long GenerateSSRC()
         {
-            long length = rnd.Next(10000000, 99999999);
-            return length;
+            return rnd.Next(10000000, 99999999);
         }
 
         internal string GenerateNonce()
