@@ -231,10 +231,10 @@ namespace Ozeki
         /// </summary>
         public override OzGPC GetHelpGPC()
         {
-            OzIRTransceiverHelp oism = new OzIRTransceiverHelp();
-            oism.Device = this;
-            oism.Init();
-            return oism;
+            OzIRTransceiverHelp help = new OzIRTransceiverHelp();
+            help.Device = this;
+            help.Init();
+            return help;
         }
 
         public override OzProcResult In(OzMessageDeliveryTask task)

@@ -346,9 +346,9 @@ namespace Ozeki
         public override OzGPC GetHelpGPC()
         {
             // Device is set in the initializer so it is already present when Init runs.
-            OzNfcControllerHelp ofc = new OzNfcControllerHelp() { Device = this };
-            ofc.Init();
-            return ofc;
+            OzNfcControllerHelp help = new OzNfcControllerHelp() { Device = this };
+            help.Init();
+            return help;
         }
 
         #region CallMessageEvents
@@ -592,9 +592,9 @@ namespace Ozeki
         #endregion
         public override OzGPC GetHelpGPC()
         {
-            OzOpticalGateController_Help ofc = new OzOpticalGateController_Help() { Device = this };
-            ofc.Init();
-            return ofc;
+            OzOpticalGateController_Help help = new OzOpticalGateController_Help() { Device = this };
+            help.Init();
+            return help;
         }
     }
     #endregion
