@@ -81,7 +81,7 @@ namespace Ozeki.Media
         /// </summary>
         public override byte[] Decode(byte[] data)
         {
-            // #2524 In some cases we got 0 size data packet from SDK
+            // In some cases we got 0 size data packet from SDK
             if (data.Length < 4)
                 return null;
 
