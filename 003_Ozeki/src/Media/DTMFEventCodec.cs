@@ -33,7 +33,7 @@ namespace Ozeki.Media
         public CodecPayloadType PayloadType
         {
             // Dynamic payload type 101 is the value commonly used for telephone-event.
-            get { return (CodecPayloadType)101; }
+            get { return CodecPayloadType.TELEPHONE_EVENT; }
         }
 
         public MediaType MediaType
