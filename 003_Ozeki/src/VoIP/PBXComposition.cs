@@ -71,7 +71,7 @@ namespace Ozeki.VoIP
         {
             var call = (PhoneCall)e.Item;
             string user = call.OtherParty?.UserName;
-            IExtensionBase owner = Extensions.GetExtension(user) ?? (IExtensionBase)Line;
+            IExtensionBase owner = Extensions.GetExtension(user) ?? Line;
             CallManager.RouteCall(call.Manager.CreateSIPCall(call, owner, call.DialInfo));
         }
 
