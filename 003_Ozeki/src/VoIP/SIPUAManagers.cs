@@ -211,7 +211,7 @@ namespace Ozeki.VoIP
         protected TransportInfo TransportTo(SIPAddress recipient)
         {
             TransportInfo own = Client.Transport.GetTransport();
-            if (own == null || ((ISIPConfiguration)Client.BaseConfig).UseOutboundProxyAddress)
+            if (own == null || Client.BaseConfig.UseOutboundProxyAddress)
             {
                 return own;
             }
