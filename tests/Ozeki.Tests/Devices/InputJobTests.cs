@@ -1,8 +1,7 @@
 using System.Collections.Concurrent;
-using Ozeki.Tests.Devices;
 using Xunit;
 
-namespace Ozeki.Tests.Devices2
+namespace Ozeki.Tests.Devices
 {
     /// <summary>
     /// One test per input (and DC motor) job: the driver its board's welcome picks, its typed

@@ -1,9 +1,8 @@
 using System.Collections.Concurrent;
 using System.Globalization;
-using Ozeki.Tests.Devices;
 using Xunit;
 
-namespace Ozeki.Tests.Devices2
+namespace Ozeki.Tests.Devices
 {
     /// <summary>
     /// One test per sensor job, from the host start's side: the driver the welcome picks, its

@@ -1,8 +1,7 @@
 using System.Reflection;
 using System.Text.RegularExpressions;
-using Ozeki.Tests.Devices;
 
-namespace Ozeki.Tests.Devices2
+namespace Ozeki.Tests.Devices
 {
     /// <summary>
     /// Helpers over <see cref="DeviceBoard"/>: a bare board that says its welcome, the lines sent to

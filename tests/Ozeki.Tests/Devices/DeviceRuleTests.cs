@@ -1,9 +1,8 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using Ozeki.Tests.Devices;
 using Xunit;
 
-namespace Ozeki.Tests.Devices2
+namespace Ozeki.Tests.Devices
 {
     /// <summary>
     /// The rules the sensor and input jobs rest on: report thresholds and polling, active-low

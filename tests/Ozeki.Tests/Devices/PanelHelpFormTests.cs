@@ -1,8 +1,7 @@
 using System.Reflection;
-using Ozeki.Tests.Devices;
 using Xunit;
 
-namespace Ozeki.Tests.Devices2
+namespace Ozeki.Tests.Devices
 {
     /// <summary>
     /// The web-GUI pieces of every driver, for a driver connected by its board's welcome: its panel

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using Ozeki.Tests.Host;
 using Xunit;
 
-namespace Ozeki.Tests.Devices2
+namespace Ozeki.Tests.Devices
 {
     /// <summary>
     /// Devices operated through the host start's typed lines: driver lines that read a comma
