@@ -1,217 +1,143 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
 
 namespace Ozeki
 {
     /// <summary>
-    /// Carries a key as an integer code.
+    /// Reports key presses from the touch keypad. Each "keycode" PDU raises OnKeyboardInfo, adds a
+    /// detection log entry and, when messaging is enabled, sends a message to the engine.
     /// </summary>
-    public class OzKeyboardEventArgs : EventArgs
-    {
-      public int Key;
+    [OzA_NiceTypeName("Keyboard")]
+    [OzA_Description
+    (
+        "MPR121 capacitive touch keypad controller is capable to sense 12 buttons. When you touch a button, the character\r\n                        is sent to this OZEKI software. The 12 characters are numbers (0-9) plus * and #. You can connect the MPR121\r\n                        to your board.",
+        Description100 = "MPR121 capacitive touch keypad controller is capable to sense 12 buttons and forward them to this software."
+    )]
+    [OzA_Icon("OzKeyboardController.svg")]
+    [DataContract(Name = "OzKeyboardController", Namespace = "Ozeki")]
+    public class OzKeyboardController : OzC_DeviceSerial, IOzHelp
+    { 
+        public const string Keyboard_Icon = "OzKeyboardController.svg";
 
-      public OzKeyboardEventArgs(int key)
-      {
-        this.Key = key;
-      }
-    }
-
-    /// <summary>
-    /// The panel appends each reported key to its event log. It subscribes on construction and
-    /// unsubscribes on dispose.
-    /// </summary>
-    public class OzGPC_OzKeyboardController : OzGPC_Device
-    {
-        private OzKeyboardController _keyboardController = null;
-
-        public OzGPC_OzKeyboardController(OzKeyboardController keyboardControllerInstance)
-            : base(keyboardControllerInstance)
+        protected override OzGPC_Device InitGUI()
         {
-            _keyboardController = keyboardControllerInstance;
-
-            _keyboardController.OnKeyboardInfo += _keyboardController_OnKeyboardInfo;
+            return new OzGPC_OzKeyboardController(this);
         }
 
-        private void _keyboardController_OnKeyboardInfo(object sender, OzAjaxUpdateArgs_Key e)
-        {
-            AppendEvent("Key: " + e.KeyChar);
-        }
-
+  
         /// <summary>
-        /// The double IsDisposed check lets a second caller return early, and the check inside the
-        /// lock stops concurrent disposal. Unsubscribing keeps the controller from reaching a
-        /// disposed panel.
+        /// Only "keycode" counts as handled. Any other command is logged and returns false. An
+        /// exception thrown while handling is logged and also returns false, so it never reaches
+        /// the caller.
         /// </summary>
-        public override void Dispose()
+        protected override bool DoDataReceived(OzPDULineProtocol d)
         {
-            if (IsDisposed)
-                return;
-
-            lock (SYNC)
+            try
             {
-                if (IsDisposed)
-                    return;
-
-                if (_keyboardController != null)
+                if (d.Command == "keycode")
                 {
-                    _keyboardController.OnKeyboardInfo -= _keyboardController_OnKeyboardInfo;
+                    KeyboardInfoReceived(d.Parameters);
+                    return true;
                 }
 
-                base.Dispose();
+                OzLogger.Log(OzHW.LogSource, LogLevel.Error, "Keyboard controller has sent an invalid command. Command: " + d.Command);
+                return false;
+
+            }
+            catch (Exception ex)
+            {
+                OzLogger.Log(OzHW.LogSource, LogLevel.Error, "Error occurred during data switching. Command: " + d.Command + ". " + ex.Message);
+                return false;
             }
         }
-    }
 
-    /// <summary>
-    /// Each board help entry gives the program, wiring image, libraries and parts for that board.
-    /// </summary>
-    class OzKeyboardController_Help_ArduinoMega2560 : OzGPC_DeviceSerial_HelpOf_ArduinoMega
-    {
-        public override string[] Ino()
+        [OzA_CommandName_Welcome("Welcome event from microcontroller")]
+        [OzA_CommandInfo_Welcome("The welcome message is the first event the device sends\r\n                                                            to notify the computer about it's presence.")]
+       
+        [OzA_CommandInfo("Example")]
+        [OzA_Example("c=welcome&id=K4e67Y&type=OzKeyboardController&pos=2&name=MyKeyboard&t=3")]
+
+        [OzA_DeviceParameter_Welcome]
+        [OzA_DeviceParameter_ID]
+        [OzA_DeviceParameter_Type("OzKeyboardController")]
+        [OzA_DeviceParameter_Pos]
+        [OzA_DeviceParameter_Name("Any string<br/>e.g. MyKeyboard")]
+        [OzA_DeviceParameter_T]
+        public override bool OnWelcome(OzPDULineProtocol d)
         {
-            return new string[] { "OzKeyboardControllerTest.ino" };
+
+            return base.OnWelcome(d);
         }
 
-        public override string[] Wiring()
-        {
-            return new[] { "Keyboard_Mega.png" };
-        }
+        [OzA_CommandName("Keyboard code event")]
 
-        public override string[] Libs()
-        {
-            return new string[] { "OzIDManager.h", "OzKeyboardController.h" };
-        }
+        [OzA_CommandInfo("Example")]
+        [OzA_Example("c=keycode&value=6&id=K4e67Y&t=1")]
 
-        public override string[] Parts()
+        [OzA_DeviceParameter_C("keycode", "Identifies the event.")]
+        [OzA_DeviceParameter(Parameter = "value", Type = "Char", Value = "0-9, *, #", Functionality = "The read keycode.")]
+        [OzA_DeviceParameter_T]
+        [OzA_DeviceParameter_ID]
+        public void KeyboardInfoReceived(Dictionary<string, string> parameters)
         {
-            return new string[] { "Arduino Mega 2560", "MPR121 capacitive touch keypad" };
-        }
-    }
-
-    class OzKeyboardController_Help_ArduinoNano : OzGPC_DeviceSerial_HelpOf_ArduinoNano
-    {
-        public override string[] Ino()
-        {
-            return new string[] { "OzKeyboardControllerTest.ino" };
-        }
-
-        public override string[] Wiring()
-        {
-            return new[] { "Keyboard_Nano.png" };
-        }
-
-        public override string[] Libs()
-        {
-            return new string[] { "OzIDManager.h", "OzKeyboardController.h" };
-        }
-
-        public override string[] Parts()
-        {
-            return new string[] { "Arduino Nano", "MPR121 capacitive touch keypad" };
-        }
-    }
-
-    class OzKeyboardController_Help_ArduinoUno : OzGPC_DeviceSerial_HelpOf_ArduinoUno
-    {
-        public override string[] Ino()
-        {
-            return new string[] { "OzKeyboardControllerTest.ino" };
-        }
-
-        public override string[] Wiring()
-        {
-            return new[] { "Keyboard_Uno.png" };
-        }
-
-        public override string[] Libs()
-        {
-            return new string[] { "OzIDManager.h", "OzKeyboardController.h" };
-        }
-
-        public override string[] Parts()
-        {
-            return new string[] { "Arduino Uno", "MPR121 capacitive touch keypad" };
-        }
-    }
-
-    class OzKeyboardController_Help_OzekiMatrix : OzGPC_DeviceSerial_HelpOf_OzekiMatrix
-    {
-        public override string[] Ino()
-        {
-            return new string[] { "OzKeyboardControllerTest.ino" };
-        }
-
-        public override string[] Wiring()
-        {
-            return new[] { "LCD_Matrix.png" };
-        }
-
-        public override string[] Libs()
-        {
-            return new string[] { "OzIDManager.h", "OzKeyboardController.h" };
-        }
-
-        public override string[] Parts()
-        {
-            return new string[] { "Ozeki Display Module", "MPR121 capacitive touch keypad" };
-        }
-    }
-
-    public class OzKeyboardController_Help : OzGPC_DeviceSerial_Help
-    {
-        /// <summary>
-        /// Every board help class in this file is listed here, including the Python-based one.
-        /// </summary>
-        protected override List<OzGPC_DeviceSerial_HelpOfBoard> getBoards()
-        {
-            return new List<OzGPC_DeviceSerial_HelpOfBoard>()
+            // A PDU without "value" is ignored. Only the first character of the value is used, so
+            // "12" is reported as '1'. An empty value throws here, and DoDataReceived catches and
+            // logs it.
+            if (parameters.ContainsKey("value"))
             {
-                new OzKeyboardController_Help_ArduinoMega2560(),
-                new OzKeyboardController_Help_ArduinoNano(),
-                new OzKeyboardController_Help_ArduinoUno(),
-                new OzKeyboardController_Help_OzekiMatrix(),
-                new OzKeyboardController_Help_RaspberryPI3()
+                char _keycode = parameters["value"].ToCharArray()[0];
+                CallOnKeyboardInfo(_keycode);
+                DetectionLogCache.Add(new OzDetectionLog("Key:" + _keycode));
+            }
+        }
 
-            };
+        public event EventHandler<OzAjaxUpdateArgs_Key> OnKeyboardInfo;
+
+        /// <summary>
+        /// Subscribers are raised before the engine message is sent. Errors passed to the callback
+        /// are only logged, so they do not block the message.
+        /// </summary>
+        private void CallOnKeyboardInfo(char keycode)
+        {
+            OzAjaxUpdateArgs_Key args = new OzAjaxUpdateArgs_Key(keycode);
+            OnKeyboardInfo.Raise(this, args, exception =>
+            {
+                OzLogger.Log(OzHW.LogSource, LogLevel.Error, "Error occured during OnKeyboardInfo event. , Message: " + exception.Message);
+                return;
+            });
+
+            if (MessagingEnabled)
+                this.CallMessageEvent_OnKeyboardChanged(keycode);
+        }
+        /// <summary>
+        /// Device is assigned in the initializer, so it is already set when Init runs.
+        /// </summary>
+        public override OzGPC GetHelpGPC()
+        {
+            OzKeyboardController_Help gpc_help = new OzKeyboardController_Help() 
+            { 
+                Device = this 
+            }; 
+            gpc_help.Init();
+            return gpc_help;
         }
 
         /// <summary>
-        /// Device messages are single key characters: 0-9, * or #.
+        /// The message is the key character prefixed with "Keycode:", e.g. key '#' gives
+        /// "Keycode:#".
         /// </summary>
-        protected override Dictionary<string, string> exampleMessagesFromDevice()
+        public void CallMessageEvent_OnKeyboardChanged(char keycode)
         {
-            return new Dictionary<string, string>()
-            {
-                {"9","An example of a pressed key. The keys can be 0-9, * or #." },
-                {"#","An example of a pressed key." }
-            };
+            string str = "Keycode:" + keycode;
+            Out_ToEngine(str);
+        }
+
+        public override OzGPC GetTestGPC()
+        {
+            return new OzGPC_OzKeyboardController(this);
         }
     }
 
-    /// <summary>
-    /// This entry lists a Python script as its program and Python modules as its libraries, instead
-    /// of a sketch and header files.
-    /// </summary>
-    class OzKeyboardController_Help_RaspberryPI3 : OzGPC_DeviceSerial_HelpOf_RaspberryPI3
-    {
-        public override string[] Ino()
-        {
-            return new string[] { "MPR121.py" };
-        }
-
-        public override string[] Wiring()
-        {
-            return new[] { "Keyboard_RPI.png" };
-        }
-
-        public override string[] Libs()
-        {
-            return new string[] { "Adafruit_MPR121.MPR121", "sys", "time" };
-        }
-
-        public override string[] Parts()
-        {
-            return new string[] { "Raspberry PI", "MPR121 capacitive touch keypad" };
-        }
-    }
 }
