@@ -11,7 +11,7 @@ namespace Ozeki.Camera {
         static readonly OzLogSource LogSource = OzLogSource.Create("Log");
         List<OzLogMessage> _logs;
         bool _enabled;
-        object _sncy;
+        object _sync;
 
         public event EventHandler<CameraEnableLogArgs> EnableChanged;
         /// <summary>
@@ -54,7 +54,7 @@ namespace Ozeki.Camera {
         /// </summary>
         public CameraLog() {
             _logs = new List<OzLogMessage>();
-            _sncy = new object();
+            _sync = new object();
             _enabled = false;
 
             _logs.Add(new OzLogMessage(LogSource, LogLevel.Trace, string.Empty, $"Logger created. Ozeki SDK v{{{Ozeki.Common.VersionHelper.GetSDKVersionString()}}}", false));
@@ -62,7 +62,7 @@ namespace Ozeki.Camera {
             Rtsp = new RtspLog();
         }
         public void Clear() {
-            lock (_sncy) {
+            lock (_sync) {
                 _logs.Clear();
             }
         }
@@ -72,7 +72,7 @@ namespace Ozeki.Camera {
             }
             // Logged fires inside the lock, so handlers see the message already stored and other
             // callers wait until they return.
-            lock (_sncy) {
+            lock (_sync) {
                 // A loop rather than a single removal, so lowering MaxLogCount trims in one call:
                 // 1000 stored with the limit set to 10 drops 991, then adds one, leaving 10.
                 while (_logs.Count >= MaxLogCount) {
@@ -83,7 +83,7 @@ namespace Ozeki.Camera {
             }
         }
         public List<OzLogMessage> Get() {
-            lock (_sncy) {
+            lock (_sync) {
                 if (Enabled) {
                     return _logs.ToList();
                 } else {
@@ -95,7 +95,7 @@ namespace Ozeki.Camera {
         /// Matches the level exactly, not that level and above.
         /// </summary>
         public List<OzLogMessage> Get(LogLevel level) {
-            lock (_sncy) {
+            lock (_sync) {
                 if (Enabled) {
                     return _logs.Where(x => x.LogLevel == level).ToList();
                 } else {
@@ -108,7 +108,7 @@ namespace Ozeki.Camera {
         /// only as false.
         /// </summary>
         public bool SaveToFile(string path) {
-            lock (_sncy) {
+            lock (_sync) {
                 try {
                     List<string> logs = _logs.ConvertAll(x => x.ToString());
                     System.IO.File.WriteAllLines(path, logs);
@@ -119,7 +119,7 @@ namespace Ozeki.Camera {
             }
         }
         public bool SaveToFile(string path, LogLevel level) {
-            lock (_sncy) {
+            lock (_sync) {
                 try {
                     List<string> logs = _logs.Where(x => x.LogLevel == level).ToList().ConvertAll(x => x.ToString());
                     System.IO.File.WriteAllLines(path, logs);
