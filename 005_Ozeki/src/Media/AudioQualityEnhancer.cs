@@ -9,9 +9,9 @@ namespace Ozeki.Media {
         private SpeexPreprocessor _processor;
         private bool _aecEnabled;
         private int _echoDelay;
-        private bool _aGC;
-        private int _aGCMaxgain;
-        private int _aGCSpeed;
+        private bool _agc;
+        private int _agcMaxGain;
+        private int _agcSpeed;
         private object _sync = new object();
         private int _disposed;
 
@@ -74,10 +74,10 @@ namespace Ozeki.Media {
                 return this._processor.AGC;
             }
             set {
-                // Cached in _aGC so Refresh can carry it over to the rebuilt preprocessor.
+                // Cached in _agc so Refresh can carry it over to the rebuilt preprocessor.
                 // MaxGain, GainSpeed and NoiseReductionLevel are cached the same way.
                 this._processor.AGC = value;
-                this._aGC = value;
+                this._agc = value;
                 LogManager.LogWithCode(this._logger, AudioQualityEnhancerErrorCode.SetAcousticEchoCancellationEnabled, value);
             }
         }
@@ -91,7 +91,7 @@ namespace Ozeki.Media {
             }
             set {
                 this._processor.AGCMaxGain = value;
-                this._aGCMaxgain = value;
+                this._agcMaxGain = value;
                 LogManager.LogWithCode(this._logger, AudioQualityEnhancerErrorCode.SetMaxGain, value);
             }
         }
@@ -106,7 +106,7 @@ namespace Ozeki.Media {
             }
             set {
                 this._processor.AGCSpeed = value;
-                this._aGCSpeed = value;
+                this._agcSpeed = value;
                 LogManager.LogWithCode(this._logger, AudioQualityEnhancerErrorCode.SetAgcGainSpeed, value);
             }
         }
@@ -239,13 +239,13 @@ namespace Ozeki.Media {
             // current configuration.
             SpeexPreprocessor speexPreprocessor = new SpeexPreprocessor(frameSize, WaveFormatEx.AsWaveFormat(this._audioFormat));
             speexPreprocessor.SetNoiseReductionLevel(this._noiseReductionLevel);
-            speexPreprocessor.AGC = this._aGC;
-            speexPreprocessor.AGCSpeed = this._aGCSpeed;
-            speexPreprocessor.AGCMaxGain = this._aGCMaxgain;
+            speexPreprocessor.AGC = this._agc;
+            speexPreprocessor.AGCSpeed = this._agcSpeed;
+            speexPreprocessor.AGCMaxGain = this._agcMaxGain;
             EchoFilter echoFilter = new EchoFilter(WaveFormatEx.AsWaveFormat(this._audioFormat), frameSize, 700, 250, WaveFormatEx.AsWaveFormat(this._audioFormat));
             echoFilter.EchoDelay = this._echoDelay;
-            SpeexPreprocessor speexPreprocessor2;
-            EchoFilter echoFilter2;
+            SpeexPreprocessor oldProcessor;
+            EchoFilter oldEchoFilter;
             // The swap happens under the lock so OnDataReceived never sees a half-replaced pair.
             // If Dispose won the race, the new objects are freed and nothing is swapped.
             lock (this._sync) {
@@ -254,15 +254,15 @@ namespace Ozeki.Media {
                     echoFilter.Dispose();
                     return;
                 }
-                speexPreprocessor2 = this._processor;
-                echoFilter2 = this._echoFilter;
+                oldProcessor = this._processor;
+                oldEchoFilter = this._echoFilter;
                 this._processor = speexPreprocessor;
                 this._echoFilter = echoFilter;
             }
             // The old filters are disposed after the lock is released. No frame can still be using
             // them because processing only reads the fields under the same lock.
-            speexPreprocessor2.Dispose();
-            echoFilter2.Dispose();
+            oldProcessor.Dispose();
+            oldEchoFilter.Dispose();
         }
 
         /// <param name="inputFormat">Format of the source data. The enhancer will not change the format of the source, it will pass it through.</param>
@@ -280,9 +280,9 @@ namespace Ozeki.Media {
             // The cache fields start from the native defaults, so a Refresh before any setter
             // keeps those defaults.
             this._noiseReductionLevel = this._processor.GetNoiseReductionLevel();
-            this._aGC = this._processor.AGC;
-            this._aGCSpeed = this._processor.AGCSpeed;
-            this._aGCMaxgain = this._processor.AGCMaxGain;
+            this._agc = this._processor.AGC;
+            this._agcSpeed = this._processor.AGCSpeed;
+            this._agcMaxGain = this._processor.AGCMaxGain;
             this._echoDelay = this._echoFilter.EchoDelay;
             // AEC starts enabled, but it has no effect until SetEchoSource supplies speaker audio.
             this._aecEnabled = true;
