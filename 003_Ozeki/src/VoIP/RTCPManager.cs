@@ -102,10 +102,9 @@ namespace Ozeki.VoIP
                 ReportReadyToSend?.Invoke(compound);
 
                 int packetSizeBytes = compound.Bytes.Length;
-                const double rtcpSizeGain = 0.0625; // 1/16
                 // Running average moved 1/16 toward the last size: 128 averaged with a 208-byte
                 // report gives 128 + 80/16 = 133.
-                double avgRtcpSize = _avgRtcpPacketSize + ((packetSizeBytes - _avgRtcpPacketSize) * rtcpSizeGain);
+                double avgRtcpSize = _avgRtcpPacketSize + ((packetSizeBytes - _avgRtcpPacketSize) * RtcpSizeGain);
                 _avgRtcpPacketSize = avgRtcpSize;
                 double nextInterval = GetRtcpSessionInterval(
                     members: 2,
@@ -164,16 +163,15 @@ namespace Ozeki.VoIP
             // Compares the spacing of received and sent timestamps; both penultimate values must
             // be nonzero, otherwise the result is 0.
             uint newJitter = System.Convert.ToUInt32(System.Math.Abs((int)(_lastReceivedRTPTimeStamp - _penultimateReceivedRTPTimeStamp - (_lastSendRTPTimeStamp - _penultimateSendRTPTimeStamp))));
-            uint num2 = _oldjitter + (newJitter - _oldjitter / 16);
-            return num2;
+            return _oldjitter + (newJitter - _oldjitter / 16);
         }
 
         private uint FractionLostNumber()
         {
-            uint num2 = _fractionlost;
+            uint fractionLost = _fractionlost;
             // Reading resets the stored fraction, so each value is reported once.
             _fractionlost = 0;
-            return num2;
+            return fractionLost;
         }
 
         private RTCPPacket CreateReportCompound(bool weSent)
