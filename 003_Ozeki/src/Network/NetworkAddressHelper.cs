@@ -34,27 +34,27 @@ namespace Ozeki.Network
 		{
 			// Connecting a UDP socket sends nothing; it only makes the OS choose the outgoing
 			// interface, so any public address works as the target.
-			var iPAddress = GetLocalAddressUsingUdpClient(IPAddress.Parse(FixedAddresses.IPv4));
+			var address = GetLocalAddressUsingUdpClient(IPAddress.Parse(FixedAddresses.IPv4));
 
-			if (iPAddress == null)
+			if (address == null)
 			{
 				// Falls back to loopback when there is no network or no route.
 				return IPAddress.Loopback;
 			}
 
-			return iPAddress;
+			return address;
 		}
 
 		public static IPAddress GetLocalIPv6()
 		{
-			var iPAddress = GetLocalAddressUsingUdpClient(IPAddress.Parse(FixedAddresses.IPv6));
+			var address = GetLocalAddressUsingUdpClient(IPAddress.Parse(FixedAddresses.IPv6));
 
-			if (iPAddress == null)
+			if (address == null)
 			{
 				return IPAddress.IPv6Loopback;
 			}
 
-			return iPAddress;
+			return address;
 		}
 
 		public static Int32 ConvertSubnetToPrefix(string subnetMask)

@@ -37,26 +37,26 @@ internal class SRVRecord : OzDNSRecordBase, IComparable
     /// </summary>
     public int CompareTo(object obj)
     {
-        SRVRecord sRVRecord = obj as SRVRecord;
-        if (sRVRecord.Priority < Priority)
+        SRVRecord other = obj as SRVRecord;
+        if (other.Priority < Priority)
         {
             return 1;
         }
-        if (sRVRecord.Priority > Priority)
+        if (other.Priority > Priority)
         {
             return -1;
         }
-        if (sRVRecord.Priority == Priority)
+        if (other.Priority == Priority)
         {
-            if (sRVRecord.Weight > Weight)
+            if (other.Weight > Weight)
             {
                 return -1;
             }
-            if (sRVRecord.Weight < Weight)
+            if (other.Weight < Weight)
             {
                 return 1;
             }
-            if (sRVRecord.Weight == Weight)
+            if (other.Weight == Weight)
             {
                 return 0;
             }

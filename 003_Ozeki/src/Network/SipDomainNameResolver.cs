@@ -21,14 +21,14 @@ public static class SipDomainNameResolver
         try
         {
             IPAddress[] dnsAddresses = GetDnsAddresses(dnsServerAddress);
-            SRVRecord sRVRecord = TryResolveSrv(baseDomain, srvService, srvProtocol, dnsAddresses);
-            if (sRVRecord == null)
+            SRVRecord srvRecord = TryResolveSrv(baseDomain, srvService, srvProtocol, dnsAddresses);
+            if (srvRecord == null)
             {
                 return null;
             }
-            string target = sRVRecord.Target;
+            string target = srvRecord.Target;
             // The port is read as a signed short; as unsigned, ports above 32767 stay valid.
-            int port = (ushort)sRVRecord.Port;
+            int port = (ushort)srvRecord.Port;
             if (string.IsNullOrWhiteSpace(target))
             {
                 return null;
