@@ -477,10 +477,10 @@ namespace Ozeki
 
         public override OzGPC GetHelpGPC()
         {
-            OzJoystickController_Help oism = new OzJoystickController_Help();
-            oism.Device = this;
-            oism.Init();
-            return oism;
+            OzJoystickController_Help help = new OzJoystickController_Help();
+            help.Device = this;
+            help.Init();
+            return help;
         }
 
         public void CallMessageEvent_OnJoystickStateChange(int x, int y, bool button)
