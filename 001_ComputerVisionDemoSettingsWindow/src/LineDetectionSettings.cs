@@ -54,17 +54,17 @@ public class LineDetectionSettings : Form
 	{
 		// A failed TryParse leaves its value at 0, so empty or non-numeric text applies 0 rather
 		// than keeping the current setting.
-		double.TryParse(tb_LineThresh1.Text, out var result);
-		double.TryParse(tb_LineThresh2.Text, out var result2);
-		_parent.LineDetector.CannyThreshold = result;
-		_parent.LineDetector.CannyThresholdLinking = result2;
+		double.TryParse(tb_LineThresh1.Text, out var cannyThreshold);
+		double.TryParse(tb_LineThresh2.Text, out var cannyThresholdLinking);
+		_parent.LineDetector.CannyThreshold = cannyThreshold;
+		_parent.LineDetector.CannyThresholdLinking = cannyThresholdLinking;
 		// Colour parts outside 0–255 are clamped into that range before Color.FromArgb.
-		int.TryParse(tb_LineRed.Text, out var result3);
-		int.TryParse(tb_LineGreen.Text, out var result4);
-		int.TryParse(tb_LineBlue.Text, out var result5);
-		((ICVProcesser)_parent.LineDetector).DrawColor = Color.FromArgb(Math.Min(255, Math.Max(0, result3)), Math.Min(255, Math.Max(0, result4)), Math.Min(255, Math.Max(0, result5)));
-		int.TryParse(tb_LineThickness.Text, out var result6);
-		((ICVProcesser)_parent.LineDetector).DrawThickness = result6;
+		int.TryParse(tb_LineRed.Text, out var red);
+		int.TryParse(tb_LineGreen.Text, out var green);
+		int.TryParse(tb_LineBlue.Text, out var blue);
+		((ICVProcesser)_parent.LineDetector).DrawColor = Color.FromArgb(Math.Min(255, Math.Max(0, red)), Math.Min(255, Math.Max(0, green)), Math.Min(255, Math.Max(0, blue)));
+		int.TryParse(tb_LineThickness.Text, out var thickness);
+		((ICVProcesser)_parent.LineDetector).DrawThickness = thickness;
 	}
 
 	/// <summary>
