@@ -92,7 +92,7 @@ namespace Ozeki
 
             foreach (var mt in Motors)
             {
-                if (mt.Axis == (Axs.Name)endStop.Axis)
+                if (mt.Axis == endStop.Axis)
                 {
                     // Only MinX is treated as the minimum end. Every other XLimit value is stored
                     // as EndStopMax.
