@@ -248,7 +248,7 @@ namespace Ozeki.Camera
         /// </summary>
         public override void Start()
         {
-            Start( (IPCameraStream)null );
+            Start( null );
         }
 
         /// <summary>
