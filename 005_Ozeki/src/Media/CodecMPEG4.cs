@@ -42,8 +42,7 @@ namespace Ozeki.Media
         public byte[] Decode(byte[] data)
         {
             // Output is whatever the decoder returns for this input.
-            byte[] d = _decoder.Decode(data);
-            return d;
+            return _decoder.Decode(data);
         }
 
         #region ICodec Members
