@@ -22,7 +22,7 @@ namespace Ozeki.Network
 
     #region Members  
     // transports created by this factory
-    private ConcurrentDictionaryEx<int, UDPProxyTransport> _proxyTransports;
+    private ConcurrentDictionaryEx<(IPEndPoint, IPEndPoint), UDPProxyTransport> _proxyTransports;
     // sockets created by this factory
     private ConcurrentDictionaryEx<int, Socket> _socketPool;
     // listening sockets
@@ -56,7 +56,7 @@ namespace Ozeki.Network
       // receive args are created.
       _localIPEndPoint = IPEndPointResolver.CreateIPEndPoint(localAddress, 0, false);
       _tokens = new ConcurrentDictionaryEx<Socket, Token>();
-      _proxyTransports = new ConcurrentDictionaryEx<int, UDPProxyTransport>();
+      _proxyTransports = new ConcurrentDictionaryEx<(IPEndPoint, IPEndPoint), UDPProxyTransport>();
       _socketPool = new ConcurrentDictionaryEx<int, Socket>();
       // Nothing in this class adds to this list, so ReservedPorts stays empty.
       reservedPorts = new List<int>();
@@ -685,15 +685,11 @@ namespace Ozeki.Network
     #endregion
 
     /// <summary>
-    /// Combines the hashes of both end points; different pairs can collide and then share a
-    /// dictionary slot.
+    /// Pairs both end points, so only equal remote and local pairs share a dictionary slot.
     /// </summary>
-    private static int GetProxyTransportKey(IPEndPoint remoteEndPoint, IPEndPoint localEndPoint)
+    private static (IPEndPoint, IPEndPoint) GetProxyTransportKey(IPEndPoint remoteEndPoint, IPEndPoint localEndPoint)
     {
-      unchecked
-      {
-        return (-307843816 * -1521134295 + remoteEndPoint.GetHashCode()) * -1521134295 + localEndPoint.GetHashCode();
-      }
+      return (remoteEndPoint, localEndPoint);
     }
   }
 }
