@@ -30,6 +30,31 @@ namespace Ozeki.Tests.Network
         }
 
         [Fact]
+        public void UdpProxy_CallsBackForEachRemote_WhenTheEndPointHashesOfTwoPairsCombineAlike()
+        {
+            // 48 * -1521134295 wraps to -2128: remote hashes 48 apart and local hashes 2128 apart
+            // combined the two pairs into one number.
+            var (remote1, remote2) = PortsWithHashesApart(48, 0x2000);
+            var (local1, local2) = PortsWithHashesApart(2128, 0x3000);
+            int min = Loopback.RangeStart();
+            var factory = new UDPProxyTransportFactory("127.0.0.1", min, min + 39);
+            var accepted = new System.Collections.Concurrent.BlockingCollection<ITransport>();
+            EventHandler<GenericEventArgs<ITransport>> callback = (s, e) => accepted.Add(e.Item);
+            Assert.True(factory.ListenPort(local1, callback));
+            Assert.True(factory.ListenPort(local2, callback));
+            using var peer1 = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, remote1));
+            using var peer2 = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, remote2));
+
+            peer1.Send(new byte[] { 1 }, 1, new IPEndPoint(IPAddress.Loopback, local1));
+            Assert.True(accepted.TryTake(out ITransport first, 5000));
+            peer2.Send(new byte[] { 2 }, 1, new IPEndPoint(IPAddress.Loopback, local2));
+
+            Assert.True(accepted.TryTake(out ITransport second, 5000));
+            Assert.Equal(new[] { remote1, remote2 }, new[] { first.RemotePort, second.RemotePort });
+            factory.Close();
+        }
+
+        [Fact]
         public void NextPort_RotatesThroughTheRange_AndSkipsOddPortsWhenEvenIsWanted()
         {
             var any = new PortCounter(10000, 10005);
@@ -88,6 +113,18 @@ namespace Ozeki.Tests.Network
             Assert.Same(factories, container.Resolve<ITransportFactoryContainer>());
             Assert.Equal(1, created);
             Assert.NotSame(container.Resolve<ListenPortContainer>(), container.Resolve<ListenPortContainer>());
+        }
+
+        /// <summary>
+        /// Two free loopback ports of the 4096 from the given one whose end point hashes differ by
+        /// the given amount (first minus second).
+        /// </summary>
+        private static (int, int) PortsWithHashesApart(int difference, int from)
+        {
+            var ports = Enumerable.Range(from, 4096).ToDictionary(p => new IPEndPoint(IPAddress.Loopback, p).GetHashCode());
+            return ports.Where(p => ports.ContainsKey(p.Key - difference))
+                .Select(p => (p.Value, ports[p.Key - difference]))
+                .First(p => Loopback.UdpPortFree(p.Item1) && Loopback.UdpPortFree(p.Item2));
         }
 
         /// <summary>
