@@ -7,27 +7,27 @@ namespace Ozeki.Network;
 /// </summary>
 internal class SRVRecord : OzDNSRecordBase, IComparable
 {
-    private short _priority;
+    private ushort _priority;
 
-    private short _weight;
+    private ushort _weight;
 
-    private short _port;
+    private ushort _port;
 
     private string _target;
 
-    public short Priority => _priority;
+    public ushort Priority => _priority;
 
-    public short Weight => _weight;
+    public ushort Weight => _weight;
 
-    public short Port => _port;
+    public ushort Port => _port;
 
     public string Target => _target;
 
     public SRVRecord(OzDNSDataPointer pointer)
     {
-        _priority = pointer.ReadShort();
-        _weight = pointer.ReadShort();
-        _port = pointer.ReadShort();
+        _priority = (ushort)pointer.ReadShort();
+        _weight = (ushort)pointer.ReadShort();
+        _port = (ushort)pointer.ReadShort();
         _target = pointer.ReadDomain();
     }
 

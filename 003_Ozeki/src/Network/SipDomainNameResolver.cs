@@ -27,8 +27,7 @@ public static class SipDomainNameResolver
                 return null;
             }
             string target = srvRecord.Target;
-            // The port is read as a signed short; as unsigned, ports above 32767 stay valid.
-            int port = (ushort)srvRecord.Port;
+            int port = srvRecord.Port;
             if (string.IsNullOrWhiteSpace(target))
             {
                 return null;
