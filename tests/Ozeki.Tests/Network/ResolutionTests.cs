@@ -66,6 +66,22 @@ namespace Ozeki.Tests.Network
             Assert.Equal(new[] { "_sips._tcp.example.test", "light.example.test" }, dns.Names);
         }
 
+        [Fact]
+        public void SrvPriorityAndWeightAbove32767_SortAfterLowerOnes()
+        {
+            using var dns = new DnsStandIn((name, type) =>
+                type == SRV ? new[]
+                {
+                    Srv(SRV, 40000, 0, 5090, Name("backup.example.test")),
+                    Srv(SRV, 10, 40000, 5070, Name("heavy.example.test")),
+                    Srv(SRV, 10, 5, 5080, Name("light.example.test")),
+                }
+                : type == A ? new[] { (A, new byte[] { 127, 0, 0, 1 }) }
+                : Array.Empty<(int, byte[])>());
+
+            Assert.Equal(new IPEndPoint(IPAddress.Loopback, 5080), SipDomainNameResolver.GetSipServerAddress("example.test", SRVService.Sip, SRVProtocol.UDP, IPAddress.Loopback));
+        }
+
         private static (int, byte[]) Srv(int type, int priority, int weight, int port, byte[] target)
         {
             return (type, new byte[] { (byte)(priority >> 8), (byte)priority, (byte)(weight >> 8), (byte)weight, (byte)(port >> 8), (byte)port }.Concat(target).ToArray());
