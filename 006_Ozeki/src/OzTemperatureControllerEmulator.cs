@@ -85,8 +85,10 @@ namespace Ozeki
                     this._infoEnabled = pdu.TryParseBool("state", true);
                     // Period time
                     this._interval = uint.Parse(pdu.Parameters["interval"]);
-                    // Set new timer interval
-                    this._updateTimer.Interval = this._interval;
+                    // Set new timer interval; zero (no period, e.g. when push info is turned off)
+                    // keeps the current one, as the timer rejects it.
+                    if (this._interval > 0)
+                        this._updateTimer.Interval = this._interval;
                     // Stop then Start restarts the countdown, so the new interval is measured from
                     // now.
                     this._updateTimer.Stop();
