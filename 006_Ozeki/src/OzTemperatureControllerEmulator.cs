@@ -139,8 +139,11 @@ namespace Ozeki
 
                     if (pdu.Parameters.ContainsKey("wait") && pdu.Parameters["wait"] == "1")
                     {
-                        while (this._temp >= this._desireTemp)
+                        // The drift timer moves _temp on another thread, so it is read afresh
+                        // each time and the wait sleeps rather than spins.
+                        while (Volatile.Read(ref this._temp) >= this._desireTemp)
                         {
+                            Thread.Sleep(50);
                         }
                     }
                     break;
