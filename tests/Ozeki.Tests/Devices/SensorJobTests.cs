@@ -92,6 +92,17 @@ namespace Ozeki.Tests.Devices
         }
 
         [Fact]
+        public void TemperatureController_EmulatorAnswersPushInfoOffWithZeroInterval()
+        {
+            var controller = Boards.Emulated<OzTemperatureController>(new OzTemperatureControllerEmulator(), out var board);
+
+            board.Manager.Port.WriteLine("c=setheaterinfo&interval=0&state=0&t=1&id=" + controller.ID);
+            board.WaitReceived(2);
+
+            Assert.StartsWith("c=setheaterinfo_resp&state=0&interval=0&t=1", board.Received[1]);
+        }
+
+        [Fact]
         public void RgbSensor_CalibratedOnItsFormThenReportsAndReadsReachTheEngine()
         {
             var sensor = Boards.Bare<OzRgbSensor>("c=welcome&id=knRJ67&type=OzRgbSensor&pos=1&name=MyRgbSensor&t=1", out var board);
