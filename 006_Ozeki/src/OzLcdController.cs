@@ -282,6 +282,14 @@ namespace Ozeki
                     CursorColumnPosition = column + 1;
                 }
 
+                // A column past the last one (a full-width line) wraps to column 1 of the next row,
+                // and from the last row to row 1, so Write always measures from a column on screen.
+                if (CursorColumnPosition > ColumnCount)
+                {
+                    CursorRowPosition = CursorRowPosition % RowCount + 1;
+                    CursorColumnPosition = 1;
+                }
+
                 CallOnWordDisplayed(word, CursorRowPosition, CursorColumnPosition);
             }
         }
