@@ -948,15 +948,15 @@ namespace Ozeki
                     ReturnHome();
                     for (int i = 0; i < splitArr.Length; i++)
                     {
-                        // The first line goes at the current cursor. Each later line is placed at
-                        // column 1 of the row after CursorRowPosition.
+                        // The first line goes at the current cursor, home after ReturnHome. Each
+                        // later line is placed at column 1 of its own row, i + 1.
                         if (i == 0 || CursorColumnPosition == 0)
                         {
                             Write(splitArr[i]);
                         }
                         else
                         {
-                            Write(splitArr[i], CursorRowPosition + 1, 1);
+                            Write(splitArr[i], i + 1, 1);
                         }
                     }
 
