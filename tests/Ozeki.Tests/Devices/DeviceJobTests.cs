@@ -145,6 +145,26 @@ namespace Ozeki.Tests.Devices
         }
 
         [Fact]
+        public void Lcd_FullWidthLineWrapsTheCursorAndLinesGoToTheirOwnRows()
+        {
+            var board = DeviceBoard.Attach(new OzLcdControllerEmulator());
+            var lcd = board.Device<OzLcdController>();
+            var displayed = 0;
+            lcd.OnWordDisplayed += (s, e) => Interlocked.Increment(ref displayed);
+            board.BoardSays("c=write_resp&row=0&column=16&word=0123456789ABCDEF&id=" + lcd.ID);
+            board.Wait(() => displayed == 1, "the write reply");
+            Assert.Equal((2, 1), (lcd.CursorRowPosition, lcd.CursorColumnPosition));
+            lcd.Write("x");
+            Assert.Equal("c=write&word=x&id=" + lcd.ID, Strip(board.WaitSent(1)[0]));
+
+            board.BoardSays("c=displaysize&row=4&column=20&id=" + lcd.ID);
+            board.Wait(() => lcd.RowCount == 4, "the display size");
+            DeviceBoard.Say(lcd, "one\\r\\ntwo\\r\\nthree");
+            var sent = board.WaitSent(8).Skip(1).Select(l => Strip(l).Replace("&id=" + lcd.ID, "")).ToList();
+            Assert.Equal(new[] { "c=cleardisplay", "c=returnhome", "c=write&word=one", "c=setposition&row=1&column=0", "c=write&word=two", "c=setposition&row=2&column=0", "c=write&word=three" }, sent);
+        }
+
+        [Fact]
         public void IdManager_GetsSetsAndClearsTheIdOfADeviceOnItsBoard()
         {
             var idm = new OzIDManagerEmulator();
