@@ -423,7 +423,8 @@ namespace Ozeki.Camera
         public int RtpTime { get; private set; }
 
         /// <summary>
-        /// The value is stored as a signed int and printed in decimal by ToRtspString.
+        /// The unsigned 32-bit RTP time is stored in a signed int (a time above int range reads
+        /// negative; cast it to uint) and printed unsigned in decimal by ToRtspString.
         /// </summary>
         internal RtpInfoRtpTimeParam(int rtpTime)
         {
@@ -440,7 +441,7 @@ namespace Ozeki.Camera
             var builder = new StringBuilder();
 
             builder.Append("rtptime=");
-            builder.Append(RtpTime);
+            builder.Append((uint)RtpTime);
 
             return builder.ToString();
         }

@@ -21,18 +21,17 @@ namespace Ozeki.Camera
                 return null;
 
             SkipSpaces();
-            // The value must fit an int, so an RTP time above int range gives null if PInt fails
-            // on it.
-            int? value = PInt();
-            if (!value.HasValue)
+            // The value is read as an unsigned 32-bit number, the range of an RTP timestamp; a seq
+            // above int range gives null.
+            if (!uint.TryParse(PToken(), out uint value))
                 return null;
 
             switch (parameter.Trim().ToUpper())
             {
                 case "SEQ":
-                    return new RtpInfoSeqParam(value.Value);
+                    return value <= int.MaxValue ? new RtpInfoSeqParam((int)value) : null;
                 case "RTPTIME":
-                    return new RtpInfoRtpTimeParam(value.Value);
+                    return new RtpInfoRtpTimeParam(unchecked((int)value));
                 default:
                     break;
             }
