@@ -366,6 +366,8 @@ internal class MediaChannelHandler
 					unprocessedByteCount = 0;
 					break;
 				}
+				// From the marker found, the header length is checked again before it is read.
+				continue;
 			}
 			int channel = bytes[currentIndex + 1];
 			int payloadLength = ((currentIndex + 2 >= bytes.Length || currentIndex + 3 >= bytes.Length) ? ((bytes[bytes.Length - 2] << 8) + bytes[bytes.Length - 1]) : ((bytes[currentIndex + 2] << 8) + bytes[currentIndex + 3]));
