@@ -157,10 +157,11 @@ namespace Ozeki.Camera
 
             if (content.Contains("ssrc="))
             {
-                int index = content.IndexOf("ssrc=", StringComparison.Ordinal);
-                // Takes exactly nine characters after "ssrc="; fewer remaining throws
-                // ArgumentOutOfRangeException.
-                ssrc = content.Substring(index + 5, 9);
+                int index = content.IndexOf("ssrc=", StringComparison.Ordinal) + 5;
+                // The ssrc runs to the next ';' (parameter), ',' (transport spec) or line end, or to
+                // the end of the content; the spaces around it are dropped.
+                int end = content.IndexOfAny(new[] { ';', ',', '\r', '\n' }, index);
+                ssrc = content.Substring(index, (end < 0 ? content.Length : end) - index).Trim();
             }
 
             return ssrc;
@@ -172,10 +173,11 @@ namespace Ozeki.Camera
 
             if (content.Contains("session:"))
             {
-                int index = content.IndexOf("session:", StringComparison.Ordinal);
-                // Takes exactly nine characters after "session:"; the same length rule as for ssrc
-                // applies.
-                session = content.Substring(index+8, 9);
+                int index = content.IndexOf("session:", StringComparison.Ordinal) + 8;
+                // The id runs to the next ';' (a timeout follows) or line end, or to the end of the
+                // content; the spaces around it are dropped.
+                int end = content.IndexOfAny(new[] { ';', '\r', '\n' }, index);
+                session = content.Substring(index, (end < 0 ? content.Length : end) - index).Trim();
             }
 
             return session;
