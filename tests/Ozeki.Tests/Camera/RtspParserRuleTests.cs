@@ -1,5 +1,6 @@
 using System.Net;
 using Ozeki.Camera;
+using Ozeki.Network;
 using Xunit;
 
 namespace Ozeki.Tests.Camera
@@ -113,6 +114,32 @@ namespace Ozeki.Tests.Camera
 
             Assert.Equal("url=rtsp://127.0.0.1/live/track1;seq=17;rtptime=1000,url=rtsp://127.0.0.1/live/track2;seq=5;rtptime=2000", header.GetValue());
             Assert.Equal(new[] { "rtsp://127.0.0.1/live/track1", "rtsp://127.0.0.1/live/track2" }, header.RtpInfos.Select(i => i.StreamUrl));
+            // An RTP time is unsigned 32-bit, so one above int range is kept.
+            Assert.Equal("url=rtsp://127.0.0.1/live/track1;seq=17;rtptime=3000000000",
+                         Reply("RTP-Info: url=rtsp://127.0.0.1/live/track1;seq=17;rtptime=3000000000").GetHeader<RtpInfoHeader>().GetValue());
+        }
+
+        [Fact]
+        public void SsrcAndSessionId_RunToTheirDelimiter()
+        {
+            RtspParser parser = new RtspParser();
+
+            Assert.Equal("1A2B3C4D", parser.GetSSRC("Transport: RTP/AVP;unicast;ssrc=1A2B3C4D;mode=play\r\n"));
+            Assert.Equal("1A2B3C4D", parser.GetSSRC("RTP/AVP;unicast;ssrc=1A2B3C4D"));
+            Assert.Equal("12345678", parser.GetSession("session: 12345678;timeout=60\r\n"));
+            Assert.Equal("A1B2C3D4E5F6", parser.GetSession("session: A1B2C3D4E5F6"));
+        }
+
+        [Fact]
+        public void InterleavedFrame_AfterStrayBytes_WaitsForItsWholeHeader()
+        {
+            RtspConnectionInfo info = new RtspConnectionInfo(new RtspConfig("rtsp://127.0.0.1:5554/live", new NetworkCredential("admin", "secret"), TransportType.TCP));
+            MediaChannelHandler handler = new MediaChannelHandler(IPCameraFactory.Manager.DependencyContainer, info);
+            IPEndPoint endPoint = new IPEndPoint(IPAddress.Loopback, 5554);
+
+            // The '$' ends the chunk, so its header comes with the next one.
+            handler.OnTcpRtpReceived(endPoint, new byte[] { 1, 2, 3, (byte)'$' });
+            handler.OnTcpRtpReceived(endPoint, new byte[] { 0, 0, 1, 9 });
         }
 
         [Fact]
