@@ -79,7 +79,7 @@ namespace Ozeki.Camera
                 // A parameter such as "seq=5,url=..." carries the next entry's URL after a comma;
                 // only the first comma-separated piece belongs to this entry.
                 string[] extendedUrls = parameters.Split(',');
-                RtpInfoParam infoParam = parser.Parse(parameters);
+                RtpInfoParam infoParam = parser.Parse(extendedUrls[0]);
                 rtpInfos.Add(infoParam);
 
                 if (extendedUrls.Length > 1)
