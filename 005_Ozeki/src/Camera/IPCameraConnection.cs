@@ -371,14 +371,16 @@ namespace Ozeki.Camera
                 {
                     OnStateChanged(CameraState.Disconnected);
                 }
-                // If an exception is thrown above, this line is skipped and _disconnecting stays
-                // true, which blocks every later Disconnect call.
-                _disconnecting = false;
             }
             catch (System.Exception)
             {
                 OnCameraErrorOccured(IPCameraError.ConnectionFailure);
                 OnStateChanged(CameraState.Disconnected);
+            }
+            finally
+            {
+                // Cleared even when an exception was thrown above, so later disconnects still run.
+                _disconnecting = false;
             }
         }
 
