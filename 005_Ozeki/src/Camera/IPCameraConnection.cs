@@ -592,9 +592,9 @@ namespace Ozeki.Camera
         {
             try
             {
-                // The client is only torn down while Capturing. In other states it is kept, and
-                // only the state is set to Disconnected.
-                if (_client != null && CameraState == CameraState.Capturing)
+                // The client is only torn down while Streaming or Capturing. In other states it is
+                // kept, and only the state is set to Disconnected.
+                if (_client != null && (CameraState == CameraState.Streaming || CameraState == CameraState.Capturing))
                 {
                     _client.Disconnect();
                     WireDownEvents();
