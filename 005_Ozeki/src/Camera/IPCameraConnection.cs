@@ -660,7 +660,7 @@ namespace Ozeki.Camera
                 }
 
                 // Client errors are sorted by matching upper-case words in the exception message.
-                // Errors that match neither group are swallowed, and the state stays Streaming.
+                // Errors that match neither group are reported here as a connection failure.
                 if (tmp.Contains("INVALID URL") || tmp.Contains("COULD NOT RESOLVE HOST") || tmp.Contains("COULD NOT GET ") || tmp.Contains("ENDPOINT"))
                 {
                     throw new IPCameraException(IPCameraError.NoEndPoint.ToString());
@@ -675,6 +675,8 @@ namespace Ozeki.Camera
                         }
                     }
                 }
+                OnCameraErrorOccured(IPCameraError.ConnectionFailure);
+                OnStateChanged(CameraState.Disconnected);
             }
         }
         /// <summary>
