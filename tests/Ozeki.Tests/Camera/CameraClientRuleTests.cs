@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Net;
+using System.Net.Sockets;
 using Ozeki.Camera;
 using Ozeki.Media;
 using Ozeki.Network;
@@ -165,6 +166,84 @@ namespace Ozeki.Tests.Camera
             idle.Start();
             Assert.Null(idle.Handler.GetTeardown());
             Assert.Equal("teardown", idle.Events.Take());
+        }
+
+        [Fact]
+        public void IPCamera_AStateHandlerThrowingDuringADisconnect_DoesNotBlockTheNextDisconnect()
+        {
+            using var server = new CameraServerJobTests.Camera(new CameraServer());
+            using var camera = new IPCamera($"rtsp://127.0.0.1:{server.Port}/live", "user", "any", CameraTransportType.TCP);
+            var watch = new CameraClientJobTests.Watch(camera);
+            bool thrown = false;
+            camera.CameraStateChanged += (s, e) =>
+            {
+                if (e.State == CameraState.Disconnected && !thrown)
+                {
+                    thrown = true;
+                    throw new InvalidOperationException("handler failed");
+                }
+            };
+
+            camera.Start();
+            watch.Until(CameraState.Capturing);
+            camera.Disconnect();
+            watch.Until(CameraState.Disconnected);
+            server.WaitForNoClient();
+
+            camera.Start();
+            watch.Until(CameraState.Capturing);
+            camera.Disconnect();
+            watch.Until(CameraState.Disconnected);
+        }
+
+        [Fact]
+        public void IPCamera_StopWhileStreaming_ClosesTheClientsConnection()
+        {
+            // A server that takes the connection and leaves the OPTIONS unanswered: the camera
+            // stays Streaming.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using var camera = new IPCamera($"rtsp://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/live", "user", "any", CameraTransportType.TCP);
+                var watch = new CameraClientJobTests.Watch(camera);
+                camera.Start();
+                using TcpClient client = listener.AcceptTcpClient();
+                client.ReceiveTimeout = 3000;
+                var reader = new StreamReader(client.GetStream());
+                Assert.StartsWith("OPTIONS ", reader.ReadLine());
+
+                camera.Stop();
+                Assert.Equal(CameraState.Disconnected, watch.Until(CameraState.Disconnected).Last());
+                // Without a session nothing more is sent: the connection just closes.
+                while (reader.ReadLine() != null)
+                {
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void IPCamera_AnUnmatchedErrorWhileRegisteringTheClient_IsAConnectionFailure()
+        {
+            using var server = new CameraServerJobTests.Camera(new CameraServer());
+            using var camera = new IPCamera($"rtsp://127.0.0.1:{server.Port}/live", "user", "any", CameraTransportType.TCP);
+            var watch = new CameraClientJobTests.Watch(camera);
+            camera.CameraStateChanged += (s, e) =>
+            {
+                if (e.State == CameraState.Streaming)
+                {
+                    throw new InvalidOperationException("handler failed");
+                }
+            };
+
+            camera.Start();
+            Assert.True(watch.Errors.TryTake(out IPCameraError error, 5000), "no error");
+            Assert.Equal(IPCameraError.ConnectionFailure, error);
+            watch.Until(CameraState.Disconnected);
         }
 
         [Fact]
