@@ -16,11 +16,11 @@ namespace Ozeki.VoIP
         public static SIPUAInstanceInfo FromRequest(Request request)
         {
             SIPClientID cid = SIPClientID.FromRequestUAS(request, withAuthName:true);
-            SIPAddress contact = null;
-            // Contact falls back to the identity only when the request has no Contact header; when
-            // one is present it is left null.
-            if (!(request.GetHeader(HeaderType.Contact) is Contact))
-                contact = cid.Identity;
+            SIPAddress contact = cid.Identity;
+            // Contact is the address of the request's Contact header; the identity stands in only
+            // when the request has no Contact header.
+            if (request.GetHeader(HeaderType.Contact) is Contact contactHeader)
+                contact = contactHeader.ToSIPAddress();
 
             return new SIPUASInstanceInfo(cid, contact);
         }

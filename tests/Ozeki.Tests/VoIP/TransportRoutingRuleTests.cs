@@ -99,6 +99,17 @@ namespace Ozeki.Tests.VoIP
         }
 
         [Fact]
+        public void UasInstanceInfo_TakesTheAddressOfTheRequestsContact()
+        {
+            Request request = SipStack.Options(new IPEndPoint(IPAddress.Loopback, 5060), TransportType.Udp, "127.0.0.1:5070");
+
+            SIPAddress contact = SIPUASInstanceInfo.FromRequest(request).Contact;
+
+            Assert.Equal("alice", contact.UserName);
+            Assert.Equal(5070, contact.Port);
+        }
+
+        [Fact]
         public void CreateServerTransport_IsFalse_WhenTheConnectFails()
         {
             using var stack = new SipStack();
