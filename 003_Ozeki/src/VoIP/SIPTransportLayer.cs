@@ -834,8 +834,8 @@ namespace Ozeki.VoIP
         }
 
         /// <summary>
-        /// The source endpoint comes from the packet itself, while TransportInfo uses the
-        /// transport's connected remote, which can differ on a shared UDP socket.
+        /// The source endpoint comes from the packet itself, and TransportInfo uses it too: the
+        /// transport's connected remote can differ from it (a host name resolved anew) or be unset.
         /// </summary>
         private void Transport_PacketReceived(object sender, GenericEventArgs<OzTuple<IPEndPoint, byte[]>> genericEventArgs)
         {
@@ -845,9 +845,8 @@ namespace Ozeki.VoIP
 
             var remoteEP = genericEventArgs.Item.Item1;
             var localEP = IPEndPointResolver.CreateIPEndPoint(transport.LocalAddress, transport.LocalPort, isIPv6);
-            var remoteEP2 = IPEndPointResolver.CreateIPEndPoint(transport.RemoteAddress, transport.RemotePort, isIPv6);
 
-            TransportInfo transportInfo = new TransportInfo(localEP, transport.Protocol, remoteEP2, 0);
+            TransportInfo transportInfo = new TransportInfo(localEP, transport.Protocol, remoteEP, 0);
 
             var packetBytes = genericEventArgs.Item.Item2;
 

@@ -99,6 +99,27 @@ namespace Ozeki.Tests.VoIP
         }
 
         [Fact]
+        public void Request_OnATransportWhoseRemoteWasCleared_ArrivesFromItsSource()
+        {
+            using var stack = new SipStack();
+            IPEndPoint listened = stack.Listen(TransportType.Udp);
+            using var first = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            using var second = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            byte[] request = Encoding.UTF8.GetBytes(SipStack.Options(listened, TransportType.Udp, "127.0.0.1:9").SIPStringPart());
+            first.Send(request, request.Length, listened);
+            second.Send(request, request.Length, listened);
+            stack.Next<Request>();
+            stack.Next<Request>();
+
+            // Moving the first peer's transport onto the second peer is refused and leaves it without a remote.
+            var firstEP = (IPEndPoint)first.Client.LocalEndPoint;
+            Assert.False(stack.Layer.ConnectTransport(new TransportInfo(listened, TransportType.Udp, firstEP), "127.0.0.1", ((IPEndPoint)second.Client.LocalEndPoint).Port));
+            first.Send(request, request.Length, listened);
+
+            Assert.Equal(firstEP, stack.Next<Request>().TransportInfo.RemoteEndPoint);
+        }
+
+        [Fact]
         public void UasInstanceInfo_TakesTheAddressOfTheRequestsContact()
         {
             Request request = SipStack.Options(new IPEndPoint(IPAddress.Loopback, 5060), TransportType.Udp, "127.0.0.1:5070");
