@@ -1138,21 +1138,19 @@ namespace Ozeki.VoIP
 
             TransportType transportType = msg.TransportInfo.Protocol;
             IPEndPoint transportLocalIP = msg.TransportInfo.LocalEndPoint;
-            // With no transport under this key, an exclusive one is created and connected; it is
-            // not added to the containers.
-            transport = _transportFactoryContainer.CreateTransport(transportLocalIP.Address.ToString(),
-                                                                    transportType, TransportShareMode.Exclusive);
+            // With no transport under this key, one is created and connected through this layer,
+            // so it sits in the containers (and is removed again when the connect fails); the
+            // message keeps it for its retransmissions.
+            IPEndPoint remoteEP = IPEndPointResolver.CreateIPEndPoint(remoteAddress, remotePort, transportLocalIP.AddressFamily == AddressFamily.InterNetworkV6);
+            TransportInfo info = remoteEP == null ? null : CreateAndConnectTransport(transportLocalIP.Address.ToString(), transportType, remoteEP, remoteAddress);
+            transport = info == null ? null : GetTransport(info);
 
             if (transport == null)
             {
                 return;
             }
 
-            if (!transport.Connect(remoteAddress, remotePort))
-            {
-                return;
-            }
-
+            msg.TransportInfo = info;
             SendPacket(transport, packet, raw);
         }
 

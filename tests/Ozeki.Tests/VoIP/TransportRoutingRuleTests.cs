@@ -99,6 +99,26 @@ namespace Ozeki.Tests.VoIP
         }
 
         [Fact]
+        public void Answer_ToAPeerWithoutTransport_GoesOutOnATransportThatReceivesItsNextRequest()
+        {
+            using var stack = new SipStack { Answer = SipStack.Ok };
+            using var called = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            // A peer the stack never called sends to the stack's client socket, so no transport of the layer is its.
+            TransportInfo client = stack.Layer.CreateAndConnectTransport("127.0.0.1", TransportType.Udp, (IPEndPoint)called.Client.LocalEndPoint, "127.0.0.1");
+            string sentBy = "127.0.0.1:" + ((IPEndPoint)peer.Client.LocalEndPoint).Port;
+            byte[] request = Encoding.UTF8.GetBytes(SipStack.Options(client.LocalEndPoint, TransportType.Udp, sentBy).SIPStringPart());
+            peer.Send(request, request.Length, client.LocalEndPoint);
+            stack.Next<Request>();
+            Task<UdpReceiveResult> answer = peer.ReceiveAsync();
+            Assert.True(answer.Wait(TimeSpan.FromSeconds(5)));
+
+            byte[] next = Encoding.UTF8.GetBytes(SipStack.Options(answer.Result.RemoteEndPoint, TransportType.Udp, sentBy).SIPStringPart());
+            peer.Send(next, next.Length, answer.Result.RemoteEndPoint);
+            stack.Next<Request>();
+        }
+
+        [Fact]
         public void Request_OnATransportWhoseRemoteWasCleared_ArrivesFromItsSource()
         {
             using var stack = new SipStack();
