@@ -122,12 +122,15 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// The controls used here are created in GetTestGPC, which must run before the first event
-        /// arrives. Labels are refreshed only when their text changes, but every reading is
-        /// appended to the event log.
+        /// The controls used here are created in GetTestGPC, so readings that arrive before it ran
+        /// are ignored. Labels are refreshed only when their text changes, but every later reading
+        /// is appended to the event log.
         /// </summary>
         private void JoystickController_JoystickChanged(object sender, JoystickChangedArgs e)
         {
+            if (_pushedState == null)
+                return;
+
             _joystickGui.SetPosition(e.X, e.Y, e.IsPushed);
             string txt = GetStateInfo(e);
             if (_coordinateState.Text != txt)

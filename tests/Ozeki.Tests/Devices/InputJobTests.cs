@@ -61,6 +61,26 @@ namespace Ozeki.Tests.Devices
         }
 
         [Fact]
+        public void Joystick_ReadingsBeforeThePanelIsShownAreIgnoredByIt()
+        {
+            var log = new LogLines();
+            OzSystemLogger.AddSyslogConsumer(log);
+            var joystick = Boards.Emulated<OzJoystickController>(new OzJoystickControllerEmulator(), out var board);
+            var panel = joystick.HostInitGUI();
+            var engine = DeviceBoard.EngineOutput(joystick);
+
+            board.BoardSays("c=joystick_changed&x=112&y=164&button=1&id=" + joystick.ID);
+            board.Wait(() => engine.Count == 1, "the move");
+            panel.GetTestGPC();
+            board.BoardSays("c=joystick_changed&x=100&y=160&button=0&id=" + joystick.ID);
+            board.Wait(() => engine.Count == 2, "the second move");
+            OzSystemLogger.RemoveSyslogConsumer(log);
+
+            Assert.DoesNotContain(log.Lines, l => l.Contains("JoystickChanged"));
+            Assert.Equal("X: 100 Y: 160", Boards.Control<OzGPC_Label>(panel, "_coordinateState").Text);
+        }
+
+        [Fact]
         public void RotaryEncoder_ChangesAreAcknowledgedAndReachTheEngine()
         {
             var rotary = Boards.Emulated<OzRotaryController>(new OzRotaryControllerEmulator(), out var board);
