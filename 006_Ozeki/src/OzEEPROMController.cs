@@ -48,7 +48,7 @@ namespace Ozeki
         #region OnFormat
 
         // Invoked when EEPROM controller has return of a Format.
-        public event EventHandler<EEPROMListEventArgs> OnFormat;
+        public event EventHandler<EEPROMInfoEventArgs> OnFormat;
 
         #endregion
 
@@ -363,23 +363,19 @@ namespace Ozeki
         [OzA_DeviceParameter_ID]
         public void FormatRespReceived(Dictionary<string, string> parameters)
         {
-            var hasStart = parameters.ContainsKey("block_start");
-            var hasSize = parameters.ContainsKey("block_size");
-            var hasDev = parameters.ContainsKey("block_is_dev");
-            var hasDevNum = parameters.ContainsKey("block_devnum");
-            var hasIndex = parameters.ContainsKey("blockindex");
+            var hasBlocks = parameters.ContainsKey("num_blocks");
+            var hasSize = parameters.ContainsKey("eeprom_size");
+            var hasFree = parameters.ContainsKey("free_space");
 
 
-            if (!(hasStart && hasSize && hasDev && hasDevNum && hasIndex))
+            if (!(hasBlocks && hasSize && hasFree))
             {
                 return;
             }
-            var start = uint.Parse(parameters["block_start"]);
-            var size = uint.Parse(parameters["block_size"]);
-            var isDev = parameters["block_is_dev"].Equals("1");
-            var devNum = uint.Parse(parameters["block_devnum"]);
-            var index = uint.Parse(parameters["blockindex"]);
-            CallOnFormat(start, size, isDev, devNum);
+            var numBlocks = uint.Parse(parameters["num_blocks"]);
+            var size = uint.Parse(parameters["eeprom_size"]);
+            var freeSpace = uint.Parse(parameters["free_space"]);
+            CallOnFormat(numBlocks, freeSpace, size);
         }
 
         #endregion
@@ -688,11 +684,12 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Format replies are reported with the list event-args type.
+        /// Format replies carry the same counts as info replies, so they are reported with the
+        /// info event-args type.
         /// </summary>
-        void CallOnFormat(uint start, uint size, bool isDev, uint devNum)
+        void CallOnFormat(uint numBlocks, uint freeSpace, uint size)
         {
-            OnFormat.Raise(this, new EEPROMListEventArgs(start, size, isDev, devNum),
+            OnFormat.Raise(this, new EEPROMInfoEventArgs(numBlocks, freeSpace, size),
                 (exception) =>
                 {
                     OzLogger.Log(OzHW.LogSource, LogLevel.INFO,  "Error occured during OnList event. Message: " + exception.Message);

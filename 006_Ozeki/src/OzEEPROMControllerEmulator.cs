@@ -76,6 +76,7 @@ namespace Ozeki
                         // Clearing before the reply is built makes the reported free_space equal
                         // the full 2400.
                         blocks.Clear();
+                        response.Parameters.Add("num_blocks", blocks.Keys.Count.ToString());
                         response.Parameters.Add("eeprom_size", size.ToString());
                         response.Parameters.Add("free_space", getFreeSpace().ToString());
                     }
