@@ -131,12 +131,11 @@ namespace Ozeki
 
         private void SetID_Response(OzPDULineProtocol pdu)
         {
-            // Renames a device by adding the new key and then removing the old one. The value must
-            // be read through the old key before it is removed. If the new devid is already a key,
-            // Add throws and nothing is removed.
+            // Renames a device by rebuilding the collection with the new key in the old key's place,
+            // so every device keeps its position (the key order). If the new devid is already
+            // another key, ToDictionary throws and nothing is changed.
             string keyOfTheDeviceToChange = VirtualDevices.Keys.ElementAt(int.Parse(pdu.Parameters["pos"]));
-            VirtualDevices.Add(pdu.Parameters["devid"], VirtualDevices[keyOfTheDeviceToChange]); // Changes the DeviceID in collection to the new DeviceID sent by the ID Manager Driver
-            VirtualDevices.Remove(keyOfTheDeviceToChange); // Deletes the old DeviceID from the collection
+            VirtualDevices = VirtualDevices.ToDictionary(d => d.Key == keyOfTheDeviceToChange ? pdu.Parameters["devid"] : d.Key, d => d.Value); // Changes the DeviceID in collection to the new DeviceID sent by the ID Manager Driver
             OzPDULineProtocol outPDU = new OzPDULineProtocol
             {
                 Command = "setid_resp"
