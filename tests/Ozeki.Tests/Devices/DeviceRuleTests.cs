@@ -102,6 +102,44 @@ namespace Ozeki.Tests.Devices
         }
 
         [Fact]
+        public void Eeprom_FormatAnswerWithItsCountsRaisesOnFormat()
+        {
+            var board = DeviceBoard.Attach(new OzEEPROMControllerEmulator());
+            var eeprom = board.Device<OzEEPROMController>();
+            var formats = new ConcurrentQueue<EventArgs>();
+            eeprom.OnFormat += (s, e) => formats.Enqueue(e);
+
+            eeprom.Format();
+            board.Wait(() => formats.Count == 1, "the emulator's format answer");
+            board.BoardSays("c=format_resp&num_blocks=0&eeprom_size=4096&free_space=4095&id=EEPROM&t=2");
+            board.Wait(() => formats.Count == 2, "the documented format answer");
+
+            Assert.Equal(new[] { "0 2400 2400", "0 4096 4095" }, formats.Cast<EEPROMInfoEventArgs>().Select(e => $"{e.NumBlocks} {e.Size} {e.FreeSpace}"));
+        }
+
+        [Fact]
+        public void IdManagerEmulator_SetIdKeepsTheDeviceAtItsPosition()
+        {
+            var idm = new OzIDManagerEmulator();
+            var board = DeviceBoard.Attach(idm);
+            var manager = board.Device<OzIDManager>();
+            var first = new OzBuzzerControllerEmulator();
+            var second = new OzBuzzerControllerEmulator();
+            idm.ConnectToIDManager(first);
+            idm.ConnectToIDManager(second);
+            board.Wait(() => manager.Devices.ContainsKey(1), "the buzzers at positions 0 and 1");
+            var answers = new ConcurrentQueue<string>();
+            manager.OnIdResponseReceived += (s, e) => answers.Enqueue(e.DeviceNumber + " " + e.Id);
+
+            manager.SetId(0, "NEWID1");
+            manager.GetId(0);
+            manager.GetId(1);
+            board.Wait(() => answers.Count == 3, "set and get answers");
+
+            Assert.Equal(new[] { "0 NEWID1", "0 NEWID1", "1 " + second.ID }, answers);
+        }
+
+        [Fact]
         public void TemperatureController_CrossingEventsFireOncePerTarget()
         {
             var controller = Boards.Bare<OzTemperatureController>("c=welcome&id=IqlZci&type=OzTemperatureController&pos=2&name=MyThermostat&t=3", out var board);
