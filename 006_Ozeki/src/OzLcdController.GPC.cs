@@ -321,11 +321,14 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Moves the highlight to a 1-based cell. If the target is outside the table, it is
-        /// skipped.
+        /// Moves the highlight to a 1-based cell. If the target is outside the table, or the table
+        /// is not created yet (GetTestGPC has not run), it is skipped.
         /// </summary>
         void SetActiveTD(int row, int column)
         {
+            if (_table == null)
+                return;
+
             if (_activeTD == null)
             {
                 // Row must be at most Records.Count and column at most that row's Data.Count.
@@ -373,6 +376,9 @@ namespace Ozeki
 
         void _lcdController_OnBacklightChanged(object sender, BackLightChangedEventArgs e)
         {
+            if (_table == null)
+                return;
+
             int luminance = e.Luminance;
             _lbLuminance.Text = luminance.ToString();
             _lbLuminance.Refresh();
@@ -406,6 +412,9 @@ namespace Ozeki
         /// </summary>
         void _lcdController_DisplayCleared(object sender, EventArgs e)
         {
+            if (_table == null)
+                return;
+
             foreach (OzGPC_TableRow rw in _table.Records)
             {
                 foreach (OzGPC_TableData td in rw.Data)
@@ -423,6 +432,9 @@ namespace Ozeki
         /// </summary>
         void _lcdController_WordDisplayed(object sender, WordDisplayedEventArgs e)
         {
+            if (_table == null)
+                return;
+
             string word = e.Word;
             int row = e.Row, column = e.Column;
 
