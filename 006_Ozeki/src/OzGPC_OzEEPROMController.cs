@@ -312,6 +312,9 @@ namespace Ozeki
         /// </summary>
         private void ReadUpdate(object sender, EEPROMReadEventArgs e)
         {
+            if (_table == null)
+                return;
+
             _tbReadData.Value = e.Data;
             _tbReadData.Refresh();
         }
@@ -384,6 +387,9 @@ namespace Ozeki
         /// </summary>
         private void listCountUpdate(object sender, EEPROMListCountEventArgs e)
         {
+            if (_table == null)
+                return;
+
             // When the counts match, the rows are kept and filling restarts at row 1, just below
             // the header.
             if (_table.Records.Count - 1 == e.Count)
@@ -419,6 +425,9 @@ namespace Ozeki
         /// </summary>
         private void listUpdate(object sender, EEPROMListEventArgs e)
         {
+            if (_table == null)
+                return;
+
             if (_rowCount >= _table.Records.Count)
             {
                 return;
@@ -439,6 +448,9 @@ namespace Ozeki
         /// </summary>
         private void infoUpdate(object sender, EEPROMInfoEventArgs e)
         {
+            if (_table == null)
+                return;
+
             _lbNumBlocks.Text = "Number of EEPROM blocks: " + e.NumBlocks;
             _lbSize.Text = "EEPROM Size: " + e.Size;
             _lbFreeSpace.Text = "Free space on EEPROM: " + e.FreeSpace;
