@@ -149,20 +149,23 @@ namespace Ozeki
             var newDevice = idManager.Devices.Last();
            
             OzManagedDevice managedDevice = new OzManagedDevice(newDevice.Key, newDevice.Value.ID, newDevice.Value.GetType().ToString(), idManager.DeviceManager.PortNameNice);
-            _grid.AddNewRecord(managedDevice, null);
+            _grid?.AddNewRecord(managedDevice, null);
 
             _deviceList.Add(managedDevice);
         }
 
         /// <summary>
         /// Every response is logged as an event. Only the first grid row whose Number equals the
-        /// position gets the new ID; a position with no row changes nothing.
+        /// position gets the new ID; a position with no row, or no grid yet (GetTestGPC has not
+        /// run), changes nothing.
         /// </summary>
         private void _idManager_IdResponseReceived(object sender, IdResponseEventArgs e)
         {
             int deviceNumber = e.DeviceNumber;
             string id = e.Id;
             AppendEvent($"devicenumber: {deviceNumber} id: {id}");
+            if (_grid == null)
+                return;
 
             List<OzManagedDevice> devices = _grid.ItemManager.Select().Query().Where(item => item.Number == deviceNumber).ToList();
             if (devices.Count > 0)
