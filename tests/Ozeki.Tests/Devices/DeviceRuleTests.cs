@@ -140,6 +140,37 @@ namespace Ozeki.Tests.Devices
         }
 
         [Fact]
+        public void Panels_AnswersBeforeTheViewIsBuiltAreIgnoredAndAConnectedDeviceIsKept()
+        {
+            var log = new InputJobTests.LogLines();
+            OzHW.LogSource.AddConsumer(log);
+            var lcd = Boards.Emulated<OzLcdController>(new OzLcdControllerEmulator(), out _);
+            var eeprom = Boards.Emulated<OzEEPROMController>(new OzEEPROMControllerEmulator(), out _);
+            var idm = new OzIDManagerEmulator();
+            var manager = Boards.Emulated<OzIDManager>(idm, out var board);
+            lcd.HostInitGUI();
+            eeprom.HostInitGUI();
+            var idPanel = manager.HostInitGUI();
+            var answers = new ConcurrentQueue<string>();
+            lcd.OnBacklightChanged += (s, e) => answers.Enqueue("backlight");
+            eeprom.OnReadResp += (s, e) => answers.Enqueue("read");
+            manager.OnIdResponseReceived += (s, e) => answers.Enqueue("id");
+
+            DeviceBoard.Say(lcd, "Hello");
+            DeviceBoard.Say(lcd, "!backlighton");
+            eeprom.GetInfo();
+            eeprom.Read(0, "int", 0);
+            idm.ConnectToIDManager(new OzBuzzerControllerEmulator());
+            board.Wait(() => manager.Devices.Count == 1, "the buzzer");
+            manager.GetId(0);
+            board.Wait(() => answers.Count == 3, "the answers");
+            idPanel.GetTestGPC();
+
+            Assert.DoesNotContain(log.Lines, l => l.Contains("Object reference"));
+            Assert.Single(Boards.Control<OzGPC_Grid<OzManagedDevice>>(idPanel, "_grid").ItemManager.Select().Query());
+        }
+
+        [Fact]
         public void TemperatureController_CrossingEventsFireOncePerTarget()
         {
             var controller = Boards.Bare<OzTemperatureController>("c=welcome&id=IqlZci&type=OzTemperatureController&pos=2&name=MyThermostat&t=3", out var board);

@@ -207,7 +207,7 @@ namespace Ozeki.Tests.Devices
         }
 
         /// <summary>Collects the log lines of a source.</summary>
-        private sealed class LogLines : OzLogConsumer
+        internal sealed class LogLines : OzLogConsumer
         {
             public ConcurrentQueue<string> Lines { get; } = new ConcurrentQueue<string>();
 
