@@ -260,6 +260,9 @@ namespace Ozeki.Camera
                 bool doConnect = false;
                 if (CameraState == CameraState.Disconnected)
                 {
+                    // A new attempt forgets the last attempt's error, so the same error is
+                    // reported again.
+                    CameraError = IPCameraError.NoError;
                     OnStateChanged(CameraState.Connecting);
                     OzLogger.Log(LogSource, LogLevel.Info, "Connecting to: '" + DomainHost + "'.");
                     // CreateSession only rewrites DomainHost and parses it as a Uri. No network
@@ -417,8 +420,8 @@ namespace Ozeki.Camera
         internal event EventHandler<CameraErrorEventArgs> CameraErrorOccured;
         internal void OnCameraErrorOccured(IPCameraError error, string innerException = null)
         {
-            // Repeating the same error is ignored. This keeps handlers from firing twice and stops
-            // ConnectionLost from retriggering a disconnect.
+            // Repeating the same error within one attempt is ignored (Connect clears it). This keeps
+            // handlers from firing twice and stops ConnectionLost from retriggering a disconnect.
             if (CameraError == error)
             {
                 return;

@@ -247,6 +247,55 @@ namespace Ozeki.Tests.Camera
         }
 
         [Fact]
+        public void IPCamera_ASecondStartFailingWithTheSameError_IsReportedAgain()
+        {
+            // A server that refuses every OPTIONS with 404.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var refusing = Task.Run(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using TcpClient client = listener.AcceptTcpClient();
+                        var reader = new StreamReader(client.GetStream());
+                        string line, cseq = "";
+                        while (!string.IsNullOrEmpty(line = reader.ReadLine()))
+                        {
+                            cseq = line.StartsWith("CSeq:") ? line.Substring(5).Trim() : cseq;
+                        }
+                        byte[] reply = System.Text.Encoding.ASCII.GetBytes($"RTSP/1.0 404 Not Found\r\nCSeq: {cseq}\r\n\r\n");
+                        client.GetStream().Write(reply, 0, reply.Length);
+                        while (reader.ReadLine() != null)
+                        {
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    // The listener was stopped.
+                }
+            });
+            try
+            {
+                using var camera = new IPCamera($"rtsp://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/live", "user", "any", CameraTransportType.TCP);
+                var watch = new CameraClientJobTests.Watch(camera);
+                for (int attempt = 0; attempt < 2; attempt++)
+                {
+                    camera.Start();
+                    Assert.True(watch.Errors.TryTake(out IPCameraError error, 5000), $"no error on attempt {attempt + 1}");
+                    Assert.Equal(IPCameraError.ConnectionFailure, error);
+                    watch.Until(CameraState.Disconnected);
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void ConnectionString_WithoutHost_NamesNoCamera()
         {
             Assert.Null(ConnectionParser.ParseToCamera("User=admin;Password=secret;"));
